@@ -1,0 +1,7 @@
+namespace DorroZa.Cli.Client.LowLevel
+{
+    public interface ISessionFactory
+    {
+        ISession Create();
+    }
+}

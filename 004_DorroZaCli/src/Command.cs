@@ -1,0 +1,15 @@
+namespace DorroZa.Cli
+{
+  /// <summary>
+  /// Base for commands that return nothing; initialize through ICommandBase.Initialize before
+  /// calling Execute.
+  /// </summary>
+  public abstract class Command : CommandBase, ICommand
+  {
+    protected Command()
+    {
+    }
+
+    public abstract void Execute();
+  }
+}

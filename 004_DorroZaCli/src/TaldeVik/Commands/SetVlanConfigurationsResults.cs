@@ -1,0 +1,8 @@
+namespace DorroZa.Cli.TaldeVik.Commands
+{
+    public enum SetVlanConfigurationsResults
+    {
+        Success,
+        PortsWereMoved
+    }
+}

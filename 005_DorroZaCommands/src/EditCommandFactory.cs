@@ -1,0 +1,39 @@
+using System;
+using DorroZa.Common;
+using DorroZa.Models.PhysicalNetwork;
+using DorroZa.Services.Backup;
+using log4net;
+
+namespace DorroZa.Commands
+{
+    /// <summary>
+    /// Creates edit commands that share one backup service and logger.
+    /// </summary>
+    public class EditCommandFactory : IEditCommandFactory
+    {
+        private readonly IService m_backup;
+        private readonly ILog m_log;
+
+        public EditCommandFactory(IService backup, ILog log)
+        {
+            if (backup == null)
+            {
+                throw new ArgumentNullException(nameof(backup));
+            }
+            if (log == null)
+            {
+                throw new ArgumentNullException(nameof(log));
+            }
+            m_backup = backup;
+            m_log = log;
+        }
+
+        /// <summary>
+        /// Null arguments are rejected by the EditCommand constructor.
+        /// </summary>
+        public ICommand Create(INetworkNode node, ConfigurationInfo info)
+        {
+            return new EditCommand(node, info, m_backup, m_log);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DorroZa.Common
+{
+    /// <summary>
+    /// Marker type carrying no data.
+    /// </summary>
+    public class CpuPortName : BasePortName
+    {
+    }
+}

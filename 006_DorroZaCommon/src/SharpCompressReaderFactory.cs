@@ -1,0 +1,18 @@
+using System.IO;
+using SharpCompress.Common;
+using SharpCompress.Reader;
+
+namespace DorroZa.Common
+{
+    public class SharpCompressReaderFactory : ISharpCompressReaderFactory
+    {
+        /// <summary>
+        /// KeepStreamsOpen is the default, so the caller keeps ownership of the stream and must
+        /// close it.
+        /// </summary>
+        public IReader Open(Stream stream, Options options = Options.KeepStreamsOpen)
+        {
+            return ReaderFactory.Open(stream, options);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace DorroZa.Controllers
+{
+    /// <summary>
+    /// Controller that starts with Start and is disposed through IDisposable.
+    /// </summary>
+    public interface IBaselineController : IDisposable
+    {
+        void Start();
+    }
+}

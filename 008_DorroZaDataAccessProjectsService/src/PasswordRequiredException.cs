@@ -1,0 +1,8 @@
+using System;
+
+namespace DorroZa.DataAccess.Projects.Service
+{
+    public class PasswordRequiredException : Exception
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace DorroZa.Gui.View.Dialogs.ConfigManager
+{
+    public partial class DialogView : Dialogs.DialogView
+    {
+        /// <summary>
+        /// Behaviour comes from the XAML and the shared DialogView base class.
+        /// </summary>
+        public DialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

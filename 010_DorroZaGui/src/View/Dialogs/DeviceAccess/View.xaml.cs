@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using DorroZa.Gui.Models;
+using DorroZa.Gui.ViewModels.Dialogs.DeviceTypeWizard;
+
+namespace DorroZa.Gui.View.Dialogs.DeviceAccess
+{
+    public partial class View : UserControl
+    {
+        /// <summary>
+        /// Layout and bindings are defined entirely in the XAML for this control.
+        /// </summary>
+        public View()
+        {
+            InitializeComponent();
+        }
+    }
+}

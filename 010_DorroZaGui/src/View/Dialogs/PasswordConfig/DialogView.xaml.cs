@@ -1,0 +1,16 @@
+using System.Windows;
+
+namespace DorroZa.Gui.View.Dialogs.PasswordConfig
+{
+    public partial class DialogView : Dialogs.DialogView
+    {
+
+        /// <summary>
+        /// Derives from Dialogs.DialogView. The content and layout come from the XAML.
+        /// </summary>
+        public DialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace DorroZa.Gui.View.RightHandSideTabs.Configuration.Ports.Ethernet
+{
+    /// <summary>
+    /// Interaction logic for View.xaml
+    /// </summary>
+    public partial class View : UserControl
+    {
+        public View()
+        {
+            // Loads the XAML markup; named elements are null until this runs.
+            InitializeComponent();
+        }
+    }
+}

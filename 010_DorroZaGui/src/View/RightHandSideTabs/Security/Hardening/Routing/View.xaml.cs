@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using DorroZa.Gui.Controls;
+
+namespace DorroZa.Gui.View.RightHandSideTabs.Security.Hardening.Routing
+{
+    /// <summary>
+    /// Interaction logic for View.xaml
+    /// </summary>
+    public partial class View : ValidatingUserControl
+    {
+        public View()
+        {
+            // Loads the XAML markup; named elements are null until this runs.
+            InitializeComponent();
+        }
+    }
+}

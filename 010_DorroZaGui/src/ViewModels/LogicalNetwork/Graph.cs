@@ -1,0 +1,44 @@
+using QuickGraph;
+
+namespace DorroZa.Gui.ViewModels.LogicalNetwork
+{
+    /// <summary>
+    /// QuickGraph bidirectional graph of node and connection view models, exposed through IGraph so
+    /// callers can reach the concrete graph type.
+    /// </summary>
+    public class Graph : BidirectionalGraph<INodeViewModel, IConnectionViewModel>, IGraph
+    {
+        /// <summary>
+        /// Returns this same instance, not a copy, so changes through either reference affect one
+        /// graph.
+        /// </summary>
+        public BidirectionalGraph<INodeViewModel, IConnectionViewModel> AsBidirectionalGraph()
+        {
+            return this;
+        }
+
+        void IGraph.MergeVertex(INodeViewModel v, EdgeFactory<INodeViewModel, IConnectionViewModel> edgeFactory)
+        {
+            base.MergeVertex(v, edgeFactory);
+        }
+
+        void IGraph.MergeVertexIf(VertexPredicate<INodeViewModel> vertexPredicate, EdgeFactory<INodeViewModel, IConnectionViewModel> edgeFactory)
+        {
+            base.MergeVertexIf(vertexPredicate, edgeFactory);
+        }
+
+        /// <summary>
+        /// Explicit members forward to the base implementations so IGraph can expose them.
+        /// </summary>
+        BidirectionalGraph<INodeViewModel, IConnectionViewModel> IGraph.Clone()
+        {
+            return base.Clone();
+        }
+
+        int IGraph.EdgeCapacity
+        {
+            get { return base.EdgeCapacity; }
+            set { base.EdgeCapacity = value; }
+        }
+    }
+}

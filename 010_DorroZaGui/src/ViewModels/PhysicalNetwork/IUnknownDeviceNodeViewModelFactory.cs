@@ -1,0 +1,13 @@
+using DorroZa.Models.PhysicalNetwork;
+
+namespace DorroZa.Gui.ViewModels.PhysicalNetwork
+{
+    /// <summary>
+    /// Passes the topology view model in as well as the model node, so the new node view model is
+    /// tied to its graph.
+    /// </summary>
+    public interface IUnknownDeviceNodeViewModelFactory
+    {
+        IUnknownDeviceNodeViewModel Create(IViewModel topologyViewModel, IUnknownDeviceNode node);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
+{
+    public interface IAddressFactory
+    {
+        IAddress Create();
+    }
+}

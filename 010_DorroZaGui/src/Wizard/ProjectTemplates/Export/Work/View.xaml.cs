@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace DorroZa.Gui.Wizard.ProjectTemplates.Export.Work
+{
+	public partial class View : UserControl
+	{
+		/// <summary>
+		/// Loads the XAML, whose text block binds to Status.
+		/// </summary>
+		public View()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using DorroZa.Common;
+
+namespace DorroZa.Models.PhysicalNetwork
+{
+
+    #region Classes
+
+    /// <summary>
+    /// Port on an own-brand device; all behaviour comes from the base port.
+    /// </summary>
+    public class OemPort : Port, IOemPort
+    {
+        #region Public Constructors
+        public OemPort(BasePortName name, PortType portType, LldpPortId portId, int portNumber, bool isManuallyAdded, PhysicalLayer physicalLayer, int interfaceIndex) :
+            base(name, portType, portId, portNumber, isManuallyAdded, physicalLayer, interfaceIndex)
+        {
+        }
+        #endregion
+    }
+
+    #endregion
+
+}

@@ -1,0 +1,27 @@
+using System;
+using DevExpress.DataAccess.ObjectBinding;
+using DorroZa.Reports.Common.DeploymentReport.Dto;
+using DorroZa.Reports.Common.DeploymentReport.Dx;
+
+namespace DorroZa.Reports.Common.DeploymentReport
+{
+  public class Result : ResultBase
+  {
+    public Result(Report reportData)
+    {
+      if (reportData == null)
+        throw new ArgumentNullException("reportData");
+      // The report data is wrapped in an object data source so the report document binds to the
+      // Report object graph.
+      base.Document = (DevExpress.XtraReports.UI.XtraReport) new ReportDocument()
+      {
+        DataSource = (object) new ObjectDataSource()
+        {
+          DataSource = (object) reportData
+        }
+      };
+      // The document is built now, so the result holds a finished report.
+      base.Document.CreateDocument();
+    }
+  }
+}

@@ -1,0 +1,12 @@
+namespace DorroZa.Services
+{
+    /// <summary>
+    /// How a search term is matched against text.
+    /// </summary>
+    public enum MatchMode
+    {
+        Prefix,
+        Substring,
+        Whole
+    }
+}

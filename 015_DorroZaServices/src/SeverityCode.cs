@@ -1,0 +1,12 @@
+namespace DorroZa.Services
+{
+    /// <summary>
+    /// Severity level used for display.
+    /// </summary>
+    public enum SeverityCode
+    {
+        Nothing,
+        Good,
+        Warning
+    }
+}

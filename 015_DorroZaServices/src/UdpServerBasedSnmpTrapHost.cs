@@ -1,0 +1,170 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using log4net;
+using SnmpSharpNet;
+
+namespace DorroZa.Services
+{
+    /// <summary>
+    /// Server based SNMP trap host.
+    /// </summary>
+    public class UdpServerBasedSnmpTrapHost : ISnmpTrapHost
+    {
+        private readonly ILog m_log;
+        private readonly ManualResetEvent m_dieEvent = new ManualResetEvent(false);
+        private Thread m_serverThread;
+
+        public UdpServerBasedSnmpTrapHost(ILog log)
+        {
+            if (log == null)
+            {
+                throw new ArgumentNullException(nameof(log));
+            }
+
+            m_log = log;
+        }
+
+        public void Start()
+        {
+            if(!IsHostStarted)
+                StartHost();
+        }
+
+        public void Stop()
+        {
+            StopHost();
+        }
+
+        public event Action<Exception> ServerThreadFailed;
+        public event Action<DateTime, IPAddress, Oid, VbCollection> TrapEvent;
+
+        public bool IsHostStarted => m_serverThread != null;
+
+        private void StartHost()
+        {
+            if (m_serverThread != null)
+            {
+                return;
+            }
+
+            m_dieEvent.Reset();
+            m_serverThread = new Thread(ServerHostThreadEntryPoint);
+
+            try
+            {
+                m_serverThread.Start();
+            }
+            catch (Exception e)
+            {
+                m_serverThread = null;
+                m_log.ErrorFormat("Failed to start thread for SNMP trap host: {0}", e);
+                throw;
+            }
+        }
+
+        private void StopHost()
+        {
+            if (m_serverThread == null)
+            {
+                return;
+            }
+            m_dieEvent.Set();
+            m_serverThread.Join();
+            m_serverThread = null;
+        }
+
+        public void Dispose()
+        {
+            StopHost();
+            m_dieEvent.Dispose();
+        }
+
+        private void ServerHostThreadEntryPoint()
+        {
+            Socket server = null;
+            try
+            {
+                // Open new socket & bind to all interfaces
+                server = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                var local = new IPEndPoint(IPAddress.Any, 162);
+
+                // allocate new buffer
+                var inBuffer = new byte[65536];
+
+                server.Bind(local);
+
+                var die = false;
+                while (!die)
+                {
+                    // Receive async/wait for event
+                    EndPoint remote = new IPEndPoint(IPAddress.Any, 0);
+
+                    var result = server.BeginReceiveFrom(inBuffer, 0, inBuffer.Length, SocketFlags.None, ref remote, null, null);
+
+                    var handles = new WaitHandle[] { m_dieEvent, result.AsyncWaitHandle };
+                    var inHandle = WaitHandle.WaitAny(handles);
+                    if (handles[inHandle] == m_dieEvent)
+                    {
+                        die = true;
+                    }
+                    else
+                    {
+                        var gotrly = server.EndReceiveFrom(result, ref remote);
+                        if (gotrly <= 0) { continue; }
+
+                        var version = SnmpPacket.GetProtocolVersion(inBuffer, gotrly);
+
+                        SnmpPacket pkt;
+
+                        if (version == (int)SnmpVersion.Ver1)
+                        {
+                            // Parse SNMP Version 1 TRAP packet
+                            pkt = new SnmpV1TrapPacket();
+                        }
+                        else if (version == (int)SnmpVersion.Ver2)
+                        {
+                            // Parse SNMP Version 2 TRAP packet
+                            pkt = new SnmpV2Packet();
+                        }
+                        else
+                        {
+                            m_log.ErrorFormat("Unknown SNMP version found in trap message: {0}", version);
+                            pkt = null;
+                        }
+
+                        if (pkt != null)
+                        {
+                            pkt.decode(inBuffer, gotrly);
+
+                            var trapEvent = TrapEvent;
+                            if (trapEvent != null)
+                            {
+                                if (pkt is SnmpV1TrapPacket)
+                                {
+                                    var snmpPacket = ((SnmpV1TrapPacket)pkt);
+                                    trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, Oid.NullOid(), snmpPacket.Pdu.VbList);
+                                }
+                                else
+                                {
+                                    trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, pkt.Pdu.TrapObjectID, pkt.Pdu.VbList);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_log.ErrorFormat("SNMP Trap host thread failed: {0}", ex);
+                ServerThreadFailed?.Invoke(ex);
+            }
+            finally
+            {
+                server?.Close();
+            }
+        }
+
+    }
+}

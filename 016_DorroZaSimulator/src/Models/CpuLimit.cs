@@ -1,0 +1,17 @@
+using DorroZa.Services.TaldeVik.CPU;
+
+namespace DorroZa.Simulator.Models
+{
+    public class CpuLimit
+    {
+        public CpuLimit()
+        {
+            // New limits start in dynamic mode; unit and speed keep their defaults.
+            Mode = CpuLimitMode.Dynamic;
+        }
+
+        public CpuLimitMode Mode { get; set; }
+        public CpuSpeedLimitUnit Unit { get; set; }
+        public uint Speed { get; set; }
+    }
+}

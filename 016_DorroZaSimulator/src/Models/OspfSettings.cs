@@ -1,0 +1,7 @@
+namespace DorroZa.Simulator.Models
+{
+    public class OspfSettings
+    {
+        public RouterAuthentication RouterAuthentication { get; set; }
+    }
+}

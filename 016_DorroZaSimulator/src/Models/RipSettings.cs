@@ -1,0 +1,7 @@
+namespace DorroZa.Simulator.Models
+{
+    public class RipSettings
+    {
+        public RouterAuthentication RouterAuthentication { get; set; }
+    }
+}
