@@ -12,4 +12,17 @@ namespace DorroZa.Cli
 
     public abstract void Execute();
   }
+
+  /// <summary>
+  /// Base for commands that return a result of type T; initialize before calling Execute.
+  /// </summary>
+  public abstract class Command<T> : CommandBase, ICommand<T>
+  {
+    protected Command()
+    {
+    }
+
+
+    public abstract T Execute();
+  }
 }

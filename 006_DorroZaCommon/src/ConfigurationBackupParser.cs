@@ -48,7 +48,7 @@ namespace DorroZa.Common
                     return null;
                 }
 
-                // Throws when the captured text is not a valid version string.
+                // Text that is no valid version gives a Version whose IsValid is false.
                 return Version.Parse(match.Groups["version"].Value);
             }
         }

@@ -10,7 +10,7 @@ namespace DorroZa.Common
         public static IEnumerable<T> Concat<T>(this IEnumerable<T> sequence, T value)
         {
             // Appends one element lazily.
-            return sequence.Concat(new[] { value });
+            return Enumerable.Concat(sequence, new[] { value });
         }
 
         public static IEnumerable<T> Concat<T>(this IEnumerable<T> sequence, params IEnumerable<T>[] otherSequences)
@@ -20,7 +20,7 @@ namespace DorroZa.Common
             // Sequences are joined in argument order, all lazily.
             foreach (var seq in otherSequences)
             {
-                resultSequence = resultSequence.Concat(seq);
+                resultSequence = Enumerable.Concat(resultSequence, seq);
             }
 
             return resultSequence;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using QuickGraph;
-using QuickGraph.Algorithms.MinimumSpanningTree;
+using QuikGraph;
+using QuikGraph.Algorithms.MinimumSpanningTree;
 using DorroZa.Common;
 
 namespace DorroZa.Common

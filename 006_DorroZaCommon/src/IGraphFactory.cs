@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 
 namespace DorroZa.Common
 {

@@ -1,6 +1,6 @@
 using System.IO;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 
 namespace DorroZa.Common
 {
@@ -10,6 +10,6 @@ namespace DorroZa.Common
 	/// </summary>
 	public interface ISharpCompressReaderFactory
 	{
-		IReader Open(Stream stream, Options options = Options.KeepStreamsOpen);
+		IReader Open(Stream stream, ReaderOptions options = null);
 	}
 }

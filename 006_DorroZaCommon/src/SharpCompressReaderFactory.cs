@@ -1,6 +1,6 @@
 using System.IO;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 
 namespace DorroZa.Common
 {
@@ -10,9 +10,9 @@ namespace DorroZa.Common
         /// KeepStreamsOpen is the default, so the caller keeps ownership of the stream and must
         /// close it.
         /// </summary>
-        public IReader Open(Stream stream, Options options = Options.KeepStreamsOpen)
+        public IReader Open(Stream stream, ReaderOptions options = null)
         {
-            return ReaderFactory.Open(stream, options);
+            return ReaderFactory.Open(stream, options ?? new ReaderOptions { LeaveStreamOpen = true });
         }
     }
 }

@@ -400,7 +400,7 @@ namespace DorroZa.Common
                 // missed.
                 networkInterface.Device.OnPacketArrival +=
                     OnPacketArrival;
-                networkInterface.Device.Open(DeviceMode.Promiscuous);
+                networkInterface.Device.Open(DeviceModes.Promiscuous);
                 networkInterface.Device.Filter = BuildFilterFromServiceHandles(networkInterface);
                 networkInterface.Device.StartCapture();
             }
@@ -435,7 +435,7 @@ namespace DorroZa.Common
             }
         }
 
-        private void OnPacketArrival(object sender, CaptureEventArgs e)
+        private void OnPacketArrival(object sender, PacketCapture e)
         {
             // Runs on capture threads; holding the lock keeps the handle list stable while it is
             // iterated, so handlers should return quickly and must not acquire or release handles.
@@ -445,7 +445,7 @@ namespace DorroZa.Common
                 {
                     try
                     {
-                        serviceHandle.PacketHandler(e);
+                        serviceHandle.PacketHandler(new CaptureEventArgs(e));
                     }
                     catch (Exception ex)
                     {

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Ionic.Zip;
 using log4net;
 using DorroZa.Common;
+using Version = System.Version;
 using DorroZa.DataAccess.Settings;
 using DorroZa.Models;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using DorroZa.Common;
+using Version = System.Version;
 using DorroZa.DataAccess.Projects.Service.Parsers;
 using DorroZa.Models;
 

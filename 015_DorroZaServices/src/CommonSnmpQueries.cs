@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading;
 using SnmpSharpNet;
 using DorroZa.Common.Snmp;
-using DorroZa.Services.Snmp;
 
 namespace DorroZa.Services
 {

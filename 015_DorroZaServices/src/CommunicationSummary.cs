@@ -28,9 +28,9 @@ namespace DorroZa.Services
         {
             get
             {
-                // Wphy ports are checked before the link/state checks, so they get an empty string
+                // DSL ports are checked before the link/state checks, so they get an empty string
                 // even when Link or State is null.
-                if (PortType == PortType.Wphy)
+                if (PortType == PortType.Dsl)
                 {
                     return string.Empty;
                 }

@@ -344,9 +344,9 @@ namespace DorroZa.Services
                 FirmwareVersion = physicalEntry?.SoftwareRev == null ? null : MakeFirmwareVersion(physicalEntry.SoftwareRev.ToString()),
                 FirmwareBackupVersion = physicalEntry?.SoftwareRev == null ? null : MakeFirmwareBackupVersion(physicalEntry.SoftwareRev.ToString()),
                 ChassisTemperature = MakeIntValue(values[12]),
-                Power1 = values[13] is Integer32 ? (PowerState?) (((Integer32) values[13]).Value == 2 ? PowerState.On : PowerState.Off) : null,
-                Power2 = values[14] is Integer32 ? (PowerState?)(((Integer32)values[14]).Value == 2 ? PowerState.On : PowerState.Off) : null,
-                AlarmState = values[15] is Integer32 ? (AlarmState?) (((Integer32) values[15]).Value == 1 ? AlarmState.Normal : AlarmState.Alarm) : null
+                Power1 = values[13] is Integer32 ? (PowerState?) (((Integer32) values[13]).Value == 2 ? PowerState.High : PowerState.Low) : null,
+                Power2 = values[14] is Integer32 ? (PowerState?)(((Integer32)values[14]).Value == 2 ? PowerState.High : PowerState.Low) : null,
+                AlarmState = values[15] is Integer32 ? (AlarmState?) (((Integer32) values[15]).Value == 1 ? AlarmState.No : AlarmState.Yes) : null
             };
 
             return details;
@@ -362,14 +362,14 @@ namespace DorroZa.Services
         private FrntMode MapFrntMode(int? frntMode)
         {
             if (frntMode == null)
-                return FrntMode.Unknown;
+                return FrntMode.None;
 
             switch (frntMode.Value)
             {
                 // A null value means not reported and gives Unknown. Any code other than 1 or 2 is
                 // treated as Disabled, not Unknown.
-                case 1: return FrntMode.Master;
-                case 2: return FrntMode.Slave;
+                case 1: return FrntMode.FocalPoint;
+                case 2: return FrntMode.Member;
                 default: return FrntMode.Disabled;
             }
         }
@@ -464,7 +464,7 @@ namespace DorroZa.Services
                 var remotePortId = LldpPortIdUtils.CreateLldpPortId(entry.PortIdSubtype.Value, entry.PortId);
                 var item = new LldpConnectionItem
                 {
-                    LocalPortNumber = entry.LocalPortNum,
+                    LocalPortNumber = (int)entry.LocalPortNum,
                     RemotePortId = remotePortId,
                     RemoteChassisId = chassisId,
                     Timestamp = entry.TimeMark,
@@ -504,7 +504,7 @@ namespace DorroZa.Services
 
         private PortType FindPortType(IEnumerable<Port> ports, int portNumber)
         {
-            return ports.FirstOrDefault(p => p.PortNumber.Equals(portNumber))?.PortType ?? PortType.LAN;
+            return ports.FirstOrDefault(p => p.PortNumber.Equals(portNumber))?.PortType ?? PortType.Ethernet;
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ namespace DorroZa.Services
                             System.Threading.CancellationToken cancellationToken)
         {
             // SNR is only available on models with 2 DSL ports.
-            if (localPorts.All(p => p.PortType != PortType.DSL))
+            if (localPorts.All(p => p.PortType != PortType.Dsl))
                 return;
 
             var shdsl2EndpointTableOid = new Oid("1.3.6.1.2.1.10.48.1.5.1.2");

@@ -297,7 +297,7 @@ namespace DorroZa.Services
                 // Ports with no LLDP ID are left out of the result.
                 if (portId == null) continue;
 
-                var type = ifTableRows.ContainsKey(kvp.Key) ? MapIfType((int)ifTableRows[kvp.Key].Type) : PortType.Data;
+                var type = ifTableRows.ContainsKey(kvp.Key) ? MapIfType((int)ifTableRows[kvp.Key].Type) : PortType.Ethernet;
                 var descr = ifTableRows.ContainsKey(kvp.Key) ? ifTableRows[kvp.Key].Descr : null;
 
                 var interfaceIndex = kvp.Key;
@@ -309,17 +309,17 @@ namespace DorroZa.Services
                 if (m_vendor.Devices.IsVendorDevice(deviceReference.Model))
                 {
                     name = deviceReference.FirmwareVersion.Fullfills(Common.Version.Parse("5.0.0"))
-                        ? PortNameParser.ParseSingleTaldeVikPort(descr?.ToString(), PortType.Data,
+                        ? PortNameParser.ParseSingleTaldeVikPort(descr?.ToString(), PortType.Ethernet,
                             deviceReference.FirmwareVersion)
                         : PortNameParser.ParseSingleTaldeVikPort(
-                            (type == PortType.Data ? "" : "DSL ") + descr,
-                            PortType.Data,
+                            (type == PortType.Ethernet ? "" : "DSL ") + descr,
+                            PortType.Ethernet,
                             deviceReference.FirmwareVersion);
                 }
                 else
                 {
                     // Falls back to the port number when the interface has no description.
-                    name = new SingleGenericPortName(type: type, name: descr?.ToString() ?? port.ToString());
+                    name = new SingleGenericPortName(type, descr?.ToString() ?? port.ToString());
                 }
 
                 yield return new Port
@@ -331,7 +331,7 @@ namespace DorroZa.Services
                     ChassisId = deviceReference.ChassisId,
                     InterfaceIndex = interfaceIndex,
                     PhysicalLayer =
-                        (type == PortType.Dsl) ? PhysicalLayer.Dsl : ParsePhysicalLayer(ifMau, (uint)interfaceIndex)
+                        (type == PortType.Dsl) ? PhysicalLayer.DslCable : ParsePhysicalLayer(ifMau, (uint)interfaceIndex)
                 };
             }
         }
@@ -371,7 +371,7 @@ namespace DorroZa.Services
                 case 70:
                 case 71:
                 case 75:
-                    return PhysicalLayer.Electrical;
+                    return PhysicalLayer.EthernetCopper;
 
                 case 6:
                 case 7:
@@ -419,7 +419,7 @@ namespace DorroZa.Services
                 case 76:
                 case 77:
                 case 78:
-                    return PhysicalLayer.Optical;
+                    return PhysicalLayer.EthernetFiber;
                             
             }
             return PhysicalLayer.Unknown;
@@ -466,7 +466,7 @@ namespace DorroZa.Services
                     return PortType.Dsl;
             }
 
-            return PortType.Data;
+            return PortType.Ethernet;
         }
     }
 }

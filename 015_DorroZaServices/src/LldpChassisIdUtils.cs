@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Text;
-using PacketDecoder = PacketDotNet.LLDP;
+using PacketDecoder = PacketDotNet.Lldp;
 using SnmpSharpNet;
 using DorroZa.Common;
 
@@ -61,29 +61,29 @@ namespace DorroZa.Services {
         /// Same mapping for a chassis ID decoded from a captured frame. Each cast must match the
         /// type the decoder stores for that subtype, or an InvalidCastException is thrown.
         /// </summary>
-        public static LldpChassisId CreateLldpChassisId(PacketDecoder.ChassisID chassisId) {
+        public static LldpChassisId CreateLldpChassisId(PacketDecoder.ChassisIdTlv chassisId) {
             switch (chassisId.SubType) {
-                case PacketDecoder.ChassisSubTypes.InterfaceAlias:
+                case PacketDecoder.ChassisSubType.InterfaceAlias:
                     return LldpChassisId.InterfaceAlias(Encoding.ASCII.GetString((byte[]) chassisId.SubTypeValue));
 
-                case PacketDecoder.ChassisSubTypes.PortComponent:
+                case PacketDecoder.ChassisSubType.PortComponent:
                     return LldpChassisId.PortComponent(Encoding.ASCII.GetString((byte[]) chassisId.SubTypeValue));
 
-                case PacketDecoder.ChassisSubTypes.MACAddress:
+                case PacketDecoder.ChassisSubType.MacAddress:
                     return LldpChassisId.MacAddress(new MacAddress(((System.Net.NetworkInformation.PhysicalAddress) chassisId.SubTypeValue).GetAddressBytes()));
 
-                case PacketDecoder.ChassisSubTypes.NetworkAddress:
+                case PacketDecoder.ChassisSubType.NetworkAddress:
                     var networkAddress = (PacketDecoder.NetworkAddress) chassisId.SubTypeValue;
                     return LldpChassisId.NetworkAddress(networkAddress.Address);
 
-                case PacketDecoder.ChassisSubTypes.InterfaceName:
+                case PacketDecoder.ChassisSubType.InterfaceName:
                     // Interface names arrive already as a string, unlike the other text subtypes.
                     return LldpChassisId.InterfaceName((string) chassisId.SubTypeValue);
 
-                case PacketDecoder.ChassisSubTypes.ChassisComponent:
+                case PacketDecoder.ChassisSubType.ChassisComponent:
                     return LldpChassisId.ChassisComponent(Encoding.ASCII.GetString((byte[]) chassisId.SubTypeValue));
 
-                case PacketDecoder.ChassisSubTypes.LocallyAssigned:
+                case PacketDecoder.ChassisSubType.LocallyAssigned:
                     return LldpChassisId.LocallyAssigned(Encoding.ASCII.GetString((byte[]) chassisId.SubTypeValue));
 
                 default:

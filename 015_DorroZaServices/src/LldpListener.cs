@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using PacketDotNet;
-using PacketDotNet.LLDP;
+using PacketDotNet.Lldp;
 using SharpPcap;
 using DorroZa.Common;
 using Version = DorroZa.Common.Version;
@@ -42,7 +42,7 @@ namespace DorroZa.Services {
             return Task.Factory.StartNew(() => {
                 // Takes at most one capture handle. If pcap is not initialised, starting does
                 // nothing and no announcements arrive.
-                if (m_winPcapService.PcapStatus == PcapStatus.Initialized && m_winPcapServiceHandle == null) {
+                if (m_winPcapService.PcapStatus == PcapStatus.Ok && m_winPcapServiceHandle == null) {
                     // 0x88cc is the LLDP EtherType, so only LLDP frames reach OnPacketArrival.
                     m_winPcapServiceHandle = m_winPcapService.AcquireServiceHandle("ether proto 0x88cc", OnPacketArrival);
                 }
@@ -62,6 +62,37 @@ namespace DorroZa.Services {
         public void Dispose() {
             m_winPcapServiceHandle?.Dispose();
             m_winPcapServiceHandle = null;
+        }
+
+        /// <summary>
+        /// Decodes one captured LLDP frame into an announcement, tagged with the MAC of the
+        /// interface that captured it. Frames without chassis or port ID are skipped.
+        /// </summary>
+        private void OnPacketArrival(CaptureEventArgs e) {
+            try {
+                var lldp = Packet.ParsePacket(e.Packet.LinkLayerType, e.Packet.Data).Extract<LldpPacket>();
+                var localMac = (e.Device as ILiveDevice)?.MacAddress;
+                if (lldp == null || localMac == null) {
+                    return;
+                }
+                var tlvs = lldp.Cast<Tlv>().ToList();
+                var chassisId = tlvs.OfType<ChassisIdTlv>().FirstOrDefault();
+                var portId = tlvs.OfType<PortIdTlv>().FirstOrDefault();
+                if (chassisId == null || portId == null) {
+                    return;
+                }
+                var timeToLive = tlvs.OfType<TimeToLiveTlv>().FirstOrDefault()?.Seconds ?? 0;
+                FireAnnouncementEvent(new LldpInformation {
+                    LocalInterfaceMac = new MacAddress(localMac.GetAddressBytes()),
+                    ChassisId = LldpChassisIdUtils.CreateLldpChassisId(chassisId),
+                    PortId = LldpPortIdUtils.CreateLldpPortId(portId),
+                    TimeToLive = timeToLive,
+                    ExpiryTimeUtc = DateTime.UtcNow.AddSeconds(timeToLive),
+                    ManagementAddress = tlvs.OfType<ManagementAddressTlv>().FirstOrDefault()?.Address?.Address
+                });
+            } catch (Exception exception) {
+                m_log.Warn("Could not decode an LLDP frame.", exception);
+            }
         }
 
         private void FireAnnouncementEvent(LldpInformation lldpInformation) {

@@ -46,29 +46,29 @@ namespace DorroZa.Services
             }
         }
 
-        public static LldpPortId CreateLldpPortId(PacketDotNet.LLDP.PortID portId)
+        public static LldpPortId CreateLldpPortId(PacketDotNet.Lldp.PortIdTlv portId)
         {
             switch (portId.SubType)
             {
-                case PacketDotNet.LLDP.PortSubTypes.InterfaceAlias:
+                case PacketDotNet.Lldp.PortSubType.InterfaceAlias:
                     return LldpPortId.InterfaceAlias(Encoding.ASCII.GetString((byte[])portId.SubTypeValue));
 
-                case PacketDotNet.LLDP.PortSubTypes.PortComponent:
+                case PacketDotNet.Lldp.PortSubType.PortComponent:
                     return LldpPortId.PortComponent(Encoding.ASCII.GetString((byte[])portId.SubTypeValue));
 
-                case PacketDotNet.LLDP.PortSubTypes.MACAddress:
+                case PacketDotNet.Lldp.PortSubType.MacAddress:
                     return LldpPortId.MacAddress(new MacAddress(((PhysicalAddress)portId.SubTypeValue).GetAddressBytes()));
 
-                case PacketDotNet.LLDP.PortSubTypes.NetworkAddress:
-                    return LldpPortId.NetworkAddress(((PacketDotNet.LLDP.NetworkAddress)portId.SubTypeValue).Address);
+                case PacketDotNet.Lldp.PortSubType.NetworkAddress:
+                    return LldpPortId.NetworkAddress(((PacketDotNet.Lldp.NetworkAddress)portId.SubTypeValue).Address);
 
-                case PacketDotNet.LLDP.PortSubTypes.InterfaceName:
+                case PacketDotNet.Lldp.PortSubType.InterfaceName:
                     return LldpPortId.InterfaceName(Encoding.ASCII.GetString((byte[])portId.SubTypeValue));
 
-                case PacketDotNet.LLDP.PortSubTypes.AgentCircuitID:
+                case PacketDotNet.Lldp.PortSubType.AgentCircuitId:
                     return LldpPortId.AgentCircuitId(Encoding.ASCII.GetString((byte[])portId.SubTypeValue));
 
-                case PacketDotNet.LLDP.PortSubTypes.LocallyAssigned:
+                case PacketDotNet.Lldp.PortSubType.LocallyAssigned:
                     return LldpPortId.LocallyAssigned(Encoding.ASCII.GetString((byte[])portId.SubTypeValue));
 
                 default:

@@ -16,7 +16,10 @@ namespace DorroZa.Services
         private readonly ManualResetEvent m_dieEvent = new ManualResetEvent(false);
         private Thread m_serverThread;
 
-        public UdpServerBasedSnmpTrapHost(ILog log)
+        private readonly int m_port;
+
+        /// <param name="port">UDP port to listen on; traps go to 162 unless a setting says otherwise.</param>
+        public UdpServerBasedSnmpTrapHost(ILog log, int port = 162)
         {
             if (log == null)
             {
@@ -24,6 +27,7 @@ namespace DorroZa.Services
             }
 
             m_log = log;
+            m_port = port;
         }
 
         public void Start()
@@ -88,7 +92,7 @@ namespace DorroZa.Services
             {
                 // Open new socket & bind to all interfaces
                 server = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                var local = new IPEndPoint(IPAddress.Any, 162);
+                var local = new IPEndPoint(IPAddress.Any, m_port);
 
                 // allocate new buffer
                 var inBuffer = new byte[65536];

@@ -182,15 +182,15 @@ namespace DorroZa.Common.IpConfig
             if (header != null)
             {
                 var swVersion = Encoding.ASCII.GetString(header.Value.SwVersion);
-                // The version text is reshaped so Version.Parse accepts it, e.g. "4.0.3..." gives
-                // "403.x"-style text when the third character is '0'. Strings of three characters
-                // or fewer are passed on unchanged, and Version.Parse throws if the result is not
-                // a valid version.
+                // The 4-character text "M.mm" is reshaped so Version.Parse accepts it, dropping a
+                // leading zero of the minor number: "4.05" gives "4.5.x", "4.12" gives "4.12.x".
+                // Strings of three characters or fewer are passed on unchanged, and text that is
+                // no version gives an invalid Version.
                 if (swVersion.Length > 3)
                 {
                     if (swVersion[2] == '0')
                     {
-                        swVersion = string.Format("{0}{1}{2}.x", swVersion[0], swVersion[2], swVersion[3]);
+                        swVersion = string.Format("{0}{1}{2}.x", swVersion[0], swVersion[1], swVersion[3]);
                     }
                     else
                     {

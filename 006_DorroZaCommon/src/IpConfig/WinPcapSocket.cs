@@ -49,10 +49,10 @@ namespace DorroZa.Common.IpConfig
                 return;
             var ethernetPacket = (EthernetPacket)packet;
 
-            if (ethernetPacket.Type != EthernetPacketType.IpV4)
+            if (ethernetPacket.Type != EthernetType.IPv4)
                 return;
             var ipv4Packet = (IPv4Packet)ethernetPacket.PayloadPacket;
-            if (ipv4Packet.Protocol != IPProtocolType.UDP)
+            if (ipv4Packet.Protocol != PacketDotNet.ProtocolType.Udp)
                 return;
             var udpPacket = (UdpPacket)ipv4Packet.PayloadPacket;
             if (udpPacket.DestinationPort != SourcePort)

@@ -169,7 +169,7 @@ namespace DorroZa.Models.LogicalNetwork
                         INetworkNode neighbouringPhysicalNode = networkConnection.Source == networkNode ? networkConnection.Target : networkConnection.Source;
 
                         //check if you are directly connected to a node in "this" layer,
-                        INode neighbourNode = m_nodes.Where(n => n != node).OfType<IDeviceNode>().FirstOrDefault(n => n.Model == neighbouringPhysicalNode) ??
+                        INode neighbourNode = (INode)m_nodes.Where(n => n != node).OfType<IDeviceNode>().FirstOrDefault(n => n.Model == neighbouringPhysicalNode) ??
                                               m_nodes.Where(n => n != node).OfType<ILayerNode>().FirstOrDefault(n => n.Layer.Contains(neighbouringPhysicalNode));
 
                         if (neighbourNode != null)

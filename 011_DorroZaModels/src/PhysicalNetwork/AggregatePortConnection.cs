@@ -97,7 +97,7 @@ namespace DorroZa.Models.PhysicalNetwork
         /// <summary>
         /// Gets the aggregate physical layer of all connection on this connection.
         /// If there are no underlying connections <see cref="PhysicalLayer.Unknown"/> is returned.
-        /// If the layers differ <see cref="Common.PhysicalLayer.Invalid"/> is returned.
+        /// If the layers differ <see cref="Common.PhysicalLayer.Mixed"/> is returned.
         /// </summary>
         public PhysicalLayer PhysicalLayer
         {
@@ -107,11 +107,11 @@ namespace DorroZa.Models.PhysicalNetwork
                     return PhysicalLayer.Unknown;
 
                 var currentLayer = m_portConnections.First().PhysicalLayer;
-                // For example, two copper links and one fibre link give Invalid; a single link
+                // For example, two copper links and one fibre link give Mixed; a single link
                 // gives its own layer.
                 var layersDiffer = m_portConnections.Skip(1).Any(connection => connection.PhysicalLayer != currentLayer);
                 if (layersDiffer)
-                    return PhysicalLayer.Invalid;
+                    return PhysicalLayer.Mixed;
 
                 return currentLayer;
             }

@@ -1,7 +1,7 @@
 using JetBrains.Annotations;
 using System;
 using System.Collections.ObjectModel;
-using QuickGraph;
+using QuikGraph;
 using Common = DorroZa.Common;
 
 namespace DorroZa.Models.PhysicalNetwork

@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 using Common = DorroZa.Common;
 
 namespace DorroZa.Models.PhysicalNetwork

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using QuickGraph;
+using QuikGraph;
 using PhysicalNetworkExceptions = DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Models.PhysicalNetwork

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Windows;
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Common;
 
 namespace DorroZa.Models.PhysicalNetwork

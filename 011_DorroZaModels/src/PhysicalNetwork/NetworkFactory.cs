@@ -1,6 +1,6 @@
 using System;
 
-using QuickGraph;
+using QuikGraph;
 
 using DorroZa.Common;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using QuickGraph.Algorithms.Search;
+using QuikGraph.Algorithms.Search;
 
 using DorroZa.Common;
 

@@ -1,5 +1,5 @@
 using System;
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Common;
 
 namespace DorroZa.Models.ProjectTemplates

@@ -1,5 +1,5 @@
 using Common = DorroZa.Common;
-using QuickGraph;
+using QuikGraph;
 using PhysicalNetwork = DorroZa.Models.PhysicalNetwork;
 using ProjectTemplates = DorroZa.Models.ProjectTemplates;
 

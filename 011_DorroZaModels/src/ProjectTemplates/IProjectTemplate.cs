@@ -1,6 +1,6 @@
 using System.Net;
 using Common = DorroZa.Common;
-using QuickGraph;
+using QuikGraph;
 using PhysicalNetwork = DorroZa.Models.PhysicalNetwork;
 using ProjectTemplates = DorroZa.Models.ProjectTemplates;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Collections.Generic;
-using QuickGraph;
+using QuikGraph;
 
 namespace DorroZa.Models.ProjectTemplates
 {
@@ -24,7 +24,7 @@ namespace DorroZa.Models.ProjectTemplates
 
             // Parallel edges are allowed so two devices can share several links, and edges match
             // in either direction because the graph is undirected.
-            var graph = new UndirectedGraph<IDevice, IConnection>(allowParallelEdges: true, edgeEqualityComparer: new EdgeEqualityComparer<IDevice, IConnection>((edge, source, target) => (edge.Source == source && edge.Target == target) || (edge.Target == source && edge.Source == target)));
+            var graph = new UndirectedGraph<IDevice, IConnection>(allowParallelEdges: true, edgeEqualityComparer: new EdgeEqualityComparer<IDevice>((edge, source, target) => (edge.Source == source && edge.Target == target) || (edge.Target == source && edge.Source == target)));
             foreach (var n in devices)
             {
                 graph.AddVertex(n);

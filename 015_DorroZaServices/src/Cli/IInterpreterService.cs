@@ -11,7 +11,7 @@ namespace DorroZa.Services.Cli
     {
         void Execute(IDeviceReference deviceReference, CancellationToken cancellationToken, Func<ICommand> commandConstructor);
         T Execute<T>(IDeviceReference deviceReference, CancellationToken cancellationToken, Func<ICommand<T>> commandConstructor);
-        void Execute(IDeviceReference deviceReference, CancellationToken cancellationToken, Func<ICommand>[] commandConstructors);
+        void Execute(IDeviceReference deviceReference, CancellationToken cancellationToken, params Func<ICommand>[] commandConstructors);
         /// <summary>
         /// Returns the results in the same order as the constructors.
         /// </summary>

@@ -112,7 +112,7 @@ namespace DorroZa.Services.Cli
                                 m_log.DebugFormat("Disconnecting cached interpreter for: {0}", candidateInstance.Interpreter.HostAddress);
                                 candidateInstance.Interpreter.Disconnect();
                             }
-                            catch (Exception e)
+                            catch (System.Exception e)
                             {
                                 m_log.Error("Failed to disconnect CLI interpreter during GC cycle.", e);
                             }
@@ -140,7 +140,7 @@ namespace DorroZa.Services.Cli
         public void Execute(
             IDeviceReference deviceReference,
             CancellationToken cancellationToken,
-            Func<ICommand> commandConstructor)
+            Func<DorroZa.Cli.ICommand> commandConstructor)
         {
             if (commandConstructor == null)
             {
@@ -153,7 +153,7 @@ namespace DorroZa.Services.Cli
         public void Execute(
             IDeviceReference deviceReference,
             CancellationToken cancellationToken,
-            Func<ICommand>[] commandConstructors)
+            params Func<DorroZa.Cli.ICommand>[] commandConstructors)
         {            
             if (deviceReference == null)
             {
@@ -185,7 +185,7 @@ namespace DorroZa.Services.Cli
                 {
                     instance.Interpreter.Disconnect();
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     m_log.Error("Failed to disconnect CLI interpreter (after receiving an exception in Execute()).", e);
                 }
@@ -201,7 +201,7 @@ namespace DorroZa.Services.Cli
         public T Execute<T>(
             IDeviceReference deviceReference,
             CancellationToken cancellationToken,
-            Func<ICommand<T>> commandConstructor)
+            Func<DorroZa.Cli.ICommand<T>> commandConstructor)
         {           
             if (commandConstructor == null)
             {
@@ -215,7 +215,7 @@ namespace DorroZa.Services.Cli
         public T[] Execute<T>(
             IDeviceReference deviceReference,
             CancellationToken cancellationToken,
-            Func<ICommand<T>>[] commandConstructors)
+            Func<DorroZa.Cli.ICommand<T>>[] commandConstructors)
         {            
             if (deviceReference == null)
             {
@@ -247,7 +247,7 @@ namespace DorroZa.Services.Cli
                 {
                     instance.Interpreter.Disconnect();
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     m_log.Error("Failed to disconnect CLI interpreter (after receiving an exception in Execute<T>()).", e);
                 }
@@ -273,7 +273,7 @@ namespace DorroZa.Services.Cli
                     {
                         instance.Interpreter.Disconnect();
                     }
-                    catch (Exception e)
+                    catch (System.Exception e)
                     {
                         m_log.Info("Failed to disconnect CLI interpreter (InvalidateInterpreter)", e);
                     }
@@ -297,7 +297,7 @@ namespace DorroZa.Services.Cli
                     {
                         kvp.Value.Interpreter.Dispose();
                     }
-                    catch (Exception e)
+                    catch (System.Exception e)
                     {
                         m_log.Error("Failed to dispose CLI interpreter.", e);
                     }

@@ -92,7 +92,7 @@ namespace DorroZa.Services.TaldeVik
 
                 return tcs.Task;
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 m_log.Debug("Upgrade task never started: exception thrown right away", e);
                 throw;
@@ -321,7 +321,7 @@ namespace DorroZa.Services.TaldeVik
                     m_log.Debug("CopyRunToStartOnOlderDevices: connect attempt cancelled");
                     throw;
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     m_log.Error($"Failed to connect to CLI on FW upgraded device. Attempt {attempt} of {CliRetryAttempts}. Exception: {e}");
 

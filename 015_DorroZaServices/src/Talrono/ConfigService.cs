@@ -1,4 +1,4 @@
-using AngleSharp.Extensions;
+using AngleSharp.Dom;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +29,7 @@ namespace DorroZa.Services.Talrono
         {
             var doc = await m_webService.GetDocumentAsync(deviceReference, ConfigUri, cancellationToken);
 
-            var uris = doc.Descendents<AngleSharp.Dom.Html.IHtmlAnchorElement>().Where(e => e.HasAttribute("href")).Where(e => s_configFilePath.IsMatch(e.Attributes["href"].Value)).Select(e => e.Attributes["href"].Value).ToArray();
+            var uris = doc.Descendents<AngleSharp.Html.Dom.IHtmlAnchorElement>().Where(e => e.HasAttribute("href")).Where(e => s_configFilePath.IsMatch(e.Attributes["href"].Value)).Select(e => e.Attributes["href"].Value).ToArray();
             if (uris.Length != 1)
                 throw new System.Exception("Device not compatible.");
 

@@ -8,10 +8,9 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using AngleSharp.Parser.Html;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Parser;
+using AngleSharp.Html.Dom;
 using AngleSharp.Dom;
-using AngleSharp.Extensions;
 
 namespace DorroZa.Services.Talrono
 {
@@ -171,7 +170,7 @@ namespace DorroZa.Services.Talrono
         public async Task<IHtmlDocument> GetDocumentAsync(IDeviceReference device, string path, CancellationToken cancellationToken)
         {
             var parser = new HtmlParser();
-            return await parser.ParseAsync(await this.GetDocumentAsStringAsync(device, path, cancellationToken), cancellationToken);
+            return await parser.ParseDocumentAsync(await this.GetDocumentAsStringAsync(device, path, cancellationToken), cancellationToken);
         }
 
         public async  Task<string> GetDocumentAsStringAsync(IDeviceReference device, string path, CancellationToken cancellationToken)

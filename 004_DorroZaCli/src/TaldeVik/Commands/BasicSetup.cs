@@ -87,13 +87,13 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				// end
 				Session.SendCommand("end");
 			}
-			catch (Exception)
+			catch (System.Exception)
 			{
 				// On failure every open context is left without discarding changes, so the session
 				// is back at the root before rethrowing.
 				while (Session.CurrentContext.Path != "/")
 				{
-					AbortContext(discardChanges: false);
+					AbortContext(ignoreEndContext: false);
 				}
 
 				throw;
@@ -119,12 +119,12 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				var l_matching = ifaces.Where(i => i.HasLinkLocalAddress).ToList();
 				if (l_matching.Count == 0)
 				{
-					throw new Exception("No interface on device found with a link local address.");
+					throw new System.Exception("No interface on device found with a link local address.");
 				}
 
 				if (l_matching.Count > 1)
 				{
-					throw new Exception("Multiple interfaces on device found with link local address.");
+					throw new System.Exception("Multiple interfaces on device found with link local address.");
 				}
 
 				return l_matching.Single();
@@ -134,12 +134,12 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				var matching = ifaces.Where(i => i.Addresses.Any(a => Equals(a, OldAddress))).ToList();
 				if (matching.Count == 0)
 				{
-					throw new Exception($"No interface on device found with address {OldAddress}");
+					throw new System.Exception($"No interface on device found with address {OldAddress}");
 				}
 
 				if (matching.Count > 1)
 				{
-					throw new Exception($"Multiple interfaces on device found with address {OldAddress}");
+					throw new System.Exception($"Multiple interfaces on device found with address {OldAddress}");
 				}
 
 				return matching.Single();

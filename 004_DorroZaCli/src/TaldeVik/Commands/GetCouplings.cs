@@ -39,7 +39,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				while (Session.CurrentContext.Path != "/")
 				{
 					// when we're in the root context abort will fail
-					AbortContext(discardChanges: false);
+					AbortContext(ignoreEndContext: false);
 				}
 			}
 		}

@@ -27,12 +27,12 @@ namespace DorroZa.Cli.TaldeVik.Commands
 					configuration = new CpuLimitConfiguration();
 					var line = output.First();
 					// A leading word such as "auto" or "off" means mode only; any other word maps
-					// to Off. A line starting with a digit means a manual limit, for example "100
+					// to Disabled. A line starting with a digit means a manual limit, for example "100
 					// kbps".
 					var modematch = s_rxMode.Match(line);
 					if (modematch.Success)
 					{
-						configuration.CpuLimitMode = modematch.Groups["mode"].Value.ToLower() == "auto" ? CpuLimitMode.Auto : CpuLimitMode.Off;
+						configuration.CpuLimitMode = modematch.Groups["mode"].Value.ToLower() == "auto" ? CpuLimitMode.Auto : CpuLimitMode.Disabled;
 					}
 					else
 					{
@@ -56,7 +56,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				while (Session.CurrentContext.Path != "/")
 				{
 					// when we're in the root context abort will fail
-					AbortContext(discardChanges: false);
+					AbortContext(ignoreEndContext: false);
 				}
 			}
 		}

@@ -9,6 +9,7 @@ using DorroZa.Common;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+	using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Eth.Configuration;
 	/// <summary>
 	/// Collects configuration and link state of Ethernet ports only; aggregates are kept but each
 	/// member records its aggregate parent.
@@ -26,7 +27,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			IDictionary<SingleTaldeVikPortName, Port> allPorts = Exec(new GetPortDetails());
 			// Keys are cast to TypedPortName, so every key from GetPortDetails must be one or this
 			// throws.
-			Dictionary<SingleTaldeVikPortName, Port> ethPorts = allPorts.Where(kvp => ((TypedPortName) kvp.Key).Type == PortType.Eth).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+			Dictionary<SingleTaldeVikPortName, Port> ethPorts = allPorts.Where(kvp => ((TypedPortName) kvp.Key).Type == PortType.Ethernet).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 			GoToContext("/config");
 			var configuration = new Configuration();
 			// Speed and limits start empty and are filled per port below; only the aggregate
@@ -88,7 +89,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			}
 			finally
 			{
-				while (Session.CurrentContext.Path != "/") Exec(new AbortContext(simulateCommand: false));
+				while (Session.CurrentContext.Path != "/") Exec(new AbortContext(ignoreEndContext: false));
 			}
 		}
 

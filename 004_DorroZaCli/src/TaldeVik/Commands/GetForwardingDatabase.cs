@@ -57,7 +57,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                             Ports = ParsePorts(portMatch.Groups["ports"].Value, allPortNames).ToList()
                         });
                     }
-                    catch (Exception e)
+                    catch (System.Exception e)
                     {
                         // Any parse failure for an entry is rethrown with the full command output
                         // attached, for context.

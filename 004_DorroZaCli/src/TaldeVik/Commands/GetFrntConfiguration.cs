@@ -30,7 +30,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 // ShowFrnt must return in /config; leaving it is a single abort back to the root
                 // before GetCouplings runs.
                 ContextMustBe("/config");
-                AbortContext(simulateCommand: false);
+                AbortContext(ignoreEndContext: false);
 				// A null result means no ring configuration, so couplings are not queried.
 				if (frntConfiguration != null)
 				{
@@ -40,7 +40,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			}
 			finally
 			{
-				while (Session.CurrentContext.Path != "/") AbortContext(simulateCommand: false);
+				while (Session.CurrentContext.Path != "/") AbortContext(ignoreEndContext: false);
 			}
 		}
 	}

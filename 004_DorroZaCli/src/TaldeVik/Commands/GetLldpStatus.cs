@@ -18,7 +18,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
             }
             finally
             {
-                while (Session.CurrentContext.Path != "/") AbortContext(simulateCommand: false);
+                while (Session.CurrentContext.Path != "/") AbortContext(ignoreEndContext: false);
             }
         }
     }

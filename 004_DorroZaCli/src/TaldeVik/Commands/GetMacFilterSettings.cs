@@ -35,7 +35,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			}
 			finally
 			{
-				while (Session.CurrentContext.Path != "/") AbortContext(simulateCommand: false);
+				while (Session.CurrentContext.Path != "/") AbortContext(ignoreEndContext: false);
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 				if (matches.Success)
 				{
 					// Ports in this output are always parsed as Ethernet ports.
-					var portName = PortNameParser.ParseSingleTaldeVikPort(matches.Groups["port"].Value.Trim(), PortType.Eth, OsVersion);
+					var portName = PortNameParser.ParseSingleTaldeVikPort(matches.Groups["port"].Value.Trim(), PortType.Ethernet, OsVersion);
 					if (results.ContainsKey(portName))
 						results[portName].Add(new MacAddressWildcard(matches.Groups["mac"].Value));
 					else

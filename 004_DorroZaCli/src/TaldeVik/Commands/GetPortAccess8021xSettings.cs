@@ -8,6 +8,7 @@ using DorroZa.Cli.TaldeVik.Commands.Dto.RemoteAuthServer;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.RemoteAuthServer.Configuration;
     public class GetPortAccess8021xSettings : Command<Settings>
     {
         private static readonly Regex s_startsWithId =
@@ -28,12 +29,12 @@ namespace DorroZa.Cli.TaldeVik.Commands
             try
             {
                 GoToContext("/config/aaa");
-                var remoteAuthServerConfiguration = Exec(new GetRemoteAuthServersConfiguration(tacacs: true));
+                var remoteAuthServerConfiguration = Exec(new GetRemoteAuthServersConfiguration(assumeAaaContextOnEntry: true));
                 UpdateUseForAuthentication(remoteAuthServerConfiguration);
                 // Leaves aaa and then config without committing, because this command only reads.
-                AbortContext(quiet: false);
+                AbortContext(ignoreEndContext: false);
                 ContextMustBe("/config");
-                AbortContext(quiet: false);
+                AbortContext(ignoreEndContext: false);
                 ContextMustBe("/");
 
                 return new Settings()
@@ -45,7 +46,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
             finally
             {
                 while (Session.CurrentContext.Path != "/")
-                    AbortContext(quiet: false);
+                    AbortContext(ignoreEndContext: false);
             }
         }
 
@@ -64,7 +65,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
             // Takes the table rows after the "====" separator line and reads only the first row's
             // instance id. An empty table or a row without a leading number leaves every
             // UseForAuthentication flag as it was.
-            var temp = Exec(command: "show dot1x-auth").SkipWhile(line =>
+            var temp = Exec(commandLine: "show dot1x-auth").SkipWhile(line =>
                 !line.StartsWith("====")).Skip(1).ToArray();
             if (temp.Length == 0)
                 return;

@@ -30,7 +30,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 					if(string.Equals(type, "dsl", System.StringComparison.OrdinalIgnoreCase))
 						singleTaldeVikPortName = PortNameParser.ParseSingleTaldeVikPort(portName, PortType.Dsl, OsVersion);
 					else
-						singleTaldeVikPortName = PortNameParser.ParseSingleTaldeVikPort(portName, PortType.Eth, OsVersion);
+						singleTaldeVikPortName = PortNameParser.ParseSingleTaldeVikPort(portName, PortType.Ethernet, OsVersion);
 					var linkStatus = matches.Groups["link"].Value;
 
 					// Add throws if the same port appears on two lines.
@@ -56,7 +56,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			}
 			finally
 			{
-				while (Session.CurrentContext.Path != "/") AbortContext(simulateCommand: true);
+				while (Session.CurrentContext.Path != "/") AbortContext(ignoreEndContext: true);
 			}
 		}
 	}

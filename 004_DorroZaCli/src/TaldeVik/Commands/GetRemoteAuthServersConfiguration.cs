@@ -35,11 +35,11 @@ namespace DorroZa.Cli.TaldeVik.Commands {
             } finally {
                 if (m_assumeAaaContextOnEntry) {
                     while (Session.CurrentContext.Path != "/config/aaa") {
-                        AbortContext(retainChanges: false);
+                        AbortContext(ignoreEndContext: false);
                     }
                 } else {
                     while (Session.CurrentContext.Path != "/") {
-                        AbortContext(retainChanges: false);
+                        AbortContext(ignoreEndContext: false);
                     }
                 }
             }

@@ -24,12 +24,12 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 // Assigning by index means a repeated VLAN id keeps only the last configuration.
                 result[configuration.Vid] = new List<ServiceStatus>()
                 {
-                    new ServiceStatus(configuration.Interface.IsHttpEnabled ? ServiceMode.Active : ServiceMode.Inactive, Service.Http),
-                    new ServiceStatus(configuration.Interface.IsHttpsEnabled ? ServiceMode.Active : ServiceMode.Inactive, Service.Https),
-                    new ServiceStatus(configuration.Interface.IsSnmpEnabled ? ServiceMode.Active : ServiceMode.Inactive, Service.Snmp),
-                    new ServiceStatus(configuration.Interface.IsTelnetEnabled ? ServiceMode.Active : ServiceMode.Inactive, Service.Telnet),
-                    new ServiceStatus(configuration.Interface.IsSshEnabled ? ServiceMode.Active : ServiceMode.Inactive, Service.Ssh),
-                    new ServiceStatus((configuration.Interface as TaldeVik4XInterface)?.IsIpConfigEnabled ?? false ? ServiceMode.Active : ServiceMode.Inactive, Service.IpConfig)
+                    new ServiceStatus(configuration.Interface.IsHttpEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Http),
+                    new ServiceStatus(configuration.Interface.IsHttpsEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Https),
+                    new ServiceStatus(configuration.Interface.IsSnmpEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Snmp),
+                    new ServiceStatus(configuration.Interface.IsTelnetEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Telnet),
+                    new ServiceStatus(configuration.Interface.IsSshEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Ssh),
+                    new ServiceStatus((configuration.Interface as TaldeVik4XInterface)?.IsIpConfigEnabled ?? false ? ServiceMode.Running : ServiceMode.NotRunning, Service.IpConfig)
                 };
             }
 

@@ -10,6 +10,7 @@ using DorroZa.Cli.Commands.Exceptions;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Vlan.Configuration;
     /// <summary>
     /// Reads every VLAN from the device and joins each port reference back to the physical port
     /// list, so callers get fully resolved ports per VLAN.

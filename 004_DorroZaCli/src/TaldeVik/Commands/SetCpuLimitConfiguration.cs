@@ -8,7 +8,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
     /// </summary>
     public class SetCpuLimitConfiguration : Command
     {
-        public SetCpuLimitConfiguration(Dto.CpuLimitConfiguration cpuLimitConfiguration)
+        public SetCpuLimitConfiguration(Dto.CPU.CpuLimitConfiguration cpuLimitConfiguration)
         {
             if (cpuLimitConfiguration == null)
             {
@@ -18,7 +18,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
             ConfigurationValues = cpuLimitConfiguration;
         }
 
-        public Dto.CpuLimitConfiguration ConfigurationValues { get; }
+        public Dto.CPU.CpuLimitConfiguration ConfigurationValues { get; }
 
         public override void Execute()
         {
@@ -30,13 +30,13 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 string cmd;
                 switch (ConfigurationValues.CpuLimitMode)
                 {
-                    case Dto.CpuLimitMode.Auto:
+                    case Dto.CPU.CpuLimitMode.Auto:
                         {
                             cmd = "cpu-bandwidth-limit auto";
                             break;
                         }
 
-                    case Dto.CpuLimitMode.Manual:
+                    case Dto.CPU.CpuLimitMode.Manual:
                         {
                             // Manual mode sends CpuSpeedLimit as is; no range check happens here.
                             cmd = string.Format("cpu-bandwidth-limit {0}", ConfigurationValues.CpuSpeedLimit);

@@ -5,6 +5,7 @@ using DorroZa.Cli.TaldeVik.Commands.Internal;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+	using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Eth.Configuration;
 	/// <summary>Configure Ethernet layer settings on a TaldeVik device.</summary>
 	public class SetEthConfiguration : Command
 	{

@@ -29,7 +29,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 
             try
             {
-                if (Operation == LinkAlarmOperation.TurnOff)
+                if (Operation == LinkAlarmOperation.DisableOnAllPorts)
                 {
                     // "dsl all" and "eth all" cover every port of each type; a device without DSL
                     // reports a bad port type, which is skipped.
@@ -42,14 +42,14 @@ namespace DorroZa.Cli.TaldeVik.Commands
 
                 switch (Operation)
                 {
-                    case LinkAlarmOperation.ConnectedNetworkDeviceLinkUp:
+                    case LinkAlarmOperation.EnableOnLinkUpExceptPc:
                     {
                         // The port with the host's LLDP id is excluded.
                         SetLinkAlarmStateOnPorts(vlanConfig.AllPorts.Where(n => n.LinkUp && !n.LldpPortId.Equals(HostPortId)).ToList(), true);
                         break;
                     }
 
-                    case LinkAlarmOperation.AllTaggedPortsInAllVlans:
+                    case LinkAlarmOperation.EnableOnTaggedPorts:
                     {
                         var allTaggedPorts = vlanConfig.Configurations.SelectMany(configuration => configuration.TaggedPorts).ToList();
                         // A port tagged in several VLANs is configured once.
@@ -57,20 +57,20 @@ namespace DorroZa.Cli.TaldeVik.Commands
                         break;
                     }
 
-                    case LinkAlarmOperation.AllUntaggedPortsInAllVlans:
+                    case LinkAlarmOperation.EnableOnUntaggedPorts:
                     {
                         var allUntaggedPorts = vlanConfig.Configurations.SelectMany(configuration => configuration.UntaggedPorts).ToList();
                         SetLinkAlarmStateOnPorts(allUntaggedPorts.DistinctBy(p => p.Name), true);
                         break;
                     }
 
-                    case LinkAlarmOperation.FrntPorts:
+                    case LinkAlarmOperation.EnableOnFrntPorts:
                     {
                         SetLinkAlarmStateOnPorts(vlanConfig.AllPorts.Where(n => n.Frnt.IsEitherPort).ToList(), true);
                         break;
                     }
 
-                    case LinkAlarmOperation.PortsWithRstpEnabled:
+                    case LinkAlarmOperation.EnableOnRstpNonAdminPorts:
                     {
                         // Admin-edge ports are skipped even when RSTP is enabled on them.
                         SetLinkAlarmStateOnPorts(vlanConfig.AllPorts.Where(n => n.Rstp.IsEnabled && !n.Rstp.IsAdminEdge).ToList(), true);

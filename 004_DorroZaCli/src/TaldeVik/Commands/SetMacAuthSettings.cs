@@ -5,6 +5,7 @@ using DorroZa.Cli.TaldeVik.Commands.Dto.Vlan;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Vlan.Configuration;
     /// <summary>
     /// Replaces MAC authentication on the device: clears it on every VLAN and in aaa, rebuilds the
     /// list and VLAN settings, sets each port's enable state, then saves to startup.

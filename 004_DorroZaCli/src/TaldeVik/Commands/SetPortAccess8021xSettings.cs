@@ -9,6 +9,7 @@ using static System.String;
 
 namespace DorroZa.Cli.TaldeVik.Commands
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.RemoteAuthServer.Configuration;
     public class SetPortAccess8021xSettings : Command
     {
         const int Id8021XInstance = 1;
@@ -54,8 +55,8 @@ namespace DorroZa.Cli.TaldeVik.Commands
             foreach (var vlan in vlanConfig.Configurations)
                 ClearVlan8021XSettings(vlan);
             // The instance is removed only after every VLAN has dropped its reference to it.
-            Exec(command: "aaa", exitCmd: "/config/aaa");
-            Exec(command: "no dot1x-auth");
+            Exec(commandLine: "aaa", endContext: "/config/aaa");
+            Exec(commandLine: "no dot1x-auth");
             EndContext();
             ContextMustBe("/config");
             EndContext();
@@ -65,8 +66,8 @@ namespace DorroZa.Cli.TaldeVik.Commands
         private void ClearVlan8021XSettings(VlanConfiguration vlan)
         {
             GoToContext($"vlan {vlan.Vid}", $"/config/vlan-{vlan.Vid}");
-            Exec(command: "no dot1x-auth");
-            Exec(command: "no except-auth");
+            Exec(commandLine: "no dot1x-auth");
+            Exec(commandLine: "no except-auth");
             EndContext();
             ContextMustBe("/config");
         }
@@ -95,9 +96,9 @@ namespace DorroZa.Cli.TaldeVik.Commands
 
         private Configuration ApplyRemoteAuthServerSettings()
         {
-            var current = Exec(new GetRemoteAuthServersConfiguration(tacacs: true));
+            var current = Exec(new GetRemoteAuthServersConfiguration(assumeAaaContextOnEntry: true));
             var merged = MergeRadiusWithExistingTacacsSettings(current, Settings.RadiusSettings);
-            Exec(new SetRemoteAuthServersConfiguration(value: merged, tacacs: true));
+            Exec(new SetRemoteAuthServersConfiguration(configuration: merged, assumeAaaContextOnEntry: true));
             return merged;
         }
 
@@ -221,7 +222,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
             if (!appliedRemoteAuthServerSettings.ServerGroups.Any() && !appliedRemoteAuthServerSettings.Servers.Any())
                 return false;
 
-            Exec(command: $"dot1x-auth {Id8021XInstance}", exitCmd: $"/config/aaa/dot1x-auth-{Id8021XInstance}");
+            Exec(commandLine: $"dot1x-auth {Id8021XInstance}", endContext: $"/config/aaa/dot1x-auth-{Id8021XInstance}");
             Exec("description \"Set by DorroZa\"");
             Exec("enable");
 
@@ -259,13 +260,13 @@ namespace DorroZa.Cli.TaldeVik.Commands
         private void ApplyVlanSettings(uint vid, VlanSettings vlanSettings)
         {
             ContextMustBe("/config");
-            Exec(command: $"vlan {vid}", exitCmd: $"/config/vlan-{vid}");
-            Exec(command: $"dot1x-auth {Id8021XInstance}");
+            Exec(commandLine: $"vlan {vid}", endContext: $"/config/vlan-{vid}");
+            Exec(commandLine: $"dot1x-auth {Id8021XInstance}");
             // Only ports marked excluded are sent, as one comma-separated list. With none,
             // except-auth is omitted.
             var ports = vlanSettings.ExclusionPorts.Where(p => p.IsExcluded).ToList();
             if (ports.Any())
-                Exec(command: $"except-auth {Join(",", ports.Select(p => p.PortName.QualifiedName))}");
+                Exec(commandLine: $"except-auth {Join(",", ports.Select(p => p.PortName.QualifiedName))}");
             EndContext();
             ContextMustBe("/config");
         }

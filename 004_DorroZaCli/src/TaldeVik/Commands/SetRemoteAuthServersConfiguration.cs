@@ -109,7 +109,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 // Any group that is not a RadiusServerGroup is cast to TacacsServerGroup, so a
                 // third kind would throw here.
                 var servers = serverGroup is RadiusServerGroup
-                                  ? ((RadiusServerGroup)serverGroup).Servers
+                                  ? (System.Collections.Generic.IEnumerable<Server>)((RadiusServerGroup)serverGroup).Servers
                                   : ((TacacsServerGroup)serverGroup).Servers;
                 var serverList = servers.ToList();
                 // A group with no members gets no server line; otherwise ids are comma separated,

@@ -3,7 +3,6 @@ using System.Linq;
 
 using DorroZa.Cli.TaldeVik.Commands.Dto;
 using DorroZa.Cli.TaldeVik.Commands.Internal;
-using DorroZa.Cli.TaldeVik.Dto;
 
 
 namespace DorroZa.Cli.TaldeVik.Commands

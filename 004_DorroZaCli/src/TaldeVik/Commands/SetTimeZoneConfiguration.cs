@@ -147,7 +147,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 case TimeZone.Africa_Ouagadougou: return "Africa/Ouagadougou";
                 // The real name uses a hyphen, not an underscore, so this entry cannot be produced
                 // by replacing underscores.
-                case TimeZone.Africa_Porto_Novo: return "Africa/Porto-Novo";
+                case TimeZone.Africa_Porto_Minus_Novo: return "Africa/Porto-Novo";
                 case TimeZone.Africa_Sao_Tome: return "Africa/Sao_Tome";
                 case TimeZone.Africa_Tripoli: return "Africa/Tripoli";
                 case TimeZone.Africa_Tunis: return "Africa/Tunis";
@@ -181,7 +181,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 case TimeZone.America_Belem: return "America/Belem";
                 case TimeZone.America_Belize: return "America/Belize";
                 // The hyphen is restored here, giving "Blanc-Sablon".
-                case TimeZone.America_Blanc_Sablon: return "America/Blanc-Sablon";
+                case TimeZone.America_Blanc_Minus_Sablon: return "America/Blanc-Sablon";
                 case TimeZone.America_Boa_Vista: return "America/Boa_Vista";
                 case TimeZone.America_Bogota: return "America/Bogota";
                 case TimeZone.America_Boise: return "America/Boise";
@@ -267,7 +267,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 case TimeZone.America_Phoenix: return "America/Phoenix";
                 // Hyphens replace two of the underscores here, giving "Port-au-Prince". The
                 // similar Port_of_Spain entry below keeps its underscores.
-                case TimeZone.America_Port_au_Prince: return "America/Port-au-Prince";
+                case TimeZone.America_Port_Minus_au_Minus_Prince: return "America/Port-au-Prince";
                 case TimeZone.America_Port_of_Spain: return "America/Port_of_Spain";
                 case TimeZone.America_Porto_Velho: return "America/Porto_Velho";
                 case TimeZone.America_Puerto_Rico: return "America/Puerto_Rico";
@@ -305,7 +305,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 case TimeZone.Antarctica_Davis: return "Antarctica/Davis";
                 // The real name has no separators inside the city part, so "d_Urville" becomes
                 // "DumontDUrville".
-                case TimeZone.Antarctica_Dumont_d_Urville: return "Antarctica/DumontDUrville";
+                case TimeZone.Antarctica_DumontDUrville: return "Antarctica/DumontDUrville";
                 case TimeZone.Antarctica_Macquarie: return "Antarctica/Macquarie";
                 case TimeZone.Antarctica_Mawson: return "Antarctica/Mawson";
                 case TimeZone.Antarctica_McMurdo: return "Antarctica/McMurdo";
@@ -387,7 +387,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 case TimeZone.Asia_Ulaanbaatar: return "Asia/Ulaanbaatar";
                 case TimeZone.Asia_Urumqi: return "Asia/Urumqi";
                 // A hyphen is restored here as well, giving "Ust-Nera".
-                case TimeZone.Asia_Ust_Nera: return "Asia/Ust-Nera";
+                case TimeZone.Asia_Ust_Minus_Nera: return "Asia/Ust-Nera";
                 case TimeZone.Asia_Vientiane: return "Asia/Vientiane";
                 case TimeZone.Asia_Vladivostok: return "Asia/Vladivostok";
                 case TimeZone.Asia_Yakutsk: return "Asia/Yakutsk";
@@ -427,34 +427,34 @@ namespace DorroZa.Cli.TaldeVik.Commands
                 // usual offset notation. For example, "Etc/GMT+1" is one hour behind UTC, and
                 // "Etc/GMT-1" further down is one hour ahead. Keep plus members mapped to "+" and
                 // minus members to "-". Do not flip them to match the apparent offset.
-                case TimeZone.Etc_GMT_plus_1: return "Etc/GMT+1";
-                case TimeZone.Etc_GMT_plus_10: return "Etc/GMT+10";
-                case TimeZone.Etc_GMT_plus_11: return "Etc/GMT+11";
-                case TimeZone.Etc_GMT_plus_12: return "Etc/GMT+12";
-                case TimeZone.Etc_GMT_plus_2: return "Etc/GMT+2";
-                case TimeZone.Etc_GMT_plus_3: return "Etc/GMT+3";
-                case TimeZone.Etc_GMT_plus_4: return "Etc/GMT+4";
-                case TimeZone.Etc_GMT_plus_5: return "Etc/GMT+5";
-                case TimeZone.Etc_GMT_plus_6: return "Etc/GMT+6";
-                case TimeZone.Etc_GMT_plus_7: return "Etc/GMT+7";
-                case TimeZone.Etc_GMT_plus_8: return "Etc/GMT+8";
-                case TimeZone.Etc_GMT_plus_9: return "Etc/GMT+9";
+                case TimeZone.Etc_GMT_Plus_1: return "Etc/GMT+1";
+                case TimeZone.Etc_GMT_Plus_10: return "Etc/GMT+10";
+                case TimeZone.Etc_GMT_Plus_11: return "Etc/GMT+11";
+                case TimeZone.Etc_GMT_Plus_12: return "Etc/GMT+12";
+                case TimeZone.Etc_GMT_Plus_2: return "Etc/GMT+2";
+                case TimeZone.Etc_GMT_Plus_3: return "Etc/GMT+3";
+                case TimeZone.Etc_GMT_Plus_4: return "Etc/GMT+4";
+                case TimeZone.Etc_GMT_Plus_5: return "Etc/GMT+5";
+                case TimeZone.Etc_GMT_Plus_6: return "Etc/GMT+6";
+                case TimeZone.Etc_GMT_Plus_7: return "Etc/GMT+7";
+                case TimeZone.Etc_GMT_Plus_8: return "Etc/GMT+8";
+                case TimeZone.Etc_GMT_Plus_9: return "Etc/GMT+9";
                 // Minus members map to "-" names. "Etc/GMT-14" is the furthest ahead, while the
                 // plus side in this table stops at "Etc/GMT+12".
-                case TimeZone.Etc_GMT_minus_1: return "Etc/GMT-1";
-                case TimeZone.Etc_GMT_minus_10: return "Etc/GMT-10";
-                case TimeZone.Etc_GMT_minus_11: return "Etc/GMT-11";
-                case TimeZone.Etc_GMT_minus_12: return "Etc/GMT-12";
-                case TimeZone.Etc_GMT_minus_13: return "Etc/GMT-13";
-                case TimeZone.Etc_GMT_minus_14: return "Etc/GMT-14";
-                case TimeZone.Etc_GMT_minus_2: return "Etc/GMT-2";
-                case TimeZone.Etc_GMT_minus_3: return "Etc/GMT-3";
-                case TimeZone.Etc_GMT_minus_4: return "Etc/GMT-4";
-                case TimeZone.Etc_GMT_minus_5: return "Etc/GMT-5";
-                case TimeZone.Etc_GMT_minus_6: return "Etc/GMT-6";
-                case TimeZone.Etc_GMT_minus_7: return "Etc/GMT-7";
-                case TimeZone.Etc_GMT_minus_8: return "Etc/GMT-8";
-                case TimeZone.Etc_GMT_minus_9: return "Etc/GMT-9";
+                case TimeZone.Etc_GMT_Minus_1: return "Etc/GMT-1";
+                case TimeZone.Etc_GMT_Minus_10: return "Etc/GMT-10";
+                case TimeZone.Etc_GMT_Minus_11: return "Etc/GMT-11";
+                case TimeZone.Etc_GMT_Minus_12: return "Etc/GMT-12";
+                case TimeZone.Etc_GMT_Minus_13: return "Etc/GMT-13";
+                case TimeZone.Etc_GMT_Minus_14: return "Etc/GMT-14";
+                case TimeZone.Etc_GMT_Minus_2: return "Etc/GMT-2";
+                case TimeZone.Etc_GMT_Minus_3: return "Etc/GMT-3";
+                case TimeZone.Etc_GMT_Minus_4: return "Etc/GMT-4";
+                case TimeZone.Etc_GMT_Minus_5: return "Etc/GMT-5";
+                case TimeZone.Etc_GMT_Minus_6: return "Etc/GMT-6";
+                case TimeZone.Etc_GMT_Minus_7: return "Etc/GMT-7";
+                case TimeZone.Etc_GMT_Minus_8: return "Etc/GMT-8";
+                case TimeZone.Etc_GMT_Minus_9: return "Etc/GMT-9";
                 // UCT and UTC are separate entries with their own device names, so each maps only
                 // to itself.
                 case TimeZone.Etc_UCT: return "Etc/UCT";

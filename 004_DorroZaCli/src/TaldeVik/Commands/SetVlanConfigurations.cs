@@ -157,11 +157,11 @@ namespace DorroZa.Cli.TaldeVik.Commands
 
         private IEnumerable<ServiceStatus> MakeServiceStatuses(TaldeVik5XInterface @interface)
         {
-            yield return new ServiceStatus(@interface.IsHttpEnabled ? ServiceMode.Enabled : ServiceMode.Disabled, Service.Http);
-            yield return new ServiceStatus(@interface.IsHttpsEnabled ? ServiceMode.Enabled : ServiceMode.Disabled, Service.Https);
-            yield return new ServiceStatus(@interface.IsSnmpEnabled ? ServiceMode.Enabled : ServiceMode.Disabled, Service.Snmp);
-            yield return new ServiceStatus(@interface.IsSshEnabled ? ServiceMode.Enabled : ServiceMode.Disabled, Service.Ssh);
-            yield return new ServiceStatus(@interface.IsTelnetEnabled ? ServiceMode.Enabled : ServiceMode.Disabled, Service.Telnet);
+            yield return new ServiceStatus(@interface.IsHttpEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Http);
+            yield return new ServiceStatus(@interface.IsHttpsEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Https);
+            yield return new ServiceStatus(@interface.IsSnmpEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Snmp);
+            yield return new ServiceStatus(@interface.IsSshEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Ssh);
+            yield return new ServiceStatus(@interface.IsTelnetEnabled ? ServiceMode.Running : ServiceMode.NotRunning, Service.Telnet);
         }
 
         private bool InterfaceSettingsDiffer(Interface currentInterface, Interface wantedInterface)

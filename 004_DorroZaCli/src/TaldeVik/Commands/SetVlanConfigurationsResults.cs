@@ -3,6 +3,10 @@ namespace DorroZa.Cli.TaldeVik.Commands
     public enum SetVlanConfigurationsResults
     {
         Success,
-        PortsWereMoved
+        PortsWereMoved,
+        /// <summary>
+        /// The settings were saved, but the device reported a problem activating them.
+        /// </summary>
+        ActivationProblem
     }
 }

@@ -57,7 +57,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 						loop = false;
 					}
 				}
-				catch (Exception e)
+				catch (System.Exception e)
 				{
 					// Task.Result wraps failures in AggregateException; the single inner exception
 					// is rethrown so callers see the session error itself.

@@ -14,6 +14,7 @@ using DorroZa.Models.PhysicalNetwork;
 using Device = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_0.AST.Device;
 using Port = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_0.AST.Port;
 using Version = DorroZa.Common.Version;
+using Connection = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_0.AST.Connection;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_0
 {
@@ -446,27 +447,27 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_0
             }
             if (frntMode == "FRNT_DISABLED")
             {
-                return FrntMode.Disable;
+                return FrntMode.Disabled;
             }
-            return FrntMode.Unknown;
+            return FrntMode.None;
         }
 
         private IVendorPort ToModel(IVendorPortFactory vendorPortFactory, Port source)
         {
             var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
-            return vendorPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), false, source.PortNumber, PhysicalLayer.CopperLandline, source.InterfaceIndex);
+            return vendorPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), false, source.PortNumber, PhysicalLayer.EthernetCopper, source.InterfaceIndex);
         }
 
         private IOemPort ToModel(IOemPortFactory oemPortFactory, Port source)
         {
             var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
-            return oemPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), source.PortNumber, false, PhysicalLayer.CopperLandline, source.InterfaceIndex);
+            return oemPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), source.PortNumber, false, PhysicalLayer.EthernetCopper, source.InterfaceIndex);
         }
 
         private IUnknownPort ToModel(IUnknownPortFactory unknownPortFactory, Port source)
         {
             var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
-            return unknownPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), source.PortNumber, false, PhysicalLayer.CopperLandline, source.InterfaceIndex);
+            return unknownPortFactory.Create(portName, portName.Type, LldpPortId.MacAddress(source.PortId), source.PortNumber, false, PhysicalLayer.EthernetCopper, source.InterfaceIndex);
         }
 
         private static readonly byte[] s_cryptoKey = new byte[32]; // key placeholder

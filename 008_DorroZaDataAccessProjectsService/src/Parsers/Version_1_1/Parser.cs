@@ -518,7 +518,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_1
                 return Common.FrntMode.Member;
             if (frntMode == "FRNT_DISABLED")
                 return Common.FrntMode.Disabled;
-            return Common.FrntMode.Unknown;
+            return Common.FrntMode.None;
         }
 
         private Common.LldpChassisId ToModel(AST.LldpChassisId chassisId)
@@ -548,7 +548,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_1
 
         private IVendorPort ToModel(IVendorPortFactory vendorPortFactory, AST.Port source)
         {
-            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Unknown);
+            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Ethernet);
 
             return vendorPortFactory.Create(
                 parsedPortName,
@@ -556,14 +556,14 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_1
                 ToModel(source.LldpPortId),
                 false,
                 source.PortNumber,
-                Common.PhysicalLayer.RJ45,
+                Common.PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex
                 );
         }
 
         private IOemPort ToModel(IOemPortFactory oemPortFactory, AST.Port source)
         {
-            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Unknown);
+            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Ethernet);
 
             return oemPortFactory.Create(
                 parsedPortName,
@@ -571,14 +571,14 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_1
                 ToModel(source.LldpPortId),
                 source.PortNumber,
                 false,
-                Common.PhysicalLayer.RJ45,
+                Common.PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex
                 );
         }
 
         private IUnknownPort ToModel(IUnknownPortFactory unknownPortFactory, AST.Port source)
         {
-            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Unknown);
+            var parsedPortName = Common.PortNameParser.ParseSingleTaldeVik4xPort(source.Description, Common.PortType.Ethernet);
 
             return unknownPortFactory.Create(
                 parsedPortName,
@@ -586,7 +586,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_1
                 ToModel(source.LldpPortId),
                 source.PortNumber,
                 false,
-                Common.PhysicalLayer.RJ45,
+                Common.PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex
                 );
         }

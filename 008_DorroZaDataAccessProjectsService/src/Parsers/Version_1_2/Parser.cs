@@ -550,13 +550,13 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
                 return result;
 
             if (frntMode == "FRNT_FOCAL_POINT")
-                return FrntMode.FrntFocalPoint;
+                return FrntMode.FocalPoint;
             if (frntMode == "FRNT_MEMBER")
-                return FrntMode.FrntMember;
+                return FrntMode.Member;
             if (frntMode == "FRNT_DISABLED")
-                return FrntMode.FrntDisabled;
+                return FrntMode.Disabled;
 
-            return FrntMode.Unknown;
+            return FrntMode.None;
         }
 
         private LldpChassisId ToModel(AST.LldpChassisId chassisId)
@@ -586,21 +586,21 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
 
         private IVendorPort ToModel(IVendorPortFactory vendorPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Unknown);
-            return vendorPortFactory.Create(portName, portName.Type, ToModel(source.LldpPortId), source.IsManuallyAdded, source.PortNumber, PhysicalLayer.RJ45, source.InterfaceIndex);
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
+            return vendorPortFactory.Create(portName, portName.Type, ToModel(source.LldpPortId), source.IsManuallyAdded, source.PortNumber, PhysicalLayer.EthernetCopper, source.InterfaceIndex);
         }
 
         private IOemPort ToModel(IOemPortFactory oemPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Unknown);
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
             return oemPortFactory.Create(portName, portName.Type, ToModel(source.LldpPortId), source.PortNumber, source.IsManuallyAdded,
-                PhysicalLayer.RJ45, source.InterfaceIndex);
+                PhysicalLayer.EthernetCopper, source.InterfaceIndex);
         }
 
         private IUnknownPort ToModel(IUnknownPortFactory unknownPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Unknown);
-            return unknownPortFactory.Create(portName, portName.Type, ToModel(source.LldpPortId), source.PortNumber, source.IsManuallyAdded, PhysicalLayer.RJ45,
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
+            return unknownPortFactory.Create(portName, portName.Type, ToModel(source.LldpPortId), source.PortNumber, source.IsManuallyAdded, PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex);
         }
 

@@ -12,6 +12,7 @@ using DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3.AST;
 using DorroZa.Models;
 using ProjectLayout = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3.AST.Layout;
 using DorroZa.Models.PhysicalNetwork;
+using LldpChassisIdType = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3.AST.LldpChassisIdType;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 {
@@ -553,7 +554,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 			if (frntMode == "FRNT_DISABLED")
 				return FrntMode.Disabled;
 			
-			return FrntMode.NotSupported;
+			return FrntMode.None;
 		}
 
 		private Common.LldpChassisId ToModel(AST.LldpChassisId chassisId)
@@ -583,7 +584,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 
 		private IVendorPort ToModel(IVendorPortFactory vendorPortFactory, AST.Port source)
 		{
-			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Trunk);
+			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
 
 			var modelPort = vendorPortFactory.Create(
 				portName,
@@ -591,14 +592,14 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 				ToModel(source.LldpPortId),
                 source.IsManuallyAdded,
                 source.PortNumber ,
-				PhysicalLayer.Ethernet10GBASE_T,
+				PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex);
 			
 			return modelPort;
 		}
 		private IOemPort ToModel(IOemPortFactory oemPortFactory, AST.Port source)
 		{
-			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Trunk);
+			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
 
 			var modelPort = oemPortFactory.Create(
 				portName,
@@ -606,7 +607,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 				ToModel(source.LldpPortId),
 				source.PortNumber,
                 source.IsManuallyAdded,
-                PhysicalLayer.Ethernet10GBASE_T,
+                PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex);
 
 			return modelPort;
@@ -614,7 +615,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 
 		private IUnknownPort ToModel(IUnknownPortFactory unknownPortFactory, AST.Port source)
 		{
-			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Trunk);
+			var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
 
 			var modelPort = unknownPortFactory.Create(
 				portName,
@@ -622,7 +623,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3
 				ToModel(source.LldpPortId),
 				source.PortNumber,
 				source.IsManuallyAdded,
-                PhysicalLayer.Ethernet10GBASE_T,
+                PhysicalLayer.EthernetCopper,
                 source.InterfaceIndex);
 
 			return modelPort;

@@ -11,6 +11,9 @@ using DorroZa.Common;
 using DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4.AST;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
+using Connection = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4.AST.Connection;
+using DeviceBaseline = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4.AST.DeviceBaseline;
+using LldpChassisIdType = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4.AST.LldpChassisIdType;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
 {
@@ -93,6 +96,11 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
             };
 
             return ToModel(workingDirectory, ast);
+        }
+
+        public XDocument Serialize(IProject project)
+        {
+            throw new NotSupportedException();
         }
 
         private T DecryptValue<T>(string cipherText)
@@ -310,7 +318,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
                 if (!source.Layouts.TryGetValue(deviceKvp.Key, out sourceLayout))
                     throw new FileLoadException($"Node with id = {deviceKvp.Key} is missing layout information.");
 
-                project.PhysicalNetwork.AddOrUpdateNode(ToModel(deviceKvp.Value, sourceLayout, modelPortMemory, project.PhysicalNetwork), shouldRaiseException: false);
+                project.PhysicalNetwork.AddOrUpdateNode(ToModel(deviceKvp.Value, sourceLayout, modelPortMemory, project.PhysicalNetwork), false);
             }
 
             if (!String.IsNullOrEmpty(projectAdminPassword))
@@ -407,7 +415,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
                 showHostnameAndLocation,
                 snmpAutoRefreshIntervalInSeconds,
                 alarmMonitoringSettings,
-                isUnknownNodeArpIdentificationEnabled: false,
+                autoDiscoverUnits: false,
                 syslogSettings: new SyslogSettings { IsEnabled = false, LineRetainCount = 2000 });
         }
 
@@ -555,13 +563,13 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
                 return result;
 
             if (frntMode == FrntModeFocalPoint)
-                return FrntMode.Manager;
+                return FrntMode.FocalPoint;
             if (frntMode == FrntModeMember)
                 return FrntMode.Member;
             if (frntMode == FrntModeDisabled)
                 return FrntMode.Disabled;
 
-            return FrntMode.Unknown;
+            return FrntMode.None;
         }
 
         private Common.LldpChassisId ToModel(AST.LldpChassisId chassisId)
@@ -591,20 +599,20 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
 
         private IVendorPort ToModel(IVendorPortFactory vendorPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description);
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
             return vendorPortFactory.Create(
                 portName,
                 portName.Type,
                 ToModel(source.LldpPortId),
                 source.IsManuallyAdded,
                 source.PortNumber,
-                networkAccess: PhysicalLayer.Unknown,
+                physicalLayer: PhysicalLayer.Unknown,
                 interfaceIndex: source.InterfaceIndex);
         }
 
         private IOemPort ToModel(IOemPortFactory vendorPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description);
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
             return vendorPortFactory.Create(
                 portName,
                 portName.Type,
@@ -617,7 +625,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_4
 
         private IUnknownPort ToModel(IUnknownPortFactory unknownPortFactory, AST.Port source)
         {
-            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description);
+            var portName = PortNameParser.ParseSingleTaldeVik4xPort(source.Description, PortType.Ethernet);
             return unknownPortFactory.Create(
                 portName,
                 portName.Type,

@@ -18,6 +18,8 @@ using LldpPortId = DorroZa.Common.LldpPortId;
 using LldpPortIdType = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5.AST.LldpPortIdType;
 using Port = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5.AST.Port;
 using Version = DorroZa.Common.Version;
+using Connection = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5.AST.Connection;
+using Project = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5.AST.Project;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
 {
@@ -308,7 +310,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
         if (!source.Layouts.TryGetValue(deviceKvp.Key, out layout))
           throw new FileLoadException(string.Format("Node with id = {0} is missing layout information.", deviceKvp.Key));
 
-        dest.PhysicalNetwork.AddOrUpdateNode(ToModel(deviceKvp.Value, layout, modelPortMemory, dest.PhysicalNetwork), addPortsToNetwork: false);
+        dest.PhysicalNetwork.AddOrUpdateNode(ToModel(deviceKvp.Value, layout, modelPortMemory, dest.PhysicalNetwork), false);
       }
 
       if (!string.IsNullOrEmpty(adminPassword))
@@ -532,11 +534,11 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
       FrntMode beFrntMode;
       if (Enum.TryParse(frntMode, out beFrntMode)) return beFrntMode;
 
-      if (frntMode == "FRNT_FOCAL_POINT") return FrntMode.Primary;
+      if (frntMode == "FRNT_FOCAL_POINT") return FrntMode.FocalPoint;
       if (frntMode == "FRNT_MEMBER") return FrntMode.Member;
       if (frntMode == "FRNT_DISABLED") return FrntMode.Disabled;
 
-      return FrntMode.Unknown;
+      return FrntMode.None;
     }
 
     private LldpChassisId ToModel(AST.LldpChassisId chassisId)
@@ -565,7 +567,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
         ToModel(source.LldpPortId),
         source.IsManuallyAdded,
         source.PortNumber,
-        physicalLayer: PhysicalLayer.Ethernet,
+        physicalLayer: PhysicalLayer.EthernetCopper,
         interfaceIndex: source.InterfaceIndex
         );
     }
@@ -578,7 +580,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
         ToModel(source.LldpPortId),
         source.PortNumber,
         source.IsManuallyAdded,
-        physicalLayer: PhysicalLayer.Ethernet,
+        physicalLayer: PhysicalLayer.EthernetCopper,
         interfaceIndex: source.InterfaceIndex
         );
     }
@@ -591,7 +593,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_5
         ToModel(source.LldpPortId),
         source.PortNumber,
         source.IsManuallyAdded,
-        physicalLayer: PhysicalLayer.Ethernet,
+        physicalLayer: PhysicalLayer.EthernetCopper,
         interfaceIndex: source.InterfaceIndex
         );
     }

@@ -14,6 +14,11 @@ using DorroZa.Models.PhysicalNetwork;
 using LldpChassisId = DorroZa.Common.LldpChassisId;
 using LldpPortId = DorroZa.Common.LldpPortId;
 using PhysicalLayer = DorroZa.Common.PhysicalLayer;
+using Connection = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6.AST.Connection;
+using DeviceBaseline = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6.AST.DeviceBaseline;
+using Port = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6.AST.Port;
+using Project = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6.AST.Project;
+using LldpChassisIdType = DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6.AST.LldpChassisIdType;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6
 {
@@ -321,7 +326,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6
 				string prefix = portNameElement.GetOptionalAttributeValue<string>("Prefix");
 				return new SingleTaldeVik4xPortName(type, prefix, slot, number.Value);
 			}
-			return new SingleGenericPortName(PortType.Unknown, portNameElement.GetAttributeValue<string>("GenericName"));
+			return new SingleGenericPortName(PortType.Ethernet, portNameElement.GetAttributeValue<string>("GenericName"));
 		}
 
 		private PortType ParsePortType(XElement portElement)
@@ -329,7 +334,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6
 			XAttribute typeAttribute = portElement.Attribute("Type");
 			if (typeAttribute == null)
 			{
-				return PortType.Unknown;
+				return PortType.Ethernet;
 			}
 			return (PortType)Enum.Parse(typeof(PortType), typeAttribute.Value);
 		}
@@ -631,7 +636,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_6
 			{
 				return FrntMode.Disabled;
 			}
-			return FrntMode.Unknown;
+			return FrntMode.None;
 		}
 
 		private LldpChassisId ToModel(Version_1_6.AST.LldpChassisId chassisId)

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using DorroZa.Common;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_0
 {
@@ -313,7 +314,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_0
         private IUnknownPort ToModel(AST.UnknownPort port, NetworkNodeReference networkNodeReference)
         {
             var result = m_unknownPortFactory.Create(
-                singlePortName: port.Name == null ? null : new SingleGenericPortName(port.Type, port.Name),
+                name: port.Name == null ? null : new SingleGenericPortName(port.Type, port.Name),
                 portType: port.Type,
                 portId: new LldpPortId(port.PortId.Type, port.PortId.Value),
                 portNumber: port.PortNumber,
@@ -328,7 +329,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_0
         private IVendorPort ToModel(AST.VendorPort port, NetworkNodeReference networkNodeReference, Common.Version osVersion)
         {
             var result = m_vendorPortFactory.Create(
-                singlePortName: PortNameParser.ParseSingleTaldeVikPort(port.Name, PortType.Ethernet, osVersion),
+                name: PortNameParser.ParseSingleTaldeVikPort(port.Name, PortType.Ethernet, osVersion),
                 portType: port.Type,
                 portId: new LldpPortId(port.PortId.Type, port.PortId.Value),
                 isManuallyAdded: port.IsManuallyAdded,

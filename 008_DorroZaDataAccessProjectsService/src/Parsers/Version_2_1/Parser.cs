@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using DorroZa.Common;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_1
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 
-using QuickGraph;
+using QuikGraph;
 
 using DorroZa.Common;
 using DorroZa.Models;
@@ -15,10 +15,12 @@ using DorroZa.Models.PhysicalNetwork;
 using DeviceNode = DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2.AST.PhysicalNetwork.DeviceNode;
 using IDeviceNode = DorroZa.Models.PhysicalNetwork.IDeviceNode;
 using INetwork = DorroZa.Models.PhysicalNetwork.INetwork;
+using IConnection = DorroZa.Models.PhysicalNetwork.IConnection;
 using Network = DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2.AST.LogicalNetwork.Network;
 using PortConnection = DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2.AST.PhysicalNetwork.PortConnection;
 using Project = DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2.AST.Project;
 using ProjectSettings = DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2.AST.ProjectSettings;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 {
@@ -455,7 +457,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 
             foreach (var networkNode in project.PhysicalNetwork.Nodes.Select(n => ToModel(model.PhysicalNetwork, n, nodeAndPortMemory)))
             {
-                model.PhysicalNetwork.AddOrUpdateNode(networkNode, resetPositionMemory: false);
+                model.PhysicalNetwork.AddOrUpdateNode(networkNode, false);
             }
 
             foreach (var connection in project.PhysicalNetwork.Connections.Select(n => ToModel(n, nodeAndPortMemory)))

@@ -91,11 +91,11 @@ namespace DorroZa.Services.TaldeVik.Eth
 		}
 
 		/// <summary>
-		/// Both sides use the same enum type, so the value passes through unchanged.
+		/// Both enums have the same members and values, so the value is cast across unchanged.
 		/// </summary>
 		private PortSpeedLimitUnit WrapDto(DorroZa.Cli.TaldeVik.Commands.Dto.Eth.PortSpeedLimitUnit portSpeedLimit)
 		{
-			return portSpeedLimit;
+			return (PortSpeedLimitUnit)portSpeedLimit;
 		}
 
 		private IngressPortSpeedLimit WrapDto(DorroZa.Cli.TaldeVik.Commands.Dto.Eth.IngressPortSpeedLimit ingressLimit)
@@ -110,12 +110,9 @@ namespace DorroZa.Services.TaldeVik.Eth
 			};
 		}
 
-		/// <summary>
-		/// The packet match object is shared, not copied, so changes to it show on both sides.
-		/// </summary>
 		private IngressPacketMatch WrapDto(DorroZa.Cli.TaldeVik.Commands.Dto.Eth.IngressPacketMatch packetMatch)
 		{
-			return packetMatch;
+			return (IngressPacketMatch)packetMatch;
 		}
 
 		private DorroZa.Cli.TaldeVik.Commands.Dto.Eth.PortConfiguration UnwrapDto(PortConfiguration data)
@@ -142,7 +139,7 @@ namespace DorroZa.Services.TaldeVik.Eth
 
 		private DorroZa.Cli.TaldeVik.Commands.Dto.Eth.PortSpeedLimitUnit UnwrapDto(PortSpeedLimitUnit portSpeedLimit)
 		{
-			return portSpeedLimit;
+			return (DorroZa.Cli.TaldeVik.Commands.Dto.Eth.PortSpeedLimitUnit)portSpeedLimit;
 		}
 
 		private DorroZa.Cli.TaldeVik.Commands.Dto.Eth.IngressPortSpeedLimit UnwrapDto(IngressPortSpeedLimit ingressLimit)
@@ -159,7 +156,7 @@ namespace DorroZa.Services.TaldeVik.Eth
 
 		private DorroZa.Cli.TaldeVik.Commands.Dto.Eth.IngressPacketMatch UnwrapDto(IngressPacketMatch packetMatch)
 		{
-			return packetMatch;
+			return (DorroZa.Cli.TaldeVik.Commands.Dto.Eth.IngressPacketMatch)packetMatch;
 		}
 	}
 }

@@ -73,7 +73,7 @@ public class ScanningService : IScanningService
         // A neighbour counts as a known device only when its chassis ID is a MAC whose text starts
         // with one of the vendor's native prefixes; other neighbours leave the port to be treated
         // as access.
-        foreach (LldpRemTableRow row in lldpRemTable.Where(row => row.ChassisIdSubtype == LldpChassisIdType.MacAddress && IsVendorAddress(row.ChassisId.ToArray())))
+        foreach (LldpRemTableRow row in lldpRemTable.Where(row => row.ChassisIdSubtype == (int)LldpChassisIdType.MacAddress && IsVendorAddress(row.ChassisId.ToArray())))
         {
             // Single throws if the bridge port table has no row, or more than one row, for the
             // LLDP local port number.

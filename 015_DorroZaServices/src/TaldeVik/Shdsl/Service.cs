@@ -48,7 +48,7 @@ namespace DorroZa.Services.TaldeVik.Shdsl
         {
             // The configuration is converted when the command is built, so a null configuration
             // throws then.
-            ICommand Command() => new SetShdslConfiguration(MakeCliDto(deviceConfiguration));
+            DorroZa.Cli.ICommand Command() => new SetShdslConfiguration(MakeCliDto(deviceConfiguration));
             m_interpreterService.Execute(deviceReference, System.Threading.CancellationToken.None, Command);
         }
 
@@ -59,7 +59,7 @@ namespace DorroZa.Services.TaldeVik.Shdsl
         /// <returns>The output of "Get Configuration" and "Get Status".</returns>
         public Status GetConfiguration(IDeviceReference deviceReference)
         {
-            ICommand<StatusDto> Command() => new GetShdslStatus();
+            DorroZa.Cli.ICommand<StatusDto> Command() => new GetShdslStatus();
             // No cancellation is possible because CancellationToken.None is always passed.
             StatusDto status = m_interpreterService.Execute(deviceReference, System.Threading.CancellationToken.None, Command);
             Status serviceStatus = MakeServiceDto(status);

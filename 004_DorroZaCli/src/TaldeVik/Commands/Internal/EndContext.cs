@@ -1,7 +1,7 @@
 namespace DorroZa.Cli.TaldeVik.Commands.Internal
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Leaves the current context with "end" and expects no output back.

@@ -214,7 +214,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
                     {
                         IsStatic = m.Groups["type"].Value.ToLower() == "static",
                         ComponentPorts = new List<Port>(),
-                        Name = new SingleTaldeVik4xPortName(PortType.Aggregated, uint.Parse(m.Groups["aggr"].Value))
+                        Name = new SingleTaldeVik4xPortName(PortType.Aggregate, uint.Parse(m.Groups["aggr"].Value))
                     };
                     // Dictionary.Add throws if two aggregate headers carry the same number.
                     allPorts.Add(aggregatePort.Name, aggregatePort);
@@ -225,7 +225,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
                     // port missing from the detail output makes the indexer throw
                     // KeyNotFoundException.
                     aggregatePort.ComponentPorts.Add(
-                        allPorts[PortNameParser.ParseSingleTaldeVikPort(m.Groups["port"].Value, PortType.Phy, OsVersion)]);
+                        allPorts[PortNameParser.ParseSingleTaldeVikPort(m.Groups["port"].Value, PortType.Ethernet, OsVersion)]);
                 }
             }
         }
@@ -546,7 +546,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
 
                     case UntypedPortNameRange untypedPortNameRange:
                         foreach (var portNumber in PortNameParser.FlattenPortRanges(
-                            untypedPortNameRange.ToTypedRange(PortType.Phy), allPorts))
+                            untypedPortNameRange.ToTypedRange(PortType.Ethernet), allPorts))
                         {
                             yield return portNumber;
                         }
@@ -562,7 +562,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
                         break;
 
                     case UntypedSinglePortName untypedSinglePortName:
-                        yield return untypedSinglePortName.ToTypedSinglePortName(PortType.Phy);
+                        yield return untypedSinglePortName.ToTypedSinglePortName(PortType.Ethernet);
 
                         break;
 
@@ -582,7 +582,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
         {
             try
             {
-                return PortNameParser.ParseSingleTaldeVikPort(portElement, PortType.Phy, OsVersion);
+                return PortNameParser.ParseSingleTaldeVikPort(portElement, PortType.Ethernet, OsVersion);
             }
             catch
             {

@@ -61,7 +61,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
             {
                 path = path.Replace('/', ' ');
             }
-            ExecNoOutput(path, endContextPath: m_endContextPath);
+            ExecNoOutput(path, endContext: m_endContextPath);
         }
     }
 }

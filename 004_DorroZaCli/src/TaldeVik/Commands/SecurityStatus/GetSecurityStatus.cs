@@ -1233,7 +1233,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.SecurityStatus
                                     // An empty port column means the entry applies to every port
                                     // and is kept as null. Otherwise the name must resolve to
                                     // exactly one port from the port list, or Single() throws.
-                                    Port port = portText.Length == 0 ? null : ports.Single(p => Equals(p.Name, PortNameParser.ParseSingleTaldeVikPort(portText, PortType.Internal, OsVersion)));
+                                    Port port = portText.Length == 0 ? null : ports.Single(p => Equals(p.Name, PortNameParser.ParseSingleTaldeVikPort(portText, PortType.Ethernet, OsVersion)));
                                     return new MacEntry {
                                         MacWildcard = new MacAddressWildcard(m.Groups["wc"].Value.Trim()),
                                         Description = m.Groups["desc"].Value.Trim(),

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 using log4net;
 using VendorBranding;
 using DorroZa.Common;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 
 namespace DorroZa.DataAccess.Settings
 {
@@ -66,7 +67,7 @@ namespace DorroZa.DataAccess.Settings
 				SnmpAutoRefreshInterval = 0;
 				AlarmMonitoringSettings = new AlarmMonitoringSettings();
 				ColumnSizes = new SerializableDictionary<string, int[]>();
-				SshClientType = SshClientType.Unknown;
+				SshClientType = SshClientType.Unconfigured;
 				AutoDiscoverUnits = false;
 				AuthenticatedForSimulation = false;
 				IsSyslogServerEnabled = false;
@@ -265,6 +266,7 @@ namespace DorroZa.DataAccess.Settings
 				PanOnNodeListClick = appSettings.PanOnNodeListClick,
 				AutoScroll = appSettings.AutoScroll,
 				SnmpReadCommunity = appSettings.DefaultProjectSettings.SnmpReadCommunity,
+				AutoUpdateSNMP = appSettings.DefaultProjectSettings.AutoUpdateSNMP,
 				FirmwareUpgradeRetryCount = appSettings.DefaultProjectSettings.FirmwareUpgradeSettings.RetryCount,
 				FirmwareUpgradeNetworkStabilizationTime = appSettings.DefaultProjectSettings.FirmwareUpgradeSettings.NetworkStabilizationTime
 			};
@@ -376,11 +378,11 @@ namespace DorroZa.DataAccess.Settings
 
             // Older files have no SshClientType element. An external client is assumed only when
             // an SSH path is configured.
-            if (settings.SshClientType == SshClientType.Unknown)
+            if (settings.SshClientType == SshClientType.Unconfigured)
 			{
 				appSettings.SshClientType = String.IsNullOrEmpty(settings.SshClientPath)
-					? SshClientType.Managed
-					: SshClientType.External;
+					? SshClientType.Putty
+					: SshClientType.Custom;
 			}
 			else appSettings.SshClientType = settings.SshClientType;
 

@@ -1,4 +1,5 @@
 using System;
+using DorroZa.Common;
 
 namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_3.AST
 {

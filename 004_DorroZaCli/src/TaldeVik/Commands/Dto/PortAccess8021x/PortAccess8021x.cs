@@ -4,6 +4,7 @@ using DorroZa.Common;
 
 namespace DorroZa.Cli.TaldeVik.Commands.Dto.PortAccess8021x
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.RemoteAuthServer.Configuration;
     public class Port
     {
         public SingleTaldeVikPortName PortName { get; set; }

@@ -4,6 +4,7 @@ using DorroZa.Cli.TaldeVik.Commands.Dto.Vlan;
 
 namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Vlan.Configuration;
     /// <summary>Adds a VLAN.</summary>
     public class CreateVlan : VlanEditCommandBase
     {

@@ -106,8 +106,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
                 try
                 {
                     currentVlanSummary.TaggedPorts =
-                        PortNameParser.ParseTaldeVikPorts(secondLine.Groups["ports"].Value, OsVersion)
-                            .ResolvePortNames(m_allPorts)
+                        PortNameParser.ResolvePortNames(PortNameParser.ParseTaldeVikPorts(secondLine.Groups["ports"].Value, OsVersion), m_allPorts)
                             .OfType<BasePortName>()
                             .ToList();
                 }
@@ -128,8 +127,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
                 {
                     Vid = uint.Parse(firstLineMatch.Groups["vid"].Value),
                     Name = firstLineMatch.Groups["name"].Value,
-                    UntaggedPorts = PortNameParser.ParseTaldeVikPorts(firstLineMatch.Groups["ports"].Value, OsVersion)
-                        .ResolvePortNames(m_allPorts)
+                    UntaggedPorts = PortNameParser.ResolvePortNames(PortNameParser.ParseTaldeVikPorts(firstLineMatch.Groups["ports"].Value, OsVersion), m_allPorts)
                         .OfType<BasePortName>()
                         .ToList()
                 };

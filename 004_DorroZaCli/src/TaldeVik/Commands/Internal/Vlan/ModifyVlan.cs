@@ -5,6 +5,7 @@ using DorroZa.Common;
 
 namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
 {
+    using Configuration = DorroZa.Cli.TaldeVik.Commands.Dto.Vlan.Configuration;
     /// <summary>
     /// Applies a full wanted configuration to one VLAN: membership, then priority, then IGMP
     /// snooping, creating the VLAN if it does not exist.

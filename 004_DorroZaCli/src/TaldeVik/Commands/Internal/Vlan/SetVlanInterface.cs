@@ -18,11 +18,11 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
         {
             if (interfaceName == null)
             {
-                throw new System.ArgumentNullException("interfaceName");
+                throw new global::System.ArgumentNullException("interfaceName");
             }
             if (@interface == null)
             {
-                throw new System.ArgumentNullException("interface");
+                throw new global::System.ArgumentNullException("interface");
             }
 
             m_interfaceName = interfaceName;

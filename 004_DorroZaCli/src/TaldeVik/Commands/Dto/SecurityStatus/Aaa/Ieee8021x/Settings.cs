@@ -1,4 +1,4 @@
-using DorroZa.Cli.TaldeVik.Commands.Dto.RemoteAuthServer;
+using DorroZa.Cli.TaldeVik.Commands.Dto.SecurityStatus.Aaa.Radius;
 
 namespace DorroZa.Cli.TaldeVik.Commands.Dto.SecurityStatus.Aaa.Ieee8021x
 {

@@ -1,0 +1,10 @@
+namespace DorroZa.Common
+{
+    public class UdpReceiverFactory : IUdpReceiverFactory
+    {
+        public IUdpReceiver Create()
+        {
+            return new UdpReceiver();
+        }
+    }
+}

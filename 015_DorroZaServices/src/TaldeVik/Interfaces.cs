@@ -1,0 +1,4 @@
+// Named by the simulator's SHDSL model in a using directive; it holds no types.
+namespace DorroZa.Services.TaldeVik.Interfaces
+{
+}
