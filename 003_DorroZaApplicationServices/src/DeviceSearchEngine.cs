@@ -224,7 +224,7 @@ namespace DorroZa.ApplicationServices
                 return null;
             }
 
-            if (matchMode == MatchMode.StartsWith)
+            if (matchMode == MatchMode.Prefix)
             {
                 // A word longer than the property text cannot be a prefix of it, and this check
                 // also keeps Substring in range.
@@ -263,7 +263,7 @@ namespace DorroZa.ApplicationServices
             }
             else
             {
-                // Any mode other than StartsWith and Substring is treated as a whole-value
+                // Any mode other than Prefix and Substring is treated as a whole-value
                 // comparison.
                 if (string.Equals(propertyText, searchTerm, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
                 {

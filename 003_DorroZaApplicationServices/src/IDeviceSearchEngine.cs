@@ -12,6 +12,6 @@ namespace DorroZa.ApplicationServices
         /// <summary>
         /// Case sensitivity defaults to off and matching to partial, case-insensitive.
         /// </summary>
-        IEnumerable<DeviceMatch> Find(IProject project, string searchTerm, bool caseSensitive = false, MatchMode matchMode = MatchMode.PartialCaseInsensitive);
+        IEnumerable<DeviceMatch> Find(IProject project, string searchTerm, bool caseSensitive = false, MatchMode matchMode = MatchMode.Substring);
     }
 }

@@ -83,22 +83,22 @@ namespace DorroZa.ApplicationServices
             project.LogicalNetworks.ForEach(Unhook);
         }
 
-        private void OnLogicalNetworkCreated(IProject project, INetwork logicalNetwork)
+        private void OnLogicalNetworkCreated(IProject project, Models.LogicalNetwork.INetwork logicalNetwork)
         {
             Hook(logicalNetwork.RootLayer);
         }
 
-        private void OnLogicalNetworkDestroyed(IProject project, INetwork logicalNetwork)
+        private void OnLogicalNetworkDestroyed(IProject project, Models.LogicalNetwork.INetwork logicalNetwork)
         {
             Unhook(logicalNetwork.RootLayer);
         }
 
-        private void Hook(INetwork logicalNetwork)
+        private void Hook(Models.LogicalNetwork.INetwork logicalNetwork)
         {
             Hook(logicalNetwork.RootLayer);
         }
 
-        private void Unhook(INetwork logicalNetwork)
+        private void Unhook(Models.LogicalNetwork.INetwork logicalNetwork)
         {
             Unhook(logicalNetwork.RootLayer);
         }
@@ -185,12 +185,12 @@ namespace DorroZa.ApplicationServices
             node.GetDeviceModels().ForEach(networkNode => networkNode.GetAttachedObject<ITagHolder>().RemoveTag(CommonTags.Selection));
         }
 
-        private void OnPhysicalNetworkNodeAdded(INetwork network, INetworkNode node)
+        private void OnPhysicalNetworkNodeAdded(Models.PhysicalNetwork.INetwork network, INetworkNode node)
         {
             Hook(node);
         }
 
-        private void OnPhysicalNetworkNodeReplaced(INetwork network, INetworkNode oldNode, INetworkNode newNode)
+        private void OnPhysicalNetworkNodeReplaced(Models.PhysicalNetwork.INetwork network, INetworkNode oldNode, INetworkNode newNode)
         {
             // The handler moves to the replacement node; the selection state follows the new
             // node's own tag, not the old node's membership.
@@ -205,7 +205,7 @@ namespace DorroZa.ApplicationServices
                 RaiseSelectedNetworkNodesChanged();
         }
 
-        private void OnPhysicalNetworkNodeRemoved(INetwork network, INetworkNode node)
+        private void OnPhysicalNetworkNodeRemoved(Models.PhysicalNetwork.INetwork network, INetworkNode node)
         {
             node.GetAttachedObject<ITagHolder>().TagChanged -= OnPhysicalNetworkNodeTagChanged;
             if (m_selectedNetworkNodes.Remove(node))

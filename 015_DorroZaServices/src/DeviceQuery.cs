@@ -366,8 +366,8 @@ namespace DorroZa.Services
 
             switch (frntMode.Value)
             {
-                // A null value means not reported and gives Unknown. Any code other than 1 or 2 is
-                // treated as Disabled, not Unknown.
+                // A null value means not reported and gives None. Any code other than 1 or 2 is
+                // treated as Disabled, not None.
                 case 1: return FrntMode.FocalPoint;
                 case 2: return FrntMode.Member;
                 default: return FrntMode.Disabled;

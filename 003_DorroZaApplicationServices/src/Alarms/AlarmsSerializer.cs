@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Version = System.Version;
 
 using DorroZa.Common;
 using DorroZa.Models;

@@ -7,22 +7,6 @@ namespace DorroZa.ApplicationServices.Tagging
     /// <summary>
     /// Holds tags inside any object.
     /// </summary>
-    public interface ITagHolder
-    {
-        /// <summary>
-        /// Gets tags in this store.
-        /// </summary>
-        IEnumerable<ITag> Tags { get; }
-
-        /// <summary>
-        /// Gets the actual object tagged.
-        /// </summary>
-        object Object { get; }
-    }
-
-    /// <summary>
-    /// Holds tags inside any object.
-    /// </summary>
     public class TagHolder : ITagHolder
     {
         /// <summary>

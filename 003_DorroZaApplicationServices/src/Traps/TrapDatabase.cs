@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using DorroZa.Common;
-using DorroZa.Common.Extensions;
 using DorroZa.DataAccess.Settings;
 using DorroZa.Models.PhysicalNetwork;
 using System.Collections;

@@ -10,7 +10,7 @@ using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
 using DorroZa.Services.TaldeVik.Vlan;
-using IService = DorroZa.Services.TaldeVik.Vlan.IService;
+using IService = DorroZa.ApplicationServices.Vlan.IService;
 
 namespace DorroZa.ApplicationServices.Vlan
 {

@@ -13,10 +13,11 @@ namespace DorroZa.Tests.Cli
     /// command the device expects next, the lines it prints and the context of the prompt after
     /// them (null: the device closes the connection).
     /// </summary>
-    public class ScriptedCliSession : ISession, global::DorroZa.Cli.TaldeVik.Client.ISessionFactory
+    public class ScriptedCliSession : ISession, global::DorroZa.Cli.TaldeVik.Client.ISessionFactory, global::DorroZa.Cli.Fenbeza.Client.ISessionFactory
     {
         private readonly Queue<Step> m_steps = new Queue<Step>();
         private readonly Queue<CliOutputLine> m_pending = new Queue<CliOutputLine>();
+        private bool m_fenbeza;
 
         private class Step
         {
@@ -51,6 +52,13 @@ namespace DorroZa.Tests.Cli
         {
             return Expect("no interactive", "/", "no interactive")
                 .Expect("show version", "/", @"  \\/ Velnotix TaldeVik v" + version + " build 7");
+        }
+
+        /// <summary>The banner Fenbeza.Interpreter reads its version from on connect.</summary>
+        public ScriptedCliSession FenbezaLogin(string version)
+        {
+            m_fenbeza = true;
+            return Expect("help", "/", "Command Line Interface (CLI) v" + version, "Commands: get set apply revert");
         }
 
         public void AssertAllSent()
@@ -112,8 +120,13 @@ namespace DorroZa.Tests.Cli
             return this;
         }
 
+        ISession global::DorroZa.Cli.Fenbeza.Client.ISessionFactory.Create(bool emitCliTrafficToLog)
+        {
+            return this;
+        }
+
         /// <summary>
-        /// Connects a TaldeVik interpreter over this session, as the program's interpreter
+        /// Connects a TaldeVik (or Fenbeza) interpreter over this session, as the program's interpreter
         /// service does, and runs one command.
         /// </summary>
         public T Run<T>(Func<ICommand<T>> command)
@@ -130,7 +143,9 @@ namespace DorroZa.Tests.Cli
 
         private IInterpreter Connect()
         {
-            var interpreter = new global::DorroZa.Cli.TaldeVik.Interpreter(this, new Configuration());
+            var interpreter = m_fenbeza
+                ? (IInterpreter)new global::DorroZa.Cli.Fenbeza.Interpreter(this, new Configuration())
+                : new global::DorroZa.Cli.TaldeVik.Interpreter(this, new Configuration());
             interpreter.Connect(CancellationToken.None, "127.0.0.1", "admin", "admin");
             return interpreter;
         }

@@ -12,6 +12,10 @@ using DorroZa.Models;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;
+using IDeviceDescription = DorroZa.Models.ProjectTemplates.IDeviceDescription;
+using Connection = DorroZa.Models.ProjectTemplates.Connection;
+using DorroZaConnection = DorroZa.Models.ProjectTemplates.DorroZaConnection;
+using IDorroZaConnection = DorroZa.Models.PhysicalNetwork.IDorroZaConnection;
 
 namespace DorroZa.ApplicationServices.ProjectTemplates.Export
 {

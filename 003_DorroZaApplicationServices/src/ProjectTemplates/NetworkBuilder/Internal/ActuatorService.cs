@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using DorroZa.Common;
+using DorroZa.Models;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;

@@ -3,6 +3,7 @@ using System.Linq;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;
+using IConnection = DorroZa.Models.ProjectTemplates.IConnection;
 
 namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;
+using Point = System.Windows.Point;
 
 namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
 {

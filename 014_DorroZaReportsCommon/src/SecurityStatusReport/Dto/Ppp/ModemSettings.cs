@@ -23,8 +23,8 @@ namespace DorroZa.Reports.Common.SecurityStatusReport.Dto.Ppp
         {
             get
             {
-                // None means neither dial direction, which the report labels as a null modem.
-                if (DialMode == DialMode.None)
+                // NullModem means neither dial direction, which the report labels as a null modem.
+                if (DialMode == DialMode.NullModem)
                 {
                     return "<null modem>";
                 }
