@@ -12,6 +12,7 @@ using DorroZa.Models.PhysicalNetwork;
 using VendorBranding;
 using DorroZa.ApplicationServices.Clipart;
 using Point = System.Windows.Point;
+using Color = System.Drawing.Color;
 
 namespace DorroZa.ApplicationServices
 {

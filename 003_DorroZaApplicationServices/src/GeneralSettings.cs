@@ -10,6 +10,7 @@ using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
 using DorroZa.Services.Cli;
 using ICommand = DorroZa.Cli.ICommand;
+using Exception = System.Exception;
 
 namespace DorroZa.ApplicationServices
 {

@@ -7,6 +7,7 @@ using DorroZa.Common;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Security.MacFilter;
+using Port = DorroZa.Services.TaldeVik.Security.MacFilter.Port;
 
 namespace DorroZa.Commands
 {

@@ -5,6 +5,7 @@ using System.Threading;
 using DorroZa.Common;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
+using DorroZa.Services;
 using DorroZa.Services.Cli;
 
 namespace DorroZa.Commands

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using DorroZa.Cli;
+using Exception = System.Exception;
 using DorroZa.Cli.TaldeVik.Commands;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;

@@ -4,6 +4,7 @@ using System.Net;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
+using Port = DorroZa.Services.Port;
 
 namespace DorroZa.Commands
 {

@@ -5,6 +5,7 @@ using DorroZa.Common;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
+using Port = DorroZa.Services.Port;
 
 namespace DorroZa.Commands
 {
@@ -82,11 +83,11 @@ namespace DorroZa.Commands
             {
                 commandStatusReporter.ReportProgress(-1, "Getting port information");
                 m_foundPorts = m_deviceScanner.GetPorts(m_deviceReference, CancellationToken).ToList();
-                m_accessibilityState = AccessibilityState.Reachable;
+                m_accessibilityState = AccessibilityState.Accessible;
             }
             catch(TimeoutException)
             {
-                m_accessibilityState = AccessibilityState.Unreachable;
+                m_accessibilityState = AccessibilityState.Inaccessible;
             }            
         }
 

@@ -4,6 +4,7 @@ using System.Threading;
 using log4net;
 using VendorBranding;
 using DorroZa.Cli;
+using Exception = System.Exception;
 using DorroZa.Cli.TaldeVik.Commands;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;

@@ -65,27 +65,27 @@ namespace DorroZa.Commands
          Result = m_backup.Restore(m_deviceReference, m_config);
          // The rescan runs only after a successful restore; on failure NewIpAddress stays null and
          // the node keeps its old address.
-         if(Result == ResultCodes.Ok)
+         if(Result == ResultCodes.Success)
             NewIpAddress = DetermineNewIp();
          commandStatusReporter.ReportProgress(100, "Restore complete");
       }
 
       /// <summary>
-      /// Only Ok and Error set a status; any other result code leaves OperationStatus as it was.
+      /// Only Success and Failed set a status; any other result code leaves OperationStatus as it was.
       /// </summary>
       protected override void DoApply()
       {
          switch(Result)
          {
-            case ResultCodes.Ok:
+            case ResultCodes.Success:
                m_targetObject.OperationStatus = "Restore complete";
                break;
-            case ResultCodes.Error:
+            case ResultCodes.Failed:
                m_targetObject.OperationStatus = "Failed to restore configuration";
                m_log.ErrorFormat("Failed to restore configuration");
                break;
          }
-         if(Result == ResultCodes.Ok)
+         if(Result == ResultCodes.Success)
          {
             // A null here means the rescan could not match the device, so the status is
             // overwritten to say so while the old IP is kept.

@@ -6,6 +6,7 @@ using log4net;
 using DorroZa.Common; 
 using DorroZa.Models.PhysicalNetwork; 
 using DorroZa.Services;
+using LldpConnectionItem = DorroZa.Models.PhysicalNetwork.LldpConnectionItem;
 
 namespace DorroZa.Commands 
 {

@@ -14,6 +14,7 @@ using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
 using DorroZa.Services.Discovery.SdMdns;
+using IDeviceScanner = DorroZa.Services.Discovery.SdMdns.IDeviceScanner;
 
 namespace DorroZa.Controllers
 {

@@ -92,7 +92,7 @@ namespace DorroZa.Controllers
                         // would stay set and no backup would ever run again.
                         m_isCurrentlyRunningBackup = false;
                     }
-                }, RunOptions.InvokeOnUIThread);
+                }, RunOptions.RunOnUIThread);
             }
             // Subscribed even when backups are disabled, so turning the schedule on later in
             // settings is still noticed.

@@ -151,7 +151,7 @@ namespace DorroZa.Controllers
                             m_isCurrentlyRunningSnmpRefresh = false;
                         }
                     },
-                    RunOptions.RunOnlyMostRecent
+                    RunOptions.RunOnUIThread
                 );
             }
         }

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using GalaSoft.MvvmLight.CommandWpf;
 using System.Windows.Input;
 using DorroZa.Common;
+using JetBrains.Annotations;
 using DorroZa.Gui.View.Dialogs;
 using DorroZa.Gui.ViewModels.Dialogs;
 using DorroZa.Gui.ViewModels.Dialogs.TextInput;

@@ -209,7 +209,7 @@ namespace DorroZa.Simulator
         device.CpuLimit = new CpuLimit();
         // An SHDSL device configuration is only created when the device has a WAN port. Devices
         // without one keep whatever Shdsl value they had before.
-        if (device.Ports.Any(p => p.Type == PortType.WAN))
+        if (device.Ports.Any(p => p.Type == PortType.Dsl))
         {
           device.Shdsl = new ShdslDeviceConfiguration();
         }

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using DorroZa.Common;
-using DorroZa.Common.Collections.Immutable;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Simulator.Models;
+using Connection = DorroZa.Simulator.Models.Connection;
+using DorroZaConnection = DorroZa.Simulator.Models.DorroZaConnection;
+using Port = DorroZa.Simulator.Models.Port;
 
 namespace DorroZa.Simulator {
     public class SimulatorExporter : ISimulatorExporter {
@@ -130,9 +132,9 @@ namespace DorroZa.Simulator {
                 new XAttribute("Description", port.PortName)
             );
 
-            // The Type attribute is written only for non-fixed ports, so a reader should treat its
-            // absence as fixed.
-            if (port.Type != PortType.Fixed) {
+            // The Type attribute is written only for non-Ethernet ports, so a reader should treat
+            // its absence as Ethernet.
+            if (port.Type != PortType.Ethernet) {
                 element.Add(new XAttribute("Type", port.Type));
             }
 
@@ -248,7 +250,7 @@ namespace DorroZa.Simulator {
 
             var simPorts = device.Ports
                 .Where(p => p.PortId.Type == LldpPortIdType.MacAddress)      // keep only the ports with mac as port ID
-                .Where(p => p.Type == PortType.Fixed || p.Type == PortType.Module)   // keep only normal device and pluggable module ports
+                .Where(p => p.Type == PortType.Ethernet || p.Type == PortType.Dsl)   // keep only normal device and pluggable module ports
                 .Select(MakePort)
                 .ToArray();
 

@@ -202,7 +202,7 @@ namespace DorroZa.Simulator
             // carries SHDSL settings is rejected.
             foreach (var port in ports)
             {
-                if (port.Type == PortType.Shdsl)
+                if (port.Type == PortType.Dsl)
                 {
                     if (port.Shdsl == null)
                     {
@@ -338,18 +338,18 @@ namespace DorroZa.Simulator
         {
             if (cpuLimitElement == null)
             {
-                // With no <CpuLimit> element the mode is Max. An element without a Mode attribute
+                // With no <CpuLimit> element the mode is Disabled. An element without a Mode attribute
                 // instead means Auto, so the two absences differ.
-                return new CpuLimit() { Mode = CpuLimitMode.Max };
+                return new CpuLimit() { Mode = CpuLimitMode.Disabled };
             }
 
             var cpuLimit = new CpuLimit() {
                 Mode = (CpuLimitMode)Enum.Parse(typeof(CpuLimitMode), cpuLimitElement.Attribute(XName.Get("Mode"))?.Value ?? "Auto")
             };
 
-            // Speed is required only in Limited mode, and the unit defaults to frames per second.
+            // Speed is required only in Manual mode, and the unit defaults to frames per second.
             // In other modes Speed and Unit are never read.
-            if (cpuLimit.Mode == CpuLimitMode.Limited)
+            if (cpuLimit.Mode == CpuLimitMode.Manual)
             {
                 cpuLimit.Speed = uint.Parse(cpuLimitElement.Attribute(XName.Get("Speed")).Value);
                 cpuLimit.Unit = (CpuSpeedLimitUnit)Enum.Parse(typeof(CpuSpeedLimitUnit), cpuLimitElement.Attribute(XName.Get("Unit"))?.Value ?? "FramesPerSecond");
@@ -526,7 +526,7 @@ namespace DorroZa.Simulator
             return new Port(
                 id: int.Parse(portElement.Attribute(XName.Get("Id")).Value),
                 lldpPortId: lldpPortId,
-                name: ParsePortName(portElement, osVersion, isVendorDevice),
+                portName: ParsePortName(portElement, osVersion, isVendorDevice),
                 type: portElement.Attribute(XName.Get("Type")) == null
                     ? PortType.Ethernet
                     : ParsePortType(portElement.Attribute(XName.Get("Type")).Value)
@@ -678,7 +678,7 @@ namespace DorroZa.Simulator
 
             return new Vlan(
                 vid: ParseVid(vlanElement.Attribute(XName.Get("Vid")).Value),
-                ip: vlanElement.Attribute(XName.Get("Interface")) == null
+                @interface: vlanElement.Attribute(XName.Get("Interface")) == null
                     ? null
                     : interfaces.Single(i => i.Name.Equals(vlanElement.Attribute(XName.Get("Interface")).Value, StringComparison.OrdinalIgnoreCase)),
                 portConfigurations: vlanElement.Elements(XName.Get("PortConfiguration"))
@@ -723,7 +723,7 @@ namespace DorroZa.Simulator
         {
             return new VlanPortConfiguration(
                 port: ports.Single(p => p.Id == int.Parse(portConfigurationElement.Attribute(XName.Get("PortId")).Value)),
-                mode: (VlanPortConfiguration.PortMode)Enum.Parse(typeof(VlanPortConfiguration.PortMode), portConfigurationElement.Attribute(XName.Get("Mode")).Value, true)
+                portMode: (VlanPortConfiguration.PortMode)Enum.Parse(typeof(VlanPortConfiguration.PortMode), portConfigurationElement.Attribute(XName.Get("Mode")).Value, true)
             );
         }
 

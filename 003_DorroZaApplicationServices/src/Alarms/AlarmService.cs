@@ -687,9 +687,9 @@ namespace DorroZa.ApplicationServices.Alarms
         private void OnNetworkNodeSnmpReachableChanged(IDeviceNode node, AccessibilityState state)
         {
             // Other accessibility states raise no event.
-            if (state == AccessibilityState.Unreachable || state == AccessibilityState.Reachable)
+            if (state == AccessibilityState.Inaccessible || state == AccessibilityState.Accessible)
             {
-                AddEvent(new SnmpAccessibilityEvent(m_deviceFactory.Create((IKnownDeviceNode)node), state == AccessibilityState.Unreachable, m_timeProvider.UtcNow, this));
+                AddEvent(new SnmpAccessibilityEvent(m_deviceFactory.Create((IKnownDeviceNode)node), state == AccessibilityState.Inaccessible, m_timeProvider.UtcNow, this));
             }
         }
 

@@ -135,7 +135,7 @@ namespace DorroZa.ApplicationServices.Alarms
 
                return true;
             }
-            case TrapId.FRNTRDIRingUp:
+            case TrapId.FrntRingUp:
             {
                var alarm = FindActiveFrntRingDownAlarmForDevice();
                if (alarm == null)
@@ -146,7 +146,7 @@ namespace DorroZa.ApplicationServices.Alarms
                alarm.Deactivate(TimestampUtc);
                return true;
             }
-            case TrapId.FRNTRDIRingDown:
+            case TrapId.FrntRingDown:
             {
                // At most one active ring-down alarm is kept per device address.
                if (FindActiveFrntRingDownAlarmForDevice() != null)
@@ -185,8 +185,8 @@ namespace DorroZa.ApplicationServices.Alarms
                }
                return true;
             }
-            case TrapId.EntitySensorDataValue:
-            case TrapId.EntitySensorThresholdExceeded:
+            case TrapId.TemperatureHigh:
+            case TrapId.TemperatureLow:
             {
                // The value must be an Integer32. Any other SNMP type makes the cast return null,
                // and the trap is then treated as having no temperature.
@@ -211,7 +211,7 @@ namespace DorroZa.ApplicationServices.Alarms
                   return false;
                }
             }
-            case TrapId.SnrThresholdExceeded:
+            case TrapId.SnrMarginCrossed:
             {
                Integer32 snr = m_variableBindings
                                   .Where(v => s_snrValue.IsRootOf(v.Oid))

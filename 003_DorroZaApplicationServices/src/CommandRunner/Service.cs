@@ -59,7 +59,7 @@ namespace DorroZa.ApplicationServices.CommandRunner
       return () =>
       {
         ICommandStatusReporter commandStatusReporter = new GenericCommandStatusReporter((percent, status) =>
-          m_uiThreadSynchronizer.Execute(() => contextInformation.FireCommandProgress(percent, status)));
+          m_uiThreadSynchronizer.CallAsync(() => contextInformation.FireCommandProgress(percent, status)));
 
         object result = CallExecuteOnCommand(command, commandStatusReporter);
 

@@ -331,7 +331,7 @@ namespace DorroZa.ApplicationServices.Discovery
         {
             // Set all known devices as non-reachable initially
             foreach (IDeviceNode node in network.Nodes.OfType<IDeviceNode>().Where(deviceSelector))
-                node.SNMPReachable = node.SNMPReachable == AccessibilityState.Waiting ? AccessibilityState.NotReachable : node.SNMPReachable;
+                node.SNMPReachable = node.SNMPReachable == AccessibilityState.Unknown ? AccessibilityState.Inaccessible : node.SNMPReachable;
         }
 
         private void PreScanProcessing(INetwork network, Func<IDeviceNode, bool> deviceSelector)

@@ -343,7 +343,7 @@ namespace DorroZa.ApplicationServices.FirmwareUpgrade
                         m_schedulingEngine.Schedule(
                             new OneShotSchedule(m_timeProvider.UtcNow + EvaluateWaitTime(device)), 
                             () => m_commandRunnerService.RunCommand(device, m_updateDetailsCommandFactory.Create(device, CancellationToken.None)),
-                            RunOptions.Background);
+                            RunOptions.Nothing);
                     }
                     else
                         t.Exception?.UnpackSingleAggregatedOrSelf().Rethrow();
@@ -397,14 +397,14 @@ namespace DorroZa.ApplicationServices.FirmwareUpgrade
         }
 
         /// <summary>
-        /// Vendor devices with no FastOrGigE port wait 30 seconds. All other devices wait 1 minute.
+        /// Vendor devices with no Ethernet port wait 30 seconds. All other devices wait 1 minute.
         /// </summary>
         TimeSpan EvaluateWaitTime(IKnownDeviceNode device)
         {
             var taldevikDevice = device as IVendorDeviceNode;
             if (taldevikDevice != null)
             {
-                var portsUpInMinus2Min = taldevikDevice.Ports.Any(p => p.Type == PortType.FastOrGigE);
+                var portsUpInMinus2Min = taldevikDevice.Ports.Any(p => p.Type == PortType.Ethernet);
                 if (!portsUpInMinus2Min)
                     return TimeSpan.FromSeconds(30);
                 return TimeSpan.FromMinutes(1);

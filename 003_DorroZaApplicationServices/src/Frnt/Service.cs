@@ -112,7 +112,7 @@ namespace DorroZa.ApplicationServices.Frnt
             // the TaskCompletionSource turns them into a Task.
             var tcs = new TaskCompletionSource<Status>();
             IDeviceReference deviceReference = m_deviceReferenceFactory.Create(device);
-            m_commandRunnerService.RunCommand(device, new GenericCommand<Status>(statusReporter =>
+            m_commandRunnerService.RunCommand(device, new GenericCommand<Status>(null, statusReporter =>
                 {
                     statusReporter.ReportProgress(-1, "Reading FRNT configuration.");
                     var result = m_frntService.GetStatus(deviceReference);
@@ -278,7 +278,7 @@ namespace DorroZa.ApplicationServices.Frnt
         {
             try
             {
-                Task runCommandTask = m_commandRunnerService.RunCommand(node, new GenericCommand(statusReporter =>
+                Task runCommandTask = m_commandRunnerService.RunCommand(node, new GenericCommand(null, statusReporter =>
                 {
                     statusReporter.ReportProgress(-1, statusText);
                     action();

@@ -132,7 +132,7 @@ namespace DorroZa.ApplicationServices.Snmp
             {
                 // A command that completed without a result also drops its device.
                 if (dev.Command.Result != null)
-                    updatedSelection.Add(new DeviceInformation() { OriginalNode = dev.Device, UpdatedNode = dev.Command.Result.ResultingNode });
+                    updatedSelection.Add(new DeviceInformation() { OriginalNode = dev.Device, UpdatedNode = (IDeviceNode)dev.Command.Result.ResultingNode });
             }
 
 

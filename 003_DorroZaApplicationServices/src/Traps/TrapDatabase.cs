@@ -144,7 +144,7 @@ namespace DorroZa.ApplicationServices.Traps
                     }
 
                     // Label and severity each parse the trap separately. A parse failure therefore
-                    // yields the "Unrecognizable trap" label and severity None, and the failure is
+                    // yields the "Unrecognizable trap" label and severity Nothing, and the failure is
                     // logged once, from the severity path.
                     var entry = new TrapEntry
                     {
@@ -182,7 +182,7 @@ namespace DorroZa.ApplicationServices.Traps
 
                 switch (trapId)
                 {
-                    case TrapId.WeInternLinkUp: // WeIntern::linkUp
+                    case TrapId.LinkUp: // WeIntern::linkUp
                         {
                             string tmpPortName = MapPortDescriptionFromLinkUpDownTrap(network, address, details);
                             // An empty string means no vendor port matched the ifOperStatus index,
@@ -193,7 +193,7 @@ namespace DorroZa.ApplicationServices.Traps
                             }
                         }
                         return "Link up";
-                    case TrapId.WeInternLinkDown: // WeIntern::linkDown
+                    case TrapId.LinkDown: // WeIntern::linkDown
                         {
                             string tmpPortName = MapPortDescriptionFromLinkUpDownTrap(network, address, details);
                             if (tmpPortName.Length > 0)
@@ -203,60 +203,60 @@ namespace DorroZa.ApplicationServices.Traps
 
                         }
                         return "Link down";
-                    case TrapId.WeInternLffRemoteLinkUp: // WeIntern::remoteLinkUp
+                    case TrapId.LffRemoteLinkUp: // WeIntern::remoteLinkUp
                         return FormatLffRemoteLinkUp(details);
-                    case TrapId.WeInternLffRemoteLinkFail: // WeIntern::remoteLinkFail
+                    case TrapId.LffRemoteLinkFail: // WeIntern::remoteLinkFail
                         return FormatLffRemoteLinkFail(details);
-                    case TrapId.WeInternDigitalInHigh: // tiDigitalInHigh
+                    case TrapId.DigitalInHigh: // tiDigitalInHigh
                         return FormatDigitalInHigh(details);
-                    case TrapId.WeInternDigitalInLow: // tiDigitalInLow
+                    case TrapId.DigitalInLow: // tiDigitalInLow
                         return FormatDigitalInLow(details);
-                    case TrapId.WeInternPowerSupplyHigh: // tiPowerSupplyHigh
+                    case TrapId.PowerSupplyHigh: // tiPowerSupplyHigh
                         return FormatPowerSupplyHigh(details);
-                    case TrapId.WeInternPowerSupplyLow: // tiPowerSupplyLow
+                    case TrapId.PowerSupplyLow: // tiPowerSupplyLow
                         return FormatPowerSupplyLow(details);
-                    case TrapId.WeInternTemperatureHigh: // tiTemperatureHigh
+                    case TrapId.TemperatureHigh: // tiTemperatureHigh
                         return FormatTemperatureHigh(details);
-                    case TrapId.WeInternTemperatureLow: // tiTemperatureLow
+                    case TrapId.TemperatureLow: // tiTemperatureLow
                         return FormatTemperatureLow(details);
-                    case TrapId.WeInternDdmBiasCurrentHigh: // tiDdmBiasCurrentHigh
+                    case TrapId.DdmBiasCurrentHigh: // tiDdmBiasCurrentHigh
                         return FormatDdmBiasCurrentHigh(details);
-                    case TrapId.WeInternDdmBiasCurrentLow: // tiDdmBiasCurrentLow
+                    case TrapId.DdmBiasCurrentLow: // tiDdmBiasCurrentLow
                         return FormatDdmBiasCurrentLow(details);
-                    case TrapId.WeInternDdmRxPowerHigh: // tiDdmRxPowerHigh
+                    case TrapId.DdmRxPowerHigh: // tiDdmRxPowerHigh
                         return FormatDdmRxPowerHigh(details);
-                    case TrapId.WeInternDdmRxPowerLow: // tiDdmRxPowerLow
+                    case TrapId.DdmRxPowerLow: // tiDdmRxPowerLow
                         return FormatDdmRxPowerLow(details);
-                    case TrapId.WeInternDdmTxPowerHigh: // tiDdmTxPowerHigh
+                    case TrapId.DdmTxPowerHigh: // tiDdmTxPowerHigh
                         return FormatDdmTxPowerHigh(details);
-                    case TrapId.WeInternDdmTxPowerLow: // tiDdmTxPowerLow
+                    case TrapId.DdmTxPowerLow: // tiDdmTxPowerLow
                         return FormatDdmTxPowerLow(details);
-                    case TrapId.WeInternDdmTemperatureHigh: // tiDdmTemperatureHigh
+                    case TrapId.DdmTemperatureHigh: // tiDdmTemperatureHigh
                         return FormatDdmTemperatureHigh(details);
-                    case TrapId.WeInternDdmTemperatureLow: // tiDdmTemperatureLow
+                    case TrapId.DdmTemperatureLow: // tiDdmTemperatureLow
                         return FormatDdmTemperatureLow(details);
-                    case TrapId.WeInternDdmVoltageHigh: // tiDdmVoltageHigh
+                    case TrapId.DdmVoltageHigh: // tiDdmVoltageHigh
                         return FormatDdmVoltageHigh(details);
-                    case TrapId.WeInternDdmVoltageLow: // tiDdmVoltageLow
+                    case TrapId.DdmVoltageLow: // tiDdmVoltageLow
                         return FormatDdmVoltageLow(details);
-                    case TrapId.WeInternSnrMarginCrossed: // tiSnrMarginCrossed
+                    case TrapId.SnrMarginCrossed: // tiSnrMarginCrossed
                         return FormatSnrMarginCrossed(details);
-                    case TrapId.WeInternStatusOk: // tiStatusOk
+                    case TrapId.SummaryStatusOk: // tiStatusOk
                         return "Summary status: Ok";
-                    case TrapId.WeInternStatusWarning: // tiStatusWarning
+                    case TrapId.SummaryStatusWarning: // tiStatusWarning
                         return "Summary status: Warning";
-                    case TrapId.WeInternFrntRingUp: // tiFrntRingUp
+                    case TrapId.FrntRingUp: // tiFrntRingUp
                         return "FRNT ring up";
-                    case TrapId.WeInternFrntRingDown: // tiFrntRingDown
+                    case TrapId.FrntRingDown: // tiFrntRingDown
                         return "FRNT ring down";
-                    // The generic TrapId.WeIntern value reads the same as any unmapped id.
-                    case TrapId.WeIntern:
+                    // The generic TrapId.Unknown value reads the same as any unmapped id.
+                    case TrapId.Unknown:
                         return "Unknown";
-                    case TrapId.WeInternAddressConflictDetected: // tiAddressConflictDetected
+                    case TrapId.AddressConflictDetected: // tiAddressConflictDetected
                         // Address-conflict traps are formatted from the raw VbCollection, because
                         // those helpers match on Oid objects rather than on the copied details.
                         return FormatAddressConflict(true, collection);
-                    case TrapId.WeInternAddressConflictRemoved: // tiAddressConflictRemoved
+                    case TrapId.AddressConflictCleared: // tiAddressConflictRemoved
                         return FormatAddressConflict(false, collection);
                     default:
                         return "Unknown";
@@ -270,7 +270,7 @@ namespace DorroZa.ApplicationServices.Traps
 
         /// <summary>
         /// Looks up the severity for the parsed trap id. Ids missing from the table, and any
-        /// exception during parsing, give None, so a severity is always produced.
+        /// exception during parsing, give Nothing, so a severity is always produced.
         /// </summary>
         private SeverityCode MakeSeverityCode(Oid trapOid, VbCollection collection)
         {
@@ -281,13 +281,13 @@ namespace DorroZa.ApplicationServices.Traps
 
                 if (!s_trapIdToSeverityCodes.TryGetValue(trapId, out severityCode))
                 {
-                    severityCode = SeverityCode.None;
+                    severityCode = SeverityCode.Nothing;
                 }
             }
             catch (Exception e)
             {
                 m_log.ErrorFormat("Failed to parse SNMP trap: {0}", e);
-                severityCode = SeverityCode.None;
+                severityCode = SeverityCode.Nothing;
             }
 
             return severityCode;
@@ -722,37 +722,37 @@ namespace DorroZa.ApplicationServices.Traps
 
         /// <summary>
         /// Severity per trap id. Informational ids such as digital input and SNR are set explicitly
-        /// to None, and ids absent from this table also fall back to None in MakeSeverityCode.
+        /// to Nothing, and ids absent from this table also fall back to Nothing in MakeSeverityCode.
         /// </summary>
         private static readonly IDictionary<TrapId, SeverityCode> s_trapIdToSeverityCodes = new Dictionary<TrapId, SeverityCode> {
-            { TrapId.WeInternLinkUp, SeverityCode.Ok },
-            { TrapId.WeInternLinkDown, SeverityCode.Alarm },
-            { TrapId.WeInternFrntRingUp, SeverityCode.Ok },
-            { TrapId.WeInternFrntRingDown, SeverityCode.Alarm },
-            { TrapId.WeInternLffRemoteLinkUp, SeverityCode.Ok },
-            { TrapId.WeInternLffRemoteLinkFail, SeverityCode.Alarm },
-            { TrapId.WeInternStatusOk, SeverityCode.Ok },
-            { TrapId.WeInternStatusWarning, SeverityCode.Alarm },
-            { TrapId.WeInternDigitalInLow, SeverityCode.None },
-            { TrapId.WeInternDigitalInHigh, SeverityCode.None },
-            { TrapId.WeInternPowerSupplyHigh, SeverityCode.Alarm },
-            { TrapId.WeInternPowerSupplyLow, SeverityCode.Alarm },
-            { TrapId.WeInternTemperatureHigh, SeverityCode.Alarm },
-            { TrapId.WeInternTemperatureLow, SeverityCode.Alarm },
-            { TrapId.WeInternDdmBiasCurrentHigh, SeverityCode.Alarm },
-            { TrapId.WeInternDdmBiasCurrentLow, SeverityCode.Alarm },
-            { TrapId.WeInternDdmRxPowerHigh, SeverityCode.Alarm },
-            { TrapId.WeInternDdmRxPowerLow, SeverityCode.Alarm },
-            { TrapId.WeInternDdmTemperatureHigh, SeverityCode.Alarm },
-            { TrapId.WeInternDdmTemperatureLow, SeverityCode.Alarm },
-            { TrapId.WeInternDdmTxPowerHigh, SeverityCode.Alarm },
-            { TrapId.WeInternDdmTxPowerLow, SeverityCode.Alarm },
-            { TrapId.WeInternDdmVoltageHigh, SeverityCode.Alarm },
-            { TrapId.WeInternDdmVoltageLow, SeverityCode.Alarm },
-            { TrapId.WeInternSnrMarginCrossed, SeverityCode.None },
-            { TrapId.WeInternAddressConflictRemoved, SeverityCode.Ok },
-            { TrapId.WeInternAddressConflictDetected, SeverityCode.Alarm },
-            { TrapId.WeIntern, SeverityCode.None }
+            { TrapId.LinkUp, SeverityCode.Good },
+            { TrapId.LinkDown, SeverityCode.Warning },
+            { TrapId.FrntRingUp, SeverityCode.Good },
+            { TrapId.FrntRingDown, SeverityCode.Warning },
+            { TrapId.LffRemoteLinkUp, SeverityCode.Good },
+            { TrapId.LffRemoteLinkFail, SeverityCode.Warning },
+            { TrapId.SummaryStatusOk, SeverityCode.Good },
+            { TrapId.SummaryStatusWarning, SeverityCode.Warning },
+            { TrapId.DigitalInLow, SeverityCode.Nothing },
+            { TrapId.DigitalInHigh, SeverityCode.Nothing },
+            { TrapId.PowerSupplyHigh, SeverityCode.Warning },
+            { TrapId.PowerSupplyLow, SeverityCode.Warning },
+            { TrapId.TemperatureHigh, SeverityCode.Warning },
+            { TrapId.TemperatureLow, SeverityCode.Warning },
+            { TrapId.DdmBiasCurrentHigh, SeverityCode.Warning },
+            { TrapId.DdmBiasCurrentLow, SeverityCode.Warning },
+            { TrapId.DdmRxPowerHigh, SeverityCode.Warning },
+            { TrapId.DdmRxPowerLow, SeverityCode.Warning },
+            { TrapId.DdmTemperatureHigh, SeverityCode.Warning },
+            { TrapId.DdmTemperatureLow, SeverityCode.Warning },
+            { TrapId.DdmTxPowerHigh, SeverityCode.Warning },
+            { TrapId.DdmTxPowerLow, SeverityCode.Warning },
+            { TrapId.DdmVoltageHigh, SeverityCode.Warning },
+            { TrapId.DdmVoltageLow, SeverityCode.Warning },
+            { TrapId.SnrMarginCrossed, SeverityCode.Nothing },
+            { TrapId.AddressConflictCleared, SeverityCode.Good },
+            { TrapId.AddressConflictDetected, SeverityCode.Warning },
+            { TrapId.Unknown, SeverityCode.Nothing }
         };
 
         // OID root of the address conflict information published by devices

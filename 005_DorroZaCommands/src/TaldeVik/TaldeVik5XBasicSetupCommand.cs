@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading;
 using log4net;
 using DorroZa.Cli;
+using Exception = System.Exception;
 using DorroZa.Cli.TaldeVik.Commands;
 using DorroZa.Common;
 using DorroZa.Models.Extensions;

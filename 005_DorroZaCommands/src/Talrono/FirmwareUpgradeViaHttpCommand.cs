@@ -66,8 +66,8 @@ namespace DorroZa.Commands.Talrono
 
                 m_talronoFirmwareService.Upgrade(
                     deviceReference: m_deviceReference,
-                    firmwareFile: m_firmwareFile,
-                    onProgressUpdate: (totalFileSize, transferredSoFar) =>
+                    firmware: m_firmwareFile,
+                    uploadCallback: (totalFileSize, transferredSoFar) =>
                     {
                         // Checking the token inside the callback lets a cancel stop the upload
                         // between progress reports, not only when the service checks it.

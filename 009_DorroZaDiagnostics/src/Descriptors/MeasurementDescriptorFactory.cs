@@ -72,7 +72,7 @@ namespace DorroZa.Diagnostics.Descriptors
             // Power supplied is shown only when the model has PoE and a FRNT mode is enabled.
             if (ModelHasPoe(vendorDeviceNode) && HasFrntEnabled(vendorDeviceNode))
             {
-                yield return new ConcreteMeasurementDescriptor("Power supplied", Unit.Watt, new PoePowerProbe(m_measurementFactory));
+                yield return new ConcreteMeasurementDescriptor("Power supplied", Unit.Watt, new PoePowerUsageProbe(m_measurementFactory));
             }
 
             if (ModelSupportsSfps(vendorDeviceNode))
@@ -155,7 +155,7 @@ namespace DorroZa.Diagnostics.Descriptors
         private bool HasFrntEnabled(IVendorDeviceNode device)
         {
             return device.FRNTMode.HasValue
-                && (device.FRNTMode.Value == FrntMode.FRNTEnabled || device.FRNTMode.Value == FrntMode.PoEPlusFRNTEnabled);
+                && (device.FRNTMode.Value == FrntMode.FocalPoint || device.FRNTMode.Value == FrntMode.Member);
         }
 
         private IEnumerable<SfpDdmPortTableRow> QuerySfpDdmPorts(IKnownDeviceNode device, CancellationToken cancellationToken)

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using C5;
 using SnmpSharpNet;
 using DorroZa.Common;
+using DorroZa.Services;
 using DorroZa.Diagnostics.Probes;
 using DorroZa.Diagnostics.Probes.Snmp;
 
@@ -76,7 +77,6 @@ namespace DorroZa.Diagnostics.Processor
             if (sleepTime > TimeSpan.Zero)
             {
                 m_threadControl.Sleep(sleepTime.Value, cancellationToken);
-                Task.Delay(sleepTime.Value, cancellationToken).Wait(cancellationToken);
             }
 
             // The entry is taken out and added back after LastAccess changes. Changing its key

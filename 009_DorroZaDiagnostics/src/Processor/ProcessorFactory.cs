@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DorroZa.Common;
+using DorroZa.Services;
 using DorroZa.Diagnostics.Probes;
 using DorroZa.Diagnostics.Probes.Snmp;
 

@@ -7,6 +7,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 using log4net;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -43,6 +44,7 @@ using DorroZa.Gui.ViewModels.Dialogs.ShdslReachCalc;
 
 using DataAccessAppSettings = DorroZa.DataAccess.Settings.IAppSettings;
 using SimulatorExport = DorroZa.Simulator.ISimulatorExporter;
+using IViewModelFactory = DorroZa.Gui.Wizard.IViewModelFactory;
 
 namespace DorroZa.Gui.ViewModels
 {

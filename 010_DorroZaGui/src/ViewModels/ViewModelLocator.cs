@@ -1,5 +1,6 @@
 using Autofac;
 using Autofac.Builder;
+using IContainer = Autofac.IContainer;
 using GalaSoft.MvvmLight;
 using log4net;
 using log4net.Appender;

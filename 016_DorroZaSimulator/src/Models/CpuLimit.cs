@@ -6,8 +6,8 @@ namespace DorroZa.Simulator.Models
     {
         public CpuLimit()
         {
-            // New limits start in dynamic mode; unit and speed keep their defaults.
-            Mode = CpuLimitMode.Dynamic;
+            // New limits start in automatic mode; unit and speed keep their defaults.
+            Mode = CpuLimitMode.Auto;
         }
 
         public CpuLimitMode Mode { get; set; }

@@ -1,4 +1,3 @@
-using DorroZa.Services.TaldeVik.Interfaces;
 
 namespace DorroZa.Simulator.Models
 {

@@ -5,6 +5,7 @@ using DorroZa.Cli.TaldeVik.Commands.Dto;
 using DorroZa.Cli.TaldeVik.Commands.Dto.Vlan;
 using DorroZa.Common;
 using DorroZa.Services;
+using Port = DorroZa.Cli.TaldeVik.Commands.Dto.Port;
 
 namespace DorroZa.Simulator.SimulatedCommands
 {
@@ -106,7 +107,7 @@ namespace DorroZa.Simulator.SimulatedCommands
                                              .PortMode.Tagged)
                             .Select(pc => new Port
                             {
-                                Name = pc.Port.PortName,
+                                Name = (SingleTaldeVikPortName)pc.Port.PortName,
                                 LldpPortId = pc.Port.LldpPortId,
                                 IsEnabled = true,
                                 Frnt = device.Frnt != null
@@ -126,7 +127,7 @@ namespace DorroZa.Simulator.SimulatedCommands
                                          Simulator.Models.VlanPortConfiguration.PortMode.Untagged)
                             .Select(pc => new Port
                             {
-                                Name = pc.Port.PortName,
+                                Name = (SingleTaldeVikPortName)pc.Port.PortName,
                                 LldpPortId = pc.Port.LldpPortId,
                                 IsEnabled = true,
                                 Frnt = device.Frnt != null
@@ -146,7 +147,7 @@ namespace DorroZa.Simulator.SimulatedCommands
                                 !v.PortConfigurations.Any(pc => Equals(pc.Port, p)))
                             .Select(p => new Port
                             {
-                                Name = p.PortName,
+                                Name = (SingleTaldeVikPortName)p.PortName,
                                 LldpPortId = p.LldpPortId,
                                 IsEnabled = true,
                                 Frnt = device.Frnt != null

@@ -63,9 +63,9 @@ namespace DorroZa.Simulator.SimulatedServices
                 CpuLimitMode = cpuLimit.Mode
             };
 
-            // CpuSpeedLimit is only filled in for Enabled; callers must expect it to be null in
+            // CpuSpeedLimit is only filled in for Manual; callers must expect it to be null in
             // every other mode.
-            if (cpuLimit.Mode == CpuLimitMode.Enabled)
+            if (cpuLimit.Mode == CpuLimitMode.Manual)
             {
                 configuration.CpuSpeedLimit = new CpuSpeedLimit
                 {
@@ -84,9 +84,9 @@ namespace DorroZa.Simulator.SimulatedServices
                 Mode = configuration.CpuLimitMode,
             };
 
-            // Speed and unit are copied only when the mode is Enabled, so a disabled or other mode
+            // Speed and unit are copied only when the mode is Manual, so a disabled or other mode
             // leaves them at their defaults and configuration.CpuSpeedLimit may then be null.
-            if (cpuLimit.Mode == CpuLimitMode.Enabled)
+            if (cpuLimit.Mode == CpuLimitMode.Manual)
             {
                 cpuLimit.Unit = configuration.CpuSpeedLimit.Unit;
                 cpuLimit.Speed = configuration.CpuSpeedLimit.Speed;

@@ -286,11 +286,11 @@ namespace DorroZa.Simulator.SimulatedServices
 
                         var isPortUp = simulatedPort.Connection != null;
                         var isPortStandby = false;
-                        // Only the M port of a Concentrator can be standby, and only while both
+                        // Only the M port of a focal point can be standby, and only while both
                         // its M and N ports have a connection. Every other port is either
                         // Operational or Disabled.
                         if (device.Frnt != null
-                            && device.Frnt.Mode == FrntMode.Concentrator
+                            && device.Frnt.Mode == FrntMode.FocalPoint
                             && Equals(localPort.PortName, device.Frnt.PortM.PortName))
                         {
                             var portM = device.Ports.SingleOrDefault(p => Equals(p.PortName, device.Frnt.PortM.PortName));
@@ -408,7 +408,7 @@ namespace DorroZa.Simulator.SimulatedServices
         }
 
         /// <summary>
-        /// Any mode other than Concentrator is reported as Transit whenever FRNT is configured.
+        /// Any mode other than FocalPoint is reported as Member whenever FRNT is configured.
         /// </summary>
         private FrntMode GenerateFrntMode(Device device)
         {
@@ -416,13 +416,13 @@ namespace DorroZa.Simulator.SimulatedServices
             {
                 return FrntMode.Disabled;
             }
-            else if (device.Frnt.Mode == FrntMode.Concentrator)
+            else if (device.Frnt.Mode == FrntMode.FocalPoint)
             {
-                return FrntMode.Concentrator;
+                return FrntMode.FocalPoint;
             }
             else
             {
-                return FrntMode.Transit;
+                return FrntMode.Member;
             }
         }
 

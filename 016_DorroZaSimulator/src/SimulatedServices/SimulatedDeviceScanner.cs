@@ -167,7 +167,7 @@ namespace DorroZa.Simulator.SimulatedServices
                     PortNumber = port.Id,
                     ChassisId = deviceReference.ChassisId,
                     InterfaceIndex = port.Id + 4096 - 1,
-                    PhysicalLayer = port.Type == PortType.Fast ? PhysicalLayer.FastOrGigaOptical : PhysicalLayer.Undefined
+                    PhysicalLayer = port.Type == PortType.Dsl ? PhysicalLayer.DslCable : PhysicalLayer.Unknown
                 }).ToList();
             }
         }

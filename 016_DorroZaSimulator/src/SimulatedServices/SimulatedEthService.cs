@@ -40,8 +40,8 @@ namespace DorroZa.Simulator.SimulatedServices
                 {
                     Ports =
                         device.Ports
-                        .Where(p => p.Type == DorroZa.Common.PortType.Port_10_100)
-                        .Select(p => new PortConfiguration(p.PortName, p.Speed, "10/100TX", FromSimulation(p.IngressLimit), FromSimulation(p.EgressLimit), p.AggregatingPort?.Name, true))
+                        .Where(p => p.Type == DorroZa.Common.PortType.Ethernet)
+                        .Select(p => new PortConfiguration((DorroZa.Common.SingleTaldeVikPortName)p.PortName, p.Speed, "10/100TX", FromSimulation(p.IngressLimit), FromSimulation(p.EgressLimit), (DorroZa.Common.SingleTaldeVikPortName)p.AggregatingPort?.Name, true))
                         .ToList()
                 };
             }

@@ -39,9 +39,9 @@ namespace DorroZa.Simulator.SimulatedServices
                 {
                     Configuration = GetConfigurationFromTopology(device),
                     AvailablePorts = device.Ports.Select(
-                        p => new Port
+                        p => new DorroZa.Services.TaldeVik.Frnt.Port
                         {
-                            Name = p.PortName
+                            Name = (DorroZa.Common.SingleTaldeVikPortName)p.PortName
                         }).ToList()
                 };
             }
@@ -56,15 +56,15 @@ namespace DorroZa.Simulator.SimulatedServices
             return new Configuration
             {
                 Mode = device.Frnt.Mode,
-                PortMName = device.Frnt.PortM == null ? null : device.Frnt.PortM.PortName,
-                PortNName = device.Frnt.PortN == null ? null : device.Frnt.PortN.PortName,
+                PortMName = device.Frnt.PortM == null ? null : (DorroZa.Common.SingleTaldeVikPortName)device.Frnt.PortM.PortName,
+                PortNName = device.Frnt.PortN == null ? null : (DorroZa.Common.SingleTaldeVikPortName)device.Frnt.PortN.PortName,
                 Coupling = device.Frnt.RiCoUplinks.Any() == false
                     ? null
                     : new Coupling
                 {
                     Uplinks = new HashSet<Uplink>(device.Frnt.RiCoUplinks.Select(u => new Uplink
                     {
-                        PortName = u.Port.PortName,
+                        PortName = (DorroZa.Common.SingleTaldeVikPortName)u.Port.PortName,
                         Priority = u.Priority
                     }))
                 }

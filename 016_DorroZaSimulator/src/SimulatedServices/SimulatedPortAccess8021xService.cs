@@ -85,7 +85,7 @@ namespace DorroZa.Simulator.SimulatedServices
                                     thisDevice.Ports.Select(
                                         p => new DorroZa.Services.TaldeVik.Security.PortAccess8021x.Port
                                         {
-                                            PortName = p.PortName,
+                                            PortName = (DorroZa.Common.SingleTaldeVikPortName)p.PortName,
                                             IsExcluded = false,
                                             IsAvailable = vlan.PortConfigurations.Any(pc => pc.Port.Id == p.Id && pc.Mode == VlanPortConfiguration.PortMode.Untagged)
                                         }

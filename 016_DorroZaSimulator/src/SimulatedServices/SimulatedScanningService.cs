@@ -8,6 +8,7 @@ namespace DorroZa.Simulator.SimulatedServices
     using DorroZa.Services;
     using DorroZa.Services.TaldeVik.Fdb;
     using DorroZa.Simulator.Models;
+    using Port = DorroZa.Simulator.Models.Port;
 
     /// <summary>
     /// Builds a forwarding-table scan from the simulated topology, with failures injected at a
@@ -86,15 +87,15 @@ namespace DorroZa.Simulator.SimulatedServices
         {
             if (otherPortMac == null)
             {
-                return ConnectionMode.Unconnected;
+                return ConnectionMode.NonConnected;
             }
             else if (otherPortMac.OuiAddress == new MacAddress("00:07:7C:00:00:00")) // DorroZa MAC address
             {
-                return ConnectionMode.ToConfigurator;
+                return ConnectionMode.Access;
             }
             else
             {
-                return ConnectionMode.ToTaldevikDevice;
+                return ConnectionMode.Trunk;
             }
         }
 

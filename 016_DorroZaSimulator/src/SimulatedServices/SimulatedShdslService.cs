@@ -56,7 +56,7 @@ namespace DorroZa.Simulator.SimulatedServices
                 deviceConfiguration.IsTurboCapable = device.Shdsl.IsTurboCapable;
                 // Only access ports with a single port name get line settings; other ports are
                 // left out of PortConfigurations.
-                deviceConfiguration.PortConfigurations = device.Ports.Where(p => p.Type == DorroZa.Common.PortType.Access).Where(p => p.PortName is DorroZa.Common.SingleTaldeVikPortName).ToDictionary(p => (DorroZa.Common.SingleTaldeVikPortName)p.PortName, p =>
+                deviceConfiguration.PortConfigurations = device.Ports.Where(p => p.Type == DorroZa.Common.PortType.Dsl).Where(p => p.PortName is DorroZa.Common.SingleTaldeVikPortName).ToDictionary(p => (DorroZa.Common.SingleTaldeVikPortName)p.PortName, p =>
                     {
                         PortConfiguration portConfiguration;
                         // A null CO configuration means the port acts as CPE, so link rate and

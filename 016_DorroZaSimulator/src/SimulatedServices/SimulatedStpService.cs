@@ -44,7 +44,7 @@ namespace DorroZa.Simulator.SimulatedServices
                     AvailablePorts =
                         device.Ports.Select(p => new DorroZa.Services.TaldeVik.Stp.Port
                         {
-                            Name = p.PortName
+                            Name = (DorroZa.Common.SingleTaldeVikPortName)p.PortName
                         })
                         .ToList()
                 };
@@ -69,8 +69,8 @@ namespace DorroZa.Simulator.SimulatedServices
             // A port counts as enabled whenever it has an Rstp object; AdminEdge falls back to
             // false when it has none.
             return new PortConfiguration(
-                name: port.PortName,
-                enabled: port.Rstp != null,
+                portName: (DorroZa.Common.SingleTaldeVikPortName)port.PortName,
+                enable: port.Rstp != null,
                 adminEdge: port.Rstp?.AdminEdge ?? false);
         }
 

@@ -50,7 +50,7 @@ namespace DorroZa.Simulator.SimulatedServices
                 // ToDictionary throw.
                 Dictionary<Simulator.Models.Port, Services.TaldeVik.Vlan.Port> allPorts = device.Ports.ToDictionary(p => p, p => new Services.TaldeVik.Vlan.Port
                 {
-                    PortName = p.PortName, PortId = p.LldpPortId
+                    PortName = (DorroZa.Common.SingleTaldeVikPortName)p.PortName, PortId = p.LldpPortId
                 });
 
                 return new DeviceConfiguration
@@ -230,7 +230,7 @@ namespace DorroZa.Simulator.SimulatedServices
             }
 
             // Always reports no special results.
-            return SetVlanConfigurationsResults.None;
+            return SetVlanConfigurationsResults.Success;
         }
 
         private Simulator.Models.VlanPriority FromServiceObject(VlanPriority vlanPriority)

@@ -18,6 +18,7 @@ namespace DorroZa.Tests.Cli
         private readonly Queue<Step> m_steps = new Queue<Step>();
         private readonly Queue<CliOutputLine> m_pending = new Queue<CliOutputLine>();
         private bool m_fenbeza;
+        private System.Exception m_failure;
 
         private class Step
         {
@@ -63,6 +64,8 @@ namespace DorroZa.Tests.Cli
 
         public void AssertAllSent()
         {
+            if (m_failure != null)
+                throw m_failure;
             Assert.Empty(m_steps);
         }
 
@@ -106,9 +109,16 @@ namespace DorroZa.Tests.Cli
         public void SendCommand(string commandText)
         {
             Sent.Add(commandText);
-            Assert.True(m_steps.Count > 0, $"Unexpected command '{commandText}' after the script ended");
-            var step = m_steps.Dequeue();
-            Assert.Equal(step.Command, commandText);
+            // After the first wrong command the script is off track: report that one again
+            // rather than the clean-up commands that follow it.
+            if (m_failure != null)
+                throw m_failure;
+            var step = m_steps.Count > 0 ? m_steps.Dequeue() : null;
+            if (step == null || step.Command != commandText)
+            {
+                m_failure = new Xunit.Sdk.XunitException($"Device expected '{step?.Command}' but got '{commandText}'");
+                throw m_failure;
+            }
             foreach (var text in step.Output)
                 m_pending.Enqueue(new CliOutputLine { Text = text });
             if (step.Context != null)

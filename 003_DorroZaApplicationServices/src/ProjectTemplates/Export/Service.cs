@@ -13,6 +13,7 @@ using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;
 using IDeviceDescription = DorroZa.Models.ProjectTemplates.IDeviceDescription;
+using DeviceDescription = DorroZa.Models.ProjectTemplates.DeviceDescription;
 using Connection = DorroZa.Models.ProjectTemplates.Connection;
 using DorroZaConnection = DorroZa.Models.ProjectTemplates.DorroZaConnection;
 using IDorroZaConnection = DorroZa.Models.PhysicalNetwork.IDorroZaConnection;
@@ -140,7 +141,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.Export
             }
             var dslConnections = project.PhysicalNetwork.Connections.
                                 OfType<IAggregatePortConnection>().SelectMany(c => c.PortConnections).
-                                Where(c => c.PhysicalLayer == PhysicalLayer.DSL);
+                                Where(c => c.PhysicalLayer == PhysicalLayer.DslCable);
             // A DSL link is rejected when both ends use the same port number, for example DSL 1 to
             // DSL 1; the message asks for DSL 1 to DSL 2.
             foreach (var connection in dslConnections)

@@ -221,15 +221,14 @@ namespace DorroZa.ApplicationServices.Security.MacFilters
         /// intermediate callback runs after the error is cleared on success, and never on failure
         /// unless onError invokes it.
         /// </summary>
-        Task RunCommandAndCollectInformation<TCommand, T>(IDictionary<IPAddress, ScannedDevice> scannedDevices,
+        Task RunCommandAndCollectInformation<T>(IDictionary<IPAddress, ScannedDevice> scannedDevices,
             IEnumerable<IVendorDeviceNode> devices,
             Action<ScannedDevice> onIntermediateResult,
             CancellationToken cancellationToken,
-            Func<IVendorDeviceNode, TCommand> commandConstructor,
+            Func<IVendorDeviceNode, ICommand<T>> commandConstructor,
             Action<ScannedDevice, T> onSuccess,
             Action<ScannedDevice, Exception> onError)
 
-            where TCommand : ICommand<T>
         {
             return Task.WhenAll(
                 from d in devices
@@ -363,7 +362,7 @@ namespace DorroZa.ApplicationServices.Security.MacFilters
         ScannedPort LookupScannedPort(ScannedDevice scannedDevice, uint ifIndex, ConnectionMode connectionMode, bool isEnabled)
         {
             return LookupScannedPort(scannedDevice,
-                scannedDevice.DeviceModel.Ports.OfType<IVendorPort>().Single(p => p.InterfaceIndex == ifIndex).Name,
+                (SingleTaldeVikPortName)scannedDevice.DeviceModel.Ports.OfType<IVendorPort>().Single(p => p.InterfaceIndex == ifIndex).Name,
                 connectionMode, isEnabled);
         }
 

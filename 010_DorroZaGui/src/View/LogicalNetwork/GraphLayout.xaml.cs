@@ -1,6 +1,6 @@
 using GraphX.Controls;
 
-using QuickGraph;
+using QuikGraph;
 
 using DorroZa.Gui.ViewModels.LogicalNetwork;
 

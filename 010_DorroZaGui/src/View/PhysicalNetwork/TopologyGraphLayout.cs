@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Gui.ViewModels.PhysicalNetwork;
 using GraphX.Controls;
 

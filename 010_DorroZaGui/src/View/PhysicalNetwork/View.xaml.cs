@@ -14,7 +14,7 @@ using GraphX.Controls.Models;
 using GraphX.PCL.Common.Enums;
 using GraphX.PCL.Common.Interfaces;
 using Microsoft.Practices.ServiceLocation;
-using QuickGraph;
+using QuikGraph;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
 using DorroZa.Common.Extensions;

@@ -9,6 +9,7 @@ using DorroZa.Common;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace DorroZa.Gui.ViewModels.Common
 {

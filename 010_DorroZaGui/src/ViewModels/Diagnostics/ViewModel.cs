@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Media;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
@@ -229,7 +230,6 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
                                    MarkerType          = MarkerType.None,
                                    MarkerStroke        = OxyColor.FromRgb(0, 0, 0),
                                    MarkerFill          = legendColor,
-                                   Smooth              = false,
                                    YAxisKey            = measurementDescriptor.MeasurementDescriptor.Unit.ToString(),
                                    Title               = FormatSeriesTitle(monitoredDevice, measurementDescriptor)
                                  });

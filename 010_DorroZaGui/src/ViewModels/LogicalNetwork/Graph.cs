@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork
 {
@@ -24,7 +24,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 
         void IGraph.MergeVertexIf(VertexPredicate<INodeViewModel> vertexPredicate, EdgeFactory<INodeViewModel, IConnectionViewModel> edgeFactory)
         {
-            base.MergeVertexIf(vertexPredicate, edgeFactory);
+            base.MergeVerticesIf(vertexPredicate, edgeFactory);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using QuickGraph;
+using QuikGraph;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork
 {

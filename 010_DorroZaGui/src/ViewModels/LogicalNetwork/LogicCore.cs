@@ -1,5 +1,5 @@
 using GraphX.PCL.Logic.Models;
-using QuickGraph;
+using QuikGraph;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork
 {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using GraphX.Measure;
 using GraphX.PCL.Common.Enums;
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork

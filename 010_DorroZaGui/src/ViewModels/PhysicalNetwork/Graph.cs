@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Gui.ViewModels.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork
@@ -22,7 +22,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 
     void IGraph.MergeVertexIf(VertexPredicate<INetworkNodeViewModel> vertexPredicate,
       EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory) =>
-        MergeVertexIf(vertexPredicate, edgeFactory);
+        MergeVerticesIf(vertexPredicate, edgeFactory);
 
     /// <summary>
     /// Clone creates a new graph, unlike AsBidirectionalGraph.

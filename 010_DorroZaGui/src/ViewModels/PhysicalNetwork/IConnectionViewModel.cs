@@ -1,5 +1,5 @@
 using GraphX.PCL.Common.Interfaces;
-using QuickGraph;
+using QuikGraph;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork

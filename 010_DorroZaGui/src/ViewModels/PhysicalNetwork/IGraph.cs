@@ -63,7 +63,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 
         bool RemoveVertex(INetworkNodeViewModel v);
 
-        int RemoveVertexIf(QuickGraph.VertexPredicate<INetworkNodeViewModel> predicate);
+        int RemoveVertexIf(QuikGraph.VertexPredicate<INetworkNodeViewModel> predicate);
 
         /// <summary>
         /// Both endpoints of the edge must already be vertices of the graph; AddVerticesAndEdge
@@ -82,11 +82,11 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 
         bool RemoveEdge(IConnectionViewModel e);
 
-        int RemoveEdgeIf(QuickGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
+        int RemoveEdgeIf(QuikGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
 
-        int RemoveOutEdgeIf(INetworkNodeViewModel v, QuickGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
+        int RemoveOutEdgeIf(INetworkNodeViewModel v, QuikGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
 
-        int RemoveInEdgeIf(INetworkNodeViewModel v, QuickGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
+        int RemoveInEdgeIf(INetworkNodeViewModel v, QuikGraph.EdgePredicate<INetworkNodeViewModel, IConnectionViewModel> predicate);
         void ClearOutEdges(INetworkNodeViewModel v);
 
         void ClearInEdges(INetworkNodeViewModel v);
@@ -102,14 +102,14 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
         /// Removes the vertex and joins each of its in-neighbours to each of its out-neighbours,
         /// using the factory to build the new edges.
         /// </summary>
-        void MergeVertex(INetworkNodeViewModel v, QuickGraph.EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory);
+        void MergeVertex(INetworkNodeViewModel v, QuikGraph.EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory);
 
-        void MergeVertexIf(QuickGraph.VertexPredicate<INetworkNodeViewModel> vertexPredicate, QuickGraph.EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory);
+        void MergeVertexIf(QuikGraph.VertexPredicate<INetworkNodeViewModel> vertexPredicate, QuikGraph.EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory);
         /// <summary>
         /// Returns a concrete QuickGraph graph rather than an IGraph, so changes made to the copy
         /// do not go through this contract.
         /// </summary>
-        QuickGraph.BidirectionalGraph<INetworkNodeViewModel, IConnectionViewModel> Clone();
+        QuikGraph.BidirectionalGraph<INetworkNodeViewModel, IConnectionViewModel> Clone();
         int EdgeCapacity { get; set; }
         bool IsDirected { get; }
         bool AllowParallelEdges { get; }
@@ -124,17 +124,17 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
         /// These events let view models follow every change to the graph, for example to keep the
         /// drawn layout in step with it.
         /// </summary>
-        event QuickGraph.VertexAction<INetworkNodeViewModel> VertexAdded;
-        event QuickGraph.VertexAction<INetworkNodeViewModel> VertexRemoved;
-        event QuickGraph.EdgeAction<INetworkNodeViewModel, IConnectionViewModel> EdgeAdded;
-        event QuickGraph.EdgeAction<INetworkNodeViewModel, IConnectionViewModel> EdgeRemoved;
+        event QuikGraph.VertexAction<INetworkNodeViewModel> VertexAdded;
+        event QuikGraph.VertexAction<INetworkNodeViewModel> VertexRemoved;
+        event QuikGraph.EdgeAction<INetworkNodeViewModel, IConnectionViewModel> EdgeAdded;
+        event QuikGraph.EdgeAction<INetworkNodeViewModel, IConnectionViewModel> EdgeRemoved;
         event EventHandler Cleared;
 
         /// <summary>
         /// Exposes the graph as a QuickGraph BidirectionalGraph for code such as GraphX layout that
         /// needs that concrete type.
         /// </summary>
-        QuickGraph.BidirectionalGraph<INetworkNodeViewModel, IConnectionViewModel> AsBidirectionalGraph();
+        QuikGraph.BidirectionalGraph<INetworkNodeViewModel, IConnectionViewModel> AsBidirectionalGraph();
 
     }
 }

@@ -3,9 +3,9 @@ using GraphX.Measure;
 using GraphX.PCL.Logic.Algorithms.LayoutAlgorithms;
 using GraphX.PCL.Logic.Algorithms.OverlapRemoval;
 using GraphX.PCL.Logic.Models;
-using QuickGraph;
-using QuickGraph.Algorithms.Observers;
-using QuickGraph.Algorithms.Search;
+using QuikGraph;
+using QuikGraph.Algorithms.Observers;
+using QuikGraph.Algorithms.Search;
 using DorroZa.Gui.Utils;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork

@@ -25,7 +25,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
 		private const int RetryDelayInSeconds = 20;
 
 		private readonly INetworkTraversalOperations m_networkTraversalOperations;
-		private readonly IService m_configService;
+		private readonly DorroZa.Services.Config.IService m_configService;
 		private readonly IDeviceScanner m_deviceScanner;
 		private readonly IDeviceQuery m_deviceQuery;
 		private readonly IVendorDeviceNodeFactory m_vendorDeviceNodeFactory;
@@ -33,7 +33,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
 		private readonly ILog m_log;
 		private readonly IDeviceReferenceFactory m_deviceReferenceFactory;
 
-		public ActuatorService(INetworkTraversalOperations networkTraversalOperations, IService configService,
+		public ActuatorService(INetworkTraversalOperations networkTraversalOperations, DorroZa.Services.Config.IService configService,
 			IDeviceScanner deviceScanner, IDeviceQuery deviceQuery, IVendorDeviceNodeFactory vendorDeviceNodeFactory, IThreadControl threadControl,
 			ILog log, IDeviceReferenceFactory deviceReferenceFactory)
 		{
@@ -84,10 +84,10 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
 
 			var hasMeasuredLinks = project.PhysicalNetwork.Connections.OfType<IAggregatePortConnection>()
 				.SelectMany(c => c.PortConnections)
-				.Any(c => c.PhysicalLayer == PhysicalLayer.Dml);
+				.Any(c => c.PhysicalLayer == PhysicalLayer.DslCable);
 
 			statusCallback("Waiting for network to stabilize...");
-			// Networks with DML links get a three-minute wait instead of two. The sleep honours
+			// Networks with DSL links get a three-minute wait instead of two. The sleep honours
 			// the cancellation token.
 			m_threadControl.Sleep(TimeSpan.FromMinutes(hasMeasuredLinks ? 3 : 2), cancellationToken);
 

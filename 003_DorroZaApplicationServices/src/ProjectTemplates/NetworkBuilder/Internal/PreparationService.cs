@@ -127,7 +127,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
                 {
                     // A failed or cancelled task surfaces here as an AggregateException from
                     // .Result. The catch below then closes the project.
-                    newNetwork.PhysicalNetwork.AddOrUpdateNode(device.Result, addEmptyPortsOnNewNode: true);
+                    newNetwork.PhysicalNetwork.AddOrUpdateNode(device.Result, true);
                 }
 
                 // This is also lazy. ToDictionary starts each connection query and waits on it in
@@ -159,7 +159,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
                 // from the one passed in. Connecting the factory's instance could leave the
                 // connection pointing at a node that is not in the network.
                 nodeForThisStation =
-                    (IDorroZaNode) newNetwork.PhysicalNetwork.AddOrUpdateNode(nodeForThisStation, addEmptyPortsOnNewNode: true).ResultingNode;
+                    (IDorroZaNode) newNetwork.PhysicalNetwork.AddOrUpdateNode(nodeForThisStation, true).ResultingNode;
                 newNetwork.PhysicalNetwork.AddConnection(m_dorroZaConnectionFactory.Create(nodeForThisStation,
                     scannerStation,
                     scannerPort));
@@ -237,7 +237,7 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder.Internal
                 var deviceDetails = m_deviceQuery.GetBasicUnitData(ipConfigScannedDevice.IP, snmpReadCommunity, cancellationToken);
                 // The device is not in a project yet, so the reference carries an empty Guid as
                 // its ID.
-                var ports = m_deviceScanner.GetPorts(DeviceReference.From(default(Guid), ipConfigScannedDevice.IP, snmpCommunity: snmpReadCommunity,
+                var ports = m_deviceScanner.GetPorts(DeviceReference.From(default(Guid), ipConfigScannedDevice.IP, snmpReadCommunity: snmpReadCommunity,
                     firmwareVersion: deviceDetails.FirmwareVersion,
                     model: deviceDetails.Model), cancellationToken).ToArray();
                 return MakeDevice(project, ipConfigScannedDevice, deviceDetails, ports,

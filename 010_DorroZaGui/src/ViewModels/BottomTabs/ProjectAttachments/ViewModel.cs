@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;

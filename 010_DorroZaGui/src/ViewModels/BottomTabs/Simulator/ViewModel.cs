@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices.Shortcut;
 using DorroZa.Common;

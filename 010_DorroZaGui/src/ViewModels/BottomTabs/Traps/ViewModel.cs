@@ -8,6 +8,7 @@ using DorroZa.DataAccess.Settings;
 using DorroZa.Common;
 using log4net;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices;
 using DorroZa.Models;

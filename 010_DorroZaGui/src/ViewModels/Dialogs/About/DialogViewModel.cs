@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Markup;
 using System.Xml.Linq;
 using GalaSoft.MvvmLight.CommandWpf;

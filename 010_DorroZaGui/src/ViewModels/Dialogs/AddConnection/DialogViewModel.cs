@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using System.Windows.Media;
 using DorroZa.ApplicationServices;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Common;
 
 namespace DorroZa.Gui.ViewModels.Dialogs.ApplicationSettings

@@ -3,6 +3,7 @@ using log4net;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Common;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;

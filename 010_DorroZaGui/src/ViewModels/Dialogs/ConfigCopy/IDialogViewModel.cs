@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;
 

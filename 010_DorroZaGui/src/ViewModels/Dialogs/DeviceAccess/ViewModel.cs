@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace DorroZa.Gui.ViewModels.Dialogs.DeviceAccess
 {

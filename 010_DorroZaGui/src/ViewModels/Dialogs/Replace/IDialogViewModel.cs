@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;
 

@@ -165,7 +165,6 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ShdslReachCalc
         {
             var series = new LineSeries
             {
-                Smooth = false,
                 Color = OxyColor.FromRgb(color.R, color.G, color.B),
                 Title = string.Format("{0}, {1}", cableDiameter.Label, environment.Label),
                 TrackerFormatString = "{0}\r\nDistance: {2:0.00} km\r\nData rate: {4:0.00} Mb/s",

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 using DorroZa.Services;
 using GalaSoft.MvvmLight.CommandWpf;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;

@@ -9,6 +9,7 @@ using DorroZa.Gui.ViewModels.Common;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik;
 using DorroZa.Services.TaldeVik.Frnt;
+using Port = DorroZa.Services.TaldeVik.Frnt.Port;
 using VendorBranding;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt

@@ -4,8 +4,14 @@ using GalaSoft.MvvmLight.CommandWpf;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
 {
+    /// <summary>
+    /// One port that can take part in ring coupling.
+    /// </summary>
     public interface ICouplingViewModel
     {
+        /// <summary>
+        /// These events let the other couplings react when RiCo or Priority changes.
+        /// </summary>
         event EventHandler<EventArgs> RiCoChanged;
         event EventHandler<EventArgs> PriorityChanged;
 
@@ -118,12 +124,6 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
                 PriorityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-    }
-
-
-    public interface ICouplingViewModelFactory
-    {
-        ICouplingViewModel Create(IPortViewModel port);
     }
 
     public class CouplingViewModelFactory : ICouplingViewModelFactory

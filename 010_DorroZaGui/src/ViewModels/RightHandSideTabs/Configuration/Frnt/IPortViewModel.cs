@@ -3,6 +3,10 @@ using DorroZa.Services.TaldeVik.Frnt;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
 {
+    /// <summary>
+    /// One FRNT port; when it belongs to an aggregate port, IsAggregated and ParentPortDescription
+    /// describe that.
+    /// </summary>
     public interface IPortViewModel
     {
         SingleTaldeVikPortName PortName { get; }
@@ -42,11 +46,6 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
         /// Empty string instead of null for stand-alone ports, so bindings show nothing.
         /// </summary>
         public string ParentPortDescription => !IsAggregated ? "" : $"Part of aggregate {m_parentPort.Name}";
-    }
-
-    public interface IPortViewModelFactory
-    {
-        IPortViewModel Create(Port port, AggregatePort parentPort);
     }
 
     public class PortViewModelFactory : IPortViewModelFactory

@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;

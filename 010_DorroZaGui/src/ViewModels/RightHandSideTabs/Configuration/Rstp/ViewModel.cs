@@ -17,6 +17,7 @@ using System.Windows;
 using System.Threading.Tasks;
 using VendorBranding;
 using DorroZa.Models.PhysicalNetwork;
+using Port = DorroZa.Services.TaldeVik.Stp.Port;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Rstp
 {

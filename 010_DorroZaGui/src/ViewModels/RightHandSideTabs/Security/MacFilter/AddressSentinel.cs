@@ -6,6 +6,7 @@ using DorroZa.Common.Extensions;
 using DorroZa.Gui.ViewModels.Dashboard;
 using DorroZa.Models;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter

@@ -1,6 +1,7 @@
 using DorroZa.Common;
 using DorroZa.Services.TaldeVik.Fdb;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
 {

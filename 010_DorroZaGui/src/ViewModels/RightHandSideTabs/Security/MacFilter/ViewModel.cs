@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using VendorBranding;
 using log4net;

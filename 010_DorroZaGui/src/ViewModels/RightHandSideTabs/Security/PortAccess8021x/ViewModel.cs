@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using VendorBranding;
 using DorroZa.Common;
@@ -14,6 +15,7 @@ using DorroZa.ApplicationServices;
 using DorroZa.ApplicationServices.Security.PortAccess;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Security.PortAccess8021x;
+using IService = DorroZa.ApplicationServices.Security.PortAccess.IService;
 
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.PortAccess8021x

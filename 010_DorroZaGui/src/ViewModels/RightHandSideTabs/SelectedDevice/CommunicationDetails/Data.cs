@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using DorroZa.Annotations;
+using JetBrains.Annotations;
 using DorroZa.Commands;
 using DorroZa.Common;
 using DorroZa.Services;

@@ -39,7 +39,7 @@ namespace DorroZa.Gui.Wizard.ProjectTemplates.NetworkBuilder.InitialOperatorInst
 		/// A fresh search starts from every device, so a cycle in any connected part of the graph
 		/// is found.
 		/// </summary>
-		private bool DetectCycles(QuickGraph.IUndirectedGraph<IDevice, IConnection> graph)
+		private bool DetectCycles(QuikGraph.IUndirectedGraph<IDevice, IConnection> graph)
 		{
 			return graph.Vertices.Any(v => DetectCycles(graph, v, new HashSet<IDevice>(), null));
 		}
@@ -49,7 +49,7 @@ namespace DorroZa.Gui.Wizard.ProjectTemplates.NetworkBuilder.InitialOperatorInst
 		/// back to the parent means a loop. For triangle A-B-C starting at A, the path A→B→C finds
 		/// A again from C, so the result is true. For chain A-B-C the result is false.
 		/// </summary>
-		private bool DetectCycles(QuickGraph.IUndirectedGraph<IDevice, IConnection> graph, IDevice v, ISet<IDevice> memory, IDevice parent)
+		private bool DetectCycles(QuikGraph.IUndirectedGraph<IDevice, IConnection> graph, IDevice v, ISet<IDevice> memory, IDevice parent)
 		{
 			if (memory.Contains(v)) return true;
 			memory.Add(v);

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder;

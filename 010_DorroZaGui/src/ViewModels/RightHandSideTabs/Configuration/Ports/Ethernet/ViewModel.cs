@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using VendorBranding;
 using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
@@ -14,6 +15,7 @@ using DorroZa.Common;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Eth;
+using IService = DorroZa.ApplicationServices.Ports.Ethernet.IService;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
 {

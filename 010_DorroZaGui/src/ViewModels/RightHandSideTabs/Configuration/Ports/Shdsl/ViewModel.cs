@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
 using DorroZa.ApplicationServices;
@@ -16,6 +17,7 @@ using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Shdsl;
 using Status = DorroZa.Services.TaldeVik.Shdsl.Status;
+using IService = DorroZa.ApplicationServices.Ports.Shdsl.IService;
 using IVendor = VendorBranding.IVendor;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl
