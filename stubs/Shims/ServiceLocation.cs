@@ -1,3 +1,4 @@
+// Shim: Microsoft.Practices.ServiceLocation (CommonServiceLocator 1.3) names over the served CommonServiceLocator 2.0.5.
 namespace Microsoft.Practices.ServiceLocation
 {
     /// <summary>

@@ -1,3 +1,4 @@
+// Shim: SharpPcap 4.x CaptureEventArgs over the served SharpPcap 6 PacketCapture.
 namespace SharpPcap
 {
     /// <summary>
