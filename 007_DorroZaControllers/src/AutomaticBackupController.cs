@@ -65,7 +65,7 @@ namespace DorroZa.Controllers
                 m_automaticBackupSchedule = new TimeOfDaySchedule(m_project.Settings.BackupSchedule.StartTime.ToUniversalTime(), m_project.Settings.BackupSchedule.Periodicity);
                 m_schedulingEngine.Schedule(m_automaticBackupSchedule, () =>
                 {
-                    // The flag is only read and written on the UI thread (InvokeOnUIThread and
+                    // The flag is only read and written on the UI thread (RunOnUIThread and
                     // UITaskScheduler), so an overlapping tick simply skips instead of starting a
                     // second backup.
                     if (m_isCurrentlyRunningBackup)

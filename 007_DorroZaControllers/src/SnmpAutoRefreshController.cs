@@ -133,7 +133,7 @@ namespace DorroZa.Controllers
                             // Only nodes that were SNMP reachable go back to Unknown until the
                             // refresh confirms them; unreachable or unknown states are kept.
                             foreach(var node in list)
-                                node.SNMPReachable = node.SNMPReachable == AccessibilityState.SnmpReachable
+                                node.SNMPReachable = node.SNMPReachable == AccessibilityState.Accessible
                                                          ? AccessibilityState.Unknown
                                                          : node.SNMPReachable;
 

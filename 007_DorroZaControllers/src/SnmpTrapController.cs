@@ -59,7 +59,7 @@ namespace DorroZa.Controllers
                     if(netnode == null || netnode.Length != 1)
                         return;
 
-                    netnode[0].SNMPReachable = AccessibilityState.SnmpUnreachable;
+                    netnode[0].SNMPReachable = AccessibilityState.Inaccessible;
                 },
                 false
             );

@@ -324,7 +324,7 @@ namespace DorroZa.Gui
 			IWinPcapService winpcapService = ServiceLocator.Current.GetInstance<IWinPcapService>();
 			// The LLDP listener and packet capture start only when the driver is already running;
 			// startup warns about the other states.
-			if (winpcapService.PcapStatus == PcapStatus.Running)
+			if (winpcapService.PcapStatus == PcapStatus.Ok)
 			{
 				ServiceLocator.Current.GetInstance<IWinPcapService>().Start();
 				// The start runs in the background; a fault is only logged, so a failed LLDP start

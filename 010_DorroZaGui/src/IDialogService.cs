@@ -26,9 +26,9 @@ namespace DorroZa.Gui
 
         void ShowModeless<T>(T viewModel) where T : IDialogViewModelBase;
 
-        string OpenFileDialog(string initialDirectory, string fileName, string defaultExtension, string filter);
+        string OpenFileDialog(string initialDirectory = null, string fileName = null, string defaultExtension = null, string filter = null);
 
-        string SaveFileDialog(string initialDirectory, string fileName, string defaultExtension, string filter);
+        string SaveFileDialog(string initialDirectory = null, string fileName = null, string defaultExtension = null, string filter = null);
 
         string OpenFolderDialog(string path);
 

@@ -207,7 +207,7 @@ namespace DorroZa.Simulator
         device.Snmp = new Snmp();
         device.AggregatePorts.Clear();
         device.CpuLimit = new CpuLimit();
-        // An SHDSL device configuration is only created when the device has a WAN port. Devices
+        // An SHDSL device configuration is only created when the device has a DSL port. Devices
         // without one keep whatever Shdsl value they had before.
         if (device.Ports.Any(p => p.Type == PortType.Dsl))
         {

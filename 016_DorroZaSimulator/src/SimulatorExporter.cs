@@ -219,7 +219,7 @@ namespace DorroZa.Simulator {
             }
 
             // Ports are matched by name. If the named port was filtered out in MakeDevice (non-MAC
-            // port ID, or neither fixed nor module), First throws rather than skipping the link.
+            // port ID, or an aggregate), First throws rather than skipping the link.
             var sourcePort = sourceDevice.Ports.First(p => Object.Equals(p.PortName, conn.SourcePort.Name));
             var targetPort = targetDevice.Ports.First(p => Object.Equals(p.PortName, conn.TargetPort.Name));
 
@@ -250,7 +250,7 @@ namespace DorroZa.Simulator {
 
             var simPorts = device.Ports
                 .Where(p => p.PortId.Type == LldpPortIdType.MacAddress)      // keep only the ports with mac as port ID
-                .Where(p => p.Type == PortType.Ethernet || p.Type == PortType.Dsl)   // keep only normal device and pluggable module ports
+                .Where(p => p.Type == PortType.Ethernet || p.Type == PortType.Dsl)   // keep only Ethernet and DSL ports, no aggregates
                 .Select(MakePort)
                 .ToArray();
 

@@ -689,7 +689,7 @@ namespace DorroZa.ApplicationServices.Alarms
             // Other accessibility states raise no event.
             if (state == AccessibilityState.Inaccessible || state == AccessibilityState.Accessible)
             {
-                AddEvent(new SnmpAccessibilityEvent(m_deviceFactory.Create((IKnownDeviceNode)node), state == AccessibilityState.Inaccessible, m_timeProvider.UtcNow, this));
+                AddEvent(new SnmpAccessibilityEvent(m_deviceFactory.Create((IKnownDeviceNode)node), state == AccessibilityState.Accessible, m_timeProvider.UtcNow, this));
             }
         }
 

@@ -58,19 +58,30 @@ namespace DorroZa.ApplicationServices.CommandRunner
     {
       return () =>
       {
-        ICommandStatusReporter commandStatusReporter = new GenericCommandStatusReporter((percent, status) =>
-          m_uiThreadSynchronizer.CallAsync(() => contextInformation.FireCommandProgress(percent, status)));
+        m_runningCommands.Register(command);
+        try
+        {
+          ICommandStatusReporter commandStatusReporter = new GenericCommandStatusReporter((percent, status) =>
+            m_uiThreadSynchronizer.CallAsync(() => contextInformation.FireCommandProgress(percent, status)));
 
-        object result = CallExecuteOnCommand(command, commandStatusReporter);
+          // Prepare and Apply run on the UI thread, Execute on this worker.
+          m_uiThreadSynchronizer.Call(command.Prepare);
+          object result = CallExecuteOnCommand(command, commandStatusReporter);
+          m_uiThreadSynchronizer.Call(command.Apply);
 
-        // Completion notifications fire only on success; an exception from Execute skips them and
-        // StartNextTask.
-        contextInformation.FireCommandCompleted(command);
-        CommandCompletedEvent?.Invoke(contextInformation.Context, command);
-        // Dequeues this command and starts the next one before the task itself finishes.
-        StartNextTask(contextInformation);
+          // Completion notifications fire only on success; an exception from Execute skips them.
+          contextInformation.FireCommandCompleted(command);
+          CommandCompletedEvent?.Invoke(contextInformation.Context, command);
 
-        return result;
+          return result;
+        }
+        finally
+        {
+          m_runningCommands.Unregister(command);
+          // Dequeues this command and starts the next one before the task itself finishes, also
+          // when the command threw, so the context's queue keeps draining.
+          StartNextTask(contextInformation);
+        }
       };
     }
 
@@ -85,9 +96,18 @@ namespace DorroZa.ApplicationServices.CommandRunner
         ((ICommand)command).Execute(commandStatusReporter);
         return null;
       }
-      return command.GetType().GetInterfaces()
-        .Single(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof (ICommand<>))
-        .GetMethod("Execute").Invoke(command, new object[] { commandStatusReporter });
+      try
+      {
+        return command.GetType().GetInterfaces()
+          .Single(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof (ICommand<>))
+          .GetMethod("Execute").Invoke(command, new object[] { commandStatusReporter });
+      }
+      catch (TargetInvocationException ex)
+      {
+        // The command's own exception, so a cancelled command still reads as cancelled.
+        ex.InnerException.Rethrow();
+        throw;
+      }
     }
 
     private Task ScheduleTask(ContextInformation contextInformation, ICommand command)

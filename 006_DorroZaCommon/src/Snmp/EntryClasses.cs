@@ -39,7 +39,7 @@ namespace DorroZa.Common.Snmp
     }
 
     // LldpRemManAddrTable.
-    [SnmpEntry("1.0.8802.1.1.2.1.4.2")]
+    [SnmpEntry("1.0.8802.1.1.2.1.4.2.1")]
     public class LldpRemManAddrTable
     {
         /// <summary>

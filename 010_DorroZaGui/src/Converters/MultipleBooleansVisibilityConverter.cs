@@ -8,7 +8,7 @@ namespace DorroZa.Gui.Converters
 {
   public class MultipleBooleansVisibilityConverter : IMultiValueConverter
   {
-    private static readonly BooleanVisibilityConverter s_converter = new BooleanVisibilityConverter();
+    private static readonly System.Windows.Controls.BooleanToVisibilityConverter s_converter = new System.Windows.Controls.BooleanToVisibilityConverter();
 
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {

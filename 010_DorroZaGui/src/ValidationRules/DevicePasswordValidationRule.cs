@@ -14,7 +14,7 @@ namespace DorroZa.Gui.ValidationRules
             // The empty string passes only when AllowEmpty is set; otherwise the shared password
             // check decides.
             if (AllowEmpty && string.IsNullOrEmpty(value as string)) return Ok();
-            return DorroZaValidate.Password((value as string), throwOnError: false)
+            return DorroZaValidate.Password((value as string), allowEmpty: false)
                 ? Ok()
                 : Error();
         }

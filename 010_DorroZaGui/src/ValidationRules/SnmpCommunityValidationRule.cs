@@ -14,7 +14,7 @@ namespace DorroZa.Gui.ValidationRules
             // Empty is accepted only when AllowEmpty is set; everything else goes to the shared
             // community-name check.
             if (AllowEmpty && string.IsNullOrEmpty(value as string)) return Ok();
-            return DorroZaValidate.SnmpCommunity((value as string), throwOnError: false)
+            return DorroZaValidate.SnmpCommunity((value as string), allowEmpty: false)
                 ? Ok()
                 : Error();
         }

@@ -36,6 +36,15 @@ namespace DorroZa.Gui.View
         }
 
         /// <summary>
+        /// Adds one item holding the text as a paragraph; returns the list so calls can chain.
+        /// </summary>
+        public static List AddListItemText(this List list, string text)
+        {
+            list.ListItems.Add(new ListItem(new Paragraph(new Run(text))));
+            return list;
+        }
+
+        /// <summary>
         /// Returns an empty string for null instead of throwing.
         /// </summary>
         public static string SafeToString(this object @object)

@@ -599,10 +599,10 @@ namespace DorroZa.Gui.ViewModels
             List<IDeviceNode> nodeList = nodeSource.ToList();
             foreach (IDeviceNode node in nodeList)
             {
-                // Only a Failed state is reset to Unknown before the refresh. Reachable and other
+                // Only an Inaccessible state is reset to Unknown before the refresh. Other
                 // states are kept, so a node that failed before is no longer shown as failed while
                 // it is being retried.
-                node.SNMPReachable = node.SNMPReachable == AccessibilityState.Failed
+                node.SNMPReachable = node.SNMPReachable == AccessibilityState.Inaccessible
                                          ? AccessibilityState.Unknown
                                          : node.SNMPReachable;
             }
@@ -903,7 +903,7 @@ namespace DorroZa.Gui.ViewModels
         {
             // The packet capture library check comes before creating a new project, so a missing
             // install does not discard the open project.
-            if (m_winPcapService.PcapStatus != PcapStatus.Installed)
+            if (m_winPcapService.PcapStatus == PcapStatus.NotInstalled)
             {
                 m_dialogService.MessageBox("WinPcap is required to be installed for this function to work.",
                                           "Error",

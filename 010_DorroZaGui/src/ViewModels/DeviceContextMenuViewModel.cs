@@ -16,8 +16,9 @@ using DorroZa.Cli;
 using DorroZa.Gui.ViewModels.Dialogs.AddConnection;
 using DorroZa.Gui.ViewModels.Dialogs.ConfigCopy;
 using DorroZa.Gui.ViewModels.Dialogs.Replace;
-using IDialogService = DorroZa.Gui.Services.Dialog.IService;
+using IDialogService = DorroZa.Gui.IDialogService;
 using ICommand = System.Windows.Input.ICommand;
+using Exception = System.Exception;
 using VendorBranding;
 
 namespace DorroZa.Gui.ViewModels

@@ -1,6 +1,9 @@
 using Autofac;
 using Autofac.Builder;
 using IContainer = Autofac.IContainer;
+using Application = System.Windows.Application;
+using Environment = System.Environment;
+using Exception = System.Exception;
 using GalaSoft.MvvmLight;
 using log4net;
 using log4net.Appender;

@@ -19,6 +19,8 @@ using DorroZa.Reports.Common.DeploymentReport.Dx;
 using DorroZa.Services;
 using DorroZa.Services.Cli;
 using DeviceReference = DorroZa.Reports.Common.DeploymentReport.Dto.DeviceReference;
+using Connection = DorroZa.Reports.Common.DeploymentReport.Dto.Connection;
+using Port = DorroZa.Cli.TaldeVik.Commands.Dto.Port;
 
 namespace DorroZa.Reports.Common.DeploymentReport
 {
@@ -60,13 +62,13 @@ namespace DorroZa.Reports.Common.DeploymentReport
             if (this.m_uiThreadSynchronizer.Call<int>((Func<int>)(() => this.m_globalState.CurrentlyOpenProject.PhysicalNetwork.NodeCount), false) < 1)
                 throw new ReportGenerationException("No devices have been deployed.");
             callback.Invoke("Building object model.");
-            Report report = (Report)null;
+            Dto.Report report = (Dto.Report)null;
             Dictionary<Device, IDeviceReference> modelDeviceReferences = new Dictionary<Device, IDeviceReference>();
             // The object model is built on the UI thread because it reads the open project; device
             // queries run afterwards off that thread.
             this.m_uiThreadSynchronizer.Call((Action)(() =>
             {
-                report = new Report()
+                report = new Dto.Report()
                 {
                     Header = {
             Generated = this.m_timeProvider.Now,
@@ -107,7 +109,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             {
                                 Hostname = portConnection.SourcePort.Device.Hostname ?? "",
                                 Location = portConnection.SourcePort.Device.Location ?? "",
-                                ChassisId = portConnection.SourcePort.Device.ChassisId != (LldpChassisId)null && portConnection.SourcePort.Device.ChassisId.Type != LldpChassisIdType.Local ? (portConnection.SourcePort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress)) : (portConnection.SourcePort.Device.Family + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress))
+                                ChassisId = portConnection.SourcePort.Device.ChassisId != (LldpChassisId)null && portConnection.SourcePort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.SourcePort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress)) : (portConnection.SourcePort.Device.Family + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress))
                             },
                             Port = string.IsNullOrEmpty(portConnection.SourcePort.Name?.ToString()) ? "Manually added" : (portConnection.SourcePort.Name?.ToString())
                         },
@@ -117,7 +119,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             {
                                 Hostname = portConnection.TargetPort.Device.Hostname ?? "",
                                 Location = portConnection.TargetPort.Device.Location ?? "",
-                                ChassisId = portConnection.TargetPort.Device.ChassisId != (LldpChassisId)null && portConnection.TargetPort.Device.ChassisId.Type != LldpChassisIdType.Local ? (portConnection.TargetPort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress)) : (portConnection.TargetPort.Device.Family + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress))
+                                ChassisId = portConnection.TargetPort.Device.ChassisId != (LldpChassisId)null && portConnection.TargetPort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.TargetPort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress)) : (portConnection.TargetPort.Device.Family + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress))
                             },
                             Port = string.IsNullOrEmpty(portConnection.TargetPort.Name?.ToString()) ? "Manually added" : (portConnection.TargetPort.Name?.ToString())
                         }
@@ -127,7 +129,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
             callback.Invoke("Querying devices in project.");
             // One long-running task per device fetches SNMP settings; the SNMP and VLAN queries
             // for a device can run at the same time.
-            Task snmpTask = Task.WhenAll(modelDeviceReferences.Select<KeyValuePair<Device, IDeviceReference>, Task>((Func<KeyValuePair<Device, IDeviceReference>, Task>)(d => Task.Factory.StartNew<SnmpConfiguration>((Func<SnmpConfiguration>)(() => this.m_interpreterService.Execute<SnmpConfiguration>(d.Value, cancellationToken, (Func<ICommand<SnmpConfiguration>>)(() => (ICommand<SnmpConfiguration>)new GetSnmpConfiguration())))
+            Task snmpTask = Task.WhenAll(modelDeviceReferences.Select<KeyValuePair<Device, IDeviceReference>, Task>((Func<KeyValuePair<Device, IDeviceReference>, Task>)(d => Task.Factory.StartNew<SnmpConfiguration>((Func<SnmpConfiguration>)(() => this.m_interpreterService.Execute<SnmpConfiguration>(d.Value, cancellationToken, (Func<Cli.ICommand<SnmpConfiguration>>)(() => (Cli.ICommand<SnmpConfiguration>)new GetSnmpConfiguration())))
             , cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default).ContinueWith((Action<Task<SnmpConfiguration>>)(t =>
                         {
                             // On success the project's read community is replaced by the one the
@@ -160,7 +162,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                                 }
                             }
                         }), cancellationToken))));
-            Task vlanTask = Task.WhenAll(modelDeviceReferences.Select<KeyValuePair<Device, IDeviceReference>, Task>((Func<KeyValuePair<Device, IDeviceReference>, Task>)(d => Task.Factory.StartNew<DeviceConfiguration>((Func<DeviceConfiguration>)(() => this.m_interpreterService.Execute<DeviceConfiguration>(d.Value, cancellationToken, (Func<ICommand<DeviceConfiguration>>)(() => (ICommand<DeviceConfiguration>)new GetVlanConfigurations())))
+            Task vlanTask = Task.WhenAll(modelDeviceReferences.Select<KeyValuePair<Device, IDeviceReference>, Task>((Func<KeyValuePair<Device, IDeviceReference>, Task>)(d => Task.Factory.StartNew<DeviceConfiguration>((Func<DeviceConfiguration>)(() => this.m_interpreterService.Execute<DeviceConfiguration>(d.Value, cancellationToken, (Func<Cli.ICommand<DeviceConfiguration>>)(() => (Cli.ICommand<DeviceConfiguration>)new GetVlanConfigurations())))
             , cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default).ContinueWith((Action<Task<DeviceConfiguration>>)(t1 =>
                 {
                     if (t1.Status == TaskStatus.RanToCompletion)

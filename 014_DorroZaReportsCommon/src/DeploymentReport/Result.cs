@@ -7,7 +7,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
 {
   public class Result : ResultBase
   {
-    public Result(Report reportData)
+    public Result(Dto.Report reportData)
     {
       if (reportData == null)
         throw new ArgumentNullException("reportData");

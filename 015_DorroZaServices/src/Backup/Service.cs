@@ -208,9 +208,7 @@ namespace DorroZa.Services.Backup
 
             try
             {
-                // The returned task is not awaited, so only exceptions thrown while starting the
-                // call land in the catch below.
-                m_configService.SetRunningConfigurationAsync(deviceReference, m_fileSystemService.ReadAllBytes(config.File), CancellationToken.None);
+                m_configService.SetRunningConfigurationAsync(deviceReference, m_fileSystemService.ReadAllBytes(config.File), CancellationToken.None).Wait();
             }
             catch (Exception ex)
             {
@@ -239,7 +237,7 @@ namespace DorroZa.Services.Backup
             try
             {
                 m_configService.SetRunningConfigurationAsync(targetDeviceReference,
-                    m_fileSystemService.ReadAllBytes(config.File), CancellationToken.None);
+                    m_fileSystemService.ReadAllBytes(config.File), CancellationToken.None).Wait();
             }
             catch (Exception ex)
             {

@@ -194,7 +194,7 @@ namespace DorroZa.Simulator.SimulatedServices
                     else
                     {
                         var tokens = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                        var settings = Pairs(tokens);
+                        var settings = Pairs(tokens, tokens[0] == "interface" || tokens[0] == "vlan" || tokens[0] == "port" ? 2 : 1);
                         switch (tokens[0])
                         {
                             case "interface":
@@ -276,12 +276,12 @@ namespace DorroZa.Simulator.SimulatedServices
 
         /// <summary>
         /// "vlan 1 interface vlan1 untagged 1,2" gives interface=vlan1, untagged=1,2: the words
-        /// after the section and its id go in key-value pairs.
+        /// after the section (and its id, where it has one) go in key-value pairs.
         /// </summary>
-        private static IDictionary<string, string> Pairs(string[] tokens)
+        private static IDictionary<string, string> Pairs(string[] tokens, int first)
         {
             var pairs = new Dictionary<string, string>();
-            for (int i = 2; i < tokens.Length; i += 2)
+            for (int i = first; i < tokens.Length; i += 2)
             {
                 pairs.Add(tokens[i], tokens[i + 1]);
             }

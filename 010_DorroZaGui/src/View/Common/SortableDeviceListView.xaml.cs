@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Practices.ServiceLocation;
 using DorroZa.ApplicationServices;
-using DorroZa.Gui.Extensions;
 using DorroZa.Gui.ViewModels.Common;
-using DorroZa.Gui.ViewModels.Configuration;
-using DorroZa.Gui.ViewModels.Settings;
 using DorroZa.Models;
 
 namespace DorroZa.Gui.View.Common

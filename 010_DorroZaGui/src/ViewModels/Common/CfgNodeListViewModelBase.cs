@@ -310,7 +310,7 @@ namespace DorroZa.Gui.ViewModels.Common
             get { return m_nodesToApply; }
             set
             {
-                if (EqualityComparer<decimal>.Default.Equals(NodesToApply, value)) return;
+                if (System.Collections.Generic.EqualityComparer<decimal>.Default.Equals(NodesToApply, value)) return;
                 m_nodesToApply = value;
                 RaiseAllPropertiesChanged();
                 RaisePropertyChanged("NodesToApply");

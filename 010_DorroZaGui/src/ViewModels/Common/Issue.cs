@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.Commands;
-using DorroZa.Commands.IssueFixes;
 
 namespace DorroZa.Gui.ViewModels.Common
 {

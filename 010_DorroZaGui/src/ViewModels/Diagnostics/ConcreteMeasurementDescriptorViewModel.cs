@@ -62,7 +62,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
                 if (value)
                 {
                     ShouldBeShown = true;
-                    m_diagViewModel.AddMeasurement(this, keepOscilloscopeProtocolRunning: true);
+                    m_diagViewModel.AddMeasurement(this, shouldBeShown: true);
                 }
                 else
                     m_diagViewModel.RemoveMeasurement(this);

@@ -9,9 +9,7 @@ using System.Windows.Media;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
 using DorroZa.Diagnostics.Descriptors;
-using DorroZa.Diagnostics.Observation;
 using DorroZa.Models;
-using DorroZa.Models.ChangeTracking;
 using DorroZa.Models.PhysicalNetwork;
 using Unit = DorroZa.Diagnostics.Unit;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -22,6 +20,7 @@ using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using IEngine = DorroZa.Diagnostics.IEngine;
+using IMeasurementEvent = DorroZa.Diagnostics.IMeasurementEvent;
 using LinearAxis = OxyPlot.Axes.LinearAxis;
 
 namespace DorroZa.Gui.ViewModels.Diagnostics
@@ -178,7 +177,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
       {
         // Unless experimental features are switched on, only devices with at least one SHDSL port
         // can be added.
-        if (model.Ports.All(p => p.Type != PortType.Shdsl)) return false;
+        if (model.Ports.All(p => p.Type != PortType.Dsl)) return false;
       }
       // A device that is already monitored cannot be added again.
       return MonitoredDevices.All(md => md.Model != model);
@@ -465,7 +464,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
             Minimum = 0 - 0.01, Maximum = 100,
           };
           break;
-        case Unit.Percentage:
+        case Unit.CpuLoad:
           unitAxis = new LinearAxis
           {
             Title = "CPU load",
@@ -475,7 +474,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
             Maximum = 2,
           };
           break;
-        case Unit.DecibelsMilliwatt:
+        case Unit.Dbm:
           unitAxis = new LinearAxis
           {
             Title = "dBm",
@@ -495,7 +494,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
             Maximum = 100,
           };
           break;
-        case Unit.Kilobytes:
+        case Unit.KiloBytes:
           unitAxis = new LinearAxis
           {
             Title = "Kilobytes",
@@ -505,7 +504,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
             Maximum = 500000
           };
           break;
-        case Unit.Decibels:
+        case Unit.SnrMargin:
           unitAxis = new LinearAxis
           {
             Title = "SNR Margin (dB)",
@@ -515,7 +514,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
             Maximum = 40
           };
           break;
-        case Unit.TemperatureCelcius:
+        case Unit.Temperature:
           unitAxis = new LinearAxis
           {
             Title = "Temperature (°C)",
@@ -634,7 +633,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
                                            });
                                          }
                                          m_plotModel.InvalidatePlot(true);
-                                       }, waitForCompletion: false);
+                                       });
 		}
 
 		private void OnProjectChanged(IProject obj)

@@ -39,7 +39,7 @@ namespace DorroZa.Gui.ViewModels.Filtering
         {
             return new FilterExpression(
                 node => ((node as IVendorDeviceNode)?.FRNTMode == FrntMode.Disabled) ||
-                        ((node as IVendorDeviceNode)?.FRNTMode == FrntMode.Unknown)
+                        ((node as IVendorDeviceNode)?.FRNTMode == FrntMode.None)
             );
         }
     }

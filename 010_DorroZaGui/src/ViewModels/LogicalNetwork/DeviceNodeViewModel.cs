@@ -1,11 +1,12 @@
 using DorroZa.Models.LogicalNetwork;
-using PhysicalNetwork = DorroZa.Models.PhysicalNetwork;
 using Alarms = DorroZa.ApplicationServices.Alarms;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork
 {
+	using PhysicalNetwork = DorroZa.Models.PhysicalNetwork;
+
 	/// <summary>
 	/// View model for a device node in the logical network. Its label follows the underlying
 	/// physical device's IP address, and its alarm state follows whichever known device it

@@ -17,6 +17,18 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             return this;
         }
 
+        /// <summary>
+        /// QuikGraph's graph has no Cleared event; it is raised when the graph is cleared through
+        /// IGraph.
+        /// </summary>
+        public event System.EventHandler Cleared;
+
+        void IGraph.Clear()
+        {
+            Clear();
+            Cleared?.Invoke(this, System.EventArgs.Empty);
+        }
+
         void IGraph.MergeVertex(INodeViewModel v, EdgeFactory<INodeViewModel, IConnectionViewModel> edgeFactory)
         {
             base.MergeVertex(v, edgeFactory);

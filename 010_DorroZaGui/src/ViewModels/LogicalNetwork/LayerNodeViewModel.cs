@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using DorroZa.ApplicationServices.Alarms;
 using DorroZa.Models.LogicalNetwork;
 using DorroZa.Models.PhysicalNetwork;
-using DorroZa.Models.PhysicalNetwork.Alarms;
 using DorroZa.Common;
 using DorroZa.ApplicationServices;
 

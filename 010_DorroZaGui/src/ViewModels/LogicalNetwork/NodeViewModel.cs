@@ -12,7 +12,6 @@ using DorroZa.ApplicationServices.Tagging;
 using DorroZa.Common;
 using DorroZa.Models.LogicalNetwork;
 using DorroZa.Models.PhysicalNetwork;
-using DorroZa.Models.PhysicalNetwork.Alarms;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork
 {
@@ -87,7 +86,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             {
                 // Skips equal values so assigning the current position triggers no model write or
                 // notification.
-                if (EqualityComparer<Point>.Default.Equals(Position, value))
+                if (System.Collections.Generic.EqualityComparer<Point>.Default.Equals(Position, value))
                     return;
 
                 Model.Position = value;

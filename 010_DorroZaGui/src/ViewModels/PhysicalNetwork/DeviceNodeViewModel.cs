@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.ApplicationServices.Filtering;
 using DorroZa.Common;
-using DorroZa.Gui.ViewModels.Commands;
 using DorroZa.Gui.Messages;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork

@@ -1,10 +1,7 @@
 using DorroZa.Common;
-using DorroZa.Common.Enums;
 using DorroZa.Diagnostics;
 using GraphX.Controls;
 using DorroZa.Models.PhysicalNetwork;
-using DorroZa.Models.PhysicalNetwork.Devices;
-using DorroZa.Models.PhysicalNetwork.Devices.PortStats;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 {

@@ -3,10 +3,8 @@ using DorroZa.Models.PhysicalNetwork;
 using DorroZa.ApplicationServices.Filtering;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
-using DorroZa.Common.Extensions;
 using DorroZa.Models.Extensions;
 using DorroZa.Diagnostics;
-using DorroZa.Models.PhysicalNetwork.Devices;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 {

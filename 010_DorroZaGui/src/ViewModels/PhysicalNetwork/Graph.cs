@@ -17,6 +17,17 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 
     #region IGraph methods
 
+    /// <summary>
+    /// QuikGraph's graph has no Cleared event; it is raised when the graph is cleared through IGraph.
+    /// </summary>
+    public event System.EventHandler Cleared;
+
+    void IGraph.Clear()
+    {
+      Clear();
+      Cleared?.Invoke(this, System.EventArgs.Empty);
+    }
+
     void IGraph.MergeVertex(INetworkNodeViewModel v,
       EdgeFactory<INetworkNodeViewModel, IConnectionViewModel> edgeFactory) => MergeVertex(v, edgeFactory);
 

@@ -6,8 +6,6 @@ using System.Linq;
 using DorroZa.ApplicationServices.Alarms;
 using DorroZa.ApplicationServices.Tagging;
 using DorroZa.Common;
-using DorroZa.Gui.Commands.PhysicalNetwork;
-using DorroZa.Gui.ViewModels.Commands;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork

@@ -6,7 +6,6 @@ using GraphX.PCL.Logic.Models;
 using QuikGraph;
 using QuikGraph.Algorithms.Observers;
 using QuikGraph.Algorithms.Search;
-using DorroZa.Gui.Utils;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 {

@@ -1,4 +1,3 @@
-using DorroZa.Gui.Utils;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 {

@@ -266,11 +266,11 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 		/// </summary>
 		private bool IsFilteringTurnedOn => m_filterModeService.CurrentFilterExpression != null;
 
-		public bool IsFilterHighlighted => IsFilteringTurnedOn && PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Highlight;
+		public bool IsFilterHighlighted => IsFilteringTurnedOn && PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Highlighting;
 
-		public bool IsFilterHidden => IsFilteringTurnedOn && !PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Hide;
+		public bool IsFilterHidden => IsFilteringTurnedOn && !PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Filtering;
 
-		public bool IsFilterDimmed => IsFilteringTurnedOn && !PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Dim;
+		public bool IsFilterDimmed => IsFilteringTurnedOn && !PassesFilter && m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.PartialFiltering;
 
 		/// <summary>
 		/// Keeps each icon type in the list at most once; adding an icon that is present or

@@ -14,7 +14,6 @@ using DorroZa.DataAccess.Settings;
 using DorroZa.Gui.Messages;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
-using DorroZa.Models.PhysicalNetwork.Devices;
 using DorroZa.Services;
 
 

@@ -44,9 +44,9 @@ namespace DorroZa.Gui.View.BottomTabs.AlarmList
 
         private void OnAlarmAdded(IAlarm alarm, AlarmStatus alarmStatus)
         {
-            // Only raised alarms flash; other statuses do nothing. The flash is posted through the
-            // UI thread synchronizer instead of running on the raising thread.
-            if (alarmStatus == AlarmStatus.Raised)
+            // Only newly detected alarms flash; alarms loaded with the project do not. The flash is
+            // posted through the UI thread synchronizer instead of running on the raising thread.
+            if (alarmStatus == AlarmStatus.NewlyDetected)
                 m_uiThreadSynchronizer.CallAsync(FlashTabs, false);
         }
 

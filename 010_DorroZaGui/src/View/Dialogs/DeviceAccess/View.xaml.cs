@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DorroZa.Gui.Models;
-using DorroZa.Gui.ViewModels.Dialogs.DeviceTypeWizard;
 
 namespace DorroZa.Gui.View.Dialogs.DeviceAccess
 {

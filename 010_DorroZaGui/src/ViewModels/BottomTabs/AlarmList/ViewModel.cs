@@ -17,7 +17,6 @@ using DorroZa.ApplicationServices.Alarms;
 using DorroZa.Models;
 using DorroZa.Services;
 using DorroZa.ApplicationServices.Filtering;
-using DorroZa.Gui.Logic;
 
 namespace DorroZa.Gui.ViewModels.BottomTabs.AlarmList
 {

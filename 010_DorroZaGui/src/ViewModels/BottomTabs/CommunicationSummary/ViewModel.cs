@@ -15,7 +15,6 @@ using DorroZa.Common;
 using DorroZa.Gui.Converters;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
-using ITaskLogService = DorroZa.Gui.TaskLogs.ITaskLogService;
 
 namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
 {

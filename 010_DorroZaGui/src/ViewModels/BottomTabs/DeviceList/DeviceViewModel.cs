@@ -309,9 +309,9 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
             RaisePropertyChanged(() => IsSNMPStateUnknown);
         }
 
-        public bool IsSNMPInaccessable => m_model.SNMPReachable == AccessibilityState.Inaccessable;
+        public bool IsSNMPInaccessable => m_model.SNMPReachable == AccessibilityState.Inaccessible;
 
-        public bool IsSNMPAccessable => m_model.SNMPReachable == AccessibilityState.Accessable;
+        public bool IsSNMPAccessable => m_model.SNMPReachable == AccessibilityState.Accessible;
 
         public bool IsSNMPStateUnknown => m_model.SNMPReachable == AccessibilityState.Unknown;
 
@@ -340,19 +340,19 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
             &&
             PassesFilter
             &&
-            m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Highlight;
+            m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Highlighting;
 
         /// <summary>
-        /// Both Hide and Filter modes hide rows that fail the expression.
+        /// Both filtering modes hide rows that fail the expression.
         /// </summary>
         public bool IsFilterHidden => 
             IsFilteringTurnedOn
             &&
             !PassesFilter
             &&
-            (m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Hide
+            (m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Filtering
              ||
-             m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.Filter);
+             m_filterModeService.CurrentMode.Type == FilteringMode.TypeEnum.PartialFiltering);
 
         /// <summary>
         /// A mode change can alter several derived flags, so all properties are refreshed.
@@ -395,9 +395,9 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
         }
 
         /// <summary>
-        /// Nodes that are not vendor nodes, or have no mode set, report Undefined.
+        /// Nodes that are not vendor nodes, or have no mode set, report None.
         /// </summary>
-        public FrntMode FrntMode => (m_model as IVendorDeviceNode)?.FRNTMode ?? FrntMode.Undefined;
+        public FrntMode FrntMode => (m_model as IVendorDeviceNode)?.FRNTMode ?? FrntMode.None;
 
         public AccessibilityState SNMPReachable => m_model.SNMPReachable;
     }

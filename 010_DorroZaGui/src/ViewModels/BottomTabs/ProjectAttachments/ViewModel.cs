@@ -143,7 +143,7 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.ProjectAttachments
 		{
 			// Single throws unless exactly one row is selected; CanExport enforces that condition.
 			IAttachment attachment = m_attachments.Single(a => a.IsSelected);
-			string saveFilePath = m_dialogService.SaveFileDialog(filename: attachment.Filename);
+			string saveFilePath = m_dialogService.SaveFileDialog(fileName: attachment.Filename);
 			if(saveFilePath == null)
 				return;
 

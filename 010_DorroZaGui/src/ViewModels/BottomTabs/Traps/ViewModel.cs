@@ -21,7 +21,6 @@ using DorroZa.Gui.Messages;
 using DorroZa.ApplicationServices.Tagging;
 using System.Windows;
 using System.Text;
-using DorroZa.Common.Diagnostics;
 
 namespace DorroZa.Gui.ViewModels.BottomTabs.Traps
 {

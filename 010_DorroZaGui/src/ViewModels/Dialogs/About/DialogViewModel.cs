@@ -14,7 +14,7 @@ using System.Xml.Linq;
 using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.Common;
 using DorroZa.Gui.CrashDump;
-using DorroZa.Gui.Oss;
+using DorroZa.Gui.View;
 using DorroZa.Gui.Properties;
 using System.Linq.Expressions;
 

@@ -73,14 +73,14 @@ namespace DorroZa.Gui.ViewModels.Dialogs.AddConnection
         {
             if (networkNode is OemDeviceNode)
                 yield return
-                    new PortViewModel(oemPortFactory.Create(null, PortType.InternalPort,
+                    new PortViewModel(oemPortFactory.Create(null, PortType.Ethernet,
                         LldpPortId.LocallyAssigned($"{guidProvider.NewGuid()}"), 0, true,
-                        PhysicalLayer.NotSpecified, PortDirection.Bidirectional));
+                        PhysicalLayer.Unknown, 0));
             else
                 yield return
-                    new PortViewModel(unknownPortFactory.Create(null, PortType.InternalPort,
+                    new PortViewModel(unknownPortFactory.Create(null, PortType.Ethernet,
                     LldpPortId.LocallyAssigned($"{guidProvider.NewGuid()}"), 0, true,
-                    PhysicalLayer.NotSpecified, PortDirection.Bidirectional));
+                    PhysicalLayer.Unknown, 0));
         }
 
         public ImageSource DeviceImage { get; }

@@ -43,7 +43,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ApplicationSettings
             get
             {
                 yield return SshClientType.Putty;
-                yield return SshClientType.OpenSshOrCygwin;
+                yield return SshClientType.Custom;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using log4net;
-using DorroZa.Gui.Infrastructure;
 using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.Backup;

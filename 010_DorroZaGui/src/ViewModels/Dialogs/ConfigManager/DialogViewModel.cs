@@ -13,7 +13,6 @@ using log4net;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
 using DorroZa.DataAccess.Settings;
-using DorroZa.Gui.Infrastructure;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.Dialogs.ConfigManager

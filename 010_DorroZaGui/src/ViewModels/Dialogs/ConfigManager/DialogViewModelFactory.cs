@@ -2,7 +2,6 @@ using System;
 using log4net;
 using DorroZa.Common;
 using DorroZa.DataAccess.Settings;
-using DorroZa.Gui.Infrastructure;
 using DorroZa.ApplicationServices;
 using DorroZa.Models.PhysicalNetwork;
 

@@ -6,7 +6,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.DeviceAccess
   /// <summary>
   /// Host for the device access dialog; it always reports itself as modified.
   /// </summary>
-  public class DialogViewModel : DialogViewModelBase
+  public class DialogViewModel : DialogViewModelBase, IDialogViewModel
   {
     public DialogViewModel(IViewModelFactory deviceSettingsViewModelFactory, IProject project)
     {

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using ICommand = System.Windows.Input.ICommand;
 using log4net;
 using VendorBranding;
+using DeviceDescription = VendorBranding.DeviceDescription;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;

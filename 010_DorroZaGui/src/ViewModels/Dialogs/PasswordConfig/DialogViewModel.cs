@@ -14,7 +14,8 @@ namespace DorroZa.Gui.ViewModels.Dialogs.PasswordConfig
   /// </summary>
   public class DialogViewModel : 
     DialogViewModelBase,
-    IDataErrorInfo
+    IDataErrorInfo,
+    IDialogViewModel
   {
     private readonly IProject m_project;
     private readonly IPasswordEvaluator m_passwordEvaluator;

@@ -12,7 +12,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ProjectSettings
     /// Edits a copy of the project settings and writes them back as a new settings object only on
     /// Apply; closing without Apply leaves the project unchanged.
     /// </summary>
-    public class DialogViewModel : DialogViewModelBase
+    public class DialogViewModel : DialogViewModelBase, IDialogViewModel
     {
         private readonly IProject m_project;
         private readonly IMessenger m_messenger;

@@ -1,5 +1,7 @@
 namespace DorroZa.Gui.ViewModels.Dialogs.ProjectSettings
 {
+  using Common = DorroZa.Common;
+
   public class ViewModelFactory : IViewModelFactory
   {
     private readonly Common.IFileSystemService m_fileSystemService;

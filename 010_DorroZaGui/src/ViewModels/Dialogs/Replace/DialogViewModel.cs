@@ -18,7 +18,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.Replace
     /// Replaces a failed device with a new one by restoring the first configuration backup found
     /// for the old device, and warns when the firmware of backup and new device differ.
     /// </summary>
-    public class DialogViewModel : DialogViewModelBase
+    public class DialogViewModel : DialogViewModelBase, IDialogViewModel
     {
         private readonly IService m_backupService;
         private readonly ILog m_log;

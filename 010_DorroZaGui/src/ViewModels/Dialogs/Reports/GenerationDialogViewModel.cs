@@ -52,8 +52,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.Reports
                 {
                     m_status = message;
                     RaisePropertyChanged(() => Status);
-                },
-                waitForUICallbackToReturn: false);
+                });
         }
 
         private readonly CancellationTokenSource m_cancellationTokenSource;

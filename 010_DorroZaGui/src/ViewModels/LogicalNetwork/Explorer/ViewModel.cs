@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight;
 using GraphX.PCL.Common;
 using DorroZa.Models.LogicalNetwork;
+using DorroZa.Common;
 
 namespace DorroZa.Gui.ViewModels.LogicalNetwork.Explorer
 {

@@ -20,7 +20,6 @@ using DorroZa.ApplicationServices;
 using DorroZa.Services;
 using DorroZa.Gui.Properties;
 using DorroZa.Models.PhysicalNetwork;
-using MessengerMessageTypes = DorroZa.Gui.ViewModels.Messages.MessengerMessageTypes;
 
 namespace DorroZa.Gui.ViewModels.PhysicalNetwork.ConnectionProperties
 {

@@ -344,8 +344,8 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.BasicSetup
         {
             Dictionary<Parameter, object> result = new Dictionary<Parameter, object>
             {
-                {Parameter.IpAddress, IPAddress.Parse(device.IPAddress)},
-                {Parameter.SubnetMask, IPAddress.Parse(device.Netmask)}
+                {Parameter.Address, IPAddress.Parse(device.IPAddress)},
+                {Parameter.Netmask, IPAddress.Parse(device.Netmask)}
             };
 
             if (device.SupportsSettingDefaultGateway)

@@ -77,7 +77,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.SelectedDevice
             {
                 // Resets a previous no-response state to Unknown so the refresh result decides it
                 // anew.
-                if (node.SNMPReachable == AccessibilityState.NoResponse)
+                if (node.SNMPReachable == AccessibilityState.Inaccessible)
                     node.SNMPReachable = AccessibilityState.Unknown;
                 try
                 {

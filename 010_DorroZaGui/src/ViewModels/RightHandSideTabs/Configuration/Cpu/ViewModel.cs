@@ -159,7 +159,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Cpu
                 return new CpuConfiguration
                 {
                     CpuLimitMode = mode,
-                    CpuSpeedLimit = mode == ServiceCpuLimitMode.ManuallyLimited ? ConvertToSpeedLimit(d.SpeedValue, d.SpeedUnit) : null
+                    CpuSpeedLimit = mode == ServiceCpuLimitMode.Manual ? ConvertToSpeedLimit(d.SpeedValue, d.SpeedUnit) : null
                 };
             })).ContinueWith(t => BusyCount--, m_uiThreadSynchronizer.UITaskScheduler);
         }
@@ -237,7 +237,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Cpu
                 {
                     item.SpeedLimitMode = new ModeViewModel { CpuMode = CpuLimitMode.Disable };
                 }
-                else if(cpuLimitConfiguration.CpuLimitMode == ServiceCpuLimitMode.AutomaticallyLimited)
+                else if(cpuLimitConfiguration.CpuLimitMode == ServiceCpuLimitMode.Auto)
                 {
                     item.SpeedLimitMode = new ModeViewModel { CpuMode = CpuLimitMode.Auto };
                 }
@@ -254,9 +254,9 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Cpu
         {
             switch (limit.Unit)
             {
-                case CpuSpeedLimitUnit.MegabitsPerSecond:
+                case CpuSpeedLimitUnit.MegaBitsPerSecond:
                     return new UnitViewModel { Description = "Mbps", Unit = CpuRateUnit.MegaBitsPerSecond };
-                case CpuSpeedLimitUnit.KilobitsPerSecond:
+                case CpuSpeedLimitUnit.KiloBitsPerSecond:
                     return new UnitViewModel { Description = "kbps", Unit = CpuRateUnit.KiloBitsPerSecond };
                 case CpuSpeedLimitUnit.FramesPerSecond:
                     return new UnitViewModel {Description = "fps", Unit = CpuRateUnit.FramesPerSecond};
@@ -275,10 +275,10 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Cpu
                 case CpuRateUnit.KiloFramesPerSecond:
                     return new CpuSpeedLimit { Speed = speed, Unit = CpuSpeedLimitUnit.KiloFramesPerSecond };
                 case CpuRateUnit.KiloBitsPerSecond:
-                    return new CpuSpeedLimit { Speed = speed, Unit = CpuSpeedLimitUnit.KilobitsPerSecond };
+                    return new CpuSpeedLimit { Speed = speed, Unit = CpuSpeedLimitUnit.KiloBitsPerSecond };
                 // Megabits per second is the fallback for any unit not listed above.
                 default:
-                    return new CpuSpeedLimit { Speed = speed, Unit = CpuSpeedLimitUnit.MegabitsPerSecond };
+                    return new CpuSpeedLimit { Speed = speed, Unit = CpuSpeedLimitUnit.MegaBitsPerSecond };
             }
         }
 
@@ -287,12 +287,12 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Cpu
             switch (speedLimitMode.CpuMode)
             {
                 case Gui.ViewModels.RightHandSideTabs.Configuration.Cpu.CpuLimitMode.Auto:
-                    return ServiceCpuLimitMode.AutomaticallyLimited;
+                    return ServiceCpuLimitMode.Auto;
                 case Gui.ViewModels.RightHandSideTabs.Configuration.Cpu.CpuLimitMode.Disable:
                     return ServiceCpuLimitMode.Disabled;
                 // Any mode other than Auto or Disable is sent as manual.
                 default:
-                    return ServiceCpuLimitMode.ManuallyLimited;
+                    return ServiceCpuLimitMode.Manual;
             }
         }
 

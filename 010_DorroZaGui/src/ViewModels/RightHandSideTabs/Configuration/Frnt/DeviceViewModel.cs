@@ -84,9 +84,9 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
                 m_selectedPortM = m_availablePorts.FirstOrDefault(p => p.PortName.Equals(status.Configuration.PortMName));
                 m_selectedPortN = m_availablePorts.FirstOrDefault(p => p.PortName.Equals(status.Configuration.PortNName));
 
-                FocalPoint = status.Configuration.Mode == FrntMode.FocalPointPartner;
+                FocalPoint = status.Configuration.Mode == FrntMode.FocalPoint;
                 // Both partner modes count as enabled. Any other mode loads as disabled.
-                Enabled = status.Configuration.Mode == FrntMode.WrappingPartner || status.Configuration.Mode == FrntMode.FocalPointPartner;
+                Enabled = status.Configuration.Mode == FrntMode.Member || status.Configuration.Mode == FrntMode.FocalPoint;
 
                 if (status.Configuration.Coupling != null)
                 {

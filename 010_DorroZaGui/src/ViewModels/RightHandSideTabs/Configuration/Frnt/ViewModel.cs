@@ -116,7 +116,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Frnt
                 configuration = new DorroZa.Services.TaldeVik.Frnt.Configuration()
                 {
                     Mode = (deviceViewModel.Enabled
-                        ? (deviceViewModel.FocalPoint ? FrntMode.FocalPoint : FrntMode.Slave)
+                        ? (deviceViewModel.FocalPoint ? FrntMode.FocalPoint : FrntMode.Member)
                         : FrntMode.Disabled),
                     PortMName = (deviceViewModel.Enabled && deviceViewModel.SelectedPortM != null) ? deviceViewModel.SelectedPortM.PortName : null,
                     PortNName = (deviceViewModel.Enabled && deviceViewModel.SelectedPortN != null) ? deviceViewModel.SelectedPortN.PortName : null,

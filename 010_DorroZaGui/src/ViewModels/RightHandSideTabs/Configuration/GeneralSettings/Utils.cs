@@ -64,7 +64,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.GeneralSettings
 					return "Network";
 				case Category.Time:
 					return "Time/date";
-				case Category.Alarms:
+				case Category.Alarm:
 					return "Alarm";
 				case Category.Other:
 					return "Other";

@@ -22,6 +22,7 @@ using DorroZa.Common;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Vlan;
+using Port = DorroZa.Services.TaldeVik.Vlan.Port;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
 {
@@ -762,7 +763,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
 									// Refresh all successfully applied devices
 									foreach(
 										var changedDevice in
-											t.Result.Where(k => k.Value == SetVlanConfigurationsResults.Successful))
+											t.Result.Where(k => k.Value == SetVlanConfigurationsResults.Success))
 									{
 										RefreshDevice(viewModelMap[changedDevice.Key]);
 									}

@@ -2,13 +2,10 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using VendorBranding;
 using DorroZa.Common;
-using DorroZa.Gui.ViewModels.Dashboard;
 using DorroZa.Models;
 using System;
 using System.Linq;
 using DorroZa.ApplicationServices;
-using DorroZa.ApplicationServices.Security.MacFilter;
-using DorroZa.Common.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter

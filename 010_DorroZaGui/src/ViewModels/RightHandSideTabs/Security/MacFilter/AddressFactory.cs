@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using VendorBranding;
 using DorroZa.Common;
-using DorroZa.Gui.ViewModels.Dashboard;
 using DorroZa.Models;
 using System;
 

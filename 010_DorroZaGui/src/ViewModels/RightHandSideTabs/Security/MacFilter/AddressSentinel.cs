@@ -2,8 +2,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using VendorBranding;
 using DorroZa.Common;
-using DorroZa.Common.Extensions;
-using DorroZa.Gui.ViewModels.Dashboard;
 using DorroZa.Models;
 using System.Windows.Input;
 using ICommand = System.Windows.Input.ICommand;

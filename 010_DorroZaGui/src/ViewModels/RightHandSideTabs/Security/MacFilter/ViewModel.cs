@@ -9,10 +9,7 @@ using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using VendorBranding;
 using log4net;
-using DorroZa.Cli.Utility;
 using DorroZa.Common;
-using DorroZa.Diagnostics.Syslog.Messages;
-using DorroZa.Gui.Commands;
 using DorroZa.Services;
 using DorroZa.Services.TaldeVik.Fdb;
 using MessageBoxResult = System.Windows.MessageBoxResult;
@@ -609,12 +606,12 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
             return device;
         }
 
-        private Device FromDevice(IDevice device)
+        private DorroZa.ApplicationServices.Security.MacFilters.Device FromDevice(IDevice device)
         {
-            return new Device
+            return new DorroZa.ApplicationServices.Security.MacFilters.Device
                     {
                         VendorDeviceNode = device.NetworkNode,
-                        Ports = device.Ports.Select(p => new Port
+                        Ports = device.Ports.Select(p => new DorroZa.ApplicationServices.Security.MacFilters.Port
                                 {
                                     PortName = p.PortName,
                                     IsEnabled = p.IsEnabled,

@@ -9,7 +9,6 @@ using ICommand = System.Windows.Input.ICommand;
 using GalaSoft.MvvmLight.CommandWpf;
 using VendorBranding;
 using DorroZa.Common;
-using DorroZa.Gui.ViewModels.Dashboard;
 using DorroZa.Models;
 using DorroZa.ApplicationServices;
 using DorroZa.ApplicationServices.Security.PortAccess;

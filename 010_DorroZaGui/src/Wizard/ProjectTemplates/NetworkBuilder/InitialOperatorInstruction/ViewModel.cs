@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorroZa.Models.ProjectTemplates;
+using QuikGraph;
 
 namespace DorroZa.Gui.Wizard.ProjectTemplates.NetworkBuilder.InitialOperatorInstruction
 {

@@ -10,6 +10,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using DorroZa.ApplicationServices.ProjectTemplates.NetworkBuilder;
 using DorroZa.Common;
 using DorroZa.DataAccess.ProjectTemplates;
+using DorroZa.Gui.ViewModels;
 using DorroZa.Gui.ViewModels.Dialogs.NetworkScreenshot;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Models.ProjectTemplates;

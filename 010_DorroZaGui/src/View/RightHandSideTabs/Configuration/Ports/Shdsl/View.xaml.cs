@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DorroZa.Gui.Controls;
 using DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl;
-using DorroZa.Gui.ViewModels.RightHandSideTabs.DeviceNode;
-using DorroZa.Gui.ViewModels.ValidationRules;
 
 namespace DorroZa.Gui.View.RightHandSideTabs.Configuration.Ports.Shdsl
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Net;
 using GalaSoft.MvvmLight;
 using DorroZa.Common;
-using DorroZa.Gui.Helpers;
 using DorroZa.Models;
 using DorroZa.Models.PhysicalNetwork;
 

@@ -7,7 +7,6 @@ using MvvmDialogs;
 using VendorBranding;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
-using DorroZa.Gui.Helpers;
 using DorroZa.Models;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet {

@@ -156,11 +156,11 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
                 {
                     // This needs a PortStatuses entry for every configured port name, or the
                     // lookup fails. Match all is true only when the ingress limit exists and its
-                    // PacketMatch is None. Each of the other match flags is read separately from
+                    // PacketMatch is All. Each of the other match flags is read separately from
                     // the same mask.
                     item.Ports.Add(new PortViewModel(priortConfiguration.PortName, priortConfiguration.Speed, priortConfiguration.Type,
                         ConvertLimit(priortConfiguration.IngressLimit), ConvertLimit(priortConfiguration.EgressLimit),
-                            priortConfiguration.IngressLimit != null && priortConfiguration.IngressLimit.PacketMatch == IngressPacketMatch.None,
+                            priortConfiguration.IngressLimit != null && priortConfiguration.IngressLimit.PacketMatch == IngressPacketMatch.All,
                             priortConfiguration.IngressLimit != null && priortConfiguration.IngressLimit.PacketMatch.HasFlag(IngressPacketMatch.Broadcast),
                             priortConfiguration.IngressLimit != null && priortConfiguration.IngressLimit.PacketMatch.HasFlag(IngressPacketMatch.Multicast),
                             priortConfiguration.IngressLimit != null && priortConfiguration.IngressLimit.PacketMatch.HasFlag(IngressPacketMatch.UnknownUnicast),
@@ -228,15 +228,15 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
             if (portSpeedLimit == null) return new NoSpeedLimit();
             switch(portSpeedLimit.Unit)
             {
-                case PortSpeedLimitUnit.BitsPerSecondInG:
+                case PortSpeedLimitUnit.GigaBitsPerSecond:
                     return new BitRatePortSpeedLimit(portSpeedLimit.Speed, BitRateUnit.GigaBitsPerSecond);
-                case PortSpeedLimitUnit.BitsPerSecondInM:
+                case PortSpeedLimitUnit.MegaBitsPerSecond:
                     return new BitRatePortSpeedLimit(portSpeedLimit.Speed, BitRateUnit.MegaBitsPerSecond);
-                case PortSpeedLimitUnit.BitsPerSecondInK:
+                case PortSpeedLimitUnit.KiloBitsPerSecond:
                     return new BitRatePortSpeedLimit(portSpeedLimit.Speed, BitRateUnit.KiloBitsPerSecond);
-                case PortSpeedLimitUnit.PacketsPerSecond:
+                case PortSpeedLimitUnit.FramesPerSecond:
                     return new FrameRatePortSpeedLimit(portSpeedLimit.Speed, FrameRateUnit.FramesPerSecond);
-                case PortSpeedLimitUnit.PacketsPerSecondInK:
+                case PortSpeedLimitUnit.KiloFramesPerSecond:
                     return new FrameRatePortSpeedLimit(portSpeedLimit.Speed, FrameRateUnit.KiloFramesPerSecond);
                 // Every unit not listed, including the megapackets unit, becomes megaframes per
                 // second.
@@ -253,8 +253,8 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
             // match flags are dropped.
             if (limit == null) return null;
 
-            var match = IngressPacketMatch.None;
-            // When all packets are matched, the mask stays None, which is how the status path
+            var match = IngressPacketMatch.All;
+            // When all packets are matched, the mask stays All, which is how the status path
             // reads match all back. Individual flags are only combined when match all is off.
             if (!matchAllPackets)
             {
@@ -277,12 +277,12 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
                 switch (typedLimit.Unit)
                 {
                     case BitRateUnit.GigaBitsPerSecond:
-                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.BitsPerSecondInG };
+                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.GigaBitsPerSecond };
                     case BitRateUnit.KiloBitsPerSecond:
-                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.BitsPerSecondInK };
+                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.KiloBitsPerSecond };
                     // Megabits is the fallback for any bit-rate unit other than giga and kilo.
                     default:
-                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.BitsPerSecondInM };
+                        return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typedLimit.Speed, Unit = PortSpeedLimitUnit.MegaBitsPerSecond };
                 }
             }
 
@@ -290,11 +290,11 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
             switch (typeFrame.Unit)
             {
                 case FrameRateUnit.FramesPerSecond:
-                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.PacketsPerSecond };
+                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.FramesPerSecond };
                 case FrameRateUnit.KiloFramesPerSecond:
-                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.PacketsPerSecondInK };
+                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.KiloFramesPerSecond };
                 default:
-                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.PacketsPerSecondInM };
+                    return new Services.TaldeVik.Eth.PortSpeedLimit { Speed = typeFrame.Speed, Unit = PortSpeedLimitUnit.MegaFramesPerSecond };
             }
         }
 

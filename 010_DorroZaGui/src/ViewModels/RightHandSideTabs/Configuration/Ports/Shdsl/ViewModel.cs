@@ -144,7 +144,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl
             var selectedCapableIndependentNodes = m_selectionService.SelectedNetworkNodesAs<INetworkNode>()
                 .OfType<IVendorDeviceNode>()
                 .Where(n => m_vendor.Devices.Capabilities.SupportsDslPortEditing(m_deviceDescriptionFactory.Create(n)))
-                .Where(n => !n.IpConflict && n.FirmwareVersion != null && n.FirmwareVersion.IsValid && Devices.FirstOrDefault(m => m.OriginalNode.ChassisId.Equals(n.ChassisId)) == null && n.Ports.Any(p => p.Type == PortType.SHDSL))
+                .Where(n => !n.IpConflict && n.FirmwareVersion != null && n.FirmwareVersion.IsValid && Devices.FirstOrDefault(m => m.OriginalNode.ChassisId.Equals(n.ChassisId)) == null && n.Ports.Any(p => p.Type == PortType.Dsl))
                 .Where(n => !string.Equals(n.Family, "falcon", StringComparison.OrdinalIgnoreCase));
             IsBusy = true;
             // Each status fetch is continued on the UI scheduler so Devices and its subscribers
@@ -182,7 +182,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl
                 .Where(n => m_vendor.Devices.Capabilities.SupportsDslPortEditing(m_deviceDescriptionFactory.Create(n)))
                 .Where(n => !n.IpConflict && n.FirmwareVersion != null && n.FirmwareVersion.IsValid)
                 .Where(n => !string.Equals(n.Family, "falcon", StringComparison.OrdinalIgnoreCase))
-                .Where(node => Devices.FirstOrDefault(n => n.OriginalNode.ChassisId.Equals(node.ChassisId)) == null && node.Ports.Any(p => p.Type == PortType.SHDSL))
+                .Where(node => Devices.FirstOrDefault(n => n.OriginalNode.ChassisId.Equals(node.ChassisId)) == null && node.Ports.Any(p => p.Type == PortType.Dsl))
                 .Any();
         }
 

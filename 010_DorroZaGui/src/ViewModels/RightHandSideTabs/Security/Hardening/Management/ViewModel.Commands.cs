@@ -129,7 +129,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
         {
             get
             {
-                return Responses.OfType<DeviceWithVulnerability>().Any(d => d.VulnerableProtocols.Any(p => p.Protocol == InsecureProtocol.SnmpV2Write));
+                return Responses.OfType<DeviceWithVulnerability>().Any(d => d.VulnerableProtocols.Any(p => p.Protocol == InsecureProtocol.Snmp));
             }
         }
 
@@ -350,7 +350,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
                         TelnetDisabled = kvp.Value.ManagementPolicy.InsecureProtocols.Any(p => p == InsecureProtocol.Telnet),
                         HttpDisabled = kvp.Value.ManagementPolicy.InsecureProtocols.Any(p => p == InsecureProtocol.Http),
                         IpConfigDisabled = kvp.Value.ManagementPolicy.InsecureProtocols.Any(p => p == InsecureProtocol.IpConfig),
-                        SnmpV2WriteCommunityDisabled = kvp.Value.ManagementPolicy.InsecureProtocols.Any(p => p == InsecureProtocol.SnmpV2Write)
+                        SnmpV2WriteCommunityDisabled = kvp.Value.ManagementPolicy.InsecureProtocols.Any(p => p == InsecureProtocol.Snmp)
                     };
                 }
             }
@@ -415,14 +415,14 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
 
         private static VulnerableProtocol MakeVulnerableProtocol(Vulnerability arg)
         {
-            if (arg == Vulnerability.HttpEnabled)
+            if (arg == Vulnerability.Http)
                 return new VulnerableProtocol { Protocol = InsecureProtocol.Http, Disable = true };
-            else if (arg == Vulnerability.IpConfigEnabled)
+            else if (arg == Vulnerability.IpConfig)
                 return new VulnerableProtocol { Protocol = InsecureProtocol.IpConfig, Disable = true };
-            else if (arg == Vulnerability.TelnetEnabled)
+            else if (arg == Vulnerability.Telnet)
                 return new VulnerableProtocol { Protocol = InsecureProtocol.Telnet, Disable = true };
-            else if (arg == Vulnerability.SnmpV2WriteCommunityEnabled)
-                return new VulnerableProtocol { Protocol = InsecureProtocol.SnmpV2Write, Disable = true };
+            else if (arg == Vulnerability.DefaultSnmpCommunity)
+                return new VulnerableProtocol { Protocol = InsecureProtocol.Snmp, Disable = true };
             return null;
         }
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using DorroZa.Services;
 using DorroZa.Services.TaldeVik.Security;
-using DorroZa.Gui.Common;
 using GalaSoft.MvvmLight.CommandWpf;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
@@ -73,7 +72,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
             ApplyFillProtocol(deviceWithVulnerability, InsecureProtocol.Telnet, TelnetFillOption.Value);
             ApplyFillProtocol(deviceWithVulnerability, InsecureProtocol.IpConfig, IpConfigFillOption.Value);
             ApplyFillProtocol(deviceWithVulnerability, InsecureProtocol.Http, HttpFillOption.Value);
-            ApplyFillProtocol(deviceWithVulnerability, InsecureProtocol.SnmpV2Write, Snmpv2WriteFillOption.Value);
+            ApplyFillProtocol(deviceWithVulnerability, InsecureProtocol.Snmp, Snmpv2WriteFillOption.Value);
         }
 
         private void ApplyFillProtocol(DeviceWithVulnerability deviceWithVulnerability, InsecureProtocol protocol, ProtocolFillOption.Code fillOption)

@@ -4,7 +4,6 @@ using DorroZa.ApplicationServices;
 using DorroZa.ApplicationServices.Security.Vulnerabilities;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
-using DorroZa.Gui.Common;
 
 namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Management
 {
