@@ -1,6 +1,8 @@
 using Microsoft.Practices.ServiceLocation;
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Interop;
 using DorroZa.Commands;
 using DorroZa.DataAccess.Settings;
 using DorroZa.Gui.ViewModels;
@@ -78,6 +80,37 @@ namespace DorroZa.Gui.View
         /// Null until the first Loaded event.
         /// </summary>
         public static MainWindow Instance { get; private set; }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct FLASHWINFO
+        {
+            public uint cbSize;
+            public IntPtr hwnd;
+            public uint dwFlags;
+            public uint uCount;
+            public uint dwTimeout;
+        }
+
+        private const uint FLASHW_ALL = 3;
+
+        [DllImport("user32.dll")]
+        private static extern bool FlashWindowEx(ref FLASHWINFO pwfi);
+
+        /// <summary>
+        /// Flashes the caption and taskbar button of the main window <paramref name="count"/> times.
+        /// </summary>
+        public void FlashWindow(int count)
+        {
+            FLASHWINFO info = new FLASHWINFO
+            {
+                hwnd = new WindowInteropHelper(this).Handle,
+                dwFlags = FLASHW_ALL,
+                uCount = (uint)count,
+                dwTimeout = 0
+            };
+            info.cbSize = (uint)Marshal.SizeOf(info);
+            FlashWindowEx(ref info);
+        }
 
         private void EnsureVisible()
         {

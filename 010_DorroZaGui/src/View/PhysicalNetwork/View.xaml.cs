@@ -17,12 +17,12 @@ using Microsoft.Practices.ServiceLocation;
 using QuikGraph;
 using DorroZa.ApplicationServices;
 using DorroZa.Common;
-using DorroZa.Common.Extensions;
 using DorroZa.Gui.Controls;
 using DorroZa.Gui.LayoutAlgorithms;
 using DorroZa.Gui.Messages;
 using DorroZa.Gui.ViewModels.PhysicalNetwork;
 using DorroZa.Models.PhysicalNetwork;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace DorroZa.Gui.View.PhysicalNetwork
 {

@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using DorroZa.Common;
+using DorroZa.Models.PhysicalNetwork;
+using DorroZa.Services.TaldeVik.Security.Hardening.Management;
+using DorroZa.Services.TaldeVik.Vlan;
+using Port = DorroZa.Services.TaldeVik.Vlan.Port;
+using Xunit;
+
+namespace DorroZa.Tests.Jobs
+{
+    /// <summary>
+    /// The jobs of /work/shared/jobs.md run from the highest class Mono loads, joined as the
+    /// simulation-mode ViewModelLocator joins them (JobKit), answered by the simulator loaded from
+    /// "TaldeVik FRNT ring.xml".
+    ///
+    /// Jobs already tested elsewhere (no second test here):
+    ///  3, 4 application settings save/load: DataAccess/AppSettingsServiceTests.
+    ///  8-10 new/open/save project, 11 project password, 9 wrong password: DataAccess/ProjectServiceTests.
+    ///  19, 59 CSV import/export of the device list: Services/CsvIoTests.
+    ///  20-22 topology edits, links, deletes: Models/PhysicalNetworkTests; 25 logical layers: Models/LogicalNetworkTests.
+    ///  26, 27 search and filter: ApplicationServices/SearchAndFilterTests.
+    ///  28 export a simulator definition: Simulator/SimulatorTests.Exported_network_loads_back_with_its_devices_ports_and_links.
+    ///  32, 33 reboot and factory reset: Cli/DeviceActionTests, Simulator/SimulatorTests.Factory_reset_command_...
+    ///  31, 36, 37, 38, 39 backup, restore, stored backups, running configuration: Simulator/SimulatorTests,
+    ///  Services/BackupServiceTests, Commands/ConfigurationCommandTests.
+    ///  42 basic setup: Commands/DeviceCommandTests.Basic_setup_...; 43 CLI script: Commands/ConfigurationCommandTests.Cli_script_...
+    ///  44 firmware upgrade order, retry, cancel: ApplicationServices/FirmwareUpgradeTests, Commands/DeviceCommandTests.Ftp_upgrade_...
+    ///  45 SNMP agent settings: Cli/SnmpTests; 49 SHDSL ports: Cli/ShdslTests; 52 general settings: Cli/GeneralSettingsTests.
+    ///  56 routing hardening: Commands/DeviceCommandTests.Routing_authentication_...; 58 802.1X write refusal: Commands/DeviceCommandTests.Refused_8021x_...
+    ///  (the simulator's 802.1X SetSettings is a no-op and its reads are fixed, so there is no model to check here).
+    ///  60 tech support: Commands/DeviceCommandTests.Refused_tech_support_...
+    ///  62 alarms, 63 traps from a broken link: ApplicationServices/AlarmServiceTests, Simulator/SimulatorTests.Breaking_a_ring_link_...
+    ///  64 syslog: ApplicationServices/SyslogServiceTests, Syslog/MessageParserTests.Server_delivers_..., Common/UdpReceiverTests (127.0.0.1).
+    ///  66 live diagnostics: Diagnostics/ProcessorTests, Simulator/SimulatorTests.Simulated_diagnostics_...
+    ///  68 reports: Reports/ReportTests; 69, 70 templates: DataAccess/ProjectTemplateServiceTests, Models/ProjectTemplateTests.
+    ///  71-78 background controllers: Controllers/ControllerTests; 72 schedule: Services/SchedulingEngineTests.
+    ///
+    /// Jobs with no test here, because they live only in the views or need Windows: 1, 2 (start-up
+    /// switches and mode switch restart the WPF App), 5, 6 (About dialog, crash dump via Windows
+    /// minidump), 7 (status bar/cancel dialog), 12, 13, 15 (dialog state, attachment dialogs), 16 (adapter choice via NetworkInterface), 23, 24 (connection view, clipart
+    /// bitmaps), 29 (starts processes), 30 (paste dialog), 34 (HTTP blink), 35, 40, 41, 61 (tab
+    /// views over UpdateDetails/DeviceQuery, covered by job 18 here), 57 (MAC filter scan: the
+    /// simulator's FDB scan fails every 10th call by design and its filter read is empty), 67 (SHDSL
+    /// reach calculator dialog). Not yet tested, though below the views: 14 (undo/redo, 006
+    /// ActionManager) and 48 (Ethernet ports through the simulated Eth service).
+    /// </summary>
+    public class JobTests : System.IDisposable
+    {
+        private readonly JobKit m_jobs = new JobKit();
+
+        public void Dispose() => m_jobs.Dispose();
+
+        [Fact]
+        public void Job17_DiscoveryFindsTheDefinitionsDevices()
+        {
+            var nodes = m_jobs.Discover();
+
+            Assert.Equal(new[] { "192.168.2.201", "192.168.2.202", "192.168.2.203" }, nodes.Select(n => n.IPAddress.ToString()));
+            Assert.Equal(new[] { "4.16.0", "5.0.2", "5.4.0" }, nodes.Select(n => n.FirmwareVersion.ToString()));
+        }
+
+        [Fact]
+        public void Job17_AnAddressThatDoesNotAnswerAddsNoDevice()
+        {
+            m_jobs.Get<DorroZa.ApplicationServices.Discovery.IService>()
+                .ScanIcmp(m_jobs.Kit.Network, new[] { System.Net.IPAddress.Parse("192.168.2.250") }, CancellationToken.None).Wait(JobKit.Patience);
+
+            Assert.Empty(m_jobs.Kit.Network.Nodes.OfType<IDeviceNode>());
+        }
+
+        [Fact]
+        public void Job18_SnmpRefreshReadsNamesPortsAndLinks()
+        {
+            var nodes = m_jobs.Discover();
+
+            Assert.Equal(new[] { "redfox-1", "viper-1", "wolverine-1" }, nodes.Select(n => n.Hostname));
+            Assert.All(nodes, n => Assert.Equal(4, n.Ports.Count));
+            Assert.Equal(AccessibilityState.Accessible, nodes[0].SNMPReachable);
+        }
+
+        [Fact]
+        public void Job50_AppliedVlanShowsInTheDevicesVlanTable()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("redfox");
+            var vlans = m_jobs.Get<DorroZa.ApplicationServices.Vlan.IService>();
+            var current = vlans.GetConfiguration(node, CancellationToken.None).Result;
+            var port2 = current.AllPorts[1];
+            var added = new Configuration { Name = "vlan10", Vid = 10, TaggedPorts = new List<Port> { port2 }, UntaggedPorts = new List<Port>(), UnconfiguredPorts = current.AllPorts.Where(p => p != port2).ToList() };
+
+            var results = vlans.ApplyConfigurations(new Dictionary<IVendorDeviceNode, IList<Configuration>> { { node, current.Configurations.Concat(new[] { added }).ToList() } }).Result;
+
+            Assert.True(results.ContainsKey(node), node.OperationStatus);
+            var vlan10 = m_jobs.Device("redfox").Vlans.Single(v => v.Vid == 10);
+            Assert.Equal(new[] { 2 }, vlan10.PortConfigurations.Select(pc => pc.Port.Id));
+            Assert.Equal(DorroZa.Simulator.Models.VlanPortConfiguration.PortMode.Tagged, vlan10.PortConfigurations.Single().Mode);
+        }
+
+        [Fact]
+        public void Job46_FrntRingPortsAppliedReachTheDevice()
+        {
+            m_jobs.Discover();
+            var frnt = m_jobs.Get<DorroZa.ApplicationServices.Frnt.IService>();
+            var node = m_jobs.Node("wolverine");
+            var status = frnt.GetStatus(node, CancellationToken.None).Result;
+            Assert.Equal(FrntMode.Member, status.Configuration.Mode);
+            var swapped = new DorroZa.Services.TaldeVik.Frnt.Configuration { Mode = FrntMode.Member, PortMName = status.Configuration.PortNName, PortNName = status.Configuration.PortMName };
+
+            Assert.True(frnt.ApplyConfigurations(m_jobs.Kit.Network, new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.Frnt.Configuration> { { node, swapped } }).Wait(JobKit.Patience));
+
+            var device = m_jobs.Device("wolverine");
+            Assert.Equal(new[] { 4, 3 }, new[] { device.Frnt.PortM.Id, device.Frnt.PortN.Id });
+        }
+
+        [Fact]
+        public void Job47_RstpAppliedSetsBridgePriorityAndPorts()
+        {
+            m_jobs.Discover();
+            var rstp = m_jobs.Get<DorroZa.ApplicationServices.Rstp.IService>();
+            var node = m_jobs.Node("viper");
+            var ports = rstp.GetStatus(node, CancellationToken.None).Result.AvailablePorts;
+            var configuration = new DorroZa.Services.TaldeVik.Stp.Configuration
+            {
+                Enabled = true, BridgePriority = 4,
+                Ports = new[] { new DorroZa.Services.TaldeVik.Stp.PortConfiguration(ports[1].Name, true, true) }
+            };
+
+            rstp.ApplyConfigurations(m_jobs.Kit.Network, new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.Stp.Configuration> { { node, configuration } }).Wait(JobKit.Patience);
+
+            var device = m_jobs.Device("viper");
+            Assert.Equal(4, device.Rstp.BridgePriority);
+            Assert.True(device.Ports[1].Rstp.AdminEdge);
+        }
+
+        [Fact]
+        public void Job51_CpuLimitAppliedReachesTheDevice()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("redfox");
+            var limit = new DorroZa.Services.TaldeVik.CPU.Configuration
+            {
+                CpuLimitMode = DorroZa.Services.TaldeVik.CPU.CpuLimitMode.Manual,
+                CpuSpeedLimit = new DorroZa.Services.TaldeVik.CPU.CpuSpeedLimit { Unit = DorroZa.Services.TaldeVik.CPU.CpuSpeedLimitUnit.MegaBitsPerSecond, Speed = 12 }
+            };
+
+            m_jobs.Get<DorroZa.ApplicationServices.Cpu.IService>().ApplyConfigurations(new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.CPU.Configuration> { { node, limit } }).Wait(JobKit.Patience);
+
+            var device = m_jobs.Device("redfox");
+            Assert.Equal("CPU limit configuration written.", node.OperationStatus);
+            Assert.Equal(new object[] { DorroZa.Services.TaldeVik.CPU.CpuLimitMode.Manual, 12u }, new object[] { device.CpuLimit.Mode, device.CpuLimit.Speed });
+        }
+
+        [Fact]
+        public void ConfigurationJobs_ADeviceThatDoesNotAnswerShowsTheFailure()
+        {
+            m_jobs.Discover();
+            var gone = m_jobs.Kit.AddDevice("192.168.2.250");
+            var limit = new DorroZa.Services.TaldeVik.CPU.Configuration { CpuLimitMode = DorroZa.Services.TaldeVik.CPU.CpuLimitMode.Auto };
+
+            m_jobs.Get<DorroZa.ApplicationServices.Cpu.IService>().ApplyConfigurations(new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.CPU.Configuration> { { gone, limit } }).Wait(JobKit.Patience);
+
+            Assert.StartsWith("Failed to write CPU limit configuration", gone.OperationStatus);
+        }
+
+        [Fact]
+        public void Job53_AdminPasswordIsSetOnTheDevice()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("viper");
+
+            Assert.True(m_jobs.Get<DorroZa.ApplicationServices.Password.IService>()
+                .SetPasswords(new[] { new DorroZa.ApplicationServices.Password.DevicePassword(node, "s3cret-Pass") }).Result);
+
+            Assert.Equal("s3cret-Pass", m_jobs.Device("viper").AdminPassword);
+        }
+
+        [Fact]
+        public void Job55_HardeningScanFindsTheDefaultsAndApplyingThePolicyRemovesThem()
+        {
+            m_jobs.Discover();
+            var hardening = m_jobs.Get<DorroZa.ApplicationServices.Security.Vulnerabilities.IService>();
+            var node = m_jobs.Node("redfox");
+            var found = (DeviceVulnerability)hardening.ScanVulnerabilities(new[] { node }, CancellationToken.None).Result.Single();
+            Assert.Contains(Vulnerability.DefaultPassword, found.Items);
+
+            hardening.SetManagementPolicies(new Dictionary<IVendorDeviceNode, DorroZa.Commands.ManagementPolicy>
+            {
+                { node, new DorroZa.Commands.ManagementPolicy(true, "n3w-Admin", new[] { DorroZa.Services.TaldeVik.Security.InsecureProtocol.Http, DorroZa.Services.TaldeVik.Security.InsecureProtocol.Telnet }) }
+            }).Wait(JobKit.Patience);
+
+            var rescanned = (DeviceVulnerability)hardening.ScanVulnerabilities(new[] { node }, CancellationToken.None).Result.Single();
+            Assert.DoesNotContain(Vulnerability.DefaultPassword, rescanned.Items);
+            Assert.DoesNotContain(Vulnerability.Http, rescanned.Items);
+            Assert.Equal("n3w-Admin", m_jobs.Device("redfox").AdminPassword);
+        }
+
+        [Fact]
+        public void Job65_ReloadBringsBackTheDefinitionAndResetLeavesVlan1()
+        {
+            var simulator = m_jobs.Simulator;
+            var redfox = m_jobs.Device("redfox");
+            redfox.Hostname = "changed";
+
+            simulator.ReloadNetwork();
+            Assert.Equal("redfox-1", m_jobs.Device("redfox").Hostname);
+
+            simulator.FactoryResetNetwork();
+            Assert.All(simulator.Topology.Devices, d => Assert.Null(d.Frnt));
+            Assert.All(simulator.Topology.Devices, d => Assert.Equal(1u, d.Vlans.Single().Vid));
+        }
+    }
+}
