@@ -8,6 +8,6 @@ namespace DorroZa.Vendor
     public class VlanDefaults : IVlanDefaults
     {
         public bool IgmpSnoopingEnabled => true;
-        public VlanPriority Priority => VlanPriority.Default;
+        public VlanPriority Priority => VlanPriority.Disabled;
     }
 }

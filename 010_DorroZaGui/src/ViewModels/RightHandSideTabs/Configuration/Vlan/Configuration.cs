@@ -137,12 +137,12 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
         private static readonly IList<VlanPriorityDescriptor> s_availablePriorityDescriptors =
             new[]
             {
-                new VlanPriorityDescriptor((VlanPriority)(-1)), new VlanPriorityDescriptor(VlanPriority.BestEffort),
-                new VlanPriorityDescriptor(VlanPriority.Background), new VlanPriorityDescriptor(VlanPriority.Spare),
-                new VlanPriorityDescriptor(VlanPriority.ExcellentEffort),
-                new VlanPriorityDescriptor(VlanPriority.ControlledLoad),
-                new VlanPriorityDescriptor(VlanPriority.Video), new VlanPriorityDescriptor(VlanPriority.Voice),
-                new VlanPriorityDescriptor(VlanPriority.NetworkControl)
+                new VlanPriorityDescriptor((VlanPriority)(-1)), new VlanPriorityDescriptor(VlanPriority.Lowest0),
+                new VlanPriorityDescriptor(VlanPriority.Prio1), new VlanPriorityDescriptor(VlanPriority.Prio2),
+                new VlanPriorityDescriptor(VlanPriority.Prio3),
+                new VlanPriorityDescriptor(VlanPriority.Prio4),
+                new VlanPriorityDescriptor(VlanPriority.Prio5), new VlanPriorityDescriptor(VlanPriority.Prio6),
+                new VlanPriorityDescriptor(VlanPriority.Highest7)
             };
 
         // index as displayed in type tabs

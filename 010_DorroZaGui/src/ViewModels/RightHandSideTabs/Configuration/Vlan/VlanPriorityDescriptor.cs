@@ -23,21 +23,21 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
                 {
                     case VlanPriority.Disabled:
                         return "Disabled";
-                    case VlanPriority.Pri0Low:
+                    case VlanPriority.Lowest0:
                         return "0 (Lowest)";
-                    case VlanPriority.Pri1:
+                    case VlanPriority.Prio1:
                         return "1";
-                    case VlanPriority.Pri2:
+                    case VlanPriority.Prio2:
                         return "2";
-                    case VlanPriority.Pri3:
+                    case VlanPriority.Prio3:
                         return "3";
-                    case VlanPriority.Pri4:
+                    case VlanPriority.Prio4:
                         return "4";
-                    case VlanPriority.Pri5:
+                    case VlanPriority.Prio5:
                         return "5";
-                    case VlanPriority.Pri6:
+                    case VlanPriority.Prio6:
                         return "6";
-                    case VlanPriority.Pri7High:
+                    case VlanPriority.Highest7:
                         return "7 (Highest)";
                     default:
                         return "<unknown priority value>";
