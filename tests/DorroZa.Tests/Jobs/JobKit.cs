@@ -113,6 +113,9 @@ namespace DorroZa.Tests.Jobs
 
         public T Get<T>() => Container.Resolve<T>();
 
+        /// <summary>A temp folder the jobs may write files to.</summary>
+        public string Folder => m_folder.Path;
+
         public DorroZa.Simulator.Models.Device Device(string id) => Simulator.Topology.Devices.Single(d => d.Id == id);
 
         public IPAddress AddressOf(string id) => Device(id).Interfaces.First().Address.IpAddress;
@@ -134,6 +137,17 @@ namespace DorroZa.Tests.Jobs
             Container.Dispose();
             Kit.Dispose();
             m_folder.Dispose();
+        }
+
+        /// <summary>
+        /// Stand-in for the GUI's TopologyScreenShotSource (it renders the WPF topology view): a
+        /// blank placeholder picture.
+        /// </summary>
+        public sealed class BlankScreenShot : DorroZa.ApplicationServices.ITopologyScreenShotSource
+        {
+            public System.Collections.Generic.IEnumerable<byte> TakeScreenShot() => new byte[] { 0 };
+
+            public System.Collections.Generic.IEnumerable<byte> TakeScreenShot(double dpi) => TakeScreenShot();
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using DorroZa.Commands;
 using DorroZa.Common;
+using DorroZa.Models.Extensions;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services.TaldeVik.Security.Hardening.Management;
 using DorroZa.Services.TaldeVik.Vlan;
@@ -30,21 +32,27 @@ namespace DorroZa.Tests.Jobs
     ///  45 SNMP agent settings: Cli/SnmpTests; 49 SHDSL ports: Cli/ShdslTests; 52 general settings: Cli/GeneralSettingsTests.
     ///  56 routing hardening: Commands/DeviceCommandTests.Routing_authentication_...; 58 802.1X write refusal: Commands/DeviceCommandTests.Refused_8021x_...
     ///  (the simulator's 802.1X SetSettings is a no-op and its reads are fixed, so there is no model to check here).
-    ///  60 tech support: Commands/DeviceCommandTests.Refused_tech_support_...
+    ///  60 tech-support refusal: Commands/DeviceCommandTests.Refused_tech_support_...
     ///  62 alarms, 63 traps from a broken link: ApplicationServices/AlarmServiceTests, Simulator/SimulatorTests.Breaking_a_ring_link_...
     ///  64 syslog: ApplicationServices/SyslogServiceTests, Syslog/MessageParserTests.Server_delivers_..., Common/UdpReceiverTests (127.0.0.1).
     ///  66 live diagnostics: Diagnostics/ProcessorTests, Simulator/SimulatorTests.Simulated_diagnostics_...
-    ///  68 reports: Reports/ReportTests; 69, 70 templates: DataAccess/ProjectTemplateServiceTests, Models/ProjectTemplateTests.
+    ///  68 reports: Reports/ReportTests; 69, 70 template files: DataAccess/ProjectTemplateServiceTests, Models/ProjectTemplateTests.
     ///  71-78 background controllers: Controllers/ControllerTests; 72 schedule: Services/SchedulingEngineTests.
+    ///  12 project settings read by a job: Controllers/ControllerTests (ProjectSettingsFactory -> IProject.Settings -> backup schedule, SNMP refresh).
+    ///
+    /// Tested here: 14, 16, 17, 18, 23/61, 30, 35, 40, 46, 47, 48, 50, 51, 53, 55, 60 (success), 65, 69 (export from
+    /// the simulated devices, saved and read back). Each family's harmless mistake: discovery and device details of a
+    /// device that doesn't answer and a configuration write to one here; a wrong project/template password in
+    /// DataAccess; refused writes and downloads in Commands; a lost connection in Cli/DeviceActionTests.
     ///
     /// Jobs with no test here, because they live only in the views or need Windows: 1, 2 (start-up
     /// switches and mode switch restart the WPF App), 5, 6 (About dialog, crash dump via Windows
-    /// minidump), 7 (status bar/cancel dialog), 12, 13, 15 (dialog state, attachment dialogs), 16 (adapter choice via NetworkInterface), 23, 24 (connection view, clipart
-    /// bitmaps), 29 (starts processes), 30 (paste dialog), 34 (HTTP blink), 35, 40, 41, 61 (tab
-    /// views over UpdateDetails/DeviceQuery, covered by job 18 here), 57 (MAC filter scan: the
+    /// minidump), 7 (status bar/cancel dialog), 13, 15 (dialog state, attachment dialogs), 24 (clipart
+    /// bitmaps), 29 (starts processes), 41 (device attachment dialogs), 57 (MAC filter scan: the
     /// simulator's FDB scan fails every 10th call by design and its filter read is empty), 67 (SHDSL
-    /// reach calculator dialog). Not yet tested, though below the views: 14 (undo/redo, 006
-    /// ActionManager) and 48 (Ethernet ports through the simulated Eth service).
+    /// reach calculator dialog). 34 (power-LED blink) has nothing to observe: the simulated HTTP
+    /// session answers every GET with Bad Request and the loop only repeats it. In 48 the simulated
+    /// port has no enabled state, so a disabled port cannot show in its model; speed and limits do.
     /// </summary>
     public class JobTests : System.IDisposable
     {
@@ -209,6 +217,161 @@ namespace DorroZa.Tests.Jobs
             simulator.FactoryResetNetwork();
             Assert.All(simulator.Topology.Devices, d => Assert.Null(d.Frnt));
             Assert.All(simulator.Topology.Devices, d => Assert.Equal(1u, d.Vlans.Single().Vid));
+        }
+
+        [Fact]
+        public void Job14_UndoAndRedoOfADeletedDevice()
+        {
+            m_jobs.Discover();
+            var network = m_jobs.Kit.Network;
+            var viper = m_jobs.Node("viper");
+            var actions = new ActionManager();
+            network.RemoveNode(viper);
+            actions.Register(new DorroZa.Gui.ViewModels.DeleteDeviceAction(network, new[] { viper }));
+
+            actions.Undo();
+            Assert.Contains(viper, network.Nodes);
+            Assert.True(actions.CanRedo);
+
+            actions.Redo();
+            Assert.DoesNotContain(viper, network.Nodes);
+            Assert.Equal(new[] { true, false }, new[] { actions.CanUndo, actions.CanRedo });
+        }
+
+        [Fact]
+        public void Job16_TheChosenLocalAdapterIsTheOneTheIpConfigScanUses()
+        {
+            var adapter = m_jobs.Get<ILocalInterface>().Enumerate()
+                .Select(i => new NetworkAdapter(i.Addresses, i.Name, i.AdapterDescription, i.Mac)).Single();
+            var selection = new DorroZa.Services.LocalInterfaceSelection { CurrentInterfaceAddress = adapter.CidrAddresses.First() };
+
+            m_jobs.Get<DorroZa.ApplicationServices.Discovery.IService>()
+                .ScanIpConfig(m_jobs.Kit.Network, selection.CurrentInterfaceAddress, CancellationToken.None).Wait(JobKit.Patience);
+
+            Assert.Equal("192.168.2.100", selection.CurrentInterfaceAddress.IpAddress.ToString());
+            // Only the 4.x switch answers IPconfig; the 5.x ones stay silent.
+            Assert.Equal("192.168.2.201", m_jobs.Kit.Network.Nodes.OfType<IVendorDeviceNode>().Single().IPAddress.ToString());
+        }
+
+        [Fact]
+        public void Job30_CopiedStoredConfigurationIsListedForTheTargetDevice()
+        {
+            m_jobs.Discover();
+            var references = m_jobs.Get<IDeviceReferenceFactory>();
+            var backups = new DorroZa.Services.Backup.Service(m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(), m_jobs.Kit.Vendor,
+                new DorroZa.Gui.ProcessStarter(), m_jobs.Get<log4net.ILog>(), new TimeProvider(), m_jobs.Simulator.ConfigService);
+            var stored = backups.Backup(references.Create(m_jobs.Node("viper")), CancellationToken.None).Result;
+            var target = references.Create(m_jobs.Node("wolverine"));
+
+            backups.Copy(target, stored);
+
+            var copied = backups.Enumerate(target).Single();
+            Assert.Equal(System.IO.File.ReadAllBytes(stored.File), System.IO.File.ReadAllBytes(copied.File));
+        }
+
+        [Fact]
+        public void Job35_DeviceDetailsRefreshShowsWhatChangedOnTheDevice()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("redfox");
+            m_jobs.Device("redfox").Location = "Cabinet Z";
+
+            m_jobs.Get<ICommandRunnerService>().RunCommand(node, m_jobs.Get<IUpdateDetailsCommandFactory>().Create(node, CancellationToken.None)).Wait(JobKit.Patience);
+
+            Assert.Equal(new[] { "Cabinet Z", "SIM-0101" }, new[] { node.Location, node.SerialNumber });
+        }
+
+        [Fact]
+        public void Job35_DetailsOfADeviceThatDoesNotAnswerMarkItUnreachable()
+        {
+            m_jobs.Discover();
+            var gone = m_jobs.Kit.AddDevice("192.168.2.250");
+
+            m_jobs.Get<ICommandRunnerService>().RunCommand(gone, m_jobs.Get<IUpdateDetailsCommandFactory>().Create(gone, CancellationToken.None)).Wait(JobKit.Patience);
+
+            Assert.Equal(AccessibilityState.Inaccessible, gone.SNMPReachable);
+        }
+
+        [Fact]
+        public void Job23_61_CommunicationSummaryShowsTheRingPortStates()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("redfox");
+
+            var summary = m_jobs.Get<ICommandRunnerService>().RunCommand(node,
+                new GetCommunicationSummaryCommand(node, m_jobs.Get<DorroZa.Services.IDeviceQuery>(), CancellationToken.None)).Result;
+
+            Assert.Equal(new[] { "Disabled", "Disabled", "Standby", "Operational" }, summary.OrderBy(s => s.PortId).Select(s => s.State));
+        }
+
+        [Fact]
+        public void Job40_CommunicationDetailsFollowThePortsLink()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("viper");
+            var query = m_jobs.Get<DorroZa.Services.IDeviceQuery>();
+            var runner = m_jobs.Get<ICommandRunnerService>();
+
+            var linked = runner.RunCommand(node, new GetCommunicationDetailsCommand(node, node.Ports[2], query, CancellationToken.None)).Result;
+            var unused = runner.RunCommand(node, new GetCommunicationDetailsCommand(node, node.Ports[1], query, CancellationToken.None)).Result;
+
+            Assert.Equal(new object[] { "Up", 417 }, new object[] { linked.Link, linked.UnicastPacketsIn });
+            Assert.Equal(new object[] { "Down", 0L }, new object[] { unused.Link, unused.TotalBytesIn });
+        }
+
+        [Fact]
+        public void Job48_EthernetPortSpeedAndLimitReachTheDevice()
+        {
+            m_jobs.Discover();
+            var ethernet = m_jobs.Get<DorroZa.ApplicationServices.Ports.Ethernet.IService>();
+            var node = m_jobs.Node("wolverine");
+            var status = ethernet.GetStatus(node, CancellationToken.None).Result;
+            var port2 = status.Configuration.Ports.ElementAt(1);
+            var limited = new DorroZa.Services.TaldeVik.Eth.PortConfiguration(port2.PortName, "10-full", port2.Type, null,
+                new DorroZa.Services.TaldeVik.Eth.PortSpeedLimit { Unit = DorroZa.Services.TaldeVik.Eth.PortSpeedLimitUnit.MegaBitsPerSecond, Speed = 5 }, null, true);
+
+            ethernet.ApplyConfigurations(new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.Eth.Configuration>
+                { { node, new DorroZa.Services.TaldeVik.Eth.Configuration { Ports = new[] { limited } } } }).Wait(JobKit.Patience);
+
+            var port = m_jobs.Device("wolverine").Ports[1];
+            Assert.Equal("Eth configuration written.", node.OperationStatus);
+            Assert.Equal(new object[] { "10-full", 5u }, new object[] { port.Speed, port.EgressLimit.Speed });
+            Assert.False(status.PortStatuses[port2.PortName].IsLinkUp);
+        }
+
+        [Fact]
+        public void Job60_TechSupportDownloadWritesTheDevicesArchive()
+        {
+            m_jobs.Discover();
+            var node = m_jobs.Node("redfox");
+
+            m_jobs.Get<ICommandRunnerService>().RunCommand(node, new TechSupportDownloadCommand(node, m_jobs.Simulator.DeviceTechSupport,
+                m_jobs.Get<log4net.ILog>(), m_jobs.Folder, CancellationToken.None)).Wait(JobKit.Patience);
+
+            Assert.Equal("Download completed", node.OperationStatus);
+            var archive = System.IO.Directory.GetFiles(m_jobs.Folder, "Cabinet A_redfox-1_*.tar.gz").Single();
+            Assert.Equal(new byte[] { 0x1f, 0x8b }, System.IO.File.ReadAllBytes(archive).Take(2));
+        }
+
+        [Fact]
+        public void Job69_ExportedTemplateKeepsEachDevicesRunningConfiguration()
+        {
+            m_jobs.Discover();
+            // The PC, as a scan of its own address adds it, and its link, as the SelfLinkController (007) adds it.
+            m_jobs.Kit.LinkPc(m_jobs.Kit.AddPc(), m_jobs.Node("redfox"), 1);
+            var config = m_jobs.Simulator.ConfigService;
+            var export = new DorroZa.ApplicationServices.ProjectTemplates.Export.Service(m_jobs.Kit.Vendor, config, m_jobs.Get<IDeviceReferenceFactory>());
+            var template = export.MakeTemplateAsync(m_jobs.Kit.Project, new JobKit.BlankScreenShot(), CancellationToken.None).Result;
+            var xml = new XmlSerializationService();
+            var templates = new DorroZa.DataAccess.ProjectTemplates.Service(new DorroZa.DataAccess.ProjectTemplates.IoService(new DorroZa.DataAccess.ProjectTemplates.PasswordProtectionService(xml), new FileSystemService(), xml));
+            var path = System.IO.Path.Combine(m_jobs.Folder, "ring.template");
+
+            templates.Save(path, template, null);
+
+            var saved = templates.Load(path, null).Graph.Vertices.ToDictionary(d => d.IPAddress.ToString(), d => d.ConfigurationFileContents);
+            Assert.Equal(3, saved.Count);
+            var redfox = m_jobs.Node("redfox");
+            Assert.Equal(config.GetRunningConfigurationAsync(m_jobs.Get<IDeviceReferenceFactory>().Create(redfox), CancellationToken.None).Result, saved[redfox.IPAddress.ToString()]);
         }
     }
 }
