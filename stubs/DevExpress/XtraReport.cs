@@ -206,11 +206,3 @@ namespace DevExpress.DataAccess.ObjectBinding
         public object DataSource { get; set; }
     }
 }
-
-namespace DevExpress.Xpf.Utils
-{
-}
-
-namespace DevExpress.Xpf.Editors
-{
-}

@@ -20,14 +20,12 @@ namespace GraphX.Controls
             Target = target;
             Edge = edge;
             DataContext = edge;
-            ShowLabels = showLabels;
             ShowArrows = showArrows;
         }
 
         public VertexControl Source { get; set; }
         public VertexControl Target { get; set; }
         public object Edge { get; set; }
-        public bool ShowLabels { get; set; }
         public bool ShowArrows { get; set; }
 
         protected override void OnRender(DrawingContext drawingContext)

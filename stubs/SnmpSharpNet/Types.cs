@@ -13,8 +13,7 @@ namespace SnmpSharpNet
     public enum SnmpVersion
     {
         Ver1 = 0,
-        Ver2 = 1,
-        Ver3 = 3
+        Ver2 = 1
     }
 
     /// <summary>Base of every SNMP value; Type is the BER tag.</summary>

@@ -235,9 +235,9 @@ namespace DorroZa.Simulator.SimulatedServices
 
         private Simulator.Models.VlanPriority FromServiceObject(VlanPriority vlanPriority)
         {
-            // Mapped by value: the vendor enum gives several names to one value (Default =
-            // Disabled), so its ToString need not match the simulator's member name.
-            return (Simulator.Models.VlanPriority) (int) vlanPriority;
+            // Same name-based mapping as ToServiceObject, in the other direction.
+            return (Simulator.Models.VlanPriority) Enum.Parse(typeof (Simulator.Models.VlanPriority),
+                vlanPriority.ToString());
         }
     }
 }

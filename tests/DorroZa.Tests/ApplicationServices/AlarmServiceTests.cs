@@ -198,19 +198,6 @@ namespace DorroZa.Tests.ApplicationServices
         }
 
         /// <summary>
-        /// The trap listener's stand-in: the real hosts listen on UDP port 162.
-        /// </summary>
-        private sealed class TrapHost : ISnmpTrapHost
-        {
-            public event Action<DateTime, IPAddress, Oid, VbCollection> TrapEvent;
-            public event Action<Exception> ServerThreadFailed;
-            public void Raise(IPAddress from, Oid oid, VbCollection bindings) => TrapEvent?.Invoke(DateTime.UtcNow, from, oid, bindings);
-            public void Start() { }
-            public void Stop() { }
-            public void Dispose() { }
-        }
-
-        /// <summary>
         /// No CLI here: only temperature and SNR traps would read thresholds over it.
         /// </summary>
         private sealed class NoCli : IInterpreterService

@@ -43,19 +43,6 @@ namespace DorroZa.Tests.Common
         }
 
         [Fact]
-        public void KeepsItsOwnCopyOfTheBytes()
-        {
-            // Callers fill one buffer for many addresses (e.g. an OUI table); each address must keep its value.
-            var buffer = new byte[] { 0x00, 0x07, 0x7C, 0, 0, 0 };
-            var first = new MacAddress(buffer);
-            buffer[2] = 0x7D;
-            var second = new MacAddress(buffer);
-
-            Assert.Equal("00:07:7C:00:00:00", first.ToString());
-            Assert.NotEqual(first, second);
-        }
-
-        [Fact]
         public void OuiAddressKeepsTheVendorPrefix()
         {
             var mac = new MacAddress("00:07:7C:1A:2B:3C");

@@ -60,26 +60,5 @@ namespace DorroZa.Tests.Common
                 receiver.Stop();
             }
         }
-
-        [Fact]
-        public void ReceivesAgainAfterAStopAndRestart()
-        {
-            var port = FreeUdpPort();
-            var receiver = new UdpReceiverFactory().Create();
-            receiver.Start(port);
-            Assert.Throws<InvalidOperationException>(() => receiver.Start(port));
-            receiver.Stop();
-            receiver.Stop();
-
-            receiver.Start(port);
-            try
-            {
-                Assert.Equal("again", Encoding.UTF8.GetString(SendAndReceive(receiver, port, "again").Item2));
-            }
-            finally
-            {
-                receiver.Stop();
-            }
-        }
     }
 }

@@ -292,16 +292,6 @@ namespace DorroZa.Tests.Controllers
                 bool redirectStandardError = false, string workingDirectory = null, bool? useShellExecute = null) => throw new NotSupportedException();
         }
 
-        private sealed class TrapHost : ISnmpTrapHost
-        {
-            public event Action<DateTime, IPAddress, Oid, VbCollection> TrapEvent;
-            public event Action<Exception> ServerThreadFailed;
-            public void Raise(IPAddress from, Oid oid, VbCollection bindings) => TrapEvent?.Invoke(DateTime.UtcNow, from, oid, bindings);
-            public void Start() { }
-            public void Stop() { }
-            public void Dispose() { }
-        }
-
         private sealed class LldpListener : ILldpListener
         {
             public event Action<LldpInformation> AnnouncementEvent;

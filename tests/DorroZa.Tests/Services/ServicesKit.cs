@@ -127,4 +127,17 @@ namespace DorroZa.Tests.Services
             m_socket.Close();
         }
     }
+
+    /// <summary>
+    /// The trap listener's stand-in: the real hosts listen on UDP port 162.
+    /// </summary>
+    internal sealed class TrapHost : ISnmpTrapHost
+    {
+        public event Action<DateTime, IPAddress, Oid, VbCollection> TrapEvent;
+        public event Action<Exception> ServerThreadFailed;
+        public void Raise(IPAddress from, Oid oid, VbCollection bindings) => TrapEvent?.Invoke(DateTime.UtcNow, from, oid, bindings);
+        public void Start() { }
+        public void Stop() { }
+        public void Dispose() { }
+    }
 }
