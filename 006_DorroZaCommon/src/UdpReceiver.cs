@@ -39,6 +39,7 @@ namespace DorroZa.Common
 
         public void Stop()
         {
+            UdpClient client;
             Thread thread;
             lock (m_lock)
             {
@@ -46,7 +47,11 @@ namespace DorroZa.Common
                 {
                     return;
                 }
-                m_client.Close();
+                // Only the socket is closed here, which ends a blocked or starting Receive with an
+                // exception the thread handles; UdpClient.Close clears its Client before it counts
+                // as closed, so a Receive starting meanwhile would throw NullReferenceException.
+                client = m_client;
+                client.Client.Close();
                 m_client = null;
                 thread = m_thread;
                 m_thread = null;
@@ -55,6 +60,7 @@ namespace DorroZa.Common
             {
                 thread.Join();
             }
+            client.Close();
         }
 
         private void Receive(object state)

@@ -100,7 +100,9 @@ namespace DorroZa.Tests.Services
                 try { length = m_socket.ReceiveFrom(buffer, ref from); }
                 catch (SocketException) { continue; }
                 var packet = new SnmpV2Packet();
-                packet.decode(buffer, length);
+                // A stray datagram on this port (not SNMP) is skipped; thrown here it would end the test process.
+                try { packet.decode(buffer, length); }
+                catch (Exception) { continue; }
                 var pdu = packet.Pdu;
                 var answers = pdu.Type == PduType.GetBulk
                     ? pdu.VbList.SelectMany(vb => Next(vb.Oid, pdu.MaxRepetitions)).ToList()
