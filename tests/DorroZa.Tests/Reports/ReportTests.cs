@@ -43,8 +43,8 @@ namespace DorroZa.Tests.Reports
             // The devices are found and read as the user would before reporting: an ICMP scan,
             // then an SNMP refresh.
             var addresses = m_simulator.Topology.Devices.Select(d => d.Interfaces.First().Address.IpAddress);
-            m_container.Resolve<DorroZa.ApplicationServices.Discovery.IService>().ScanIcmp(m_kit.Network, addresses, CancellationToken.None).Wait(s_patience);
-            m_container.Resolve<DorroZa.ApplicationServices.Snmp.IService>().Refresh(m_kit.Network, CancellationToken.None).Wait(s_patience);
+            Assert.True(m_container.Resolve<DorroZa.ApplicationServices.Discovery.IService>().ScanIcmp(m_kit.Network, addresses, CancellationToken.None).Wait(s_patience));
+            Assert.True(m_container.Resolve<DorroZa.ApplicationServices.Snmp.IService>().Refresh(m_kit.Network, CancellationToken.None).Wait(s_patience));
         }
 
         public void Dispose()

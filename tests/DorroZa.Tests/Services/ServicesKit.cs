@@ -57,13 +57,15 @@ namespace DorroZa.Tests.Services
     }
 
     /// <summary>
-    /// Runs UI-thread calls inline on the calling thread.
+    /// Runs UI-thread calls inline on the calling thread, one at a time as the one UI thread would:
+    /// commands of several devices apply their results to the same network.
     /// </summary>
     internal sealed class InlineUiThread : IUIThreadSynchronizer
     {
-        public T Call<T>(Func<T> expr, bool highPriority = false) => expr();
-        public void Call(Action expr, bool highPriority = false) => expr();
-        public void CallAsync(Action expr, bool highPriority = false) => expr();
+        private readonly object m_gate = new object();
+        public T Call<T>(Func<T> expr, bool highPriority = false) { lock (m_gate) return expr(); }
+        public void Call(Action expr, bool highPriority = false) { lock (m_gate) expr(); }
+        public void CallAsync(Action expr, bool highPriority = false) { lock (m_gate) expr(); }
         public void RunFramesUntil(Func<bool> predicate) { while (!predicate()) Thread.Sleep(10); }
         public TaskScheduler UITaskScheduler => TaskScheduler.Default;
     }
