@@ -33,12 +33,12 @@ namespace DorroZa.Tests.Reports
         private static readonly TimeSpan s_patience = TimeSpan.FromSeconds(30);
         private readonly AppKit m_kit = new AppKit();
         private readonly TempFolder m_folder = new TempFolder();
-        private readonly SimulatorApplication m_simulator;
-        private readonly IContainer m_container;
+        private SimulatorApplication m_simulator;
+        private IContainer m_container;
 
-        public ReportTests()
+        private void Open(string definition)
         {
-            m_simulator = new SimulatorApplication(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Simulator Definitions", "Mixed vendors.xml"), m_kit.Vendor, new TimeProvider());
+            m_simulator = new SimulatorApplication(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Simulator Definitions", definition), m_kit.Vendor, new TimeProvider());
             m_container = Container();
             // The devices are found and read as the user would before reporting: an ICMP scan,
             // then an SNMP refresh.
@@ -49,7 +49,7 @@ namespace DorroZa.Tests.Reports
 
         public void Dispose()
         {
-            m_container.Dispose();
+            m_container?.Dispose();
             m_folder.Dispose();
             m_kit.Dispose();
         }
@@ -90,10 +90,11 @@ namespace DorroZa.Tests.Reports
         }
 
         [Theory]
-        [InlineData("Deployment", "Hostname: redfox-1", "TrapHostAddresses: 198.18.1.200", "UntaggedPorts: 1-4")]
-        [InlineData("Security Status", "UnsupportedDevices:", "Hostname: redfox-1", "Hostname: rt-1", "SerialNumber: SIM-0201")]
-        public void Report_is_saved_as_a_pdf_with_the_simulated_devices_data(string reportName, params string[] expectedLines)
+        [InlineData("Mixed vendors.xml", "Deployment", "Hostname: redfox-1", "TrapHostAddresses: 198.18.1.200", "UntaggedPorts: 1-4")]
+        [InlineData("TaldeVik FRNT ring.xml", "Security Status", "UnsupportedDevices:", "Hostname: redfox-1", "Hostname: wolverine-1", "SerialNumber: SIM-0103", "WriteCommunity: private", "[0]: 192.168.2.203/24")]
+        public void Report_is_saved_as_a_pdf_with_the_simulated_devices_data(string definition, string reportName, params string[] expectedLines)
         {
+            Open(definition);
             var service = new DorroZa.ApplicationServices.Reports.Service(m_container);
             Registry.RegisterReports(service);
             var progress = new List<string>();
@@ -113,6 +114,7 @@ namespace DorroZa.Tests.Reports
         [Fact]
         public void Report_of_a_project_without_devices_is_refused()
         {
+            Open("Mixed vendors.xml");
             var service = new DorroZa.ApplicationServices.Reports.Service(m_container);
             Registry.RegisterReports(service);
             foreach (var node in m_kit.Network.Nodes.ToArray())
