@@ -24,7 +24,7 @@ namespace DorroZa.Gui.ViewModels.Filtering
     public abstract class FilterBase<TInstance> : FilterBase
     {
         private INetwork m_network;
-        private readonly List<TInstance> m_instances;
+        private List<TInstance> m_instances;
 
         protected FilterBase(IGlobalState globalState,
             INetwork network, IMessenger messenger)
@@ -148,8 +148,8 @@ namespace DorroZa.Gui.ViewModels.Filtering
                 return 0;
             });
 
-            // The list is a plain List, not observable, so the whole property is re-raised to
-            // refresh the view.
+            // The list is a plain List, not observable, so the view is handed a new list.
+            m_instances = new List<TInstance>(m_instances);
             RaisePropertyChanged(() => Instances);
         }
 

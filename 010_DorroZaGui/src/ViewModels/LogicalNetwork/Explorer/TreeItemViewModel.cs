@@ -121,9 +121,9 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork.Explorer
 
 		private void ResortChildren()
 		{
-			// Builds a new collection rather than sorting in place, so anything bound to the old
-			// Children instance keeps that instance.
+			// Builds a new collection rather than sorting in place, and tells the view of it.
 			Children = new ObservableCollection<ITreeItemViewModel>(Children.OrderBy(n => n.Label));
+			RaisePropertyChanged(() => Children);
 		}
 
 		#endregion

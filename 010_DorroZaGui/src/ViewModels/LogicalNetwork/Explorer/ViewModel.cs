@@ -63,6 +63,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork.Explorer
 				Roots?.ForEach(r => r.IsSelectedChanged -= OnTreeItemViewModelSelectedChanged);
 				Roots = (m_model == null) ? new ObservableCollection<ITreeItemViewModel>() : new ObservableCollection<ITreeItemViewModel>(new [] { m_treeItemViewModelFactory.Create(m_model) });
 				Roots.ForEach(r => r.IsSelectedChanged += OnTreeItemViewModelSelectedChanged);
+				RaisePropertyChanged(() => Roots);
 			}
 		}
 
