@@ -17,6 +17,15 @@ namespace DorroZa.Gui.View.Dialogs
         {
             this.InitializeComponent();
 
+            // Registered here, not in Loaded: the cancelled message is queued at Normal priority
+            // behind the call showing this dialog, and runs before the lower Loaded priority.
+            // The service locator is not set up in the designer.
+            if (!ViewModelBase.IsInDesignModeStatic)
+            {
+                ServiceLocator.Current.GetInstance<IMessenger>().Register<CommandsCancelledMessage>(this,
+                    OnCommandsCancelled);
+            }
+
             this.Loaded += OnWindowLoaded;
             this.Closed += OnWindowClosed;
         }
@@ -38,13 +47,6 @@ namespace DorroZa.Gui.View.Dialogs
         {
             var hwnd = new WindowInteropHelper(this).Handle;
             SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU);
-
-            // The service locator is not set up in the designer.
-            if (!ViewModelBase.IsInDesignModeStatic)
-            {
-                ServiceLocator.Current.GetInstance<IMessenger>().Register<CommandsCancelledMessage>(this,
-                    OnCommandsCancelled);
-            }
         }
 
         private void OnCommandsCancelled(CommandsCancelledMessage obj)
