@@ -139,8 +139,8 @@ namespace DorroZa.Gui
 					if (dialogViewAsDepObj.ReadLocalValue(FrameworkElement.HeightProperty)     != DependencyProperty.UnsetValue) dlgWindow.Height    = dlg.Height    + windowChromeHeight;
 					// These run after the Width and Height lines, so an initial size overrides a
 					// fixed Width or Height set on the view.
-					if (dialogViewAsDepObj.ReadLocalValue(DialogView.InitialWidthProperty)     != DependencyProperty.UnsetValue) dlgWindow.Width     = dialogView.InitialWidth  + windowChromeWidth;
-					if (dialogViewAsDepObj.ReadLocalValue(DialogView.InitialHeightProperty)    != DependencyProperty.UnsetValue) dlgWindow.Height    = dialogView.InitialHeight + windowChromeHeight;
+					if (!double.IsNaN(dialogView.InitialWidth))  dlgWindow.Width     = dialogView.InitialWidth  + windowChromeWidth;
+					if (!double.IsNaN(dialogView.InitialHeight)) dlgWindow.Height    = dialogView.InitialHeight + windowChromeHeight;
 					// Unsubscribing keeps later user resizes from being reset to the declared
 					// sizes.
 					dialogWindow.SizeChanged -= handler;
