@@ -21,8 +21,7 @@ namespace DorroZa.Gui.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    // Resources.resx sits under src/, so the build names its resources after that folder.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DorroZa.Gui.src.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DorroZa.Gui.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
