@@ -1,13 +1,15 @@
 namespace DorroZa.Gui.View.PhysicalNetwork
 {
     /// <summary>
-    /// Adds nothing to NodeVertexControl; the constructor forwards every argument unchanged.
+    /// Gives every device node its look and the device context menu (DeviceVertexControl.xaml); the
+    /// constructor forwards every argument unchanged.
     /// </summary>
-    public abstract class DeviceVertexControl : NodeVertexControl
+    public abstract partial class DeviceVertexControl : NodeVertexControl
     {
         protected DeviceVertexControl(object vertexData, bool tracePositionChange = true, bool bindToDataObject = true)
             : base(vertexData, tracePositionChange, bindToDataObject)
         {
+            InitializeComponent();
         }
     }
 }

@@ -6,7 +6,7 @@ using GraphX.Controls;
 
 namespace DorroZa.Gui.View.PhysicalNetwork
 {
-    public class DorroZaVertexControl : NodeVertexControl
+    public partial class DorroZaVertexControl : NodeVertexControl
     {
         /// <summary>
         /// All arguments go unchanged to the base. By default it traces position changes and binds
@@ -15,7 +15,7 @@ namespace DorroZa.Gui.View.PhysicalNetwork
         public DorroZaVertexControl(object vertexData, bool tracePositionChange = true, bool bindToDataObject = true)
             : base(vertexData, tracePositionChange, bindToDataObject)
         {
-
+            InitializeComponent();
         }
     }
 }
