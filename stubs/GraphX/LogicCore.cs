@@ -1,5 +1,6 @@
 // Stands in for GraphX's logic core and algorithm parameters (GraphX is not served on NuGet). The layouts
-// and the FSA overlap removal hand on to GraphShape's algorithms over the QuikGraph graph.
+// and the FSA overlap removal hand on to GraphShape's algorithms over the QuikGraph graph; the FR layouts
+// move vertices that share a point apart, where GraphShape's FR would give NaN positions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,13 +104,13 @@ namespace GraphX.PCL.Logic.Models
             }
             else
             {
-                // Layouts start from distinct points on a circle: from its own random start, GraphShape's
-                // FR layout gives NaN positions in about one run in five.
+                // Layouts start from distinct points on a circle with x, y >= 0, where GraphShape's FR layouts keep
+                // every vertex; the stand-in's own BoundedFR area is the square around that circle.
                 var vertices = Graph.Vertices.ToList();
                 var radius = 16.0 * vertices.Count;
                 var start = vertices.Select((v, i) => new { v, angle = 2 * Math.PI * i / vertices.Count })
-                    .ToDictionary(a => a.v, a => new GSPoint(radius * Math.Cos(a.angle), radius * Math.Sin(a.angle)));
-                var algorithm = CreateLayoutAlgorithm(start, sizes);
+                    .ToDictionary(a => a.v, a => new GSPoint(radius + radius * Math.Cos(a.angle), radius + radius * Math.Sin(a.angle)));
+                var algorithm = CreateLayoutAlgorithm(start, sizes, 2 * radius);
                 algorithm.Compute();
                 centres = algorithm.VerticesPositions;
             }
@@ -127,7 +128,7 @@ namespace GraphX.PCL.Logic.Models
             return rectangles.ToDictionary(r => r.Key, r => new Measure.Point(r.Value.X, r.Value.Y));
         }
 
-        private ILayoutAlgorithm<TVertex, TEdge, TGraph> CreateLayoutAlgorithm(IDictionary<TVertex, GSPoint> start, IDictionary<TVertex, GSSize> sizes)
+        private ILayoutAlgorithm<TVertex, TEdge, TGraph> CreateLayoutAlgorithm(IDictionary<TVertex, GSPoint> start, IDictionary<TVertex, GSSize> sizes, double side)
         {
             var parameters = DefaultLayoutAlgorithmParams;
             switch (DefaultLayoutAlgorithm)
@@ -135,9 +136,9 @@ namespace GraphX.PCL.Logic.Models
                 case LayoutAlgorithmTypeEnum.KK:
                     return new KKLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, parameters as GraphShape.Algorithms.Layout.KKLayoutParameters ?? new GraphShape.Algorithms.Layout.KKLayoutParameters());
                 case LayoutAlgorithmTypeEnum.FR:
-                    return new FRLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, parameters as FreeFRLayoutParameters ?? new FreeFRLayoutParameters());
+                    return new FRLayout(Graph, start, parameters as FreeFRLayoutParameters ?? new FreeFRLayoutParameters());
                 case LayoutAlgorithmTypeEnum.BoundedFR:
-                    return new FRLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, parameters as BoundedFRLayoutParameters ?? new BoundedFRLayoutParameters());
+                    return new FRLayout(Graph, start, parameters as BoundedFRLayoutParameters ?? new BoundedFRLayoutParameters { Width = side, Height = side });
                 case LayoutAlgorithmTypeEnum.LinLog:
                     return new LinLogLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, parameters as LinLogLayoutParameters ?? new LinLogLayoutParameters());
                 case LayoutAlgorithmTypeEnum.ISOM:
@@ -150,6 +151,34 @@ namespace GraphX.PCL.Logic.Models
                     return new CircularLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, sizes, parameters as CircularLayoutParameters ?? new CircularLayoutParameters());
                 default:
                     return new SimpleTreeLayoutAlgorithm<TVertex, TEdge, TGraph>(Graph, start, sizes, parameters as SimpleTreeLayoutParameters ?? new SimpleTreeLayoutParameters());
+            }
+        }
+
+        /// <summary>
+        /// GraphShape's FR layout clamps each vertex into its area (x, y >= 0, BoundedFR also up to Width and Height),
+        /// so vertices pushed into a corner land on one point; its repulsion divides their zero distance vector by
+        /// double.Epsilon as a product with 1 / double.Epsilon = infinity, and 0 * infinity makes every position NaN
+        /// from the next iteration on. This FR layout moves vertices that share a point apart after each iteration.
+        /// </summary>
+        private sealed class FRLayout : FRLayoutAlgorithm<TVertex, TEdge, TGraph>
+        {
+            public FRLayout(TGraph graph, IDictionary<TVertex, GSPoint> start, FRLayoutParametersBase parameters)
+                : base(graph, start, parameters)
+            {
+            }
+
+            public override bool ReportOnIterationEndNeeded => true;
+
+            protected override void OnIterationEnded(ILayoutIterationEventArgs<TVertex> args)
+            {
+                foreach (var shared in VerticesPositions.GroupBy(p => p.Value).Where(g => g.Count() > 1).ToList())
+                {
+                    var offset = 0;
+                    foreach (var vertex in shared.Select(p => p.Key))
+                        VerticesPositions[vertex] = new GSPoint(shared.Key.X + offset, shared.Key.Y + offset++);
+                }
+
+                base.OnIterationEnded(args);
             }
         }
     }
