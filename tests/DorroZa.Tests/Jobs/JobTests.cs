@@ -239,6 +239,26 @@ namespace DorroZa.Tests.Jobs
         }
 
         [Fact]
+        public void Job14_UndoAndRedoOfConnectingTwoPorts()
+        {
+            m_jobs.Discover();
+            var network = m_jobs.Kit.Network;
+            var source = m_jobs.Node("viper").Ports.First(p => p.PortConnection == null);
+            var target = m_jobs.Node("wolverine").Ports.First(p => p.PortConnection == null);
+            var actions = new ActionManager();
+            // As DeviceContextMenuViewModel connects two free ports; the topology view model registers nothing for it.
+            network.SetPortConnection(true, source, target);
+            actions.Register(new DorroZa.Gui.ViewModels.SetPortConnectionAction(network, source, target, null, null));
+
+            actions.Undo();
+            Assert.Null(source.PortConnection);
+            actions.Redo();
+            Assert.Same(source.PortConnection, target.PortConnection);
+            actions.Undo();
+            Assert.Equal(new object[] { null, null, false }, new object[] { source.PortConnection, target.PortConnection, actions.CanUndo });
+        }
+
+        [Fact]
         public void Job16_TheChosenLocalAdapterIsTheOneTheIpConfigScanUses()
         {
             var adapter = m_jobs.Get<ILocalInterface>().Enumerate()

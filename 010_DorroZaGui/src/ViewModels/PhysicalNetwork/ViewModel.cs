@@ -331,8 +331,9 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
         }
 
         /// <summary>
-        /// Unlike node replacement, this registers a remove action and then an add action, not one
-        /// combined action.
+        /// Mirrors the replacement as a removal and an addition. Connection changes register no undo
+        /// action here: the commands that edit connections register their own (SetPortConnectionAction,
+        /// SetDorroZaConnectionAction, DeletePortConnectionAction).
         /// </summary>
         private void OnNetworkConnectionReplaced(INetwork network, IConnection old, IConnection @new)
         {
@@ -348,10 +349,6 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
             {
                 ConnectionAdded?.Invoke(this, edge);
             }
-
-            // Registered on every add, including adds made during a bulk reload while events are
-            // frozen.
-            m_actionManager.Register(new AddConnectionAction(m_project.PhysicalNetwork, connection));
         }
 
         private void OnNetworkConnectionRemoved(INetwork network, IConnection connection)
@@ -366,8 +363,6 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
                     ConnectionRemoved?.Invoke(this, edge);
                 }
             }
-
-            m_actionManager.Register(new RemoveConnectionAction(m_project.PhysicalNetwork, connection));
         }
 
         private void UnhookNetworkChanges(IProject project)
