@@ -13,7 +13,7 @@ using Xunit;
 namespace DorroZa.Tests.Jobs
 {
     /// <summary>
-    /// The jobs of /work/shared/jobs.md run from the highest class Mono loads, joined as the
+    /// The jobs of ../shared/jobs.md run from the highest class Mono loads, joined as the
     /// simulation-mode ViewModelLocator joins them (JobKit), answered by the simulator loaded from
     /// "TaldeVik FRNT ring.xml".
     ///
