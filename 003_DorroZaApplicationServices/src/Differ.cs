@@ -44,7 +44,7 @@ namespace DorroZa.ApplicationServices
         {
             // Old file goes first so that lines added in the newer configuration appear with a
             // plus sign in the unified output.
-            using (var diffToolProcess = m_processStarter.Start(@"GNU diff\diff.exe",
+            using (var diffToolProcess = m_processStarter.Start(Path.Combine(m_appSettings.InstallationFolder, "GNU diff", "diff.exe"),
                 String.Format("-u \"{0}\" \"{1}\"", oldFilePath, newFilePath), false, true, false))
             {
                 if (diffToolProcess != null)

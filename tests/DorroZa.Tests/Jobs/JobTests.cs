@@ -40,7 +40,7 @@ namespace DorroZa.Tests.Jobs
     ///  71-78 background controllers: Controllers/ControllerTests; 72 schedule: Services/SchedulingEngineTests.
     ///  12 project settings read by a job: Controllers/ControllerTests (ProjectSettingsFactory -> IProject.Settings -> backup schedule, SNMP refresh).
     ///
-    /// Tested here: 14, 16, 17, 18, 23/61, 30, 35, 40, 46, 47, 48, 50, 51, 53, 55, 60 (success), 65, 69 (export from
+    /// Tested here: 14, 16, 17, 18, 23/61, 30, 35, 39, 40, 46, 47, 48, 50, 51, 53, 55, 60 (success), 65, 69 (export from
     /// the simulated devices, saved and read back). Each family's harmless mistake: discovery and device details of a
     /// device that doesn't answer and a configuration write to one here; a wrong project/template password in
     /// DataAccess; refused writes and downloads in Commands; a lost connection in Cli/DeviceActionTests.
@@ -287,6 +287,28 @@ namespace DorroZa.Tests.Jobs
 
             var copied = backups.Enumerate(target).Single();
             Assert.Equal(System.IO.File.ReadAllBytes(stored.File), System.IO.File.ReadAllBytes(copied.File));
+        }
+
+        [Fact]
+        public void Job39_ComparingTwoStoredConfigurationsShowsTheirUnifiedDiff()
+        {
+            m_jobs.Discover();
+            var references = m_jobs.Get<IDeviceReferenceFactory>();
+            var backups = new DorroZa.Services.Backup.Service(m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(), m_jobs.Kit.Vendor,
+                new DorroZa.Gui.ProcessStarter(), m_jobs.Get<log4net.ILog>(), new TimeProvider(), m_jobs.Simulator.ConfigService);
+            var viper = backups.Backup(references.Create(m_jobs.Node("viper")), CancellationToken.None).Result;
+            var wolverine = backups.Backup(references.Create(m_jobs.Node("wolverine")), CancellationToken.None).Result;
+            var differ = new DorroZa.ApplicationServices.Differ(new DorroZa.Gui.ProcessStarter(), m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>());
+            string shown = null;
+            differ.RequestShowDiffContent += (content, whenDisposed) => shown = content;
+
+            // As ConfigManager's Compare passes its two selected files.
+            differ.Show(wolverine.File, viper.File);
+
+            var lines = shown.Split(new[] { System.Environment.NewLine }, System.StringSplitOptions.None);
+            Assert.Equal(new[] { "--- " + viper.File, "+++ " + wolverine.File }, lines.Take(2));
+            Assert.Contains("-system hostname viper-1", lines);
+            Assert.Contains("+system hostname wolverine-1", lines);
         }
 
         [Fact]

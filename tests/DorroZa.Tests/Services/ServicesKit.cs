@@ -17,7 +17,8 @@ using Version = DorroZa.Common.Version;
 namespace DorroZa.Tests.Services
 {
     /// <summary>
-    /// A temp folder with the program's settings stored in it.
+    /// A temp folder with the program's settings stored in it. Their installation folder is the
+    /// test output folder, where the build places what the program finds beside it ("GNU diff").
     /// </summary>
     internal sealed class TempFolder : IDisposable
     {
@@ -31,7 +32,7 @@ namespace DorroZa.Tests.Services
         public AppSettings Settings()
         {
             var service = new AppSettingsService(new FileSystemService(), new TestVendor(Path), LogManager.GetLogger(typeof(TempFolder)));
-            return new AppSettings(service, new TestEnvironment(Path));
+            return new AppSettings(service, new TestEnvironment(AppDomain.CurrentDomain.BaseDirectory));
         }
 
         public void Dispose() => Directory.Delete(Path, true);
