@@ -75,7 +75,7 @@ namespace DorroZa.Simulator.SimulatedServices
                 {
                     Entries = localPortsToOtherPorts.Select(kvp => new ForwardingDatabaseDeviceInfo.FdbPortDetail()
                     {
-                        IfIndex = (uint)kvp.Key.Id,
+                        IfIndex = (uint)(kvp.Key.Id + 4096 - 1),
                         FdbAddresses = kvp.Value != null ? new List<MacAddressWildcard>() { kvp.Value } : new List<MacAddressWildcard>(),
                         ConnectionMode = FigureOutConnectionMode(kvp.Value)
                     }).ToList()

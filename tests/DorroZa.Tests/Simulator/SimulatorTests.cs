@@ -13,6 +13,7 @@ using DorroZa.Diagnostics.Probes.Snmp;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
 using DorroZa.Services.Backup;
+using DorroZa.Services.TaldeVik.Fdb;
 using DorroZa.Simulator;
 using DorroZa.Simulator.Models;
 using DorroZa.Tests.Models;
@@ -112,6 +113,32 @@ namespace DorroZa.Tests.Simulator
             var vlan = device.Vlans.Single();
             Assert.Equal(new CidrAddress("192.168.2.200/24"), vlan.Interface.Address);
             Assert.Equal(device.Ports, vlan.PortConfigurations.Select(pc => pc.Port));
+        }
+
+        [Fact]
+        public void Mac_filter_scan_collects_the_ports_of_a_simulated_switch()
+        {
+            using (var jobs = new DorroZa.Tests.Jobs.JobKit())
+            {
+                jobs.Discover();
+                var node = jobs.Node("redfox");
+                var simulator = jobs.Simulator;
+                var service = new DorroZa.ApplicationServices.Security.MacFilters.Service(jobs.Get<ICommandRunnerService>(), jobs.Get<ILog>(),
+                    simulator.MacFilterApplicationService, jobs.Get<DorroZa.Models.Extensions.IDeviceReferenceFactory>(), jobs.Get<ITimeProvider>(),
+                    simulator.ScanningService, simulator.PortsService, jobs.Get<DorroZa.ApplicationServices.IStatusReporter>(), jobs.Get<IThreadControl>());
+                var swept = new CancellationTokenSource();
+                DorroZa.ApplicationServices.Security.MacFilters.ScannedDevice scanned = null;
+
+                var scan = service.Scan(new[] { node }, null, d =>
+                {
+                    scanned = d;
+                    if (d.Ports.Count == node.Ports.Count) swept.Cancel();
+                }, swept.Token);
+
+                Assert.True(scan.Wait(DorroZa.Tests.Jobs.JobKit.Patience) && scan.Result);
+                Assert.Equal(new[] { ConnectionMode.Access, ConnectionMode.NonConnected, ConnectionMode.Trunk, ConnectionMode.Trunk },
+                    node.Ports.Select(p => scanned.Ports.Single(s => Equals(s.PortName, p.Name)).ConnectionMode).ToArray());
+            }
         }
 
         [Fact]
