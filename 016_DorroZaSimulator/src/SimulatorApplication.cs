@@ -124,7 +124,7 @@ namespace DorroZa.Simulator
       m_cpuLimitService = new SimulatedCpuLimitService(this);
       m_sdMdnsDeviceScanner = new SimulatedSdMdnsDeviceScanner(this, vendor);
       m_simulatedInterpreterService = new SimulatedInterpreterService(this);
-      m_simulatedInterpreterFactory = new SimulatedInterpreterFactory(m_simulatedInterpreterService);
+      m_simulatedInterpreterFactory = new SimulatedInterpreterFactory(m_simulatedInterpreterService, this);
       // The management scanner, the protocol disabler and the password setter share one hardening
       // controller rather than each getting its own.
       var ctrl = new HardeningController(this);

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using DorroZa.Cli;
@@ -15,38 +17,43 @@ namespace DorroZa.Simulator.SimulatedServices
     public class SimulatedInterpreterFactory : IInterpreterFactory
     {
         private readonly IInterpreterService m_interpreterService;
+        private readonly ISimulatorApplication m_simulatorApplication;
 
-        public SimulatedInterpreterFactory(IInterpreterService interpreterService)
+        public SimulatedInterpreterFactory(IInterpreterService interpreterService, ISimulatorApplication simulatorApplication)
         {
             if (interpreterService == null)
             {
                 throw new ArgumentNullException(nameof(interpreterService));
             }
             m_interpreterService = interpreterService;
+            m_simulatorApplication = simulatorApplication;
         }
 
         public IInterpreter Create(string deviceModel)
         {
-            return new SimulatedInterpreter(m_interpreterService);
+            return new SimulatedInterpreter(m_interpreterService, m_simulatorApplication);
         }
 
         public IInterpreter Create(Flavor flavor)
         {
-            return new SimulatedInterpreter(m_interpreterService);
+            return new SimulatedInterpreter(m_interpreterService, m_simulatorApplication);
         }
     }
 
     /// <summary>
-    /// Connect only records the host; the commands then run against the device owning that address.
+    /// Connect refuses an address no simulated device owns and otherwise only records the host; the
+    /// commands then run against the device owning that address.
     /// </summary>
     public class SimulatedInterpreter : IInterpreter
     {
         private readonly IInterpreterService m_interpreterService;
+        private readonly ISimulatorApplication m_simulatorApplication;
         private IDeviceReference m_deviceReference;
 
-        public SimulatedInterpreter(IInterpreterService interpreterService)
+        public SimulatedInterpreter(IInterpreterService interpreterService, ISimulatorApplication simulatorApplication)
         {
             m_interpreterService = interpreterService;
+            m_simulatorApplication = simulatorApplication;
         }
 
         public string HostAddress { get; private set; }
@@ -57,8 +64,16 @@ namespace DorroZa.Simulator.SimulatedServices
 
         public void Connect(CancellationToken cancellationToken, string hostName, string userName, string password)
         {
+            var ipAddress = IPAddress.Parse(hostName);
+            using (m_simulatorApplication.BeginReadTransaction())
+            {
+                if (!m_simulatorApplication.Topology.Devices.Any(d => d.Interfaces.Any(i => i.Address != null && Equals(i.Address.IpAddress, ipAddress))))
+                {
+                    throw new IOException(string.Format("No device with IP address {0} found.", ipAddress));
+                }
+            }
             HostAddress = hostName;
-            m_deviceReference = DeviceReference.From(ipAddress: IPAddress.Parse(hostName), adminPassword: password);
+            m_deviceReference = DeviceReference.From(ipAddress: ipAddress, adminPassword: password);
         }
 
         public void Disconnect()

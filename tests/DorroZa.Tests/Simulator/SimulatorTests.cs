@@ -116,6 +116,20 @@ namespace DorroZa.Tests.Simulator
         }
 
         [Fact]
+        public void Reboot_of_an_address_no_simulated_device_owns_fails()
+        {
+            var simulator = Load("TaldeVik FRNT ring.xml");
+            var kit = new ModelKit();
+            var node = kit.Add(kit.VendorDevice("192.168.2.250"));
+
+            var command = new RebootDeviceCommand(node, simulator.InterpreterFactory, LogManager.GetLogger(typeof(SimulatorTests)), s_vendor);
+            command.Prepare();
+            command.Execute(new NoProgress());
+
+            Assert.Equal("Reboot failure (No device with IP address 192.168.2.250 found.)", node.OperationStatus);
+        }
+
+        [Fact]
         public void Mac_filter_scan_collects_the_ports_of_a_simulated_switch()
         {
             using (var jobs = new DorroZa.Tests.Jobs.JobKit())
