@@ -103,7 +103,7 @@ namespace DorroZa.Simulator
       m_snmpTrapHost = new SimulatedSnmpTrapHost(this);
       m_simulatedHighLevelSnmpClient = new SimulatedHighLevelSnmpClient(this);
       m_simulatedDorroZaHttpSessionFactory = new SimulatedDorroZaHttpSessionFactory();
-      m_simulatedConfigService = new SimulatedConfigService(this);
+      m_simulatedConfigService = new SimulatedConfigService(this, vendor);
       m_simulatedDeviceTechSupport = new SimulatedDeviceTechSupport(this);
       m_simulatedVlanService = new SimulatedVlanService(this);
       m_simulatedFrntService = new SimulatedFrntService(this);

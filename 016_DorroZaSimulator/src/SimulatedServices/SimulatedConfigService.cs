@@ -27,14 +27,16 @@ namespace DorroZa.Simulator.SimulatedServices
         : DorroZa.Services.Talrono.IConfigService, ITaldeVik4XConfigService, ITaldeVik5XConfigService
     {
         private readonly ISimulatorApplication m_simulatorApplication;
+        private readonly VendorBranding.IVendor m_vendor;
 
-        public SimulatedConfigService(ISimulatorApplication simulatorApplication)
+        public SimulatedConfigService(ISimulatorApplication simulatorApplication, VendorBranding.IVendor vendor)
         {
             if (simulatorApplication == null)
             {
                 throw new ArgumentNullException(nameof(simulatorApplication));
             }
             m_simulatorApplication = simulatorApplication;
+            m_vendor = vendor;
         }
 
         public Task<byte[]> GetRunningConfigurationAsync(IDeviceReference deviceReference, CancellationToken cancellationToken)
@@ -65,9 +67,11 @@ namespace DorroZa.Simulator.SimulatedServices
 
         #region Generation
 
-        private static string Generate(Device device)
+        private string Generate(Device device)
         {
             var text = new StringBuilder();
+            // TaldeVik configurations start with the header ConfigurationBackupParser (006) reads the firmware from.
+            if (m_vendor.Devices.IsVendorDevice(device.Model)) { text.AppendLine($"# \\\\/ Velnotix TaldeVik v{device.FirmwareVersion}, {device.Model}"); }
             text.AppendLine($"# Running configuration of {device.Model} {device.Id}, firmware {device.FirmwareVersion}");
             text.AppendLine($"system hostname {device.Hostname}");
             text.AppendLine($"system location {device.Location}");

@@ -14,6 +14,7 @@ using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
 using DorroZa.Services.Cli;
 using DorroZa.Tests.ApplicationServices;
+using DorroZa.Tests.Jobs;
 using DorroZa.Tests.Services;
 using DorroZa.Vendor;
 using log4net;
@@ -74,6 +75,24 @@ namespace DorroZa.Tests.Commands
             Assert.True(m_runner.RunCommand(m_switch, restores.Create(m_switch, backup.Result)).Wait(Patience));
 
             Assert.Equal("Failed to restore configuration", m_switch.OperationStatus);
+        }
+
+        [Fact]
+        public void Replace_reads_the_firmware_of_a_simulated_taldevik_backup()
+        {
+            using (var jobs = new JobKit())
+            {
+                jobs.Discover();
+                var node = jobs.Node("redfox");
+                var backups = new DorroZa.Services.Backup.Service(jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(),
+                    jobs.Kit.Vendor, new NoProcesses(), s_log, new TimeProvider(), jobs.Simulator.ConfigService);
+                var backup = new BackupCommand(node, backups, s_log, CancellationToken.None, jobs.Get<IDeviceReferenceFactory>());
+
+                Assert.True(jobs.Get<ICommandRunnerService>().RunCommand(node, backup).Wait(JobKit.Patience));
+
+                var firmware = new ConfigurationBackupParser(new FileSystemService()).GetFirmwareVersion(backup.Result);
+                Assert.Equal(jobs.Device("redfox").FirmwareVersion, firmware);
+            }
         }
 
         [Fact]
