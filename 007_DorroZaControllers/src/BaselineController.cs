@@ -56,9 +56,9 @@ namespace DorroZa.Controllers
         private void OnRunCommandCompleted(object sender, ICommandBase command)
         {
             var backupCommand = command as IBackupCommand;
-            // Cancelled backups are ignored so an incomplete result never raises or clears a
-            // baseline alarm.
-            if(backupCommand == null || backupCommand.IsCancelled)
+            // Cancelled and failed backups are ignored so an incomplete result never raises or
+            // clears a baseline alarm.
+            if(backupCommand == null || backupCommand.IsCancelled || backupCommand.Result == null)
             {
                 return;
             }

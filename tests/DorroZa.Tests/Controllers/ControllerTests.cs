@@ -203,6 +203,25 @@ namespace DorroZa.Tests.Controllers
         }
 
         [Fact]
+        public void Failed_backup_is_ignored_and_the_next_one_is_still_compared()
+        {
+            using (var commands = new CommandKit(m_kit, m_ui))
+            {
+                var device = Device("10.0.0.1", "00:11:B4:01:00:00");
+                device.Baseline.BackupBaseline = commands.Backup(device, "hostname sw1").Label;
+                var alarms = new RecordingAlarms();
+                Started(new BaselineController(m_globalState, m_ui, commands.Service, alarms, commands.Runner, new DeviceReferenceFactory()), c => c.Start());
+
+                commands.RunBackupCommand(device, null);
+                Assert.StartsWith("Backup Fail", device.OperationStatus);
+                Assert.Null(alarms.Last);
+
+                commands.RunBackupCommand(device, "hostname sw2");
+                Assert.Equal("difference", alarms.Last);
+            }
+        }
+
+        [Fact]
         public void Starting_a_command_clears_the_nodes_operation_status()
         {
             using (var commands = new CommandKit(m_kit, m_ui))
@@ -235,7 +254,8 @@ namespace DorroZa.Tests.Controllers
 
         /// <summary>
         /// Backs up through the program's own backup service and command runner; the device's
-        /// running configuration is whatever the test sets.
+        /// running configuration is whatever the test sets; with none set the device is
+        /// unreachable, as one whose address no simulated device owns.
         /// </summary>
         private sealed class CommandKit : IDisposable
         {
@@ -271,7 +291,9 @@ namespace DorroZa.Tests.Controllers
         {
             public string Next { get; set; }
 
-            public Task<byte[]> GetRunningConfigurationAsync(IDeviceReference deviceReference, CancellationToken cancellationToken) => Task.FromResult(Encoding.UTF8.GetBytes(Next));
+            public Task<byte[]> GetRunningConfigurationAsync(IDeviceReference deviceReference, CancellationToken cancellationToken) => Next == null
+                ? throw new IOException($"No device with IP address {deviceReference.IpAddress} found.")
+                : Task.FromResult(Encoding.UTF8.GetBytes(Next));
 
             public Task SetRunningConfigurationAsync(IDeviceReference deviceReference, byte[] configurationFileContents, CancellationToken canncellationToken) => Task.FromResult(0);
         }
