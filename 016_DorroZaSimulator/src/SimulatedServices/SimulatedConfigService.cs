@@ -71,7 +71,10 @@ namespace DorroZa.Simulator.SimulatedServices
         {
             var text = new StringBuilder();
             // TaldeVik configurations start with the header ConfigurationBackupParser (006) reads the firmware from.
-            if (m_vendor.Devices.IsVendorDevice(device.Model)) { text.AppendLine($"# \\\\/ Velnotix TaldeVik v{device.FirmwareVersion}, {device.Model}"); }
+            if (m_vendor.Devices.IsVendorDevice(device.Model))
+            {
+                text.AppendLine($"# \\\\/ Velnotix TaldeVik v{device.FirmwareVersion}, {device.Model}");
+            }
             text.AppendLine($"# Running configuration of {device.Model} {device.Id}, firmware {device.FirmwareVersion}");
             text.AppendLine($"system hostname {device.Hostname}");
             text.AppendLine($"system location {device.Location}");
