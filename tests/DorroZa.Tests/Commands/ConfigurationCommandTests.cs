@@ -84,9 +84,7 @@ namespace DorroZa.Tests.Commands
             {
                 jobs.Discover();
                 var node = jobs.Node("redfox");
-                var backups = new DorroZa.Services.Backup.Service(jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(),
-                    jobs.Kit.Vendor, new NoProcesses(), s_log, new TimeProvider(), jobs.Simulator.ConfigService);
-                var backup = new BackupCommand(node, backups, s_log, CancellationToken.None, jobs.Get<IDeviceReferenceFactory>());
+                var backup = new BackupCommand(node, jobs.Get<DorroZa.Services.Backup.IService>(), s_log, CancellationToken.None, jobs.Get<IDeviceReferenceFactory>());
 
                 Assert.True(jobs.Get<ICommandRunnerService>().RunCommand(node, backup).Wait(JobKit.Patience));
 

@@ -81,6 +81,9 @@ namespace DorroZa.Tests.Jobs
             builder.RegisterType<DorroZa.ApplicationServices.Security.PortAccess.Service>().As<DorroZa.ApplicationServices.Security.PortAccess.IService>().SingleInstance();
             builder.RegisterType<DorroZa.ApplicationServices.Discovery.Service>().As<DorroZa.ApplicationServices.Discovery.IService>().SingleInstance();
             builder.RegisterType<DorroZa.ApplicationServices.CommandRunner.BufferedService>().As<ICommandRunnerService>().SingleInstance();
+            builder.RegisterType<DorroZa.Gui.ProcessStarter>().As<IProcessStarter>().SingleInstance();
+            builder.RegisterType<DorroZa.Services.Backup.Service>().As<DorroZa.Services.Backup.IService>().SingleInstance();
+            builder.RegisterType<DorroZa.ApplicationServices.Differ>().As<IDiffer>().SingleInstance();
 
             // The simulation branch: one simulator, its services forwarded.
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Simulator Definitions", definition);
@@ -102,6 +105,7 @@ namespace DorroZa.Tests.Jobs
             builder.Register(ctx => ctx.Resolve<ISimulatorServices>().AdminPasswordSetter).As<DorroZa.Services.TaldeVik.Security.IAdminPasswordSetter>();
             builder.Register(ctx => ctx.Resolve<ISimulatorServices>().SdMdnsDeviceScanner).As<DorroZa.Services.Discovery.SdMdns.IDeviceScanner>();
             builder.Register(ctx => ctx.Resolve<ISimulatorServices>().InterpreterService).As<DorroZa.Services.Cli.IInterpreterService>();
+            builder.Register(ctx => ctx.Resolve<ISimulatorServices>().ConfigService).As<DorroZa.Services.Config.IService>();
             Container = builder.Build();
         }
 

@@ -278,8 +278,7 @@ namespace DorroZa.Tests.Jobs
         {
             m_jobs.Discover();
             var references = m_jobs.Get<IDeviceReferenceFactory>();
-            var backups = new DorroZa.Services.Backup.Service(m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(), m_jobs.Kit.Vendor,
-                new DorroZa.Gui.ProcessStarter(), m_jobs.Get<log4net.ILog>(), new TimeProvider(), m_jobs.Simulator.ConfigService);
+            var backups = m_jobs.Get<DorroZa.Services.Backup.IService>();
             var stored = backups.Backup(references.Create(m_jobs.Node("viper")), CancellationToken.None).Result;
             var target = references.Create(m_jobs.Node("wolverine"));
 
@@ -294,11 +293,10 @@ namespace DorroZa.Tests.Jobs
         {
             m_jobs.Discover();
             var references = m_jobs.Get<IDeviceReferenceFactory>();
-            var backups = new DorroZa.Services.Backup.Service(m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>(), new FileSystemService(), m_jobs.Kit.Vendor,
-                new DorroZa.Gui.ProcessStarter(), m_jobs.Get<log4net.ILog>(), new TimeProvider(), m_jobs.Simulator.ConfigService);
+            var backups = m_jobs.Get<DorroZa.Services.Backup.IService>();
             var viper = backups.Backup(references.Create(m_jobs.Node("viper")), CancellationToken.None).Result;
             var wolverine = backups.Backup(references.Create(m_jobs.Node("wolverine")), CancellationToken.None).Result;
-            var differ = new DorroZa.ApplicationServices.Differ(new DorroZa.Gui.ProcessStarter(), m_jobs.Get<DorroZa.DataAccess.Settings.IAppSettings>());
+            var differ = m_jobs.Get<DorroZa.ApplicationServices.IDiffer>();
             string shown = null;
             differ.RequestShowDiffContent += (content, whenDisposed) => shown = content;
 
