@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using DorroZa.ApplicationServices;
@@ -24,7 +25,7 @@ namespace DorroZa.Gui.ViewModels.Filtering
     public abstract class FilterBase<TInstance> : FilterBase
     {
         private INetwork m_network;
-        private List<TInstance> m_instances;
+        private ObservableCollection<TInstance> m_instances;
 
         protected FilterBase(IGlobalState globalState,
             INetwork network, IMessenger messenger)
@@ -33,7 +34,7 @@ namespace DorroZa.Gui.ViewModels.Filtering
             if (network == null) throw new ArgumentNullException(nameof(network));
             if (messenger == null) throw new ArgumentNullException(nameof(messenger));
 
-            m_instances = new List<TInstance>();
+            m_instances = new ObservableCollection<TInstance>();
             // The project subscription is never removed, so this object lives as long as the
             // global state.
             globalState.CurrentlyOpenProjectChanged += OnProjectChanged;
@@ -128,8 +129,12 @@ namespace DorroZa.Gui.ViewModels.Filtering
 
             foreach (var instance in filters)
             {
+                // Changed in place, not replaced: a new list resets the tree, whose group node
+                // then selects itself and clears the user's filter. IComparable instances go in
+                // at their sorted place, others at the end.
                 if (!Instances.Any(n => (instance as Base).Equals(n as Base)))
-                    Instances.Add(instance);
+                    Instances.Insert(instance is IComparable
+                        ? Instances.Count(n => ((IComparable) n).CompareTo(instance) < 0) : Instances.Count, instance);
             }
 
             // Iterates a copy because the list is modified inside the loop.
@@ -138,19 +143,6 @@ namespace DorroZa.Gui.ViewModels.Filtering
                 if (!filters.Any(n => (instance as Base).Equals(n as Base)))
                     Instances.Remove(instance);
             }
-
-            // Instances that are not IComparable compare as equal, so their relative order is left
-            // to the sort.
-            m_instances.Sort((x, y) =>
-            {
-                if (x is IComparable && y is IComparable)
-                    return ((IComparable) x).CompareTo(y);
-                return 0;
-            });
-
-            // The list is a plain List, not observable, so the view is handed a new list.
-            m_instances = new List<TInstance>(m_instances);
-            RaisePropertyChanged(() => Instances);
         }
 
         public override bool Equals(Base obj)
