@@ -203,6 +203,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.SelectedDevice
                     m_refreshList.RaiseCanExecuteChanged();
                     m_diffConfig.RaiseCanExecuteChanged();
                     m_diffRunning.RaiseCanExecuteChanged();
+                    RaisePropertyChanged( () => Status );
                 },
                 false );
         }
@@ -826,6 +827,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.SelectedDevice
                     prev != null && m_backup.AreDifferent( deviceReference, prev, current ) ) );
             }
             // Raised only after the list is complete, so listeners see the full set.
+            RaisePropertyChanged( () => LastBackup );
             ConfigurationBackupsUpdated?.Invoke();
         }
 
