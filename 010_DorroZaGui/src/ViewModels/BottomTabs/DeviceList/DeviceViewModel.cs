@@ -300,10 +300,11 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
         public bool IPConflict => m_model.IpConflict;
 
         /// <summary>
-        /// The three SNMP flags derive from one state, so all are raised whenever it changes.
+        /// The three SNMP flags derive from one state, so it and all three are raised when it changes.
         /// </summary>
         void ModelOnSNMPReachableChanged(INetworkNode node, AccessibilityState newState)
         {
+            RaisePropertyChanged(() => SNMPReachable);
             RaisePropertyChanged(() => IsSNMPAccessable);
             RaisePropertyChanged(() => IsSNMPInaccessable);
             RaisePropertyChanged(() => IsSNMPStateUnknown);
