@@ -22,6 +22,13 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             {
                 HookModelAlarms(child);
             }
+            // The icon text is the layer's name, so renaming the layer must refresh it.
+            node.Layer.NameChanged += OnLayerNameChanged;
+        }
+
+        private void OnLayerNameChanged(ILayer layer, string name)
+        {
+            RaisePropertyChanged(() => IconText);
         }
 
         public new ILayerNode Model
@@ -49,6 +56,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             {
                 UnhookModelAlarms(child);
             }
+            Model.Layer.NameChanged -= OnLayerNameChanged;
             base.Dispose();
         }
     }
