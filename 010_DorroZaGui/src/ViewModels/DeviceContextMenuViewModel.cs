@@ -235,6 +235,16 @@ namespace DorroZa.Gui.ViewModels
 			if (dialogResult != MessageBoxResult.Yes)
 				return;
 
+			// The links of the devices go first, each once, through their undo actions (Redo is the
+			// first execution), so Undo brings the devices back before their links.
+			var network = m_globalState.CurrentlyOpenProject.PhysicalNetwork;
+			foreach (var connection in SelectedDevices.SelectMany(network.ConnectionsFor).Distinct().ToArray())
+			{
+				var action = new PhysicalNetwork.RemoveConnectionAction(network, connection);
+				action.Redo();
+				m_actionManager.Register(action);
+			}
+
 			// Copied with ToArray because RemoveNode changes the selection source while the loop
 			// runs.
 			foreach (var node in SelectedDevices.ToArray())

@@ -225,14 +225,33 @@ namespace DorroZa.Tests.Jobs
             m_jobs.Discover();
             var network = m_jobs.Kit.Network;
             var viper = m_jobs.Node("viper");
+            var links = network.ConnectionsFor(viper).ToArray();
+            var linkedPorts = viper.Ports.Where(p => p.PortConnection != null).ToArray();
+            Assert.NotEmpty(linkedPorts);
             var actions = new ActionManager();
+            // As DeviceContextMenuViewModel deletes it: each link through its RemoveConnectionAction, then
+            // RemoveNode, for which the topology view model registers a DeleteDeviceAction.
+            foreach (var link in links)
+            {
+                var remove = new DorroZa.Gui.ViewModels.PhysicalNetwork.RemoveConnectionAction(network, link);
+                remove.Redo();
+                actions.Register(remove);
+            }
             network.RemoveNode(viper);
             actions.Register(new DorroZa.Gui.ViewModels.DeleteDeviceAction(network, new[] { viper }));
 
             actions.Undo();
             Assert.Contains(viper, network.Nodes);
             Assert.True(actions.CanRedo);
+            foreach (var link in links)
+                actions.Undo();
+            Assert.All(links, l => Assert.Contains(l, network.Connections));
+            Assert.All(linkedPorts, p => Assert.NotNull(p.PortConnection));
+            Assert.False(actions.CanUndo);
 
+            foreach (var link in links)
+                actions.Redo();
+            Assert.All(links, l => Assert.DoesNotContain(l, network.Connections));
             actions.Redo();
             Assert.DoesNotContain(viper, network.Nodes);
             Assert.Equal(new[] { true, false }, new[] { actions.CanUndo, actions.CanRedo });

@@ -36,6 +36,11 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 
 		public void Undo()
 		{
+			// The removal disposed the link's port connections, which cleared their ports; the
+			// ports take them back before the link returns.
+			if (m_connection is IAggregatePortConnection aggregateConnection)
+				foreach (var portConnection in aggregateConnection.PortConnections)
+					portConnection.SourcePort.PortConnection = portConnection.TargetPort.PortConnection = portConnection;
 			m_network.AddConnection(m_connection);
 		}
 	}
