@@ -45,6 +45,10 @@ namespace DorroZa.ApplicationServices.Alarms
         /// </summary>
         private AlarmCollection m_alarms = new AlarmCollection(0, new Alarm[0]);
         private IProject m_project = null;
+        /// <summary>
+        /// The project whose stored alarms m_alarms holds; set by LoadPersistedAlarms.
+        /// </summary>
+        private IProject m_alarmsProject = null;
         private Task m_backgroundProcessingTask = null;
         private CancellationTokenSource m_cancellationTokenSource = null;
         private bool m_lastHasActiveAlarmsState = false;
@@ -181,6 +185,12 @@ namespace DorroZa.ApplicationServices.Alarms
 
                 if (IsBackgroundProcessingTaskStarted == false)
                 {
+                    // Loaded once per project, so alarm changes made while monitoring was off
+                    // are kept.
+                    if (m_alarmsProject != m_project)
+                    {
+                        LoadPersistedAlarms();
+                    }
                     StartProcessingTask();
                 }
             }
@@ -449,6 +459,7 @@ namespace DorroZa.ApplicationServices.Alarms
 
             // A newly added alarm is taken as active, so listeners are told true at once.
             FireActiveChanged(true);
+            m_lastHasActiveAlarmsState = true;
 
             AlarmAdded?.Invoke(alarm, AlarmStatus.NewlyDetected);
         }
@@ -545,12 +556,14 @@ namespace DorroZa.ApplicationServices.Alarms
                     // An unreadable file is replaced by an empty list starting at 1.
                     m_alarms = new AlarmCollection(1, new IAlarm[0]);
                 }
+                m_alarmsProject = m_project;
 
                 foreach (var alarm in m_alarms.Entries)
                 {
                     AlarmAdded?.Invoke(alarm, AlarmStatus.LoadedFromPersistence);
-                    // Loaded alarms get only the acknowledge handler here.
+                    // Loaded alarms get the acknowledge and active handlers here.
                     alarm.AcknowledgedChanged += OnAcknowledgedChanged;
+                    alarm.ActiveChanged += OnActiveChanged;
                 }
             }
 
@@ -706,14 +719,20 @@ namespace DorroZa.ApplicationServices.Alarms
                                                                     device =
                                                                         m_project.PhysicalNetwork.Nodes.OfType<IVendorDeviceNode>().Where(n => Equals(n.IPAddress, peerAddress)).Select(n => m_deviceFactory.Create(n))
                                                                                  .FirstOrDefault();
-                                                                    @event.Set();
+                                                                    try
+                                                                    {
+                                                                        @event.Set();
+                                                                    }
+                                                                    catch (ObjectDisposedException)
+                                                                    {
+                                                                    }
                                                                 },
                                                                 false);
                                // Waits for the UI thread or cancellation, so stopping never blocks
                                // on a busy UI thread.
                                WaitHandle.WaitAny(new WaitHandle[] { @event, m_cancellationTokenSource.Token.WaitHandle });
-                               // The disposed ManualResetEvent is never touched after
-                               // cancellation, as the method throws first.
+                               // On cancellation the method throws and disposes the event; a UI
+                               // callback that runs later ignores the ObjectDisposedException.
                                m_cancellationTokenSource.Token.ThrowIfCancellationRequested();
                                return device;
                            }
