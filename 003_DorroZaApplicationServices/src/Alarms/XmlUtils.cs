@@ -39,7 +39,7 @@ namespace DorroZa.ApplicationServices.Alarms
          }
          catch (Exception ex)
          {
-            throw new IOException(string.Format("Invalid value in {0}", element.Name), ex);
+            throw new IOException(string.Format("Invalid value in {0}", element?.Name), ex);
          }
       }
 
@@ -75,7 +75,7 @@ namespace DorroZa.ApplicationServices.Alarms
          }
          catch (Exception ex)
          {
-            throw new IOException(string.Format("Invalid value in {0}", element.Name), ex);
+            throw new IOException(string.Format("Invalid value in {0}", element?.Name), ex);
          }
       }
 
