@@ -40,7 +40,7 @@ namespace DorroZa.ApplicationServices.Backup
 			var devices = devicesEnum.ToArray();
 			m_statusReporter.ReportProgress(new StatusProgressEvent($"Backing up {devices.Length} devices..."));
 			return Task.WhenAll(devices.Select(d => m_commandRunnerService.RunCommand(d, m_backupCommandFactory.Create(d, cancellationToken))))
-				.ContinueWith(t => m_statusReporter.ReportProgress(null));
+				.ContinueWith(t => { m_statusReporter.ReportProgress(null); return t; }).Unwrap();
 		}
 
 
