@@ -63,10 +63,11 @@ namespace DorroZa.ApplicationServices.BasicSetup
                     .ContinueWith(t =>
                     {
                         // The refresh happens only when every device succeeded. A fault or
-                        // cancellation skips it, and the returned task still completes normally.
+                        // cancellation skips it, and the returned task carries the failure.
                         if (t.Status == TaskStatus.RanToCompletion)
                             m_snmpService.Refresh(network, CancellationToken.None);
-                    });
+                        return t;
+                    }).Unwrap();
         }
 
         private Task Set(IDeviceNode device, IDictionary<Parameter, object> parameters)
