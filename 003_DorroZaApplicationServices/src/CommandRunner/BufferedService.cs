@@ -22,6 +22,10 @@ namespace DorroZa.ApplicationServices.CommandRunner
     private readonly int m_maxConcurrency = Math.Max(8, Environment.ProcessorCount*4);
     private readonly Queue<BufferedCommand> m_buffer = new Queue<BufferedCommand>();
     /// <summary>
+    /// Cancels the caller's task of each buffered command; kept in the same order as m_buffer.
+    /// </summary>
+    private readonly Queue<Action> m_bufferCancels = new Queue<Action>();
+    /// <summary>
     /// Count of buffered commands handed to the inner service and not yet finished; read and
     /// changed only under the m_buffer lock.
     /// </summary>
@@ -41,8 +45,9 @@ namespace DorroZa.ApplicationServices.CommandRunner
         // The caller gets this task rather than the inner one, because the inner task does not
         // exist until the command leaves the buffer.
         var buffered = new TaskCompletionSource<object>();
+        m_bufferCancels.Enqueue(() => buffered.TrySetCanceled());
         m_buffer.Enqueue(new BufferedCommand(() =>
-          m_realService.RunCommand(context, command).ContinueWith(t =>
+          StartSafely(() => m_realService.RunCommand(context, command)).ContinueWith(t =>
           {
             // The slot is released and the next command started before the caller's task
             // completes, so continuations on the returned task see the freed slot.
@@ -81,8 +86,9 @@ namespace DorroZa.ApplicationServices.CommandRunner
       lock (m_buffer)
       {
         var buffered = new TaskCompletionSource<T>();
+        m_bufferCancels.Enqueue(() => buffered.TrySetCanceled());
         m_buffer.Enqueue(new BufferedCommand(() =>
-          m_realService.RunCommand(context, command).ContinueWith(t =>
+          StartSafely<T>(() => m_realService.RunCommand(context, command)).ContinueWith(t =>
           {
             lock (m_buffer)
             {
@@ -124,26 +130,63 @@ namespace DorroZa.ApplicationServices.CommandRunner
         {
           // Execute runs while the lock is held, so the inner service's RunCommand is called under
           // it.
+          m_bufferCancels.Dequeue();
           m_buffer.Dequeue().Execute();
         }
         catch
         {
-          // If starting throws, the slot is given back; the dequeued command is dropped and its
-          // caller's task never completes.
+          // If starting throws, the slot is given back and the dequeued command is dropped.
           m_currentConcurrency--;
         }
       }
     }
 
+    private static Task StartSafely(Func<Task> start)
+    {
+      try
+      {
+        return start();
+      }
+      catch (Exception ex)
+      {
+        var failed = new TaskCompletionSource<object>();
+        failed.SetException(ex);
+        return failed.Task;
+      }
+    }
+
+    private static Task<T> StartSafely<T>(Func<Task<T>> start)
+    {
+      try
+      {
+        return start();
+      }
+      catch (Exception ex)
+      {
+        var failed = new TaskCompletionSource<T>();
+        failed.SetException(ex);
+        return failed.Task;
+      }
+    }
+
     public Task CancelAll()
     {
+      Action[] cancels;
+      Task result;
       lock (m_buffer)
       {
-        // Buffered commands are discarded without completing their tasks; only commands already
-        // handed to the inner service are cancelled.
+        // Buffered commands are discarded and their tasks cancelled; commands already handed to
+        // the inner service are cancelled by it.
+        cancels = m_bufferCancels.ToArray();
+        m_bufferCancels.Clear();
         m_buffer.Clear();
-        return m_realService.CancelAll();
+        result = m_realService.CancelAll();
       }
+      foreach (var cancel in cancels)
+      {
+        cancel();
+      }
+      return result;
     }
 
     public bool IsAnyCommandRunning
