@@ -34,9 +34,9 @@ namespace DorroZa.ApplicationServices.CommandRunner
           }
           else
           {
-            // The whole AggregateException is passed, so awaiting callers see the original inner
-            // exceptions.
-            m_taskCompletionSource.SetException(t.Exception);
+            // The inner exceptions of the AggregateException are passed, so awaiting callers see
+            // the original inner exceptions.
+            m_taskCompletionSource.SetException(t.Exception.InnerExceptions);
           }
         }
         else
