@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Interop;
@@ -35,6 +36,10 @@ namespace DorroZa.ApplicationServices
             new Regex(@"^L[0-9]{3}\-", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase),
             new Regex(@"^DDW\-", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase),
         };
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
 
         #region Member fields
@@ -247,11 +252,19 @@ namespace DorroZa.ApplicationServices
                 }
             }
 
-            return Imaging.CreateBitmapSourceFromHBitmap(
-                bitmap.GetHbitmap(),
-                IntPtr.Zero,
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromWidthAndHeight(bitmap.Width, bitmap.Height));            
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
+                    IntPtr.Zero,
+                    Int32Rect.Empty,
+                    BitmapSizeOptions.FromWidthAndHeight(bitmap.Width, bitmap.Height));
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
         
         /// <summary>
