@@ -51,7 +51,7 @@ namespace DorroZa.ApplicationServices
             // have to match against some property of a device.  E.g. searching for "nova 709" 
             // means that "nova" and "709" both need to match against at least one of the properties
             // of the candidate device.
-            string[] words = searchTerm.Split(new[] {' ', '\t', '\r', '\n'});
+            string[] words = searchTerm.Split(new[] {' ', '\t', '\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
 
             // If all words match, then the collection of matches is the whole set of matching
             // device properties.
