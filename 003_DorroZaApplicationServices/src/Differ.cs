@@ -79,6 +79,11 @@ namespace DorroZa.ApplicationServices
         {
             var process = m_processStarter.Start(m_appSettings.ExternalDiffviewer,
                 string.Format("\"{0}\" \"{1}\"", oldFilePath, newFilePath), false, false, false);
+            if (process == null)
+            {
+                whenDisposed();
+                return;
+            }
 
             // The external viewer outlives this call, so the callback and disposal wait until that
             // process exits.
