@@ -105,7 +105,7 @@ namespace DorroZa.ApplicationServices.Discovery
             device.Netmask = d.Netmask;
             device.FirmwareVersion = d.Firmware;
             device.Family = d.Family;
-            device.ScannedNetwork = interfaceAddress.IpAddress;
+            device.ScannedNetwork = interfaceAddress.NetworkAddress.IpAddress;
             device.ScannedNetworkMask = interfaceAddress.Netmask;
             return device;
         }

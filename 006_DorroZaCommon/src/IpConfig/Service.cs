@@ -84,7 +84,7 @@ namespace DorroZa.Common.IpConfig
                 // otherwise a plain broadcast is sent.
                 if (ShouldUsePcapForScanning(cidrAddress))
                 {
-                    result = ScanDevicesWithPcap(networkAdapterAddress, scanTime);
+                    result = ScanDevicesWithPcap(cidrAddress.IpAddress, scanTime);
                 }
                 else
                 {
