@@ -144,9 +144,9 @@ namespace DorroZa.ApplicationServices.Frnt
         public Task ApplyConfigurations(INetwork network, IDictionary<IVendorDeviceNode, Configuration> configurations)
         {
             // The continuation runs whether the apply succeeded, faulted or was cancelled, so
-            // progress reporting is always cleared. The returned task is the continuation, so a
-            // fault in the apply does not reach the caller through this task.
-            return ApplyConfigurationsAux(network, configurations).ContinueWith(t=> m_statusReporter.ReportProgress(null) , TaskContinuationOptions.ExecuteSynchronously);
+            // progress reporting is always cleared. The returned task is the unwrapped apply task,
+            // so a fault or cancellation in the apply reaches the caller through this task.
+            return ApplyConfigurationsAux(network, configurations).ContinueWith(t => { m_statusReporter.ReportProgress(null); return t; }, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
         }
 
         private async Task ApplyConfigurationsAux(INetwork network, IDictionary<IVendorDeviceNode, Configuration> configurations)
