@@ -160,7 +160,7 @@ namespace DorroZa.ApplicationServices.Security.MacFilters
             catch (OperationCanceledException)
             {
                 m_log.Debug($"{nameof(ScanForwardingDatabaseCommand)} was cancelled.");
-                return EvaluateResults(scannedDevices);
+                return devices.All(d => scannedDevices.ContainsKey(d.IPAddress)) && EvaluateResults(scannedDevices);
             }
             catch (Exception exception)
             {
@@ -169,7 +169,7 @@ namespace DorroZa.ApplicationServices.Security.MacFilters
                 if (exception.UnpackSingleAggregatedOrSelf() is OperationCanceledException)
                 {
                     m_log.Debug($"{nameof(ScanForwardingDatabaseCommand)} was cancelled.");
-                    return EvaluateResults(scannedDevices);
+                    return devices.All(d => scannedDevices.ContainsKey(d.IPAddress)) && EvaluateResults(scannedDevices);
                 }
 
                 m_log.Error($"{nameof(ScanForwardingDatabaseCommand)} failed:", exception);
