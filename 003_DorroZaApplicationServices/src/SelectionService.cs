@@ -28,8 +28,9 @@ namespace DorroZa.ApplicationServices
                 throw new ArgumentNullException(nameof(globalState));
             m_inputService = inputService;
             globalState.CurrentlyOpenProjectChanged += OnProjectChanged;
-            if (globalState.CurrentlyOpenProject != null)
-                Hook(globalState.CurrentlyOpenProject);
+            m_project = globalState.CurrentlyOpenProject;
+            if (m_project != null)
+                Hook(m_project);
         }
 
         private void OnProjectChanged(IProject project)
@@ -41,13 +42,13 @@ namespace DorroZa.ApplicationServices
             {
                 if (m_project != null)
                     Unhook(m_project);
+                // Cleared before Hook, so only the already tagged nodes of the new project remain;
+                // the events below then report those sets.
+                m_selectedNetworkNodes.Clear();
+                m_selectedLayeredNodes.Clear();
                 m_project = project;
                 if (m_project != null)
                     Hook(m_project);
-                // Cleared after Hook, so nodes added by Hook for the new project are dropped here;
-                // the events below then report empty sets.
-                m_selectedNetworkNodes.Clear();
-                m_selectedLayeredNodes.Clear();
             }
             finally
             {
