@@ -206,6 +206,9 @@ namespace DorroZa.ApplicationServices.Snmp
                                 // Reading Result rethrows a failure of the command, so the task is
                                 // not RanToCompletion and its device is left out of the
                                 // dictionary.
+                                if (t.IsCanceled)
+                                    throw new TaskCanceledException();
+                                t.Exception?.UnpackSingleAggregatedOrSelf().Rethrow();
                                 return t.Result;
                             }, TaskContinuationOptions.ExecuteSynchronously)
                 })
