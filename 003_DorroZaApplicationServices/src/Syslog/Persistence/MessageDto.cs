@@ -21,7 +21,7 @@ namespace DorroZa.ApplicationServices.Syslog.Persistence
             set
             {
                 // Throws on text not in round-trip form, which fails the whole load.
-                TimestampUtc = DateTime.ParseExact(value, "O", CultureInfo.InvariantCulture);
+                TimestampUtc = DateTime.ParseExact(value, "O", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
         }
 
