@@ -111,7 +111,7 @@ namespace DorroZa.Cli.Client
         }
 
         /// <summary>
-        /// Sends a command and waits for the prompt. It fails if a text line differs from any of
+        /// Sends a command and waits for the prompt. It fails if a text line matches none of
         /// the allowed lines; with no allowed lines given, every text line is accepted.
         /// </summary>
         protected void Execute(string hostName, Action<ISession> action, CancellationToken cancellationToken, params string[] allowedResponseLines)
@@ -132,7 +132,7 @@ namespace DorroZa.Cli.Client
 
                 //stop checking the session (where we expect prompts) and move to the actual command output
                 //when we get non-prompt text
-                if (line.Text != null && allowedResponseLines.Any(allowedLineText => allowedLineText != line.Text))
+                if (line.Text != null && allowedResponseLines.Length > 0 && allowedResponseLines.All(allowedLineText => allowedLineText != line.Text))
                 {
                     badResponseReceived = true;
                 }
