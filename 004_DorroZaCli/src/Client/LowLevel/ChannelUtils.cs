@@ -83,7 +83,7 @@ namespace DorroZa.Cli.Client.LowLevel
             {
                 if (readRequested && socket.Poll(10, SelectMode.SelectRead))
                     return true;
-                if (!readRequested && socket.Poll(10, SelectMode.SelectWrite))
+                if (writeRequested && socket.Poll(10, SelectMode.SelectWrite))
                     return true;
                 // A socket error also ends the wait so the library's next call can report it.
                 if (socket.Poll(10, SelectMode.SelectError))
