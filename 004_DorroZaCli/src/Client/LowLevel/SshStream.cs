@@ -72,9 +72,23 @@ namespace DorroZa.Cli.Client.LowLevel
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            var buffer2 = new byte[count];
-            Array.Copy(buffer, offset, buffer2, 0, count);
-            SshException.ThrowOnError(m_session, LibSsh2.libssh2_channel_write(m_channel, buffer2));
+            int written = 0;
+            using (var evt = new AutoResetEvent(false))
+            {
+                while (written < count)
+                {
+                    var buffer2 = new byte[count - written];
+                    Array.Copy(buffer, offset + written, buffer2, 0, count - written);
+                    var rc = LibSsh2.libssh2_channel_write(m_channel, buffer2);
+                    if (rc == (int)LibSsh2.ErrorCodes.EAGAIN)
+                    {
+                        ChannelUtils.WaitNoThrow(m_socket, m_session, evt, CancellationToken.None);
+                        continue;
+                    }
+                    SshException.ThrowOnError(m_session, rc);
+                    written += (int)rc;
+                }
+            }
         }
 
         public override bool CanRead { get { return true; } }
