@@ -261,7 +261,7 @@ namespace DorroZa.Cli.Client
 
         private bool IsPrompt(Buffer buffer)
         {
-            return IsPrompt(s_utf8Encoding.GetString(buffer.RawByteBuffer, buffer.Offset, buffer.DataSize));
+            return IsPrompt(GetLineText(buffer.RawByteBuffer, buffer.Offset, buffer.DataSize));
         }
 
         private class Line
