@@ -66,6 +66,8 @@ namespace DorroZa.Cli.TaldeVik.Commands
 					// "config" is entered again before "system".
 					EndContext();
 					EndContext();
+
+					Exec("config", null, "/config");
 				}
 
 				// go to system
