@@ -26,7 +26,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Dto.SecurityStatus.Ppp
         /// <summary>
         /// Microsoft CHAP version 1
         /// </summary>
-        MsChap = 3,
+        MsChap = 1 << 3,
 
         /// <summary>
         /// Microsoft CHAP version 2
