@@ -30,7 +30,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
             // current path.
             var endContext = m_endContext ?? ContextPath.GetParent(Session.CurrentContext.Path);
 
-            ExecNoOutput("end", null, endContext);
+            ExecNoOutputWithSpecificTimeout(m_timeout, "end", null, endContext);
         }
     }
 
