@@ -63,12 +63,12 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal
                 RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         /// <summary>
-        /// Matches one dual-homing row, for example "0x1 Enabled 100 ms Eth 1-2". Only decimal
+        /// Matches one dual-homing row, for example "0x1 Enabled 100 ms Eth 1-2". Hexadecimal
         /// digits are accepted after the "0x".
         /// </summary>
         private static readonly Regex s_rxDualhomingLine =
             new Regex(
-                @"^(?<id>0x[0-9]+)\s+(Enabled|Disabled)\s+[0-9]+\s+ms\s+(?<ports>.*)",
+                @"^(?<id>0x[0-9a-f]+)\s+(Enabled|Disabled)\s+[0-9]+\s+ms\s+(?<ports>.*)",
                 RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 
