@@ -71,16 +71,18 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
         private IEnumerable<Summary> ParseVlanSummaries(IEnumerable<string> lines)
         {
             Summary currentVlanSummary = null;
+            bool currentVlanSummaryYielded = false;
 
             foreach (string line in lines)
             {
                 CheckCancellation();
 
-                // A record is only yielded at a blank line, so a last record with no blank line
-                // after it is dropped, and a leading blank line yields null.
+                // A record is yielded at a blank line, or after the last line if it has not been
+                // yielded yet, and a leading blank line yields null.
                 if (line == "")
                 {
                     yield return currentVlanSummary;
+                    currentVlanSummaryYielded = true;
                     continue;
                 }
 
@@ -89,6 +91,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
                 {
                     // The whole line sequence goes in only to be attached to a parse error.
                     currentVlanSummary = MakeVlanSummary(firstLine, lines);
+                    currentVlanSummaryYielded = false;
                     continue;
                 }
 
@@ -116,6 +119,11 @@ namespace DorroZa.Cli.TaldeVik.Commands.Internal.Vlan
                     // bad line.
                     throw new CommandErrorException(e.Message, lines);
                 }
+            }
+
+            if (currentVlanSummary != null && !currentVlanSummaryYielded)
+            {
+                yield return currentVlanSummary;
             }
         }
 
