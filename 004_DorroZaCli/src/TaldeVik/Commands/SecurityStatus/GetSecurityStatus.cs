@@ -222,7 +222,7 @@ namespace DorroZa.Cli.TaldeVik.Commands.SecurityStatus
 
         RipSettings GetRipSettings(Dto.RouterSettings otherSettings)
         {
-            if (!otherSettings.OspfSettings.IsEnabled) {
+            if (!otherSettings.RipSettings.IsEnabled) {
                 return null;
             }
 
