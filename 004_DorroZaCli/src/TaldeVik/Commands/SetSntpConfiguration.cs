@@ -25,9 +25,10 @@ namespace DorroZa.Cli.TaldeVik.Commands
 			GoToContext("/config/sntp");
 			try
 			{
-				// The server entry is always cleared first, so a null address reference also
-				// removes the configured server.
-				ExecNoOutput("no server");
+				// The server entry is cleared first whenever an address reference is given;
+				// a null address reference leaves the configured server untouched.
+				if (ServerAddress != null)
+					ExecNoOutput("no server");
 				var hasServerAddress = ServerAddress?.Value != null;
 				var removeServerAddress = ServerAddress != null && ServerAddress.Value == null;
 				if (hasServerAddress)
