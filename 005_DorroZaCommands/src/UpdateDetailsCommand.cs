@@ -73,15 +73,16 @@ protected override void DoPrepare()
 // The address is captured once here so logging and the new node use the same value even if the
 // target's address changes meanwhile.
 m_ipAddress = m_targetObject.IPAddress; 
-// Cleared so a rerun that gets no response does not expose a previous result.
+// Cleared so a rerun that gets no response does not expose a previous response or result.
+m_response = null;
 m_result = null;
  }
 
 protected override void DoExecute(ICommandStatusReporter commandStatusReporter) 
 { 
 m_log.DebugFormat("About to get details from {0}.", m_ipAddress); 
-// A device already marked inaccessible is skipped without a query; m_response stays as before and
-// DoApply adds nothing when it is null.
+// A device already marked inaccessible is skipped without a query; m_response stays null, so
+// DoApply adds nothing.
 if (m_targetObject.SNMPReachable == AccessibilityState.Inaccessible) 
 { 
 m_log.DebugFormat("Can't get details from {0}: SNMPReachable == Inaccessible", m_ipAddress); 
