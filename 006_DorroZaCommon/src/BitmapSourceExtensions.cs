@@ -34,8 +34,8 @@ namespace DorroZa.Common
                 var hslColor = HslColor.FromRGB(color);
                 // The hue is stored in sixths of a circle. Degrees are truncated to an int, e.g.
                 // hue 5.5 plus 45 gives 375, which becomes 15, stored as 0.25. A negative sum
-                // stays negative after the modulo.
-                var currentHue = (int)(hslColor.Hue * 60 + hueAngularDifference) % 360;
+                // wraps back into the range 0 to 359.
+                var currentHue = ((int)(hslColor.Hue * 60 + hueAngularDifference) % 360 + 360) % 360;
                 hslColor.Hue = currentHue / 60f;
                 // Differences are percentages. A value of 20 scales luminosity by 1.2, clamped to
                 // the range 0 to 1.
@@ -157,6 +157,8 @@ namespace DorroZa.Common
                         buffer[direction + 0] = pixelColor.B;
                     }
                 }
+
+                writeableBitmap.AddDirtyRect(new System.Windows.Int32Rect(0, 0, width, height));
             }
             finally
             {
