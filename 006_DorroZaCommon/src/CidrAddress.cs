@@ -262,7 +262,7 @@ namespace DorroZa.Common
         /// <summary>
         /// Predefined special Cidr address which represents 'any' host address.
         /// </summary>
-        public static CidrAddress ZeroAddress { get; } = new CidrAddress(IPAddress.None, 0);
+        public static CidrAddress ZeroAddress { get; } = new CidrAddress(IPAddress.Any, 0);
 
         /// <summary>
         /// Cidr address which represents all 169.254.x.x addresses.
