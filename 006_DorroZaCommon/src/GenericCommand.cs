@@ -94,6 +94,8 @@ namespace DorroZa.Common
                 {
                     // Swallow
                 }
+
+                m_exceptionObject = null;
             }
             else
             {
@@ -230,6 +232,8 @@ namespace DorroZa.Common
                 catch (Exception)
                 {
                 }
+
+                m_exceptionObject = null;
             }
             else
             {
