@@ -84,7 +84,7 @@ namespace DorroZa.Common
 				// The graph that is passed in is undirected, so because this is an undirected
 				// graph, adjacent edges might be easier viewed as incoming edges, so we can't blindly
 				// recurse on adjacent.Target, like you would for a DAG.
-				var otherNode = ReferenceEquals(adjacent.Source, node) ? adjacent.Target : adjacent.Source;
+				var otherNode = System.Collections.Generic.EqualityComparer<TVertex>.Default.Equals(adjacent.Source, node) ? adjacent.Target : adjacent.Source;
 				// Recursion depth grows with the tree depth, so very deep chains use a lot of
 				// stack.
 				DfsTraverseTree(spanningForest, otherNode, visited, dfsList, order);
