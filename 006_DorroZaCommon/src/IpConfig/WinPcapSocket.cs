@@ -18,7 +18,7 @@ namespace DorroZa.Common.IpConfig
         const ushort DestinationPort = 5097;
         readonly ConcurrentQueue<DataReception> m_packetQueue = new ConcurrentQueue<DataReception>();
         readonly AutoResetEvent m_packetAvailableEvent = new AutoResetEvent(false);
-        readonly UdpClient m_udpClient = new UdpClient();
+        readonly UdpClient m_udpClient = new UdpClient(SourcePort);
         readonly IWinPcapServiceHandle m_winPcapServiceHandle;
 
         public WinPcapSocket(IWinPcapService winPcapService)
@@ -71,23 +71,24 @@ namespace DorroZa.Common.IpConfig
         public DataReception ReceiveData(TimeSpan timeout)
         {
             DataReception result;
-            if (m_packetQueue.TryDequeue(out result))
-            {
-                return result;
-            }
-            if (m_packetAvailableEvent.WaitOne(timeout))
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+            while (true)
             {
                 if (m_packetQueue.TryDequeue(out result))
                 {
                     return result;
                 }
+                var remaining = timeout < TimeSpan.Zero ? timeout : TimeSpan.FromTicks(Math.Max(0L, (timeout - stopwatch.Elapsed).Ticks));
+                if (!m_packetAvailableEvent.WaitOne(remaining))
+                {
+                    return null;
+                }
             }
-            return null;
         }
 
         public void SendData(INetworkInterface networkInterface, byte[] data)
         {
-            // Broadcasts on the interface's subnet and lets the OS pick the source port, so
+            // Broadcasts on the interface's subnet from source port 5098, so
             // replies are received through capture.
             m_udpClient.Send(data, data.Length, new IPEndPoint(networkInterface.LocalAddress.BroadcastAddress, DestinationPort));
         }
