@@ -11,10 +11,10 @@ namespace DorroZa.Common
 		{ }
 
 		/// <summary>
-		/// The slot range is set equal to the number range here, so 1-4 also gets slots 1-4.
+		/// No slot range is set here; the slots are left empty.
 		/// </summary>
 		public TaldeVik4xPortNameRange(PortType type, string portNumberPrefix, uint startNumber, uint endNumber)
-			: base(type, portNumberPrefix, startNumber, endNumber, startNumber, endNumber)
+			: base(type, portNumberPrefix, startNumber, endNumber, (uint?)null, (uint?)null)
 		{
 		}
 
