@@ -35,9 +35,8 @@ namespace DorroZa.Common
 			var tcs = new TaskCompletionSource<object>();
 			task.ContinueWith(t =>
 			{
-				// If the action throws, tcs is never completed and the returned task never
-				// finishes.
-				action(t);
+				// If the action throws, the returned task faults with that exception.
+				try { action(t); } catch (Exception ex) { tcs.SetException(ex); return; }
 				if (t.Status == TaskStatus.RanToCompletion)
 					tcs.SetResult(null);
 				else if (t.Status == TaskStatus.Canceled)
@@ -53,7 +52,7 @@ namespace DorroZa.Common
 			var tcs = new TaskCompletionSource<T>();
 			task.ContinueWith(t =>
 			{
-				action(t);
+				try { action(t); } catch (Exception ex) { tcs.SetException(ex); return; }
 				if (t.Status == TaskStatus.RanToCompletion)
 					tcs.SetResult(t.Result);
 				else if (t.Status == TaskStatus.Canceled)
