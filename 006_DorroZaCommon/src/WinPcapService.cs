@@ -132,7 +132,7 @@ namespace DorroZa.Common
         {
             // Index 1 is the failure event; index 0 means the device list is ready.
             var index = WaitHandle.WaitAny(new WaitHandle[] { m_deviceListCaptured, m_pcapFailed });
-            if (index == 1)
+            if (index == 1 || m_pcapFailed.WaitOne(0))
                 throw new InvalidOperationException("WinPCAP failed. Please see logs for more information.");
         }
 
@@ -313,8 +313,21 @@ namespace DorroZa.Common
 
                 if (waitHandle == m_interfacesChangedEvent)
                 {
-                    // Keeps the new and removed sets current while idle.
+                    // Applies the new and removed sets to the dictionary while idle; no adapter
+                    // is capturing here.
                     RefreshDeviceList(captureDeviceList);
+                    lock (m_capturingDevices)
+                    {
+                        foreach (var newDevice in m_newDevices)
+                        {
+                            m_capturingDevices.Add(newDevice.Key, newDevice.Value);
+                        }
+
+                        foreach (var removedDevice in m_removedDevices)
+                        {
+                            m_capturingDevices.Remove(removedDevice.Key);
+                        }
+                    }
                 }
                 else
                 {
