@@ -63,17 +63,16 @@ namespace DorroZa.Controllers
 
         private void OnProjectChanged(IProject project)
         {
-            // Listeners are started or stopped only on a transition between no project and a
-            // project; switching from one open project to another keeps the current subscriptions.
-            var closed = project == null && m_project != null;
-            var opened = project != null && m_project == null;
+            // Listeners follow the new project's auto discovery setting, and are stopped when no
+            // project is open.
+            var enable = project != null && project.Settings.AutoDiscoverUnits;
             // SetProject runs first so the old project's discovery work is cancelled before the
             // listeners go away.
             SetProject(project);
-            if (closed)
-                StopListeners();
-            else if (opened)
+            if (enable)
                 StartListeners();
+            else
+                StopListeners();
         }
 
         private void SetProject(IProject project)
@@ -107,11 +106,12 @@ namespace DorroZa.Controllers
         public bool IsReady { get { return m_listenSubscription != null; } }
 
         /// <summary>
-        /// Not guarded against a second call, so each extra call attaches the event handlers and
-        /// the subscription again.
+        /// Does nothing when the listeners are already started, so the event handlers and the
+        /// subscription are attached only once.
         /// </summary>
         private void StartListeners()
         {
+            if (m_listenSubscription != null) return;
             m_snmpTrapHost.TrapEvent += OnTrapEvent;
             m_lldpListener.AnnouncementEvent += OnLldpAnnouncement;
             m_listenSubscription = m_deviceScanner.ListenForAnnouncements(OnSdMdnsAnnouncement);
@@ -168,6 +168,7 @@ namespace DorroZa.Controllers
             {
                 m_uiThreadSynchronizer.CallAsync(() =>
                 {
+                    if (m_project == null) return;
                     // At most one IDorroZaNode is created per project; later announcements add
                     // nothing once one exists.
                     if (m_project.PhysicalNetwork.Nodes.Any(n => n is IDorroZaNode))
