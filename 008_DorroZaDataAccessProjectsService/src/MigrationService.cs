@@ -76,7 +76,7 @@ namespace DorroZa.DataAccess.Projects.Service
 		private void MigrateProjectFile(string oldProjectFile, bool makeUniqueFileName)
 		{
 			var project = m_projectService.New();
-			m_fileSystemService.MoveFile(oldProjectFile, Path.Combine(project.WorkingDirectory, "Project.xml"));
+			m_fileSystemService.Copy(oldProjectFile, Path.Combine(project.WorkingDirectory, "Project.xml"));
 
 			MigrateBackupsToProject(project);
 			project = m_projectService.Refresh(project);
@@ -88,8 +88,8 @@ namespace DorroZa.DataAccess.Projects.Service
 				// migrations never collide.
 				destinationArchive = Path.Combine(Path.GetDirectoryName(destinationArchive), Path.GetFileNameWithoutExtension(destinationArchive) + "_" + m_guidProvider.NewGuid().ToString("B").ToUpper() + "." + m_vendor.ProjectArchiveFileExtension);
 			}
-			// The old file is deleted only after a successful save; on failure it was already
-			// moved into the project working directory, and the project is closed either way.
+			// The old file is deleted only after a successful save; only a copy of it went into the
+			// project working directory, and the project is closed either way.
 			try
 			{
 				m_log.DebugFormat("Migrating project file: {0} -> {1}", oldProjectFile, destinationArchive);
@@ -98,7 +98,7 @@ namespace DorroZa.DataAccess.Projects.Service
 			catch (Exception ex)
 			{
 				m_log.Error("Failed to migrate project file " + oldProjectFile, ex);
-				return;
+				throw;
 			}
 			finally
 			{
@@ -143,15 +143,19 @@ namespace DorroZa.DataAccess.Projects.Service
 			if (m_fileSystemService.DirectoryExists(destinationDir))
 				return;
 
+			var copied = false;
 			try
 			{
 				m_fileSystemService.CopyDirectory(OldConfigBackupDirectory, destinationDir);
+				copied = true;
 				m_fileSystemService.DeleteDirectory(OldConfigBackupDirectory, true);
 			}
 			catch (Exception exception)
 			{
 				m_log.Error("Failed to migrate configuration backups.", exception);
-				// On failure the partial copy is removed so the next run, which skips an existing
+				if (copied)
+					return;
+				// On a failed copy the partial copy is removed so the next run, which skips an existing
 				// destination, will retry.
 				try
 				{
