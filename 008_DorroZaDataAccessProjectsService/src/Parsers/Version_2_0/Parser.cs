@@ -85,7 +85,9 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_0
             var commonPassword = project.Settings == null ? null : m_stringEncryptor.Decrypt(project.Settings.AdminPassword);
             var nodeAndPortMemory = new Dictionary<int, NetworkNodeReference>();
 
-            IProject model = m_projectFactory.Create(workingDirectory, ToModel(project.Settings));
+            IProject model = m_projectFactory.Create(workingDirectory, project.Settings == null
+                ? new ProjectSettings(string.Empty, false, DateTime.Now, TimeSpan.Zero, false, new FirmwareUpgradeSettings(FirmwareUpgradeSettings.DefaultRetryCount, FirmwareUpgradeSettings.DefaultNetworkStabilizationTime), false, 0, new AlarmMonitoringSettings(), false, new SyslogSettings { IsEnabled = false, LineRetainCount = 2000 })
+                : ToModel(project.Settings));
 
             foreach (var networkNode in project.Network.Nodes.Select(n => ToModel(model.PhysicalNetwork, n, nodeAndPortMemory)))
             {

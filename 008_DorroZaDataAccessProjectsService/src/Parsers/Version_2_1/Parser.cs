@@ -127,7 +127,9 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_1
         private IProject ToModel(Project project, string workingDirectory)
         {
             string adminPassword = project.Settings == null ? null : m_stringEncryptor.Decrypt(project.Settings.AdminPassword);
-            IProject model = m_projectFactory.Create(workingDirectory, ToModel(project.Settings));
+            IProject model = m_projectFactory.Create(workingDirectory, project.Settings == null
+                ? new DorroZa.Common.ProjectSettings(string.Empty, false, DateTime.Now, TimeSpan.Zero, false, new DorroZa.Common.FirmwareUpgradeSettings(DorroZa.Common.FirmwareUpgradeSettings.DefaultRetryCount, DorroZa.Common.FirmwareUpgradeSettings.DefaultNetworkStabilizationTime), false, 0, new DorroZa.Common.AlarmMonitoringSettings(), false, new SyslogSettings { IsEnabled = false, LineRetainCount = 2000 })
+                : ToModel(project.Settings));
             Dictionary<int, NetworkNodeReference> nodeAndPortMemory = new Dictionary<int, NetworkNodeReference>();
 
             foreach (INetworkNode node in project.Network.Nodes.Select(n => ToModel(model.PhysicalNetwork, n, nodeAndPortMemory)))
