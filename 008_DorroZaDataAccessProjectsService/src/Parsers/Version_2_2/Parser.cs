@@ -477,6 +477,12 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 
         private void CreateLogicalNetworkLayers(IRootLayer rootLayer, AST.LogicalNetwork.AbstractLayer layer, IDictionary<int, NetworkNodeReference> nodeAndPortMemory)
         {
+            rootLayer.ViewPort =
+                layer.ViewPort == null
+                    ? (System.Windows.Rect?)null
+                    : new System.Windows.Rect(
+                        new System.Windows.Point(layer.ViewPort.X, layer.ViewPort.Y),
+                        new System.Windows.Size(layer.ViewPort.Width, layer.ViewPort.Height));
             CreateLogicalNetworkLayers(rootLayer, rootLayer, layer, nodeAndPortMemory);
         }
 
@@ -503,15 +509,14 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
                 logicalLayer.LayerNode.Position = new System.Windows.Point(l.Node.Position.X, l.Node.Position.Y);
             }
 
-            if (!layers.Any() && layerModel != rootLayer)
+            var deviceNodes = layer.Nodes.OfType<AST.LogicalNetwork.DeviceNode>().ToArray();
+            foreach (var deviceNode in deviceNodes)
             {
-                var deviceNodes = layer.Nodes.OfType<AST.LogicalNetwork.DeviceNode>().ToArray();
-                foreach (var deviceNode in deviceNodes)
-                {
-                    var logicalDeviceNode = rootLayer.Nodes.OfType<DorroZa.Models.LogicalNetwork.IDeviceNode>().Single(d => d.Model == nodeAndPortMemory[deviceNode.PhysicalNodeId].NetworkNode);
+                var logicalDeviceNode = rootLayer.Nodes.OfType<DorroZa.Models.LogicalNetwork.IDeviceNode>().Single(d => d.Model == nodeAndPortMemory[deviceNode.PhysicalNodeId].NetworkNode);
 
+                if (layerModel != rootLayer)
                     layerModel.Take(logicalDeviceNode);
-                }
+                logicalDeviceNode.Position = new System.Windows.Point(deviceNode.Position.X, deviceNode.Position.Y);
             }
         }
 
