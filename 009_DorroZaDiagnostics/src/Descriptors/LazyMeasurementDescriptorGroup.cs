@@ -31,7 +31,9 @@ namespace DorroZa.Diagnostics.Descriptors
             IKnownDeviceNode deviceNode, CancellationToken cancellationToken)
         {
             // The query runs on the thread pool because it may block on network I/O.
-            return Task.Run(() => m_childQuery(deviceNode, cancellationToken), cancellationToken)
+            return Task.Run(
+                    () => (IEnumerable<IAbstractMeasurementDescriptor>)new List<IAbstractMeasurementDescriptor>(
+                        m_childQuery(deviceNode, cancellationToken)), cancellationToken)
                 .ContinueWith(
                     t =>
                     {
