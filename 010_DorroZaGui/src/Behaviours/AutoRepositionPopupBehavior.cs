@@ -86,7 +86,7 @@ namespace DorroZa.Gui.Behaviours
             PlacementMode tmp = AssociatedObject.Placement;
             // Changing Placement away and back forces the popup to recompute its position; setting
             // the same value alone would not.
-            AssociatedObject.Placement = PlacementMode.Relative;
+            AssociatedObject.Placement = tmp == PlacementMode.Relative ? PlacementMode.Absolute : PlacementMode.Relative;
             AssociatedObject.Placement = tmp;
         }
     }
