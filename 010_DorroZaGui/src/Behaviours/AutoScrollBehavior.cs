@@ -69,7 +69,7 @@ namespace DorroZa.Gui.Behaviours
 
         private void OnEnableChanged(DependencyPropertyChangedEventArgs args)
         {
-            if ((bool)args.NewValue) ScrollIntoView();
+            if ((bool)args.NewValue && m_dispatcherTimer != null) ScrollIntoView();
         }
 
         private void ScrollIntoView()
