@@ -19,7 +19,7 @@ namespace DorroZa.Gui.Behaviours
         /// once each time the pointer enters.
         /// </summary>
         bool m_acceptsDrop;
-        int m_listViewItemIndex;
+        int m_listViewItemIndex = -1;
         /// <summary>
         /// True while this list's own DoDragDrop runs, so a list never accepts a drop of its own
         /// drag.
