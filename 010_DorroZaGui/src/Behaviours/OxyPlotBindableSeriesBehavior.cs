@@ -14,6 +14,8 @@ namespace DorroZa.Gui.Behaviours
     /// </summary>
     public class OxyPlotBindableSeriesBehavior : Behavior<Plot>
     {
+        readonly List<Series> boundSeries = new List<Series>();
+
         public static readonly DependencyProperty BindableSeriesProperty =
             DependencyProperty.Register(nameof(BindableSeries), typeof(ObservableCollection<Series>),
                                         typeof(OxyPlotBindableSeriesBehavior),
@@ -48,6 +50,12 @@ namespace DorroZa.Gui.Behaviours
         /// </summary>
         void OnBoundSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemoveFromSeries(boundSeries.ToList());
+                AddToSeries((IEnumerable<Series>)sender);
+                return;
+            }
             if (e.OldItems != null)
                 RemoveFromSeries(e.OldItems.OfType<Series>());
             if (e.NewItems != null)
@@ -66,14 +74,21 @@ namespace DorroZa.Gui.Behaviours
 
             // Picks up series already in the bound collection when the behavior attaches.
             if (BindableSeries != null)
+            {
+                BindableSeries.CollectionChanged -= OnBoundSeriesChanged;
+                BindableSeries.CollectionChanged += OnBoundSeriesChanged;
                 AddToSeries(BindableSeries);
+            }
         }
 
         protected override void OnDetaching()
         {
             // Removes only the bound series, leaving any series the Plot holds on its own.
             if (BindableSeries != null)
+            {
+                BindableSeries.CollectionChanged -= OnBoundSeriesChanged;
                 RemoveFromSeries(BindableSeries);
+            }
 
             base.OnDetaching();
         }
@@ -83,6 +98,7 @@ namespace DorroZa.Gui.Behaviours
             foreach (var series in seriesEnumerable)
             {
                 AssociatedObject.Series.Add(series);
+                boundSeries.Add(series);
             }
         }
 
@@ -91,6 +107,7 @@ namespace DorroZa.Gui.Behaviours
             foreach (var series in seriesEnumerable)
             {
                 AssociatedObject.Series.Remove(series);
+                boundSeries.Remove(series);
             }
         }
     }
