@@ -12,17 +12,17 @@ namespace DorroZa.Gui.Controls
     public partial class BreadCrumbsControl : UserControl
     {
         /// <summary>
-        /// The default collection instance is shared by every control that never sets BreadCrumbs.
+        /// Each control receives its own collection instance in its constructor.
         /// </summary>
         public static readonly DependencyProperty BreadCrumbsProperty = DependencyProperty.Register(
             "BreadCrumbs", typeof(ObservableCollection<BreadCrumb>), typeof(BreadCrumbsControl),
             new PropertyMetadata(new ObservableCollection<BreadCrumb>(), (o, args) => ((BreadCrumbsControl) o).OnBreadCrumbsChanged()));
 
         /// <summary>
-        /// Registered with owner type BreadCrumbControl, not BreadCrumbsControl.
+        /// Registered with owner type BreadCrumbsControl.
         /// </summary>
         public static readonly DependencyPropertyKey LastBreadCrumbPropertyKey = DependencyProperty.RegisterReadOnly(
-            "LastBreadCrumb", typeof (BreadCrumb), typeof (BreadCrumbControl), new PropertyMetadata(null));
+            "LastBreadCrumb", typeof (BreadCrumb), typeof (BreadCrumbsControl), new PropertyMetadata(null));
 
         public static readonly DependencyProperty LastBreadCrumbProperty = LastBreadCrumbPropertyKey.DependencyProperty;
 
@@ -31,6 +31,7 @@ namespace DorroZa.Gui.Controls
 
         public BreadCrumbsControl()
         {
+            SetCurrentValue(BreadCrumbsProperty, new ObservableCollection<BreadCrumb>());
             InitializeComponent();
         }
 
