@@ -30,9 +30,10 @@ namespace DorroZa.Gui.ValidationRules
             var secondOctet = int.Parse(match.Groups["o2"].Value);
             var thirdOctet = int.Parse(match.Groups["o3"].Value);
             var fourthOctet = int.Parse(match.Groups["o4"].Value);
-            // The length group is \d+ without a digit limit, so a very long length overflows
-            // int.Parse and throws.
-            var length = int.Parse(match.Groups["length"].Value);
+            // The length group is \d+ without a digit limit, so a length that does not fit
+            // in an int is rejected as invalid.
+            if (!int.TryParse(match.Groups["length"].Value, out var length))
+                return false;
 
             return ValidOctet(firstOctet) && ValidOctet(secondOctet) && ValidOctet(thirdOctet) && ValidOctet(fourthOctet) && ValidLength(length);
         }
