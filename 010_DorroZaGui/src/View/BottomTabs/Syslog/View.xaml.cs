@@ -44,6 +44,7 @@ namespace DorroZa.Gui.View.BottomTabs.Syslog
             // devices stop appending.
             if (m_viewModel != null){
                 m_viewModel.SelectedDeviceChanged -= OnSelectedDeviceChanged;
+                m_viewModel.SeenDevices.CollectionChanged -= OnSeenDevicesChanged;
                 ClearLogViews();
             }
 
