@@ -48,8 +48,8 @@ namespace DorroZa.Gui.View.Dialogs.Diff
         {
             Paragraph result = new Paragraph();
 
-            // Splits on '\n' only, so a '\r' from CRLF input stays at the end of each line.
-            foreach (string line in diff.Split('\n'))
+            // CRLF is turned into LF first, so each line ends only with the LineBreak added below.
+            foreach (string line in diff.Replace("\r\n", "\n").Split('\n'))
             {
                 // Removed lines starting with '-' are red, added lines starting with '+' green,
                 // everything else black.
@@ -62,6 +62,7 @@ namespace DorroZa.Gui.View.Dialogs.Diff
                 else
                     result.Inlines.Add(
                         new Run(line) {Foreground = Brushes.Black});
+                result.Inlines.Add(new LineBreak());
             }
 
             return result;
