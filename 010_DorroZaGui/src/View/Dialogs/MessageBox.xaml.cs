@@ -133,7 +133,6 @@ namespace DorroZa.Gui.View.Dialogs
 
             // All properties are get-only and were assigned after InitializeComponent. A null
             // property name makes WPF refresh every binding.
-            Visibility = Visibility.Visible;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
         }
 
