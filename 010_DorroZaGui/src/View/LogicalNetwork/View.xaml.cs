@@ -59,7 +59,8 @@ namespace DorroZa.Gui.View.LogicalNetwork
                     // another view model's layer is shown.
                     if (m_viewModel != null)
                     {
-                        UnbindLayer(m_viewModel.CurrentLayer);
+                        if (m_viewModel.CurrentLayer != null)
+                            UnbindLayer(m_viewModel.CurrentLayer);
                         m_viewModel.CurrentLayerChanged -= OnCurrentLayerChanged;
                     }
 
