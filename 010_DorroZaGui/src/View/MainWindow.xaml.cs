@@ -18,8 +18,8 @@ namespace DorroZa.Gui.View
         private const int MinimalWindowHeight = 600;
 
         /// <summary>
-        /// When IsMaximized is stored only that value is applied; location and size are used only
-        /// when it was never stored, and with nothing stored at all the window opens maximized.
+        /// When IsMaximized is stored as true the window opens maximized; otherwise the stored location
+        /// and size are applied, and with neither of them stored the window opens maximized.
         /// </summary>
         public MainWindow()
         {
@@ -29,7 +29,7 @@ namespace DorroZa.Gui.View
             if (m_appSettings != null)
             {
                 bool? isMaximized = m_appSettings.MainWindowSetting.IsMaximized;
-                if (isMaximized.HasValue)
+                if (isMaximized == true)
                 {
                     if (isMaximized.Value)
                         WindowState = WindowState.Maximized;
