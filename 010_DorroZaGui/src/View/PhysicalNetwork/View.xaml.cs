@@ -572,7 +572,7 @@ namespace DorroZa.Gui.View.PhysicalNetwork
     {
       var topologyGraphLayout = ZoomControl.Content as TopologyGraphLayout;
       // Locking turns vertex dragging off. Unlocking turns it back on.
-      topologyGraphLayout?.SetVerticesDrag(!IsLayoutLocked, false);
+      topologyGraphLayout?.SetVerticesDrag(!IsLayoutLocked, !IsLayoutLocked);
     }
 
     protected void OnZoomControlPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
