@@ -15,8 +15,8 @@ namespace DorroZa.Gui.View
         }
 
         /// <summary>
-        /// Up, Down and Return are consumed so the text box does not act on them; they move through
-        /// the results and wrap at both ends.
+        /// Up, Down and Return are consumed so the text box does not act on them; Up and Down move
+        /// through the results and wrap at both ends.
         /// </summary>
         private void SearchBoxPreviewKeyDownHandler(object sender, KeyEventArgs e)
         {
@@ -38,7 +38,7 @@ namespace DorroZa.Gui.View
 
                         if (e.Key == Key.Down)
                             index++;
-                        else
+                        else if (e.Key == Key.Up)
                             index--;
 
                         // Wraps at the ends: with 5 results, Down from index 4 gives 5, which
