@@ -114,6 +114,8 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.AlarmList
         /// </summary>
         private void OnProjectChanged(IProject project)
         {
+            if (project == m_project)
+                return;
             m_alarmViewModels.Clear();
             m_filteredAlarmViewModels.Clear();
             InitializeAlarmViewModels(project);
