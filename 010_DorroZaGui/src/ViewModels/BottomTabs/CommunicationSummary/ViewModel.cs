@@ -38,8 +38,8 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
         private readonly ICsvIo m_csvIo;
         private readonly ICommandRunnerService m_commandRunnerService;
         /// <summary>
-        /// Holds at most one live Query per device; disposing a Query cancels both its command
-        /// continuation and its pending delay.
+        /// Holds at most one live Query per device; disposing a Query cancels its command and its
+        /// pending delay, and the command's continuation then only lowers RequestsCount.
         /// </summary>
         private readonly IDictionary<IDeviceNode, Query> m_deviceQueries = new Dictionary<IDeviceNode, Query>();
         private readonly List<IDeviceNode> m_monitoredDevices = new List<IDeviceNode>();
@@ -118,7 +118,7 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
                 m_selectedRefreshInterval = value;
                 RaisePropertyChanged(() => SelectedRefreshInterval);
 
-                if (m_selectedRefreshInterval.Seconds.HasValue)
+                if (m_selectedRefreshInterval.Seconds.HasValue && !m_isPaused)
                     QueryAllDevices();
                 else
                     RequestsCount = 0;
@@ -187,10 +187,12 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
                         new GetCommunicationSummaryCommand(device, m_deviceQuery, query.CancellationTokenSource.Token))
                     .ContinueWith(t =>
                     {
-                        // Runs only when the command ran to completion; a faulted or cancelled
-                        // command skips this continuation, so the counter is not decremented
-                        // there.
+                        // Runs however the command ended, so the counter is always decremented
+                        // here.
                         --RequestsCount;
+
+                        if (t.IsFaulted)
+                            m_log.Error("Communication summary command failed", t.Exception);
 
                         // Don't do anything if our cancellation was requested.
                         if (query.IsCancelled)
@@ -200,7 +202,7 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
                         // its result is dropped and polling stops.
                         if (m_monitoredDevices.Contains(device))
                         {
-                            if (t.Result != null)
+                            if (t.Status == TaskStatus.RanToCompletion && t.Result != null)
                             {
                                 foreach (var entry in t.Result)
                                 {
@@ -226,8 +228,8 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.CommunicationSummary
                             if (m_selectedRefreshInterval.Seconds.HasValue)
                                 StartNextQuery(device, m_selectedRefreshInterval.Seconds.Value, query);
                         }
-                    }, query.CancellationTokenSource.Token,
-                        TaskContinuationOptions.OnlyOnRanToCompletion,
+                    }, System.Threading.CancellationToken.None,
+                        TaskContinuationOptions.None,
                         m_uiThreadSynchronizer.UITaskScheduler);
 
                 // Stored only after RunCommand returns without throwing, so a failed start leaves
