@@ -43,8 +43,7 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
             m_commandRunnerService = commandRunnerService;
             m_deviceReferenceFactory = deviceReferenceFactory;
 
-            // Filter service handlers are attached here but Dispose does not detach them, so the
-            // service keeps a reference to this row after disposal.
+            // Filter service handlers are attached here and detached again in Dispose.
             filteringModeService.CurrentModeChanged += CurrentFilterModeChanged;
             filteringModeService.CurrentFilterExpressionChanged += CurrentFilterExpressionChanged;
 
@@ -138,6 +137,8 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.DeviceList
             m_commandRunnerService.UnregisterCommandCompletedEvent(m_model, OnRunCommandCompleted);
             m_commandRunnerService.UnregisterCommandCancelledEvent(m_model, OnRunCommandCancelled);
             m_commandRunnerService.UnregisterCommandProgressEvent(m_model, OnCommandStatusReport);
+            m_filterModeService.CurrentModeChanged -= CurrentFilterModeChanged;
+            m_filterModeService.CurrentFilterExpressionChanged -= CurrentFilterExpressionChanged;
         }
         /// <summary>
         /// A negative percent means no progress figure: 40 and "Uploading" give "Uploading (40%
