@@ -132,10 +132,12 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.Syslog
 
         /// <summary>
         /// Binds the row to a node only when exactly one node uses the IP. With zero or several
-        /// matches the row is keyed by address alone. Needs a non-null m_project.
+        /// matches the row is keyed by address alone. With no project open it is keyed by address too.
         /// </summary>
         private IDeviceViewModel CreateDeviceViewModel(IPAddress address, IEnumerable<Message> messages)
         {
+            if (m_project == null)
+                return m_deviceViewModelFactory.Create(address, messages);
             var nodesUsingThisIp = m_project.PhysicalNetwork.FindByIp(address).ToArray();
             return (nodesUsingThisIp.Length == 1)
                    ? m_deviceViewModelFactory.Create(nodesUsingThisIp.Single(), messages)
