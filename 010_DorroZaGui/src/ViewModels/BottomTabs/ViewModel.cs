@@ -88,15 +88,15 @@ namespace DorroZa.Gui.ViewModels.BottomTabs
 		public ProjectAttachments.IViewModel ProjectAttachments { get; }
 		public Syslog.IViewModel Syslog { get; }
 		/// <summary>
-		/// Reads m_project without a null check, so it must only be read while a project is open.
+		/// Reads false while no project is open.
 		/// </summary>
-		public bool AlarmMonitoringEnabled { get { return m_project.Settings.AlarmMonitoring.Enabled; } }
+		public bool AlarmMonitoringEnabled { get { return m_project != null && m_project.Settings.AlarmMonitoring.Enabled; } }
 
 		public bool SyslogServerEnabled
 		{
 			// Shown only when syslog is enabled in the project and the experimental features
 			// switch is also on.
-			get { return m_project.Settings.SyslogSettings.IsEnabled && m_commandLineSwitches.ExperimentalFeatures; }
+			get { return m_project != null && m_project.Settings.SyslogSettings.IsEnabled && m_commandLineSwitches.ExperimentalFeatures; }
 		}
 	}
 }
