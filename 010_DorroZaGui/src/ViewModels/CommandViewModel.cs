@@ -231,9 +231,9 @@ namespace DorroZa.Gui.ViewModels
             m_reportsService = reportsService;
 
             // The batch refresh command is built once and kept, so the IsIdleChanged handler below
-            // can raise CanExecuteChanged on it. The predicate reads m_project, so a project must
-            // be open whenever it is evaluated.
-            m_batchRefresh = new RelayCommand(DoBatchRefresh, () => IsIdle && m_project.PhysicalNetwork.Nodes.Any());
+            // can raise CanExecuteChanged on it. The predicate reads m_project and returns false
+            // when no project is open.
+            m_batchRefresh = new RelayCommand(DoBatchRefresh, () => IsIdle && m_project != null && m_project.PhysicalNetwork.Nodes.Any());
 
             UpdateRecentProjects();
 
@@ -664,9 +664,9 @@ namespace DorroZa.Gui.ViewModels
 
         bool CanSaveProject()
         {
-            // m_project must not be null here. Saving is enabled only when the project has unsaved
-            // changes.
-            return m_networkWideTaskRunner.IsIdle && m_project.IsDirty;
+            // Saving is disabled when no project is open. Otherwise it is enabled only when the
+            // project has unsaved changes.
+            return m_networkWideTaskRunner.IsIdle && m_project != null && m_project.IsDirty;
         }
 
         public ICommand CancelOperations => m_cancelOperations;
