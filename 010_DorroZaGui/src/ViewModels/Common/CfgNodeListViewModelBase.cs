@@ -134,7 +134,8 @@ namespace DorroZa.Gui.ViewModels.Common
 
         /// <summary>
         /// Walks top to bottom so a selected block moves up together; an item already at index 0
-        /// stays put and the others still move, for example selected at 0 and 2 gives 0 and 1.
+        /// stays put, as does a selected block touching it, and the others still move, for
+        /// example selected at 0 and 2 gives 0 and 1.
         /// </summary>
         private void CommandMoveUp()
         {
@@ -145,7 +146,7 @@ namespace DorroZa.Gui.ViewModels.Common
                 {
                     var oldIndex = Devices.IndexOf(device);
                     var newIndex = oldIndex - 1;
-                    if (newIndex < 0) continue;
+                    if (newIndex < 0 || SelectedDevices.Contains(Devices[newIndex])) continue;
                     Devices.Move(oldIndex, newIndex);
                 }
             }
@@ -177,7 +178,7 @@ namespace DorroZa.Gui.ViewModels.Common
                 {
                     var oldIndex = Devices.IndexOf(device);
                     var newIndex = oldIndex + 1;
-                    if (newIndex >= Devices.Count) continue;
+                    if (newIndex >= Devices.Count || SelectedDevices.Contains(Devices[newIndex])) continue;
                     Devices.Move(oldIndex, newIndex);
                 }
             }

@@ -390,7 +390,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
         {
             // Walking forwards means a selected block moves up as a unit. For example, if items 1
             // and 2 are selected, item 1 moves to 0 and then item 2 moves to 1. A selected item
-            // already at index 0 stays put.
+            // already at index 0 stays put, as does a selected block touching it.
             for (int i = 0; i < Nodes.Count; i++)
             {
                 var node = Nodes[i];
@@ -398,7 +398,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
                 {
                     int n = Nodes.IndexOf(node);
                     int to = n - 1;
-                    if (to >= 0)
+                    if (to >= 0 && !SelectedItems.Contains(Nodes[to]))
                     {
                         Nodes.Move(n, to);
                     }
@@ -417,7 +417,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
         {
             // Walking backwards means a selected block moves down as a unit without one moved item
             // jumping past another selected item. A selected item already in the last slot stays
-            // put.
+            // put, as does a selected block touching it.
             for (int i = Nodes.Count - 1; i >= 0; i--)
             {
                 var item = Nodes[i];
@@ -425,7 +425,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Ethernet
                 {
                     int n = Nodes.IndexOf(item);
                     int to = n + 1;
-                    if (to < Nodes.Count)
+                    if (to < Nodes.Count && !SelectedItems.Contains(Nodes[to]))
                     {
                         Nodes.Move(n, to);
                     }
