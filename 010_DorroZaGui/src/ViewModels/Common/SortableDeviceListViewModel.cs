@@ -179,9 +179,9 @@ namespace DorroZa.Gui.ViewModels.Common {
           vm.Issues.Add(issue);
         }
       }
-      // HasAnyBlockingIssue is not raised here, so bindings to it refresh only when Devices itself
-      // is replaced.
+      // Both issue flags are raised here so bindings refresh after every analysis.
       this.RaisePropertyChanged(() => HasAnyIssue);
+      this.RaisePropertyChanged(() => HasAnyBlockingIssue);
     }
 
     private void RaiseAddCompleted() {
@@ -212,8 +212,8 @@ namespace DorroZa.Gui.ViewModels.Common {
 
     /// <summary>
     /// Walking top-down lets adjacent selected items move together: for selected [1,2] in A,B,C
-    /// each shifts once, giving B,C,A. An item already at index 0 stays and blocks nothing above
-    /// it.
+    /// each shifts once, giving B,C,A. An item already at index 0 stays, as does a selected block
+    /// touching it.
     /// </summary>
     private void CommandMoveUp() {
       for (var i = 0; i < Devices.Count; i++) {
@@ -223,7 +223,7 @@ namespace DorroZa.Gui.ViewModels.Common {
         if (SelectedDevices.Contains(vm)) {
           var pos = Devices.IndexOf(vm);
           var newPos = pos - 1;
-          if (newPos >= 0) {
+          if (newPos >= 0 && !SelectedDevices.Contains(Devices[newPos])) {
             Devices.Move(pos, newPos);
           }
         }
@@ -246,7 +246,7 @@ namespace DorroZa.Gui.ViewModels.Common {
         if (SelectedDevices.Contains(vm)) {
           var pos = Devices.IndexOf(vm);
           var newPos = pos + 1;
-          if (newPos < Devices.Count) {
+          if (newPos < Devices.Count && !SelectedDevices.Contains(Devices[newPos])) {
             Devices.Move(pos, newPos);
           }
         }
