@@ -485,9 +485,9 @@ namespace DorroZa.Gui.ViewModels
 
 		/// <summary>
 		/// Despite the name, true whenever at least one unknown device is selected, even alongside
-		/// other nodes; this read also has no null guard, unlike SelectedNodes.
+		/// other nodes; it reads through SelectedNodes, so a null selection counts as empty.
 		/// </summary>
-		public bool HasOnlyUnknownDevicesSelected => m_selectionService.SelectedNetworkNodesAs<INetworkNode>().Count(d => d is IUnknownDeviceNode) > 0;
+		public bool HasOnlyUnknownDevicesSelected => SelectedNodes.Count(d => d is IUnknownDeviceNode) > 0;
 
 		/// <summary>
 		/// Null for zero devices or for two or more; callers rely on this null to tell single and
