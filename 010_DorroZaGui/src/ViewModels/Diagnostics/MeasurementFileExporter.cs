@@ -44,8 +44,8 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
         }
 
         /// <summary>
-        /// Builds the group path from the outermost group inward, so groups "A" &gt; "B" give "A,
-        /// B". Without a parent, only the measurement's own name is used.
+        /// Builds the group path from the outermost group inward, so groups "A" &gt; "B" with
+        /// measurement "M" give "A, B, M". Without a parent, only the measurement's own name is used.
         /// </summary>
         private string FormatMeasurementText(DorroZa.Diagnostics.Descriptors.IConcreteMeasurementDescriptor measurement)
         {
@@ -53,6 +53,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
                 return measurement.Name;
 
             var parts = new System.Collections.Generic.List<DorroZa.Diagnostics.Descriptors.IAbstractMeasurementDescriptor>();
+            parts.Add(measurement);
             for (DorroZa.Diagnostics.Descriptors.IMeasurementDescriptorGroup parent = measurement.Parent; parent != null; parent = parent.Parent)
             {
                 // Inserting at the front reverses the upward walk, so the root group comes first.
