@@ -223,7 +223,7 @@ namespace DorroZa.Gui.ViewModels.Diagnostics
           var legendColor = OxyColor.FromRgb(measurementDescriptor.LegendColor.R, measurementDescriptor.LegendColor.G, measurementDescriptor.LegendColor.B);
           m_plotModel.Series.Add(new LineSeries
                                  {
-                                   IsVisible           = true,
+                                   IsVisible           = measurementDescriptor.ShouldBeShown,
                                    Tag                 = measurementDescriptor,
                                    Color               = legendColor,
                                    MarkerType          = MarkerType.None,
