@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
 using System;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Input;
 using ICommand = System.Windows.Input.ICommand;
 using DorroZa.Common;
@@ -21,6 +22,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
         private readonly ILog m_log;
         private readonly IService m_backup;
         private readonly IDeviceReferenceFactory m_deviceReferenceFactory;
+        private readonly IDialogService m_dialogService;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DialogViewModel"/> class.
@@ -30,12 +32,14 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
         /// <param name="backup"></param>
         /// <param name="log"></param>
         /// <param name="deviceReferenceFactory"></param>
+        /// <param name="dialogService"></param>
         public DialogViewModel(
             IVendorDeviceNode sourceDevice,
             IVendorDeviceNode targetDevice,
             IService backup,
             ILog log,
-            IDeviceReferenceFactory deviceReferenceFactory)
+            IDeviceReferenceFactory deviceReferenceFactory,
+            IDialogService dialogService)
         {
             if (sourceDevice == null)
                 throw new ArgumentNullException("sourceDevice");
@@ -47,12 +51,15 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
                 throw new ArgumentNullException("log");
             if (deviceReferenceFactory == null)
                 throw new ArgumentNullException("deviceReferenceFactory");
+            if (dialogService == null)
+                throw new ArgumentNullException("dialogService");
 
             SourceDevice = sourceDevice;
             TargetDevice = targetDevice;
             m_backup = backup;
             m_log = log;
             m_deviceReferenceFactory = deviceReferenceFactory;
+            m_dialogService = dialogService;
 
             // The backup lists are read once. A copy made later through CopyDown is not added to
             // TargetDeviceBackups.
@@ -160,13 +167,13 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
             {
                 try
                 {
-                    // A failed copy is logged only at Debug level, and the user is not told about
-                    // it.
+                    // A failed copy is logged as an error and shown to the user.
                     m_backup.Copy(m_deviceReferenceFactory.Create(TargetDevice), SelectedConfiguration);
                 }
                 catch (Exception ex)
                 {
-                    m_log.Debug(ex);
+                    m_log.Error(ex);
+                    m_dialogService.MessageBox($"Failed to copy the configuration: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
         }

@@ -16,6 +16,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
         private readonly IService m_backup;
         private readonly ILog m_log;
         private readonly IDeviceReferenceFactory m_deviceReferenceFactory;
+        private readonly IDialogService m_dialogService;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DialogViewModelFactory"/> class.
@@ -23,7 +24,8 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
         /// <param name="backup"></param>
         /// <param name="log"></param>
         /// <param name="deviceReferenceFactory"></param>
-        public DialogViewModelFactory(IService backup, ILog log, IDeviceReferenceFactory deviceReferenceFactory)
+        /// <param name="dialogService"></param>
+        public DialogViewModelFactory(IService backup, ILog log, IDeviceReferenceFactory deviceReferenceFactory, IDialogService dialogService)
         {
             if (backup == null)
                 throw new ArgumentNullException("backup");
@@ -31,10 +33,13 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
                 throw new ArgumentNullException("log");
             if (deviceReferenceFactory == null)
                 throw new ArgumentNullException("deviceReferenceFactory");
+            if (dialogService == null)
+                throw new ArgumentNullException("dialogService");
 
             m_backup = backup;
             m_log = log;
             m_deviceReferenceFactory = deviceReferenceFactory;
+            m_dialogService = dialogService;
         }
 
         /// <summary>
@@ -45,7 +50,7 @@ namespace DorroZa.Gui.ViewModels.Dialogs.ConfigCopy
         /// <returns>A new IDialogViewModel instance.</returns>
         public IDialogViewModel Create(IVendorDeviceNode sourceNode, IVendorDeviceNode targetNode)
         {
-            return new DialogViewModel(sourceNode, targetNode, m_backup, m_log, m_deviceReferenceFactory);
+            return new DialogViewModel(sourceNode, targetNode, m_backup, m_log, m_deviceReferenceFactory, m_dialogService);
         }
     }
 }
