@@ -20,15 +20,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 			: base(node, selectionService, alarmService, uiThreadSynchronizer)
 		{
 			var physicalDevice = Model.Model as PhysicalNetwork.IDeviceNode;
-			if (physicalDevice != null)
-			{
-				// The icon text is built from the IP address, so an address change must refresh
-				// it.
-				physicalDevice.IPAddressChanged += (_, __, ___) => RaisePropertyChanged(() => IconText);
-				physicalDevice.ModelChanged += () => RaisePropertyChanged(() => Model);
-				physicalDevice.FamilyChanged += () => RaisePropertyChanged(() => Model);
-				physicalDevice.ChassisIdChanged += () => RaisePropertyChanged(() => Model);
-			}
+			if (physicalDevice != null) HookPhysicalDevice(physicalDevice);
 
 			// The wrapped physical node can be swapped, so alarm hooks are moved across instead of
 			// being set once.
@@ -42,6 +34,37 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 			// reaching this node.
 			if (old is PhysicalNetwork.IKnownDeviceNode) UnhookModelAlarms((PhysicalNetwork.IKnownDeviceNode)old);
 			if (@new is PhysicalNetwork.IKnownDeviceNode) HookModelAlarms((PhysicalNetwork.IKnownDeviceNode)@new);
+			if (old is PhysicalNetwork.IDeviceNode) UnhookPhysicalDevice((PhysicalNetwork.IDeviceNode)old);
+			if (@new is PhysicalNetwork.IDeviceNode) HookPhysicalDevice((PhysicalNetwork.IDeviceNode)@new);
+			RaisePropertyChanged(() => IconText);
+		}
+
+		private void HookPhysicalDevice(PhysicalNetwork.IDeviceNode physicalDevice)
+		{
+			// The icon text is built from the IP address, so an address change must refresh
+			// it. Only the device currently wrapped is followed.
+			physicalDevice.IPAddressChanged += OnPhysicalDeviceIPAddressChanged;
+			physicalDevice.ModelChanged += OnPhysicalDeviceChanged;
+			physicalDevice.FamilyChanged += OnPhysicalDeviceChanged;
+			physicalDevice.ChassisIdChanged += OnPhysicalDeviceChanged;
+		}
+
+		private void UnhookPhysicalDevice(PhysicalNetwork.IDeviceNode physicalDevice)
+		{
+			physicalDevice.IPAddressChanged -= OnPhysicalDeviceIPAddressChanged;
+			physicalDevice.ModelChanged -= OnPhysicalDeviceChanged;
+			physicalDevice.FamilyChanged -= OnPhysicalDeviceChanged;
+			physicalDevice.ChassisIdChanged -= OnPhysicalDeviceChanged;
+		}
+
+		private void OnPhysicalDeviceIPAddressChanged(PhysicalNetwork.IDeviceNode physicalDevice, System.Net.IPAddress oldAddress, System.Net.IPAddress newAddress)
+		{
+			RaisePropertyChanged(() => IconText);
+		}
+
+		private void OnPhysicalDeviceChanged()
+		{
+			RaisePropertyChanged(() => Model);
 		}
 
 		#endregion
@@ -55,6 +78,7 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 		{
 			Model.ModelChanged -= OnModelChanged;
 			if (Model.Model is PhysicalNetwork.IKnownDeviceNode) UnhookModelAlarms((PhysicalNetwork.IKnownDeviceNode)Model.Model);
+			if (Model.Model is PhysicalNetwork.IDeviceNode) UnhookPhysicalDevice((PhysicalNetwork.IDeviceNode)Model.Model);
 
 			base.Dispose();
 		}
