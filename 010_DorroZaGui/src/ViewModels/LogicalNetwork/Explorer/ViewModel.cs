@@ -89,7 +89,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork.Explorer
 				// Marks the matching tree item as selected. Its event comes back here, but the
 				// reference check stops it. A layer missing from the tree makes FindTreeItem
 				// return null.
-				FindTreeItem(Roots, m_selectedLayer).IsSelected = true;
+				var treeItem = (Roots == null) ? null : FindTreeItem(Roots, m_selectedLayer);
+				if (treeItem != null) treeItem.IsSelected = true;
 			}
 		}
 
