@@ -126,11 +126,15 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         }
 
         /// <summary>
-        /// Disposes node view models, which drop their alarm subscriptions; model event handlers
-        /// stay attached.
+        /// Disposes node view models, which drop their alarm subscriptions, and detaches the model
+        /// event handlers.
         /// </summary>
         public void Dispose()
         {
+            Model.NodeAdded -= OnNodeAdded;
+            Model.NodeRemoved -= OnNodeRemoved;
+            Model.ConnectionAdded -= OnConnectionAdded;
+            Model.ConnectionRemoved -= OnConnectionRemoved;
             m_nodes.ForEach(n => n.Dispose());
         }
     }

@@ -42,15 +42,17 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             Position = node.Position;
             // Model position changes, from any source, are reraised as property change and
             // PositionChanged.
-            node.PositionChanged += (sender, point) =>
-            {
-                RaisePropertyChanged(() => Position);
-                PositionChanged?.Invoke(this, point);
-            };
+            node.PositionChanged += OnModelPositionChanged;
 
             // Selection is stored as a tag on the model, so any tag change is reported as a
             // possible IsSelected change.
             node.GetAttachedObject<ITagHolder>().TagChanged += OnTagChanged;
+        }
+
+        private void OnModelPositionChanged(INode sender, Point point)
+        {
+            RaisePropertyChanged(() => Position);
+            PositionChanged?.Invoke(this, point);
         }
 
         private void OnTagChanged(ITagHolder tagHolder, ITag tag, bool tagAdded)
@@ -100,6 +102,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         {
             // ToArray copies first because RemoveAlarm modifies m_alarms during the loop.
             RemoveAlarms(m_alarms.ToArray());
+            Model.PositionChanged -= OnModelPositionChanged;
+            Model.GetAttachedObject<ITagHolder>().TagChanged -= OnTagChanged;
         }
 
         public bool IsSelected
