@@ -24,8 +24,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         private readonly IAlarmService m_alarmService;
         private readonly IUIThreadSynchronizer m_uiThreadSynchronizer;
         /// <summary>
-        /// Set semantics mean an alarm added twice is stored once, but its ActiveChanged handler is
-        /// attached per add.
+        /// Set semantics mean an alarm added twice is stored once, and its ActiveChanged handler is
+        /// attached once.
         /// </summary>
         private readonly ISet<IAlarm> m_alarms = new HashSet<IAlarm>();
 
@@ -162,8 +162,10 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 
         protected void HookModelAlarms(IKnownDeviceNode @new)
         {
-            // Subscribing per device means N devices attach the handlers N times, so each service
-            // event runs the handler N times.
+            // Removing before adding keeps one subscription however many devices are hooked, so
+            // each service event runs the handler once.
+            m_alarmService.AlarmAdded -= OnAlarmAdded;
+            m_alarmService.AlarmRemoved -= OnAlarmRemoved;
             m_alarmService.AlarmAdded += OnAlarmAdded;
             m_alarmService.AlarmRemoved += OnAlarmRemoved;
             // Takes the service's current active alarms for this device, so alarms raised before
@@ -182,8 +184,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         private void AddAlarm(IAlarm alarm)
         {
 
-            alarm.ActiveChanged += OnAlarmActiveChanged;
-            m_alarms.Add(alarm);
+            if (m_alarms.Add(alarm))
+                alarm.ActiveChanged += OnAlarmActiveChanged;
             UpdateHasActiveAlarms();
         }
 
