@@ -96,7 +96,9 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 				// Use the project's first logical network, or create one when it has none.
 				m_logicalNetwork = project.LogicalNetworks.Any() ? project.LogicalNetworks.First() : project.CreateLogicalNetwork("Logical Network");
 				Explorer.Model = m_logicalNetwork.RootLayer;
+				var oldLayer = CurrentLayer;
 				CurrentLayer = m_layerViewModelFactory.Create(m_logicalNetwork.RootLayer);
+				if (!ReferenceEquals(oldLayer, CurrentLayer)) oldLayer?.Dispose();
 			}
 		}
 
@@ -115,7 +117,9 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 		/// </summary>
 		public void ShowLayer(IAbstractLayer layer)
 		{
+			var oldLayer = CurrentLayer;
 			CurrentLayer = m_layerViewModelFactory.Create(layer);
+			if (!ReferenceEquals(oldLayer, CurrentLayer)) oldLayer?.Dispose();
 			m_explorer.SelectedLayer = layer;
 		}
 
