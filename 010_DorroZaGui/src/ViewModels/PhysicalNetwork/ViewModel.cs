@@ -572,6 +572,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
         /// </summary>
         bool CanAutoLayout() => 
             m_networkWideTaskRunner.IsIdle &&
+            m_project != null &&
             m_project.PhysicalNetwork.NodeCount > 0;
         // end ICommand AutoLayout
 
@@ -641,6 +642,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
         {
             return
                 m_networkWideTaskRunner.IsIdle &&
+                m_project != null &&
                 m_project.PhysicalNetwork.NodeCount > 0;
         }
         // end ICommand ClearTopology
