@@ -251,7 +251,8 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.BasicSetup
         {
             if (DorroZaValidate.IPAddressString(IpStart) && DorroZaValidate.IPAddressString(Netmask) &&
                 DorroZaValidate.IPAddressString(Gateway)
-                && DorroZaValidate.Hostname(Hostname) && DorroZaValidate.Location(Location))
+                && (string.IsNullOrEmpty(Hostname) || DorroZaValidate.Hostname(Hostname))
+                && (string.IsNullOrEmpty(Location) || DorroZaValidate.Location(Location)))
             {
                 ObservableCollection<IDeviceViewModel> devices = all ? List.Devices : List.SelectedDevices;
                 // An empty start address means addresses are left as they are, and the increment
