@@ -242,6 +242,13 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Cli
                 }, false)
             ).ContinueWith((t) =>
             {
+                if (t.IsFaulted)
+                {
+                    m_log.Error("Script execution failed.", t.Exception);
+                    foreach (var deviceViewModel in devices.Values)
+                        deviceViewModel.IsBusy = false;
+                    m_dialogService.MessageBox("Script execution failed: " + t.Exception.GetBaseException().Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
                 UpdateCommands();
                 RaisePropertyChanged(() => IsBusy);
             }, m_uiThreadSynchronizer.UITaskScheduler);
