@@ -43,8 +43,13 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl
             foreach (var port in Ports)
             {
                 // Role changes can alter whether PAF is available, so bindings are told to re-read
-                // it.
-                port.RoleChanged += model => RaisePropertyChanged(() => IsPafAvailable);
+                // it and the values that depend on it.
+                port.RoleChanged += model =>
+                {
+                    RaisePropertyChanged(() => IsPafAvailable);
+                    RaisePropertyChanged(() => Paf);
+                    RaisePropertyChanged(() => IsPafUnreliable);
+                };
                 port.LinkRateChanged += model =>
                 {
                     // Link rates only affect the unreliability warning while PAF is available.
