@@ -269,10 +269,20 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Ports.Shdsl
                 DirtyDevices.ToDictionary(d => d.OriginalNode, d => d.Configuration))
                 .ContinueWith(t =>
                 {
-                    // Runs whatever the task outcome, so changes are committed even if applying
-                    // faulted. DirtyDevices is re-evaluated here, and it empties as devices
-                    // commit.
-                    DirtyDevices.ForEach(d => d.CommitChanges());
+                    // Changes are committed only when applying completed; otherwise they stay
+                    // dirty and an error is shown. DirtyDevices is re-evaluated here, and it
+                    // empties as devices commit.
+                    if (t.Status == TaskStatus.RanToCompletion)
+                    {
+                        DirtyDevices.ForEach(d => d.CommitChanges());
+                    }
+                    else
+                    {
+                        m_log.Error("Applying the SHDSL configurations did not complete.", t.Exception);
+                        m_dialogService.MessageBox(
+                            "Applying the configuration to the devices did not complete. The pending changes have been kept.",
+                            "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                     IsBusy = false;
                 }, m_uiThreadSynchronizer.UITaskScheduler);
         }
