@@ -31,7 +31,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
 
             NetworkNode = networkNode;
             // Loading stays true until AttachConfiguration runs. Only AttachConfiguration clears
-            // it, and it writes the field directly without raising IsLoading or IsLoadingChanged.
+            // it, through the IsLoading setter so that IsLoading and IsLoadingChanged are raised.
             m_isLoading = true;
             // Starts as an empty list so AllPorts is never null before a configuration is
             // attached.
@@ -54,7 +54,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
             // HasValidConfiguration and the filtered view, so every property is re-raised.
             VlanConfigurations.CollectionChanged += ( sender, args ) => RaiseAllPropertiesChanged();
             // The flag is cleared before the final raise so that bindings read the finished state.
-            m_isLoading = false;
+            IsLoading = false;
             RaiseAllPropertiesChanged();
         }
 
@@ -278,9 +278,9 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
         {
             get
             {
-                // Before loading, VlanConfigurations is null and Any throws. An empty VLAN list
+                // Before loading, VlanConfigurations is null and counts as invalid. An empty VLAN list
                 // counts as invalid.
-                return VlanConfigurations.Any() && VlanConfigurations.All( c => c.HasValidConfiguration );
+                return VlanConfigurations != null && VlanConfigurations.Any() && VlanConfigurations.All( c => c.HasValidConfiguration );
             }
         }
     }
