@@ -479,21 +479,15 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Vlan
 			var untaggedPorts = new List<PortConfiguration>();
 			foreach(var c in other)
 			{
-				// Each property is matched against any conflicting port on its own, not as one
-				// tuple. With several conflicting ports this can pick up a port whose number comes
-				// from one and slot from another; the per-port grouping below matches the full
-				// tuple.
+				// A port matches only when type, number, slot and prefix all equal those of one
+				// conflicting port; the per-port grouping below matches the same full tuple.
 				var q =
 					c.PerTypePortConfigurations.SelectMany(kv => kv.PortConfigurations).Where(
 						p =>
-						portConfigurations.Any(pc => pc.Type == p.Type) &&
 						p.Mode == PortMode.Untagged &&
 						portConfigurations.Any(
-							pc => pc.Number == p.Number) &&
-						portConfigurations.Any(
-							pc => pc.Slot == p.Slot) &&
-						portConfigurations.Any(
-							pc => string.Equals(pc.Prefix, p.Prefix)));
+							pc => pc.Type == p.Type && pc.Number == p.Number && pc.Slot == p.Slot &&
+							      string.Equals(pc.Prefix, p.Prefix)));
 				untaggedPorts.AddRange(q);
 			}
 
