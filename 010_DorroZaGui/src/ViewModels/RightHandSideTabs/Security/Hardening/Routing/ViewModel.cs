@@ -103,6 +103,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.Hardening.Routing
                 // change makes the view fetch fresh commands with current CanExecute.
                 RaisePropertyChanged(nameof(Clear));
                 RaisePropertyChanged(nameof(Apply));
+                RaisePropertyChanged(nameof(HasResults));
                 RaisePropertyChanged();
             }
         }
