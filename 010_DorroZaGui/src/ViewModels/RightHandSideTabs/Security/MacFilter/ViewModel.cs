@@ -291,7 +291,14 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
                             CancellationToken.None
                         )
                     .ContinueWith(
-                            t => SetState(State.IsIdle),
+                            t =>
+                            {
+                                SetState(State.IsIdle);
+                                if (t.IsFaulted)
+                                {
+                                    m_dialogService.MessageBox($"Failed to apply MAC filters: {t.Exception.UnpackSingleAggregatedOrSelf().Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                }
+                            },
                             m_uiThreadSynchronizer.UITaskScheduler
                         );
             }
