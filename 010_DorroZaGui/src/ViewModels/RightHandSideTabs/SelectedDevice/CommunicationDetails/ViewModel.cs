@@ -107,8 +107,13 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.SelectedDevice.CommunicationD
                                                         // new port.
                                                         if (query.IsCancelled) return;
                                                         IsIdle = true;
-                                                        // t.Result rethrows if the command failed, so a
-                                                        // failed request ends the polling loop.
+                                                        // A failed request is logged and ends the polling
+                                                        // loop.
+                                                        if (t.IsFaulted || t.IsCanceled)
+                                                        {
+                                                            m_log.Error(@"Failed to execute GetCommunicationDetailsCommand", t.Exception);
+                                                            return;
+                                                        }
                                                         Data.Set(t.Result);
                                                         // With no refresh interval the port is read only
                                                         // once.
