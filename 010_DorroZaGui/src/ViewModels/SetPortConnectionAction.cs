@@ -39,9 +39,11 @@ namespace DorroZa.Gui.ViewModels
 
         public void Undo()
         {
-            // Remove the new link first, then reconnect each port to its former peer. A former
+            // Remove the new link first unless the two ports were already linked, then reconnect
+            // each port to its former peer. A former
             // peer is skipped when it is null or is the other port of this connection.
-            m_network.RemovePortConnection(m_sourcePort, m_targetPort);
+            if (m_sourcePreviousOtherPort != m_targetPort)
+                m_network.RemovePortConnection(m_sourcePort, m_targetPort);
             if (m_sourcePreviousOtherPort != null && (m_sourcePreviousOtherPort != m_targetPort))
                 m_network.SetPortConnection(true, m_sourcePort, m_sourcePreviousOtherPort);
             if (m_targetPreviousOtherPort != null && (m_targetPreviousOtherPort != m_sourcePort))
