@@ -86,9 +86,10 @@ namespace DorroZa.Gui.Wizard.ProjectTemplates.Export.PathSelection
 
         private bool EvaluateAllowStepPage()
         {
-            // Passes when a path is set and, with protection on, both password entries agree; with
-            // protection off only the path matters.
-            return ValidatePath(m_workFlowContext.Path) == null && ValidateVerifiedPassword(VerifiedPassword) == null;
+            // Passes when a path is set and, with protection on, a password is entered and both
+            // password entries agree; with protection off only the path matters.
+            return ValidatePath(m_workFlowContext.Path) == null && ValidatePassword(m_workFlowContext.Password) == null
+                && ValidateVerifiedPassword(VerifiedPassword) == null;
         }
 
         private void DoBrowseFile()
