@@ -78,6 +78,7 @@ namespace DorroZa.Gui.Wizard.ProjectTemplates.NetworkBuilder.PathSelection
 			try
 			{
 				m_loadException = null;
+				m_loadedProjectTemplate = null;
 				// Load takes the current password, so a protected file fails here until a valid
 				// password is entered.
 				m_loadedProjectTemplate = m_workFlowContext.ProjectTemplateDataAccessService.Load(m_workFlowContext.Path, m_workFlowContext.Password);
