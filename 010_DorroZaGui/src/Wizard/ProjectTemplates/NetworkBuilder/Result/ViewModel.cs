@@ -71,8 +71,11 @@ namespace DorroZa.Gui.Wizard.ProjectTemplates.NetworkBuilder.Result
                          .ContinueWith(verifyTask =>
                          {
                            IsBusy = false;
-                           // Reading Result rethrows if verification faulted.
-                           Status = verifyTask.Result;
+                           // Reading Result rethrows if verification faulted, so a fault is reported instead.
+                           if (verifyTask.IsFaulted)
+                             Status = string.Format("Failure: {0}", verifyTask.Exception.UnpackSingleAggregatedOrSelf().Message);
+                           else
+                             Status = verifyTask.Result;
                          }, m_workFlowContext.UIThreadSynchronizer.UITaskScheduler);
         }
         else
