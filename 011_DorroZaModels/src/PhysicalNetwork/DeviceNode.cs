@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using VendorBranding;
@@ -28,6 +29,7 @@ namespace DorroZa.Models.PhysicalNetwork
         private string                             m_snmpReadCommunity;
         private string                             m_adminPassword;
         private readonly ObservableCollection<IPort>     m_ports = new ObservableCollection<IPort>();
+        private readonly List<IPort>               m_ownedPorts = new List<IPort>();
         private readonly ObservableCollection<int>       m_vlanIds = new ObservableCollection<int>();
         private IPAddress                          m_ipAddress;
         private string                             m_hostname;
@@ -57,6 +59,7 @@ namespace DorroZa.Models.PhysicalNetwork
             foreach (var port in ports)
             {
                 m_ports.Add(port);
+                m_ownedPorts.Add(port);
                 port.Device = this;
             }
             // Keeps each port's Device back-reference in step with the collection: removed ports
@@ -72,6 +75,12 @@ namespace DorroZa.Models.PhysicalNetwork
                     if (args.NewItems != null)
                         foreach (IPort port in args.NewItems)
                             port.Device = this;
+                    if (args.Action == NotifyCollectionChangedAction.Reset)
+                        foreach (IPort port in m_ownedPorts)
+                            if (!m_ports.Contains(port) && port.Device == this)
+                                port.Device = null;
+                    m_ownedPorts.Clear();
+                    m_ownedPorts.AddRange(m_ports);
                     MakeDirty();
                 };
             m_vlanIds.CollectionChanged += (sender, args) => MakeDirty();
