@@ -140,9 +140,9 @@ namespace DorroZa.Models.PhysicalNetwork
 
             MakeDirty();
             
-            // Only a newly added device is subscribed here. An updated existing node already holds
-            // its subscription, and a replacing node is tracked through FireNodeReplaced.
-            if (wasAdded && addedOrUpdatedNode is IDeviceNode deviceNode)
+            // A newly added or replacing device is subscribed here. An updated existing node
+            // already holds its subscription.
+            if (addedOrUpdatedNode != existingNode && addedOrUpdatedNode is IDeviceNode deviceNode)
             {
                 deviceNode.IPAddressChanged += OnIPAddressChangedForNode;
             }
