@@ -11,7 +11,7 @@ namespace DorroZa.Reports.Common.SecurityStatusReport.Dto.Ppp
         Auto = 0,
         Pap = 1,
         Chap = 2,
-        MsChap = 3,
+        MsChap = 8,
         MsChapv2 = 4,
     }
 }
