@@ -56,7 +56,7 @@ namespace DorroZa.Services {
         /// Outputs a single CSV line.
         /// </summary>
         public void Write(IEnumerable<string> cells) {
-            // Escape the strings (put double qoutes around them if there are semicolons in the string)
+            // Escape the strings (put double qoutes around them if there are semicolons, quotes or line breaks in the string)
             m_writer.WriteLine(string.Join(Delimiter, cells.Select(EscapeString)));
         }
 
@@ -82,9 +82,9 @@ namespace DorroZa.Services {
             if (s == null) {
                 return string.Empty;
             }
-            // Only cells that contain ';' are quoted. Quotes or line breaks inside other cells are
+            // Cells that contain ';', a quote or a line break are quoted. Other cells are
             // written as they are.
-            if (!s.Contains(Delimiter)) {
+            if (!s.Contains(Delimiter) && !s.Contains(StringEscape) && !s.Contains("\n") && !s.Contains("\r")) {
                 return s;
             }
             // Example: a;"b becomes "a;""b", with the embedded quote doubled inside the
