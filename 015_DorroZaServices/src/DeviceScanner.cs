@@ -305,9 +305,11 @@ namespace DorroZa.Services
 
                 TypedSinglePortName name;
                 // For vendor devices the firmware version has to be known, because the Fullfills
-                // call needs it.
+                // call needs it; until it is known, their ports are left out.
                 if (m_vendor.Devices.IsVendorDevice(deviceReference.Model))
                 {
+                    if (deviceReference.FirmwareVersion == null) continue;
+
                     name = deviceReference.FirmwareVersion.Fullfills(Common.Version.Parse("5.0.0"))
                         ? PortNameParser.ParseSingleTaldeVikPort(descr?.ToString(), PortType.Ethernet,
                             deviceReference.FirmwareVersion)
