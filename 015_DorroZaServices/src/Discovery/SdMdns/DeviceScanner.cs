@@ -69,12 +69,12 @@ namespace DorroZa.Services.Discovery.SdMdns
         /// <summary>
         /// Extra TXT properties are read only when txtvers is exactly 1. A missing txtvers or
         /// another version leaves the device with just address and hostname. A non-numeric txtvers
-        /// throws from int.Parse.
+        /// is treated like another version.
         /// </summary>
         private ScannedDevice AttachVersion1Properties(IZeroconfHost host, ScannedDevice device)
         {
             var version = GetProperty(host, "txtvers");
-            if (version == null || int.Parse(version) != 1)
+            if (version == null || !int.TryParse(version, out var parsedVersion) || parsedVersion != 1)
             {
                 return device;
             }
@@ -82,11 +82,25 @@ namespace DorroZa.Services.Discovery.SdMdns
             device.Location = GetProperty(host, "location");
             device.Model = GetProperty(host, "model");
             device.Family = GetProperty(host, "family");
-            // These properties are read without null checks, so a version 1 record missing chassis
-            // or a version key is passed straight to the parsers.
-            device.BaseMac = new MacAddress(GetProperty(host, "chassis"));
-            device.FirmwareVersion = Common.Version.Parse(FixUpNg(GetProperty(host, "ver-pri")));
-            device.FirmwareBackupVersion = Common.Version.Parse(FixUpNg(GetProperty(host, "ver-sec")));
+            // These properties are parsed only when present, so a version 1 record missing chassis
+            // or a version key leaves that property unset.
+            var chassis = GetProperty(host, "chassis");
+            if (chassis != null)
+            {
+                device.BaseMac = new MacAddress(chassis);
+            }
+
+            var primaryVersion = GetProperty(host, "ver-pri");
+            if (primaryVersion != null)
+            {
+                device.FirmwareVersion = Common.Version.Parse(FixUpNg(primaryVersion));
+            }
+
+            var secondaryVersion = GetProperty(host, "ver-sec");
+            if (secondaryVersion != null)
+            {
+                device.FirmwareBackupVersion = Common.Version.Parse(FixUpNg(secondaryVersion));
+            }
 
             return device;
         }
