@@ -67,9 +67,9 @@ namespace DorroZa.Services
                                                       Path.GetExtension(fileName)?.Equals(".bin", StringComparison.OrdinalIgnoreCase) == true  
                                                 select ToFirmware(fileName)).ToList(); };
 
-            // If the scan throws, Result is null here and the event-args constructor then throws
-            // on ToList.
-            worker.RunWorkerCompleted += (s, e) => RaiseGetImageListCompleted(new GetImageListCompletedEventArgs(e.Result as IEnumerable<FirmwareFile>, userState));
+            // If the scan throws, Result cannot be read here, so an empty list is reported
+            // instead.
+            worker.RunWorkerCompleted += (s, e) => RaiseGetImageListCompleted(new GetImageListCompletedEventArgs(e.Error != null ? Enumerable.Empty<FirmwareFile>() : e.Result as IEnumerable<FirmwareFile>, userState));
 
             worker.RunWorkerAsync();
         }
