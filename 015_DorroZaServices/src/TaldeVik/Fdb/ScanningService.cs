@@ -79,8 +79,8 @@ public class ScanningService : IScanningService
             // LLDP local port number.
             Dot1DBasePortTableRow station = dot1DBasePortTable.Single(bp => bp.Port == row.LocalPortNum);
 
-            // Add throws if two known neighbours sit on the same interface index.
-            result.Add(station.IfIndex.Value, PortInfo.Trunk());
+            // Two known neighbours on the same interface index mark it as trunk only once.
+            result[station.IfIndex.Value] = PortInfo.Trunk();
         }
 
         IEnumerable<Dot1dTpFdbTableRow> dot1dTpFdbTable =
