@@ -67,8 +67,8 @@ namespace DorroZa.Services.TaldeVik
             try
             {
                 // The inner task's outcome is forwarded to a separate completion source so each
-                // exit path is logged. Faults are set with the AggregateException, so awaiting
-                // callers see it wrapped once more.
+                // exit path is logged. Faults are set with the inner exceptions, so awaiting
+                // callers see the original error.
                 var tcs = new TaskCompletionSource<object>();
 
                 UpgradeWithObserverAux(uri, firmwareFile, server, secondary, upload, adminPassword, uploadCallback, cancellationToken).ContinueWith(t =>
@@ -81,7 +81,7 @@ namespace DorroZa.Services.TaldeVik
                     else if (t.Exception != null)
                     {
                         m_log.Debug("Exiting upgrade task with exception");
-                        tcs.SetException(t.Exception);
+                        tcs.SetException(t.Exception.InnerExceptions);
                     }
                     else
                     {
