@@ -73,7 +73,7 @@ namespace DorroZa.Services.Talrono
             // ToDictionary throw.
             return formInputElements
                 .Where(e => !this.IsUncheckedCheckbox(e))
-                .ToDictionary(e => e.Attributes["name"].Value, e => (object)e.Attributes["value"].Value);
+                .ToDictionary(e => e.Attributes["name"].Value, e => (object)(e.Attributes["value"]?.Value ?? e.Value));
         }
 
         private bool IsUncheckedCheckbox(IHtmlInputElement element)
