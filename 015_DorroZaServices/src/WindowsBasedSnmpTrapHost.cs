@@ -228,8 +228,8 @@ namespace DorroZa.Services
                 IntPtr waitableHandle;
                 if (!SnmpMgrTrapListen(out waitableHandle))
                 {
-                    // The exception is caught further down in this method and only logged; it does
-                    // not reach the caller of Start.
+                    // The exception is caught further down in this method, logged and reported
+                    // through ServerThreadFailed; it does not reach the caller of Start.
                     throw new Win32Exception(Marshal.GetLastWin32Error(), "SnmpMgrTrapListen");
                 }
                 // ownsHandle true makes Dispose in the finally block close the handle returned by
@@ -301,9 +301,14 @@ namespace DorroZa.Services
             }
             catch (Exception ex)
             {
-                // Logged here only; the thread ends and IsListenerStarted stays true until Stop is
-                // called.
+                // Logged and reported through ServerThreadFailed; the thread ends and
+                // IsListenerStarted stays true until Stop is called.
                 m_log.ErrorFormat("SNMP Trap host thread failed: {0}", ex);
+                Action<Exception> serverThreadFailed = ServerThreadFailed;
+                if (serverThreadFailed != null)
+                {
+                    serverThreadFailed(ex);
+                }
                 return;
             }
             finally
