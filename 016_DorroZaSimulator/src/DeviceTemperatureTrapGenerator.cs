@@ -25,12 +25,11 @@ namespace DorroZa.Simulator
 
         public void SendTemperatureLowTrap(DeviceInterface deviceInterface)
         {
-            // The first varbind's OID index is the current temperature itself, so each reading
-            // yields a different OID; the second is indexed by the device id.
+            // Both varbinds' OIDs are indexed by the device id.
             var varBindValues = new VbCollection
             {
                 new Vb(new Oid(string.Format("1.3.6.1.2.1.99.1.1.1.4.1000.{0}",
-                    deviceInterface.Device.CurrentTemperature)), new Integer32(deviceInterface.Device.CurrentTemperature)),
+                    deviceInterface.Device.Id)), new Integer32(deviceInterface.Device.CurrentTemperature)),
                 new Vb(new Oid(string.Format("1.3.6.1.2.1.47.1.1.1.1.7.1000.{0}", deviceInterface.Device.Id)), new OctetString(deviceInterface.Device.Id))
             };
             // The trap's source address is the interface passed in, not necessarily the device's
@@ -43,7 +42,7 @@ namespace DorroZa.Simulator
             var varBindValues = new VbCollection
             {
                 new Vb(new Oid(string.Format("1.3.6.1.2.1.99.1.1.1.4.1000.{0}",
-                    deviceInterface.Device.CurrentTemperature)), new Integer32(deviceInterface.Device.CurrentTemperature)),
+                    deviceInterface.Device.Id)), new Integer32(deviceInterface.Device.CurrentTemperature)),
                 new Vb(new Oid(string.Format("1.3.6.1.2.1.47.1.1.1.1.7.1000.{0}", deviceInterface.Device.Id)), new OctetString(deviceInterface.Device.Id))
             };
             m_simulatedSnmpTrapHost.SendTrap(DateTime.UtcNow, deviceInterface.Address.IpAddress, s_highTempOid, varBindValues);
