@@ -27,11 +27,11 @@ namespace DorroZa.Simulator.SimulatedServices
 
         public Task<IEnumerable<ScannedDevice>> ScanAsync(CancellationToken cancellationToken)
         {
-            // Select is deferred, so the projection runs when the caller enumerates the result,
-            // after the read transaction has been disposed.
+            // Select is deferred, so the result is materialised before the read transaction
+            // is disposed.
             using (m_simulatorApplication.BeginReadTransaction())
             {
-                return Task.FromResult(
+                return Task.FromResult<IEnumerable<ScannedDevice>>(
                     m_simulatorApplication
                         .Topology
                         .Devices
@@ -46,7 +46,7 @@ namespace DorroZa.Simulator.SimulatedServices
                                 Family = device.Family,
                                 Model = device.Model,
                                 FirmwareVersion = device.FirmwareVersion
-                            }));
+                            }).ToList());
             }
         }
 
