@@ -79,12 +79,11 @@ namespace DorroZa.Simulator.SimulatedServices
                         return portConfiguration;
                     });
 
-                // PortStatuses covers every port and casts each name directly, so a device port
-                // without a single port name throws here.
+                // PortStatuses covers every port with a single port name; other ports are left out.
                 return new Status()
                 {
                     Configuration = deviceConfiguration,
-                    PortStatuses = device.Ports.ToDictionary(p => (DorroZa.Common.SingleTaldeVikPortName)p.PortName, p => new PortStatus() { IsLinkUp = p.Connection != null })
+                    PortStatuses = device.Ports.Where(p => p.PortName is DorroZa.Common.SingleTaldeVikPortName).ToDictionary(p => (DorroZa.Common.SingleTaldeVikPortName)p.PortName, p => new PortStatus() { IsLinkUp = p.Connection != null })
                 };
             }
         }
