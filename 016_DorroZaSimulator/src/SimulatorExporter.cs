@@ -214,7 +214,7 @@ namespace DorroZa.Simulator {
         /// the link. Every exported link is written as up.
         /// </summary>
         Connection PossiblyMakeConnection(IPortConnection conn, IDictionary<LldpChassisId, Device> devicesByChassisId) {
-            if (!devicesByChassisId.TryGetValue(conn.SourcePort.Device.ChassisId, out var sourceDevice) || !devicesByChassisId.TryGetValue(conn.TargetPort.Device.ChassisId, out var targetDevice)) {
+            if (conn.SourcePort.Device.ChassisId == null || conn.TargetPort.Device.ChassisId == null || !devicesByChassisId.TryGetValue(conn.SourcePort.Device.ChassisId, out var sourceDevice) || !devicesByChassisId.TryGetValue(conn.TargetPort.Device.ChassisId, out var targetDevice)) {
                 return null;
             }
 
@@ -231,7 +231,7 @@ namespace DorroZa.Simulator {
         /// interface it was discovered on.
         /// </summary>
         DorroZaConnection PossiblyMakeDorroZaConnection(IDorroZaConnection conn, IDictionary<LldpChassisId, Device> devicesByChassisId, HostInterface selectedHostInterface) {
-            if (!devicesByChassisId.TryGetValue(conn.Target.ChassisId, out var targetDevice)) {
+            if (conn.Target.ChassisId == null || !devicesByChassisId.TryGetValue(conn.Target.ChassisId, out var targetDevice)) {
                 return null;
             }
 
@@ -264,7 +264,7 @@ namespace DorroZa.Simulator {
                 device.Model ?? "",
                 device.Hostname ?? "",
                 device.Location ?? "",
-                device.FirmwareVersion,
+                device.FirmwareVersion ?? Common.Version.Parse(""),
                 new MacAddress(device.ChassisId.Value),
                 simPorts,
                 null,
