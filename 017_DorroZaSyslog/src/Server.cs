@@ -91,7 +91,7 @@ namespace DorroZa.Syslog
         private void PassMessageOnToConsumers (IPAddress sender, IMessage message)
         {
             lock (m_consumers) {
-                foreach (var consumer in m_consumers) {
+                foreach (var consumer in m_consumers.ToArray ()) {
                     if (consumer.Sender == null || Equals (consumer.Sender, sender)) {
                         // Each callback is isolated so one failing consumer does not stop delivery
                         // to the rest.
