@@ -134,9 +134,8 @@ namespace DorroZa.Vendor
 			// Family must be non-null here too, or ToLower throws.
 			string family = deviceDescription.Family.ToLower();
 
-			// Viper returns false on this line, so the later Viper check and the SFP pattern are
-			// never reached.
-			if (family == "viper" || family == "wolverine" || family == "falcon" )
+			// Wolverine and Falcon return false on this line; Viper goes on to the SFP pattern.
+			if (family == "wolverine" || family == "falcon" )
 			{
 				return false;
 			}
