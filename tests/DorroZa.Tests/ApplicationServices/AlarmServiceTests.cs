@@ -36,16 +36,17 @@ namespace DorroZa.Tests.ApplicationServices
             m_service = StartService();
         }
 
-        private AlarmService StartService()
+        private AlarmService StartService(AppKit kit = null)
         {
+            kit = kit ?? m_kit;
             var fileSystem = new FileSystemService();
             var time = new TimeProvider();
             var log = LogManager.GetLogger(typeof(AlarmServiceTests));
-            var globalState = new GlobalState { CurrentlyOpenProject = m_kit.Project };
+            var globalState = new GlobalState { CurrentlyOpenProject = kit.Project };
             var service = new AlarmService(m_trapHost, new SnmpTrapParser(), log, new AlarmsSerializer(fileSystem, new XmlIo()), time,
                 new InlineUiThread(), new EventAppenderFactory(new CsvIo(fileSystem, new CsvHelper.CsvFactory(), new CsvIoStreamFactory(fileSystem)), fileSystem, log, time),
                 new TemperatureService(globalState, new NoCli(), time), new SnrService(globalState, new NoCli(), time), new DeviceFactory());
-            service.Initialize(m_kit.Project);
+            service.Initialize(kit.Project);
             return service;
         }
 
@@ -127,6 +128,53 @@ namespace DorroZa.Tests.ApplicationServices
             WaitFor(() => m_service.GetAlarmsSnapshot().Length == 3);
             Assert.Equal(3u, m_service.GetAlarmsSnapshot()[2].Number);
         }
+
+        [Fact]
+        public void TurningMonitoringOnLoadsTheStoredAlarmsAndKeepsWhatWasChangedWhileItWasOff()
+        {
+            using (var kit = new AppKit())
+            {
+                var device = kit.AddDevice("10.0.0.5", "sw5");
+                var earlier = new SnmpAccessibilityAlarm(DateTime.UtcNow.AddHours(-1), device.IPAddress, "sw5", "");
+                earlier.Deactivate(DateTime.UtcNow);
+                earlier.Number = 1;
+                new AlarmsSerializer(new FileSystemService(), new XmlIo()).StoreAlarms(kit.Project, new AlarmCollection(2, new IAlarm[] { earlier }));
+                var service = StartService(kit);
+                try
+                {
+                    // The project was opened with monitoring off; turning it on loads the stored list.
+                    kit.Project.Settings = Monitoring(true);
+                    var loaded = Assert.Single(service.GetAlarmsSnapshot());
+                    Assert.Equal(1u, loaded.Number);
+                    device.SNMPReachable = AccessibilityState.Inaccessible;
+                    WaitFor(() => service.GetAlarmsSnapshot().Length == 2);
+                    Assert.Equal(2u, service.GetAlarmsSnapshot()[1].Number);
+
+                    // Acknowledged while monitoring is off, the alarm stays acknowledged and is saved
+                    // once monitoring is on again.
+                    kit.Project.Settings = Monitoring(false);
+                    loaded.Acknowledge();
+                    kit.Project.Settings = Monitoring(true);
+                    Assert.True(service.GetAlarmsSnapshot()[0].IsAcknowledged);
+                    var path = Path.Combine(kit.Project.DataDirectory, "AlarmList.xml");
+                    WaitFor(() =>
+                    {
+                        using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                        {
+                            var stored = XDocument.Load(stream).Root.Elements("Alarm").ToArray();
+                            return stored.Length == 2 && stored[0].Element("IsAcknowledged").Value == "True";
+                        }
+                    });
+                }
+                finally
+                {
+                    service.Dispose();
+                }
+            }
+        }
+
+        private static IProjectSettings Monitoring(bool enabled) => new ProjectSettingsFactory().Create("public", false, DateTime.Today, TimeSpan.FromDays(1), false,
+            new FirmwareUpgradeSettings(1, TimeSpan.Zero), false, 60m, new AlarmMonitoringSettings { Enabled = enabled }, false, new SyslogSettings());
 
         [Theory]
         [InlineData(LinkDown, LinkUp, typeof(LinkDownAlarm))]
