@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DorroZa.ApplicationServices;
@@ -70,6 +71,37 @@ namespace DorroZa.Tests.ApplicationServices
             Assert.True(cancelled.IsCanceled);
             Assert.True(m_runner.IsIdle(context));
             Assert.Empty(m_running.CurrentRunningCommands);
+        }
+
+        [Fact]
+        public void CancelAllCompletesTheTasksOfCommandsItRefusesOrTakesFromTheBuffer()
+        {
+            using (var gate = new ManualResetEventSlim())
+            {
+                // While CancelAll waits for a running command, a new command is refused.
+                var running = m_runner.RunCommand(new object(), new GenericCommand(execute: (Action<ICommandStatusReporter>)(r => gate.Wait())));
+                var cancelling = m_runner.CancelAll();
+                var refused = m_runner.RunCommand(new object(), new GenericCommand(execute: (Action<ICommandStatusReporter>)(r => { })));
+                Assert.Throws<AggregateException>(() => refused.Wait(Patience));
+                gate.Set();
+                Assert.True(cancelling.Wait(Patience));
+                Assert.True(running.Wait(Patience));
+            }
+
+            using (var gate = new ManualResetEventSlim())
+            {
+                // The runner hands this many commands on at once; the two after them wait in its
+                // buffer and are cancelled there.
+                var handedOn = Math.Max(8, Environment.ProcessorCount * 4);
+                var commands = Enumerable.Range(0, handedOn + 2)
+                    .Select(i => m_runner.RunCommand(new object(), new GenericCommand(execute: (Action<ICommandStatusReporter>)(r => gate.Wait()))))
+                    .ToList();
+                var cancelling = m_runner.CancelAll();
+                Assert.All(commands.Skip(handedOn), t => Assert.True(t.IsCanceled));
+                gate.Set();
+                Assert.True(cancelling.Wait(Patience));
+                Assert.True(Task.WhenAll(commands.Take(handedOn)).Wait(Patience));
+            }
         }
 
         /// <summary>
