@@ -123,6 +123,18 @@ namespace DorroZa.Tests.Jobs
         }
 
         [Fact]
+        public void Job46_FrntAppliedToADeviceThatDoesNotAnswerFaultsTheReturnedTask()
+        {
+            var gone = m_jobs.Kit.AddDevice("192.168.2.250");
+            var ring = new DorroZa.Services.TaldeVik.Frnt.Configuration { Mode = FrntMode.Member };
+
+            var applying = m_jobs.Get<DorroZa.ApplicationServices.Frnt.IService>()
+                .ApplyConfigurations(m_jobs.Kit.Network, new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.Frnt.Configuration> { { gone, ring } });
+
+            Assert.IsType<System.IO.IOException>(Assert.Throws<System.AggregateException>(() => applying.Wait(JobKit.Patience)).InnerException);
+        }
+
+        [Fact]
         public void Job47_RstpAppliedSetsBridgePriorityAndPorts()
         {
             m_jobs.Discover();
