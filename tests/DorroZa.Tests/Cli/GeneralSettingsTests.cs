@@ -80,5 +80,49 @@ namespace DorroZa.Tests.Cli
             session.Run(() => new SetDeviceTimeToCurrentHostTime(new FixedTime()));
             session.AssertAllSent();
         }
+
+        [Fact]
+        public void BasicSetup_NewAddress_ReentersConfigBeforeSystem()
+        {
+            var session = new ScriptedCliSession().TaldeVikLogin("4.21.0")
+                .ExpectSilent("config => /config")
+                .Expect("show iface", "/config",
+                    "Name    Status  Address",
+                    "-------------------------------",
+                    "vlan1   UP      192.168.2.200/24",
+                    "-------------------------------")
+                .ExpectSilent(
+                    "iface vlan1 => /config/iface-vlan1",
+                    "no inet static 192.168.2.200/24 => /config/iface-vlan1",
+                    "inet static 192.168.2.201/24 => /config/iface-vlan1",
+                    "end => /config",
+                    "end => /",
+                    "config => /config",
+                    "system => /config/system",
+                    "hostname sw1 => /config/system",
+                    "location \"lab\" => /config/system",
+                    "end => /config",
+                    "ip => /config/ip",
+                    "default-gateway 192.168.2.1 => /config/ip",
+                    "end => /config",
+                    "end => /");
+
+            session.Run(() => new BasicSetup(new CidrAddress("192.168.2.200/24"), new CidrAddress("192.168.2.201/24"), "sw1", "lab", IPAddress.Parse("192.168.2.1")));
+            session.AssertAllSent();
+        }
+
+        [Fact]
+        public void SetSntpConfiguration_NullServerReference_KeepsServerAndSetsPollInterval()
+        {
+            var session = new ScriptedCliSession().TaldeVikLogin("4.21.0")
+                .ExpectSilent(
+                    "config sntp => /config/sntp",
+                    "poll-interval 64 => /config/sntp",
+                    "end => /config",
+                    "end => /");
+
+            session.Run(() => new SetSntpConfiguration(null, new Reference<ushort>(64)));
+            session.AssertAllSent();
+        }
     }
 }
