@@ -58,5 +58,40 @@ namespace DorroZa.Tests.Cli
             Assert.Equal(new[] { Eth(2) }, vlan.Dot8021xExclusionPorts.Select(p => p.Name));
             session.AssertAllSent();
         }
+
+        [Fact]
+        public void GetVlanConfigurations_LastVlanWithoutBlankLine_IsKept()
+        {
+            var session = new ScriptedCliSession().TaldeVikLogin("4.21.0")
+                .ExpectPortDetails()
+                .Expect("show vlans", "/",
+                    "VID  Name             Oper  Untagged/Tagged",
+                    "---- ---------------- ----  ---------------",
+                    "   1 default          up    U:Eth 1",
+                    new string(' ', 27) + "T:Eth 3",
+                    "-----------------------------------------")
+                .Expect("config if vlan1", "/config/iface-vlan1")
+                .Expect("show", "/config/iface-vlan1",
+                    "Admin mode   : up",
+                    "IPv4 Address : 127.0.0.1/8",
+                    "Distance     : 1",
+                    "Management   : ssh https snmp")
+                .ExpectSilent("abort => /config", "abort => /", "config vlan 1 => /config/vlan-1")
+                .Expect("show", "/config/vlan-1",
+                    "IGMP             : enabled",
+                    "Priority         : 3",
+                    "802.1X Auth      : Disabled",
+                    "Mac Auth         : 2",
+                    "except port auth : Eth 2")
+                .ExpectSilent("abort => /config", "abort => /");
+
+            var device = session.Run(() => new GetVlanConfigurations());
+
+            var vlan = Assert.Single(device.Configurations);
+            Assert.Equal(1u, vlan.Vid);
+            Assert.Equal(new[] { Eth(1) }, vlan.UntaggedPorts.Select(p => p.Name));
+            Assert.Equal(new[] { Eth(3) }, vlan.TaggedPorts.Select(p => p.Name));
+            session.AssertAllSent();
+        }
     }
 }
