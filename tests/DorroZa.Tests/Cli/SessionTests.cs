@@ -92,5 +92,21 @@ namespace DorroZa.Tests.Cli
             Assert.Equal("show vlans\n", Encoding.UTF8.GetString(stream.Written.ToArray()));
             Assert.Null(session.ReadLine(CancellationToken.None));
         }
+
+        [Fact]
+        public void ReadLine_ColouredPromptWithoutNewLine_IsAPrompt()
+        {
+            var stream = new ChunkStream(new[] { "\x1b[1msw:/config/\x1b[0m#> " });
+            var lowLevel = new StreamSession(stream);
+            var session = new DorroZa.Cli.TaldeVik.Client.SessionFactory(lowLevel, new ContextFactory(), LogManager.GetLogger(typeof(SessionTests))).Create(false);
+            session.Connect(CancellationToken.None, "127.0.0.1", "admin", "admin");
+
+            session.SendCommand("config");
+            var line = session.ReadLine(CancellationToken.None);
+
+            Assert.NotNull(line);
+            Assert.Null(line.Text);
+            Assert.Equal("/config", line.ContextPath);
+        }
     }
 }
