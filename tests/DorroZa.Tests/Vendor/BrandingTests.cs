@@ -82,6 +82,15 @@ namespace DorroZa.Tests.Vendor
             Assert.Equal(isRouterSwitch, s_vendor.Devices.IsRouterSwitch(model));
         }
 
+        [Theory]
+        [InlineData("V-212-F4G", "Viper", true)]
+        [InlineData("V-212", "Viper", false)]
+        [InlineData("DDW-142-F4G", "Wolverine", false)]
+        public void Sfp_support_follows_the_family_and_model(string model, string family, bool supportsSfps)
+        {
+            Assert.Equal(supportsSfps, s_vendor.Devices.Capabilities.SupportsSfps(new Description(model, family, "4.16.0")));
+        }
+
         private class Description : IDeviceDescription
         {
             public Description(string model, string family, string version) { Model = model; Family = family; Version = version; }
