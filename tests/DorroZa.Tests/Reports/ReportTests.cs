@@ -125,6 +125,17 @@ namespace DorroZa.Tests.Reports
             Assert.Equal("No devices have been deployed.", Assert.IsType<ReportGenerationException>(error.InnerException).Message);
         }
 
+        [Fact]
+        public void Ppp_link_with_pap_and_chap_is_not_reported_as_ms_chap()
+        {
+            var settings = new DorroZa.Reports.Common.SecurityStatusReport.Dto.Ppp.PppLinkSettings
+            {
+                AuthProtocol = DorroZa.Reports.Common.SecurityStatusReport.Dto.Ppp.AuthProtocol.Pap | DorroZa.Reports.Common.SecurityStatusReport.Dto.Ppp.AuthProtocol.Chap
+            };
+
+            Assert.Equal("CHAP, PAP", settings.AuthProtocolAsString);
+        }
+
         /// <summary>
         /// Stands in for EngineServices, whose device icons and topology screenshot are drawn by
         /// WPF: the report gets no pictures.
