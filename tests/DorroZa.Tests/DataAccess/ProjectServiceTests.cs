@@ -240,6 +240,77 @@ namespace DorroZa.Tests.DataAccess
             Assert.Equal("old", project.PhysicalNetwork.Nodes.OfType<IVendorDeviceNode>().Single().Hostname);
         }
 
+        [Fact]
+        public void OldProjectFileIsKeptUnchangedWhenTheMigratedArchiveCannotBeSaved()
+        {
+            var oldFolder = Path.Combine(m_services.Folder, "DorroZa", "Projects");
+            Directory.CreateDirectory(oldFolder);
+            var oldFile = Path.Combine(oldFolder, "plant.proj");
+            Version10Project().Save(oldFile);
+            var original = File.ReadAllText(oldFile);
+            // A folder in the archive's place makes saving the migrated archive fail.
+            Directory.CreateDirectory(Path.Combine(m_services.Settings.DefaultProjectArchiveFolder, "plant.nprj"));
+
+            new MigrationService(m_services.Settings, new FileSystemService(), LogManager.GetLogger(typeof(ProjectServiceTests)),
+                new GuidProvider(), m_services.Vendor, m_services.Service).MigrateProjectFiles();
+
+            Assert.Equal(original, File.ReadAllText(oldFile));
+        }
+
+        [Theory]
+        [InlineData("2.0")]
+        [InlineData("2.1")]
+        public void ProjectWithoutSettingsIsOpenedWithDefaultSettings(string version)
+        {
+            var file = ZipProject(new XElement("Project", new XAttribute("Version", version),
+                new XElement("Network", new XElement("Nodes"), new XElement("Connections"))), "none");
+
+            var project = m_services.Service.Load(file);
+
+            Assert.NotNull(project.Settings);
+            Assert.Empty(project.PhysicalNetwork.Nodes);
+        }
+
+        private static IEnumerable<string> DescribeLayer(IAbstractLayer layer, string path)
+        {
+            foreach (var node in layer.Nodes)
+            {
+                if (node is ILayerNode layerNode)
+                {
+                    yield return $"{path}/{layerNode.Layer.Name} {node.Position}";
+                    foreach (var line in DescribeLayer(layerNode.Layer, path + "/" + layerNode.Layer.Name))
+                        yield return line;
+                }
+                else
+                    yield return $"{path} {((Physical.IDeviceNode)((Logical.IDeviceNode)node).Model).IPAddress} {node.Position}";
+            }
+        }
+
+        [Fact]
+        public void SavedLogicalLayoutLoadsBackEqual()
+        {
+            var project = m_services.Service.New();
+            var a = AddSwitch(project, "127.0.0.11", "00:11:22:33:44:01", "1/1");
+            AddSwitch(project, "127.0.0.12", "00:11:22:33:44:02", "1/1");
+            var c = AddSwitch(project, "127.0.0.13", "00:11:22:33:44:03", "1/1");
+            var root = project.CreateLogicalNetwork("main").RootLayer;
+            root.ViewPort = new System.Windows.Rect(1, 2, 300, 200);
+            var outer = root.ReduceToLayer(root.Nodes.OfType<Logical.IDeviceNode>().Where(n => n.Model != a).ToArray());
+            outer.Name = "outer";
+            // The outer layer keeps one device next to the inner layer.
+            outer.ReduceToLayer(outer.Nodes.OfType<Logical.IDeviceNode>().Where(n => n.Model == c).ToArray()).Name = "inner";
+            var x = 5;
+            foreach (var node in new[] { root.Nodes, outer.Nodes, outer.Nodes.OfType<ILayerNode>().Single().Layer.Nodes }.SelectMany(n => n).ToArray())
+                node.Position = new System.Windows.Point(x++, -x);
+            var file = Path.Combine(m_services.Folder, "layout.nprj");
+
+            m_services.Service.Save(project, file, null);
+            var loaded = m_services.Service.Load(file).LogicalNetworks.Single().RootLayer;
+
+            Assert.Equal(DescribeLayer(root, "").OrderBy(l => l), DescribeLayer(loaded, "").OrderBy(l => l));
+            Assert.Equal(root.ViewPort, loaded.ViewPort);
+        }
+
         [Theory]
         [InlineData("3.0", "newer version")]
         [InlineData("0.9", "no longer suported")]
