@@ -151,6 +151,25 @@ namespace DorroZa.Tests.Controllers
         }
 
         [Fact]
+        public void Auto_discovery_listens_only_while_the_open_projects_setting_is_on()
+        {
+            var mdns = new CountingMdns();
+            m_globalState.CurrentlyOpenProject = null;
+            var controller = Started(new AutoDiscoveryController(m_globalState, m_trapHost, m_ui, new HighLevelSnmpClient(new SnmpClientFactory(), 161), new RecordingDiscovery(), s_log,
+                new LldpListener(), new DorroZaNodeFactory(new NoAttachedObjects()), new NoLocalInterfaces(), mdns), c => c.Start());
+
+            UseSettings(autoDiscover: false);
+            m_globalState.CurrentlyOpenProject = m_kit.Project;
+            Assert.Equal(0, mdns.Listening);
+
+            UseSettings(autoDiscover: true);
+            Assert.Equal(1, mdns.Listening);
+            // App starts the controller after start-up may already have opened a project.
+            controller.Start();
+            Assert.Equal(1, mdns.Listening);
+        }
+
+        [Fact]
         public void Due_refresh_schedule_refreshes_the_unfiltered_devices()
         {
             var shown = Device("10.0.0.1");
@@ -328,6 +347,14 @@ namespace DorroZa.Tests.Controllers
         {
             public Task<IEnumerable<ScannedDevice>> ScanAsync(CancellationToken cancellationToken) => Task.FromResult(Enumerable.Empty<ScannedDevice>());
             public IDisposable ListenForAnnouncements(Action<ScannedDevice> callback) => new MemoryStream();
+        }
+
+        private sealed class CountingMdns : DorroZa.Services.Discovery.SdMdns.IDeviceScanner, IDisposable
+        {
+            public int Listening { get; private set; }
+            public Task<IEnumerable<ScannedDevice>> ScanAsync(CancellationToken cancellationToken) => Task.FromResult(Enumerable.Empty<ScannedDevice>());
+            public IDisposable ListenForAnnouncements(Action<ScannedDevice> callback) { Listening++; return this; }
+            public void Dispose() => Listening--;
         }
 
         private sealed class NoLocalInterfaces : ILocalInterface
