@@ -53,6 +53,21 @@ namespace DorroZa.Tests.Models
         }
 
         [Fact]
+        public void DeviceThatReplacedAnotherKeepsAddressConflictsUpToDate()
+        {
+            var kit = new ModelKit();
+            kit.Add(kit.UnknownDevice("10.0.0.5"));
+            var other = kit.Add(kit.VendorDevice("10.0.0.6", "00:11:22:33:44:02"));
+            // A scan finds a vendor device at the unknown device's address, so it takes that node's place.
+            var replacing = (IDeviceNode)kit.Network.AddOrUpdateNode(kit.VendorDevice("10.0.0.5")).ResultingNode;
+            Assert.IsAssignableFrom<IVendorDeviceNode>(replacing);
+
+            replacing.IPAddress = System.Net.IPAddress.Parse("10.0.0.6");
+
+            Assert.True(other.IpConflict && replacing.IpConflict);
+        }
+
+        [Fact]
         public void PortLinksBetweenTwoDevicesShareOneAggregate()
         {
             var kit = new ModelKit();
