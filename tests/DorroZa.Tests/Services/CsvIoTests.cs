@@ -41,5 +41,22 @@ namespace DorroZa.Tests.Services
             Assert.Equal("sw-3", imported[2][1]);
             Assert.Equal(4, m_csv.CountRecords(file));
         }
+
+        [Fact]
+        public void Cells_with_line_breaks_or_quotes_but_no_semicolon_import_back_cell_for_cell()
+        {
+            var file = Path.Combine(m_folder.Path, "devices.csv");
+            var rows = new[]
+            {
+                new[] { "192.168.2.200", "sw-1", "Hall 2\r\nRack 4", "V-212" },
+                new[] { "192.168.2.201", "sw-2", "Rack \"B\"", "RFI-10" },
+            };
+
+            m_csv.Export(file, new[] { "IP", "Hostname", "Location", "Model" }, rows);
+
+            var imported = m_csv.Import(file, ";", Encoding.UTF8, true).Select(r => r.ToArray()).ToList();
+
+            Assert.Equal(rows, imported);
+        }
     }
 }
