@@ -207,6 +207,33 @@ namespace DorroZa.Tests.Simulator
         }
 
         [Fact]
+        public void Export_keeps_a_device_of_unknown_firmware_and_drops_the_links_of_a_device_without_chassis_id()
+        {
+            var kit = new ModelKit();
+            var pc = kit.AddPc();
+            var left = kit.Add(Switch(kit, "192.168.2.201", "00:11:B4:01:00:00", "4.16.0"));
+            var unknownFirmware = kit.Add(Switch(kit, "192.168.2.202", "00:11:B4:02:00:00", "4.16.0"));
+            unknownFirmware.FirmwareVersion = null;
+            var noChassis = kit.Add(Switch(kit, "192.168.2.203", "00:11:B4:03:00:00", "4.16.0"));
+            noChassis.ChassisId = null;
+            kit.Link(left, 2, unknownFirmware, 3);
+            kit.Link(left, 3, noChassis, 2);
+            kit.LinkPc(pc, noChassis, 1);
+            var host = new CidrAddress("192.168.2.100/24");
+            var file = Path.Combine(m_folder.Path, "exported.xml");
+
+            new SimulatorExporter().Export(kit.Network, host,
+                new[] { new InterfaceDescriptor { Name = "eth0", Addresses = new[] { host }, Mac = new MacAddress("00:07:7C:00:00:01") } }, file);
+            var topology = new SimulatorApplication(file, s_vendor, new TimeProvider()).Topology;
+
+            Assert.Equal(new[] { left.Hostname, unknownFirmware.Hostname }, topology.Devices.Select(d => d.Hostname));
+            Assert.Equal("", topology.Devices[1].FirmwareVersion.ToString());
+            var link = topology.PhysicalNetwork.Connections.Single();
+            Assert.Equal(new object[] { left.Ports[1].Name, unknownFirmware.Ports[2].Name }, new object[] { link.LeftPort.PortName, link.RightPort.PortName });
+            Assert.Empty(topology.PhysicalNetwork.DorroZaConnections);
+        }
+
+        [Fact]
         public void Simulated_diagnostics_report_the_port_snr_and_a_down_link()
         {
             var simulator = Load("SHDSL line.xml");
