@@ -234,6 +234,22 @@ namespace DorroZa.Tests.ApplicationServices
             Assert.Equal(new[] { portId }, ((FrntRingDownAlarm)loaded.Entries[2]).PossiblePortIds);
         }
 
+        [Fact]
+        public void AlarmListKeepsItsAlarmsWhenTheOpenProjectIsSetAgain()
+        {
+            var globalState = new GlobalState { CurrentlyOpenProject = m_kit.Project };
+            var alarmList = new DorroZa.Gui.ViewModels.BottomTabs.AlarmList.ViewModel(globalState, new GalaSoft.MvvmLight.Messaging.Messenger(),
+                Gui.GuiKit.Unused<DorroZa.Gui.IDialogService>(), m_service, Gui.GuiKit.Unused<ICsvIo>(), new InlineUiThread(),
+                new DorroZa.ApplicationServices.Filtering.FilteringModeService(globalState), Gui.GuiKit.Unused<IAlarmRepository>(), new TimeProvider());
+            m_device.SNMPReachable = AccessibilityState.Inaccessible;
+            WaitFor(() => alarmList.Alarms.Count == 1);
+
+            // As StandardOperations.Open(IProject) sets it when given the project already open.
+            globalState.CurrentlyOpenProject = m_kit.Project;
+
+            Assert.Single(alarmList.Alarms);
+        }
+
         [Theory]
         [InlineData("<Alarms Version=\"1.0\" />")]
         [InlineData("<AlarmList />")]
