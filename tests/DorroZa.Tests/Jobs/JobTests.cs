@@ -290,6 +290,26 @@ namespace DorroZa.Tests.Jobs
         }
 
         [Fact]
+        public void Job14_UndoOfConnectingTwoAlreadyLinkedPortsKeepsTheirLink()
+        {
+            m_jobs.Discover();
+            var network = m_jobs.Kit.Network;
+            var source = m_jobs.Node("viper").Ports.First(p => p.PortConnection != null);
+            var target = source.PortConnection.OtherPort(source);
+            var actions = new ActionManager();
+            // As DeviceContextMenuViewModel does it: the former peers are read before SetPortConnection.
+            var sourcePrevious = source.PortConnection?.OtherPort(source);
+            var targetPrevious = target.PortConnection?.OtherPort(target);
+            network.SetPortConnection(true, source, target);
+            actions.Register(new DorroZa.Gui.ViewModels.SetPortConnectionAction(network, source, target, sourcePrevious, targetPrevious));
+
+            actions.Undo();
+
+            Assert.NotNull(source.PortConnection);
+            Assert.Same(source.PortConnection, target.PortConnection);
+        }
+
+        [Fact]
         public void Job16_TheChosenLocalAdapterIsTheOneTheIpConfigScanUses()
         {
             var adapter = m_jobs.Get<ILocalInterface>().Enumerate()
