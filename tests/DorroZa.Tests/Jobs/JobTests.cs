@@ -123,6 +123,18 @@ namespace DorroZa.Tests.Jobs
         }
 
         [Fact]
+        public void Job46_FrntAppliedToADeviceThatDoesNotAnswerFaultsTheReturnedTask()
+        {
+            var gone = m_jobs.Kit.AddDevice("192.168.2.250");
+            var ring = new DorroZa.Services.TaldeVik.Frnt.Configuration { Mode = FrntMode.Member };
+
+            var applying = m_jobs.Get<DorroZa.ApplicationServices.Frnt.IService>()
+                .ApplyConfigurations(m_jobs.Kit.Network, new Dictionary<IVendorDeviceNode, DorroZa.Services.TaldeVik.Frnt.Configuration> { { gone, ring } });
+
+            Assert.IsType<System.IO.IOException>(Assert.Throws<System.AggregateException>(() => applying.Wait(JobKit.Patience)).InnerException);
+        }
+
+        [Fact]
         public void Job47_RstpAppliedSetsBridgePriorityAndPorts()
         {
             m_jobs.Discover();
@@ -275,6 +287,26 @@ namespace DorroZa.Tests.Jobs
             Assert.Same(source.PortConnection, target.PortConnection);
             actions.Undo();
             Assert.Equal(new object[] { null, null, false }, new object[] { source.PortConnection, target.PortConnection, actions.CanUndo });
+        }
+
+        [Fact]
+        public void Job14_UndoOfConnectingTwoAlreadyLinkedPortsKeepsTheirLink()
+        {
+            m_jobs.Discover();
+            var network = m_jobs.Kit.Network;
+            var source = m_jobs.Node("viper").Ports.First(p => p.PortConnection != null);
+            var target = source.PortConnection.OtherPort(source);
+            var actions = new ActionManager();
+            // As DeviceContextMenuViewModel does it: the former peers are read before SetPortConnection.
+            var sourcePrevious = source.PortConnection?.OtherPort(source);
+            var targetPrevious = target.PortConnection?.OtherPort(target);
+            network.SetPortConnection(true, source, target);
+            actions.Register(new DorroZa.Gui.ViewModels.SetPortConnectionAction(network, source, target, sourcePrevious, targetPrevious));
+
+            actions.Undo();
+
+            Assert.NotNull(source.PortConnection);
+            Assert.Same(source.PortConnection, target.PortConnection);
         }
 
         [Fact]

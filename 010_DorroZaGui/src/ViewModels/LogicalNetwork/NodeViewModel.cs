@@ -24,8 +24,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         private readonly IAlarmService m_alarmService;
         private readonly IUIThreadSynchronizer m_uiThreadSynchronizer;
         /// <summary>
-        /// Set semantics mean an alarm added twice is stored once, but its ActiveChanged handler is
-        /// attached per add.
+        /// Set semantics mean an alarm added twice is stored once, and its ActiveChanged handler is
+        /// attached once.
         /// </summary>
         private readonly ISet<IAlarm> m_alarms = new HashSet<IAlarm>();
 
@@ -42,15 +42,17 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
             Position = node.Position;
             // Model position changes, from any source, are reraised as property change and
             // PositionChanged.
-            node.PositionChanged += (sender, point) =>
-            {
-                RaisePropertyChanged(() => Position);
-                PositionChanged?.Invoke(this, point);
-            };
+            node.PositionChanged += OnModelPositionChanged;
 
             // Selection is stored as a tag on the model, so any tag change is reported as a
             // possible IsSelected change.
             node.GetAttachedObject<ITagHolder>().TagChanged += OnTagChanged;
+        }
+
+        private void OnModelPositionChanged(INode sender, Point point)
+        {
+            RaisePropertyChanged(() => Position);
+            PositionChanged?.Invoke(this, point);
         }
 
         private void OnTagChanged(ITagHolder tagHolder, ITag tag, bool tagAdded)
@@ -100,6 +102,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         {
             // ToArray copies first because RemoveAlarm modifies m_alarms during the loop.
             RemoveAlarms(m_alarms.ToArray());
+            Model.PositionChanged -= OnModelPositionChanged;
+            Model.GetAttachedObject<ITagHolder>().TagChanged -= OnTagChanged;
         }
 
         public bool IsSelected
@@ -158,8 +162,10 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
 
         protected void HookModelAlarms(IKnownDeviceNode @new)
         {
-            // Subscribing per device means N devices attach the handlers N times, so each service
-            // event runs the handler N times.
+            // Removing before adding keeps one subscription however many devices are hooked, so
+            // each service event runs the handler once.
+            m_alarmService.AlarmAdded -= OnAlarmAdded;
+            m_alarmService.AlarmRemoved -= OnAlarmRemoved;
             m_alarmService.AlarmAdded += OnAlarmAdded;
             m_alarmService.AlarmRemoved += OnAlarmRemoved;
             // Takes the service's current active alarms for this device, so alarms raised before
@@ -178,8 +184,8 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         private void AddAlarm(IAlarm alarm)
         {
 
-            alarm.ActiveChanged += OnAlarmActiveChanged;
-            m_alarms.Add(alarm);
+            if (m_alarms.Add(alarm))
+                alarm.ActiveChanged += OnAlarmActiveChanged;
             UpdateHasActiveAlarms();
         }
 
