@@ -565,7 +565,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
                                 }
                                 else
                                 {
-                                    var scanMayBeUnreliable = t.Result;
+                                    var scanIsReliable = t.Result;
 
                                     switch (state)
                                     {
@@ -575,7 +575,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Security.MacFilter
                                             // Only a scan the user finished takes the result into
                                             // AreResultsReliable; a scan that ended by itself
                                             // leaves the earlier flag as it was.
-                                            ScanResults.AreResultsReliable = scanMayBeUnreliable;
+                                            ScanResults.AreResultsReliable = scanIsReliable;
                                             // The field is set directly so that FilterChangedEvent
                                             // is not raised; only the property change is raised,
                                             // to switch the view to the All filter.
