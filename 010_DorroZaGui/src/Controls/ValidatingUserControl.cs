@@ -51,16 +51,16 @@ namespace DorroZa.Gui.Controls
                 Control control;
                 if (m_tentativeErrors.TryGetValue(e.Error, out control))
                 {
-                    // Holds the negation of the current state, so the notification below fires
+                    // Captured before the removal, so the notification below fires
                     // only when the removal makes the panel valid.
-                    var oldChildrenAreValid = !ChildrenAreValid;
+                    var oldChildrenWereInvalid = !ChildrenAreValid;
                     m_tentativeErrors.Remove(e.Error);
                     if (control != null)
                     {
                         control.IsEnabledChanged -= OnControlIsEnabledChanged;
                         control.IsVisibleChanged -= OnControlIsVisibleChanged;
                     }
-                    if (oldChildrenAreValid && ChildrenAreValid) OnPropertyChanged("ChildrenAreValid");
+                    if (oldChildrenWereInvalid && ChildrenAreValid) OnPropertyChanged("ChildrenAreValid");
                 }
             }
             // Marks the error handled so ancestor error handlers do not also react to it.
