@@ -88,7 +88,7 @@ namespace DorroZa.Gui.Controls
             {
                 var settings = ServiceLocator.Current.GetInstance<IAppSettings>();
                 //if the property is not initialized in XAML or code behind we won't save this window's bounds or state between client invocations
-                if (WindowSettingId != null && settings.WindowSettings[WindowSettingId].HasAnyValue == true)
+                if (WindowSettingId != null && settings.WindowSettings[WindowSettingId].HasAllValues == true)
                 {
                     return settings.WindowSettings[WindowSettingId];
                 }

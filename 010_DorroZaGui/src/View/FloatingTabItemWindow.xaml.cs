@@ -129,7 +129,7 @@ namespace DorroZa.Gui.View
                 IAppSettings appSettings = ServiceLocator.Current.GetInstance<IAppSettings>();
                 // An entry with no values is treated as no saved setting, so the tab falls back to
                 // its content size.
-                return m_originalTabItem.WindowSettingId != null && appSettings.WindowSettings[m_originalTabItem.WindowSettingId].HasAnyValue
+                return m_originalTabItem.WindowSettingId != null && appSettings.WindowSettings[m_originalTabItem.WindowSettingId].HasAllValues
                     ? appSettings.WindowSettings[m_originalTabItem.WindowSettingId]
                     : null;
             }

@@ -286,10 +286,9 @@ namespace DorroZa.DataAccess.Settings
 			settings.LastIcmpScanRangeEnd = appSettings.LastIcmpScanRangeEnd?.ToString();
 			settings.LastBaseIPAddress = appSettings.LastBaseIPAddress?.ToString();
 			settings.RecentProjects = appSettings.RecentProjects?.ToArray();
-			// Only settings with Location, Size and IsMaximized all set are saved. HasAnyValue
-			// needs all three.
+			// Only settings with Location, Size and IsMaximized all set are saved.
 			settings.WindowSettings = appSettings.WindowSettings
-                .Where(kvp => kvp.Value.HasAnyValue)
+                .Where(kvp => kvp.Value.HasAllValues)
                 .Select(kvp => new KeyedWindowSetting(kvp.Value) {Key = kvp.Key}).ToArray();
 			settings.ExternalDiffviewer = appSettings.ExternalDiffviewer;
 			settings.VlanPortProjectionMode = appSettings.VlanPortProjectionMode;

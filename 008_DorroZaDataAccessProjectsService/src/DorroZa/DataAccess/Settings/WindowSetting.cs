@@ -26,10 +26,10 @@ namespace DorroZa.DataAccess.Settings
         public bool? IsMaximized { get; set; }
 
         /// <summary>
-        /// True only when all three values are set, even though the name suggests any one would do.
+        /// True only when all three values are set.
         /// Save relies on this to skip incomplete entries.
         /// </summary>
         [XmlIgnore]
-        public bool HasAnyValue { get { return Location != null && Size != null && IsMaximized != null; } }
+        public bool HasAllValues { get { return Location != null && Size != null && IsMaximized != null; } }
     }
 }
