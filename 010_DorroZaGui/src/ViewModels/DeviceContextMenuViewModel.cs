@@ -360,7 +360,7 @@ namespace DorroZa.Gui.ViewModels
 		#region Ports and connections
 		public ICommand AddPortConnectionCommand => new RelayCommand(DoSetPortConnection, CanSetPortConnection);
 		public ICommand SetDorroZaConnectionCommand => new RelayCommand(DoSetDorroZaConnection, CanSetDorroZaConnection);
-		public ICommand SetClipartImage => new RelayCommand(DoSetClipartImage, () => HasOnlyUnknownDevicesSelected);
+		public ICommand SetClipartImage => new RelayCommand(DoSetClipartImage, () => HasAnyUnknownDeviceSelected);
 
 		/// <summary>
 		/// Connection edits are blocked while a network-wide task runs, so the topology does not
@@ -484,10 +484,10 @@ namespace DorroZa.Gui.ViewModels
 		public bool HasExactlyOneDeviceAndDorroZaSelected => SelectedNodes.Count() == 2 && SelectedNodes.Count(sd => sd is IDeviceNode) == 1 && SelectedNodes.Count(sd => sd is IDorroZaNode) == 1;
 
 		/// <summary>
-		/// Despite the name, true whenever at least one unknown device is selected, even alongside
+		/// True whenever at least one unknown device is selected, even alongside
 		/// other nodes; it reads through SelectedNodes, so a null selection counts as empty.
 		/// </summary>
-		public bool HasOnlyUnknownDevicesSelected => SelectedNodes.Count(d => d is IUnknownDeviceNode) > 0;
+		public bool HasAnyUnknownDeviceSelected => SelectedNodes.Count(d => d is IUnknownDeviceNode) > 0;
 
 		/// <summary>
 		/// Null for zero devices or for two or more; callers rely on this null to tell single and
