@@ -149,14 +149,14 @@ namespace DorroZa.Simulator.SimulatedServices
                     return result;
                 }
 
-                // Despite the name, this list holds links on either side of the device, but only
+                // This list holds links on either side of the device, but only
                 // the ones that are up.
-                var leftConnections =
+                var upConnections =
                     m_simulatorApplication.Topology.PhysicalNetwork.Connections
                     .Where(c => (c.LeftDevice == device || c.RightDevice == device) && c.Up)
                     .ToList();
 
-                foreach (var con in leftConnections)
+                foreach (var con in upConnections)
                 {
                     // The orientation of a connection is arbitrary, so the local and remote ends
                     // have to be chosen per link. This applies to the device, the port id and the
