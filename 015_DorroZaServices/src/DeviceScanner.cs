@@ -192,9 +192,9 @@ namespace DorroZa.Services
                     {
                         if (deviceReference.Model.StartsWith("RT-"))
                         {
-                            string descrUpper = row.Descr.ToString().ToLower();
+                            string descrLower = row.Descr.ToString().ToLower();
 
-                            return descrUpper.StartsWith("eth") || descrUpper.StartsWith("wlan");
+                            return descrLower.StartsWith("eth") || descrLower.StartsWith("wlan");
                         }
                     }
 
