@@ -115,10 +115,10 @@ namespace DorroZa.Services
                     }
                     else
                     {
-                        var gotrly = server.EndReceiveFrom(result, ref remote);
-                        if (gotrly <= 0) { continue; }
+                        var receivedLength = server.EndReceiveFrom(result, ref remote);
+                        if (receivedLength <= 0) { continue; }
 
-                        var version = SnmpPacket.GetProtocolVersion(inBuffer, gotrly);
+                        var version = SnmpPacket.GetProtocolVersion(inBuffer, receivedLength);
 
                         SnmpPacket pkt;
 
@@ -140,7 +140,7 @@ namespace DorroZa.Services
 
                         if (pkt != null)
                         {
-                            pkt.decode(inBuffer, gotrly);
+                            pkt.decode(inBuffer, receivedLength);
 
                             var trapEvent = TrapEvent;
                             if (trapEvent != null)
