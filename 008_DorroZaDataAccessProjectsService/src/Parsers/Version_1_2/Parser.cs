@@ -104,9 +104,9 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
         private T DecryptValue<T>(string cipherText)
         {
             using (var aes = new AesManaged())
-            using (var ict = aes.CreateDecryptor(s_cryptoKey, s_cryptoInitializationVector))
+            using (var decryptor = aes.CreateDecryptor(s_cryptoKey, s_cryptoInitializationVector))
             using (var inputStream = new MemoryStream(Convert.FromBase64String(cipherText)))
-            using (var cryptoStream = new CryptoStream(inputStream, ict, CryptoStreamMode.Read))
+            using (var cryptoStream = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read))
             using (var outputStream = new StreamReader(cryptoStream))
             {
                 return (T)ValueParser.Parse(outputStream.ReadToEnd(), typeof(T));
@@ -299,8 +299,8 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
 
         private IProject ToModel(string workingDirectory, AST.Project source)
         {
-            string apwd;
-            var destination = m_projectFactory.Create(workingDirectory, ToProjectSettings(source.Settings, out apwd));
+            string adminPassword;
+            var destination = m_projectFactory.Create(workingDirectory, ToProjectSettings(source.Settings, out adminPassword));
             var modelPortMemory = new Dictionary<int, IPort>();
 
             foreach (var device in source.Devices)
@@ -315,12 +315,12 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
 
             // if this project does not have a common admin password yet but one was in the project file then apply it to 
             // all device nodes that do not have an admin password yet directly in the project file
-            if (!String.IsNullOrEmpty(apwd))
+            if (!String.IsNullOrEmpty(adminPassword))
             {
                 foreach (IDeviceNode n in destination.PhysicalNetwork.Nodes.OfType<IDeviceNode>())
                 {
                     if (String.IsNullOrEmpty(n.AdminPassword))
-                        n.AdminPassword = apwd;
+                        n.AdminPassword = adminPassword;
                 }
             }
 
@@ -364,11 +364,11 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
             var scheduledBackupStartTime = DateTime.Now;
             var scheduledBackupInterval = TimeSpan.Zero;
             var scheduledBackupEnabled = false;
-            var ruc = FirmwareUpgradeSettings.DefaultRetryCount;
-            var nst = FirmwareUpgradeSettings.DefaultNetworkStabilizationTime;
-            var shnl = false;
-            var sari = 0;
-            var ams = new AlarmMonitoringSettings();
+            var firmwareUpgradeRetryCount = FirmwareUpgradeSettings.DefaultRetryCount;
+            var firmwareUpgradeNetworkStabilizationTime = FirmwareUpgradeSettings.DefaultNetworkStabilizationTime;
+            var showHostnameAndLocation = false;
+            var snmpAutoRefreshInterval = 0;
+            var alarmMonitoringSettings = new AlarmMonitoringSettings();
             
             foreach (var setting in settings)
             {
@@ -385,29 +385,29 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_1_2
                 else if (setting.Name.Equals("ScheduledBackupEnabled", StringComparison.OrdinalIgnoreCase))
                     scheduledBackupEnabled = bool.Parse(setting.Value);
                 else if (setting.Name.Equals("FirmwareUpgradeRetryCount", StringComparison.OrdinalIgnoreCase))
-                    ruc = int.Parse(setting.Value);
+                    firmwareUpgradeRetryCount = int.Parse(setting.Value);
                 else if (setting.Name.Equals("FirmwareUpgradeNetworkStabilizationTime", StringComparison.OrdinalIgnoreCase))
-                    nst = TimeSpan.Parse(setting.Value);
+                    firmwareUpgradeNetworkStabilizationTime = TimeSpan.Parse(setting.Value);
                 else if (setting.Name.Equals("ShowHostnameAndLocation", StringComparison.OrdinalIgnoreCase))
-                    shnl = bool.Parse(setting.Value);
+                    showHostnameAndLocation = bool.Parse(setting.Value);
                 else if (setting.Name.Equals("SnmpAutoRefreshInterval", StringComparison.OrdinalIgnoreCase))
-                    sari = int.Parse(setting.Value);
+                    snmpAutoRefreshInterval = int.Parse(setting.Value);
                 else if (setting.Name.Equals("AlarmMonitoringEnabled", StringComparison.OrdinalIgnoreCase))
-                    ams.Enabled = bool.Parse(setting.Value);
+                    alarmMonitoringSettings.Enabled = bool.Parse(setting.Value);
                 else if (setting.Name.Equals("ShouldCombineLinkAndFrntDownAlarms", StringComparison.OrdinalIgnoreCase))
-                    ams.ShouldCombineLinkAndFrntDownAlarms = bool.Parse(setting.Value);
+                    alarmMonitoringSettings.ShouldCombineLinkAndFrntDownAlarms = bool.Parse(setting.Value);
                 else if (setting.Name.Equals("AlarmEventLoggingEnabled", StringComparison.OrdinalIgnoreCase))
-                    ams.EventLogging.Enabled = bool.Parse(setting.Value);
+                    alarmMonitoringSettings.EventLogging.Enabled = bool.Parse(setting.Value);
                 else if (setting.Name.Equals("AlarmEventLinesPerCsvFile", StringComparison.OrdinalIgnoreCase))
-                    ams.EventLogging.LinesPerCsvFile = Int32.Parse(setting.Value);
+                    alarmMonitoringSettings.EventLogging.LinesPerCsvFile = Int32.Parse(setting.Value);
                 else if (setting.Name.Equals("AlarmEventExportDirectoryPath", StringComparison.OrdinalIgnoreCase))
-                    ams.EventLogging.ExportDirectoryPath = setting.Value;
+                    alarmMonitoringSettings.EventLogging.ExportDirectoryPath = setting.Value;
                 else if (setting.Name.Equals("AlarmCacheExpirationTime", StringComparison.OrdinalIgnoreCase))
-                    ams.CacheExpirationTime = TimeSpan.Parse(setting.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    alarmMonitoringSettings.CacheExpirationTime = TimeSpan.Parse(setting.Value, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return new ProjectSettings(snmpReadCommunity, autoUpdateSNMP, scheduledBackupStartTime, scheduledBackupInterval, 
-                scheduledBackupEnabled, new FirmwareUpgradeSettings(ruc, nst), shnl, sari, ams, false, new SyslogSettings { IsEnabled = false, LineRetainCount = 2000 });
+                scheduledBackupEnabled, new FirmwareUpgradeSettings(firmwareUpgradeRetryCount, firmwareUpgradeNetworkStabilizationTime), showHostnameAndLocation, snmpAutoRefreshInterval, alarmMonitoringSettings, false, new SyslogSettings { IsEnabled = false, LineRetainCount = 2000 });
         }
 
         private IPort FindPort(int portId, IDictionary<int, IPort> modelPortMemory)
