@@ -20,10 +20,10 @@ namespace DorroZa.Cli.TaldeVik.Commands
 		{
 			// Character 4 (end of transmission) ends the console input started by "copy console
 			// running-config".
-			const char c_currentDashEqualsEot = (char)4;
+			const char c_endOfTransmission = (char)4;
 			Session.SendCommand("copy console running-config");
 			Session.SendCommand(ConfigFileContents);
-			Session.SendCommand(@"" + c_currentDashEqualsEot);
+			Session.SendCommand(@"" + c_endOfTransmission);
 		}
 	}
 }
