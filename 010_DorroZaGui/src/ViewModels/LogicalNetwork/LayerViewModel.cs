@@ -73,17 +73,17 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         /// </summary>
         private void OnNodeAdded(IAbstractLayer layer, INode node)
         {
-            var node2 = m_nodeViewModelFactory.Create(node);
-            m_nodes.Add(node2);
-            NodeAdded?.Invoke(this, node2);
+            var nodeViewModel = m_nodeViewModelFactory.Create(node);
+            m_nodes.Add(nodeViewModel);
+            NodeAdded?.Invoke(this, nodeViewModel);
         }
 
         private void OnNodeRemoved(IAbstractLayer layer, INode node)
         {
             // Single throws unless exactly one view model wraps this node.
-            var node2 = m_nodes.Single(n => n.Model == node);
-            m_nodes.Remove(node2);
-            NodeRemoved?.Invoke(this, node2);
+            var nodeViewModel = m_nodes.Single(n => n.Model == node);
+            m_nodes.Remove(nodeViewModel);
+            NodeRemoved?.Invoke(this, nodeViewModel);
         }
 
         /// <summary>
@@ -94,17 +94,17 @@ namespace DorroZa.Gui.ViewModels.LogicalNetwork
         {
             var sourceViewModel = m_nodes.Single(n => n.Model == connection.Source);
             var targetViewModel = m_nodes.Single(n => n.Model == connection.Target);
-            var connection2 = m_connectionViewModelFactory.Create(sourceViewModel, targetViewModel, connection);
-            m_connections.Add(connection2);
-            ConnectionAdded?.Invoke(this, connection2);
+            var connectionViewModel = m_connectionViewModelFactory.Create(sourceViewModel, targetViewModel, connection);
+            m_connections.Add(connectionViewModel);
+            ConnectionAdded?.Invoke(this, connectionViewModel);
         }
 
         private void OnConnectionRemoved(IAbstractLayer layer, IConnection connection)
         {
             // Single throws unless exactly one view model wraps this connection.
-            var connection2 = m_connections.Single(n => n.Model == connection);
-            m_connections.Remove(connection2);
-            ConnectionRemoved?.Invoke(this, connection2);
+            var connectionViewModel = m_connections.Single(n => n.Model == connection);
+            m_connections.Remove(connectionViewModel);
+            ConnectionRemoved?.Invoke(this, connectionViewModel);
         }
 
         public Rect? ViewPort
