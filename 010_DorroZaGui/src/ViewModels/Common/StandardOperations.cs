@@ -136,13 +136,13 @@ namespace DorroZa.Gui.ViewModels.Common {
     public bool QueryUserToContinueWith(string operationContextMessage) {
       // One warning per command type, so several running instances of the same critical command
       // give one line.
-      var t1 = m_runningCommands.GetRunningCommandsOfType<ICriticalCommand>().DistinctBy(c => c.GetType()).Select(c => c.DescriptionOfCriticality);
+      var criticalCommandWarnings = m_runningCommands.GetRunningCommandsOfType<ICriticalCommand>().DistinctBy(c => c.GetType()).Select(c => c.DescriptionOfCriticality);
       var closeProjectMessage = new QueryCloseProjectMessage();
       // Recipients add their own warnings to the message during Send, which is why WarningMessages
       // is read afterwards.
       m_messenger.Send(closeProjectMessage);
-      var t2 = closeProjectMessage.WarningMessages;
-      var messages = t1.Concat(t2).ToArray();
+      var recipientWarnings = closeProjectMessage.WarningMessages;
+      var messages = criticalCommandWarnings.Concat(recipientWarnings).ToArray();
       if (messages.Length == 0)
         return true;
       // With messages "X" and "Y": "<question>\r\n   • X\r\n   • Y". No is the default answer.
