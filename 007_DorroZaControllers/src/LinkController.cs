@@ -183,14 +183,14 @@ namespace DorroZa.Controllers
                                                 (c.Source.ChassisId == nodeRem.ChassisId && c.Target.ChassisId == nodeLoc.ChassisId)
                                         );
 
-                    var c1 = con?.PortConnections.FirstOrDefault
+                    var portConnection = con?.PortConnections.FirstOrDefault
                                  (
                                      c =>
                                          c.SourcePort.PortId.Equals(localLldpPortId) || c.TargetPort.PortId.Equals(localLldpPortId)
                                  );
 
-                    if(c1 != null)
-                        c1.Up = false;
+                    if(portConnection != null)
+                        portConnection.Up = false;
 
                     break;
                 }
