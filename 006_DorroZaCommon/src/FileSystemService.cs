@@ -307,14 +307,14 @@ namespace DorroZa.Common
             Directory.Delete(path, recursive);
         }
 
-        public void CopyFiles(string configBackupFolder1, string configBackupFolder2, string pattern)
+        public void CopyFiles(string sourceFolder, string targetFolder, string pattern)
         {
-            DirectoryInfo d = new DirectoryInfo(configBackupFolder1);
+            DirectoryInfo d = new DirectoryInfo(sourceFolder);
             foreach (var file in d.GetFiles(pattern))
             {
                 // Uses a hard-coded backslash instead of Path.Combine and overwrites existing
                 // files.
-                file.CopyTo(configBackupFolder2 + @"\" + file.Name, true);
+                file.CopyTo(targetFolder + @"\" + file.Name, true);
             }
         }
 

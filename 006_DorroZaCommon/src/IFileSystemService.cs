@@ -41,7 +41,7 @@ namespace DorroZa.Common
 		/// <summary>
 		/// Copies only the files matching the pattern from the first folder to the second.
 		/// </summary>
-		void CopyFiles(string configBackupFolder1, string configBackupFolder2, string pattern);
+		void CopyFiles(string sourceFolder, string targetFolder, string pattern);
 
 		void MoveFile(string sourceFileName, string destinationFileName);
 		IEnumerable<string> EnumerateDirectories(string path);
