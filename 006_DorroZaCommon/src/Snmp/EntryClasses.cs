@@ -122,7 +122,7 @@ namespace DorroZa.Common.Snmp
         /// A bridge port number, not an ifIndex. Dot1DBasePortTableRow maps Port to IfIndex.
         /// </summary>
         [SnmpField(2)]
-        public Integer32 FdpPort { get; set; }
+        public Integer32 FdbPort { get; set; }
 
         /// <summary>
         /// BRIDGE-MIB values: other(1), invalid(2), learned(3), self(4), mgmt(5).
@@ -669,7 +669,7 @@ namespace DorroZa.Common.Snmp
     public class Dot1DBasePortTableRow
     {
         /// <summary>
-        /// Port is the bridge port number that appears as FdpPort in the forwarding table.
+        /// Port is the bridge port number that appears as FdbPort in the forwarding table.
         /// </summary>
         [SnmpIndexField(0)]
         public UInt32 Port { get; set; }

@@ -85,12 +85,12 @@ public class ScanningService : IScanningService
 
         IEnumerable<Dot1dTpFdbTableRow> dot1dTpFdbTable =
             m_highLevelSnmpClient.QueryTable<Dot1dTpFdbTableRow>(deviceReference.SnmpReadCommunity, deviceReference.IpAddress, cancellationToken)
-                .Where(fdb => (int)fdb.FdpPort != 0)
+                .Where(fdb => (int)fdb.FdbPort != 0)
                 .ToList();
 
         foreach (Dot1dTpFdbTableRow row in dot1dTpFdbTable)
         {
-            Dot1DBasePortTableRow station = dot1DBasePortTable.Single(bp => bp.Port == row.FdpPort.Value);
+            Dot1DBasePortTableRow station = dot1DBasePortTable.Single(bp => bp.Port == row.FdbPort.Value);
 
             // Trunk ports record no addresses; MACs seen behind a known device are not access
             // hosts.
