@@ -173,7 +173,7 @@ namespace DorroZa.Common.IpConfig
         void HandleScanResponse(IList<DeviceIdentity> deviceIdentities, byte[] responseData)
         {
             var preamble = ParsePreamble(responseData);
-            if (preamble == null || preamble.Value.Cmd != 2)
+            if (preamble == null || preamble.Value.Cmd != OtnHeaderPreamble.Reply)
             {
                 return;
             }
@@ -207,50 +207,50 @@ namespace DorroZa.Common.IpConfig
             // are in network byte order.
             switch ((UInt32)IPAddress.HostToNetworkOrder((Int32)signature))
             {
-                case 791498049:
+                case OtnHeaderPreamble.RF_ROUTER_STND:
                     return "RedFox";
-                case 710587941:
+                case OtnHeaderPreamble.GENERIC_SIGN:
                     return "Generic";
-                case 1164954915:
+                case OtnHeaderPreamble.RF_SWITCH_STND:
                     return "RedFox";
-                case 1098114474:
-                case 1098114475:
+                case OtnHeaderPreamble.DDW_225:
+                case OtnHeaderPreamble.DDW_226:
                     return "Wolverine";
-                case 1098114476:
-                case 2064055209:
+                case OtnHeaderPreamble.LYNX_PLUS:
+                case OtnHeaderPreamble.LYNX1400_MIL:
                     return "Lynx";
                 case 1098114477:
                     return "Falcon";
-                case 287454195:
-                case 1659944080:
-                case 1985658704:
-                case 1418312640:
-                case 2872611002:
-                case 4107085688:
-                case 2304159406:
+                case OtnHeaderPreamble.LYNX1300_STND:
+                case OtnHeaderPreamble.LYNX100_VALLENOR:
+                case OtnHeaderPreamble.LYNX1100_STND:
+                case OtnHeaderPreamble.LYNX500_STND:
+                case OtnHeaderPreamble.LYNX100_STND:
+                case OtnHeaderPreamble.LYNX100_TORRIRIX:
+                case OtnHeaderPreamble.LYNX1400_STND:
                     return "Lynx (Gen1)";
-                case 1939068048:
-                case 1939068049:
-                case 1939068050:
+                case OtnHeaderPreamble.DDW_220:
+                case OtnHeaderPreamble.DDW_221:
+                case OtnHeaderPreamble.DDW_222:
                     return "Wolverine (Gen1)";
-                case 2557620617:
-                case 2557620615:
+                case OtnHeaderPreamble.VIPER408_STND:
+                case OtnHeaderPreamble.VIPER108_STND:
                     return "Viper (Gen1)";
-                case 3433706582:
-                case 4281628682:
+                case OtnHeaderPreamble.ED_210:
+                case OtnHeaderPreamble.ED_200:
                     return "ED-2xx";
-                case 4002954426:
+                case OtnHeaderPreamble.RF_BOTH_STND:
                     return "RedFox";
                 case 2881207553:
                 case 2881207554:
                 case 2881207555:
                     return "1550R-10x";
-                case 1098114478:
+                case OtnHeaderPreamble.VIPER_12:
                     return "Viper";
                 case 242725946:
                     return "R-T200";
-                case 546013200:
-                case 545049752:
+                case OtnHeaderPreamble.LYNX400_STND:
+                case OtnHeaderPreamble.LYNX300_STND:
                     return "Lynx (Gen1)";
                 default:
                     return "Unknown";
@@ -298,7 +298,7 @@ namespace DorroZa.Common.IpConfig
                 {
                     var data = client.EndReceive(beginReceive, ref sender);
                     var preamble = ParsePreamble(data);
-                    if (preamble != null && preamble.Value.Cmd == 10)
+                    if (preamble != null && preamble.Value.Cmd == OtnHeaderPreamble.GetReply)
                     {
                         return ParseHeader2(data);
                     }
@@ -518,7 +518,7 @@ namespace DorroZa.Common.IpConfig
                     if (response.NetworkInterface.LocalAddress.Equals(networkInterface.LocalAddress))
                     {
                         var preamble = ParsePreamble(response.Data);
-                        if (preamble != null && preamble.Value.Cmd == 10)
+                        if (preamble != null && preamble.Value.Cmd == OtnHeaderPreamble.GetReply)
                         {
                             return ParseHeader2(response.Data);
                         }
