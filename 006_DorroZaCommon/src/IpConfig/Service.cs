@@ -315,12 +315,11 @@ namespace DorroZa.Common.IpConfig
         string MakeString(IEnumerable<byte> asciiArray)
         {
             var bytes = asciiArray.TakeWhile(b => b != 0).ToArray();
-            var x = Encoding.ASCII.GetString(bytes);
-            var chars = x
+            var text = Encoding.ASCII.GetString(bytes);
+            var chars = text
                 .Where(ch => !char.IsControl(ch))
                 .ToArray();
-            var chars1 = new string(chars);
-            return chars1.Trim();
+            return new string(chars).Trim();
         }
 
         /// <summary>
