@@ -14,7 +14,7 @@ namespace DorroZa.Simulator.SimulatedServices
     /// </summary>
     public class SimulatedLldpListener : ILldpListener
     {
-        private static readonly TimeSpan s_lldpAnnouncementInterval = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan s_lldpAnnouncementInterval = TimeSpan.FromSeconds(LldpAnnouncementIntervalInSeconds);
         private const int LldpAnnouncementIntervalInSeconds = 30;
 
         private readonly ISimulatorApplication m_simulatorApplication;
