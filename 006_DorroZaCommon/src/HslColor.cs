@@ -50,9 +50,8 @@ namespace DorroZa.Common
             float s = 0;
             float l = (max + min) / 2;
 
-            const float epsilon = 0.0001f;
             // Grey colours keep hue and saturation at 0.
-            if (Math.Abs(d) > epsilon)
+            if (Math.Abs(d) > Epsilon)
             {
                 if (l < 0.5f)
                 {
@@ -63,17 +62,17 @@ namespace DorroZa.Common
                     s = d/(2 - max - min);
                 }
 
-                if (Math.Abs(r - max) < epsilon)
+                if (Math.Abs(r - max) < Epsilon)
                 {
                     // For red as the maximum, hue is negative when blue is greater than green, so
                     // magenta-red gives values down to -1.
                     h = (g - b)/d;
                 }
-                else if (Math.Abs(g - max) < epsilon)
+                else if (Math.Abs(g - max) < Epsilon)
                 {
                     h = 2 + ((b - r)/d);
                 }
-                else if (Math.Abs(b - max) < epsilon)
+                else if (Math.Abs(b - max) < Epsilon)
                 {
                     h = 4 + ((r - g)/d);
                 }
