@@ -35,17 +35,17 @@ namespace DorroZa.Reports.Common.DeploymentReport
 
         public Engine(IGlobalState globalState, ITimeProvider timeProvider, IInterpreterService interpreterService, IUIThreadSynchronizer uiThreadSynchronizer, IEngineServices engineServices, IDeviceReferenceFactory deviceReferenceFactory)
         {
-            if (globalState == (IGlobalState)null)
+            if (globalState == null)
                 throw new ArgumentNullException(nameof(globalState));
-            if (timeProvider == (ITimeProvider)null)
+            if (timeProvider == null)
                 throw new ArgumentNullException(nameof(timeProvider));
-            if (interpreterService == (IInterpreterService)null)
+            if (interpreterService == null)
                 throw new ArgumentNullException(nameof(interpreterService));
-            if (uiThreadSynchronizer == (IUIThreadSynchronizer)null)
+            if (uiThreadSynchronizer == null)
                 throw new ArgumentNullException(nameof(uiThreadSynchronizer));
             if (engineServices == null)
                 throw new ArgumentNullException(nameof(engineServices));
-            if (deviceReferenceFactory == (IDeviceReferenceFactory)null)
+            if (deviceReferenceFactory == null)
                 throw new ArgumentNullException(nameof(deviceReferenceFactory));
             this.m_globalState = globalState;
             this.m_timeProvider = timeProvider;
@@ -62,7 +62,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
             if (this.m_uiThreadSynchronizer.Call<int>((Func<int>)(() => this.m_globalState.CurrentlyOpenProject.PhysicalNetwork.NodeCount), false) < 1)
                 throw new ReportGenerationException("No devices have been deployed.");
             callback.Invoke("Building object model.");
-            Dto.Report report = (Dto.Report)null;
+            Dto.Report report = null;
             Dictionary<Device, IDeviceReference> modelDeviceReferences = new Dictionary<Device, IDeviceReference>();
             // The object model is built on the UI thread because it reads the open project; device
             // queries run afterwards off that thread.
@@ -109,7 +109,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             {
                                 Hostname = portConnection.SourcePort.Device.Hostname ?? "",
                                 Location = portConnection.SourcePort.Device.Location ?? "",
-                                ChassisId = portConnection.SourcePort.Device.ChassisId != (LldpChassisId)null && portConnection.SourcePort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.SourcePort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress)) : (portConnection.SourcePort.Device.Family + string.Format(" ({0})", (object)portConnection.SourcePort.Device.IPAddress))
+                                ChassisId = portConnection.SourcePort.Device.ChassisId != null && portConnection.SourcePort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.SourcePort.Device.ChassisId?.Value + string.Format(" ({0})", portConnection.SourcePort.Device.IPAddress)) : (portConnection.SourcePort.Device.Family + string.Format(" ({0})", portConnection.SourcePort.Device.IPAddress))
                             },
                             Port = string.IsNullOrEmpty(portConnection.SourcePort.Name?.ToString()) ? "Manually added" : (portConnection.SourcePort.Name?.ToString())
                         },
@@ -119,7 +119,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             {
                                 Hostname = portConnection.TargetPort.Device.Hostname ?? "",
                                 Location = portConnection.TargetPort.Device.Location ?? "",
-                                ChassisId = portConnection.TargetPort.Device.ChassisId != (LldpChassisId)null && portConnection.TargetPort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.TargetPort.Device.ChassisId?.Value + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress)) : (portConnection.TargetPort.Device.Family + string.Format(" ({0})", (object)portConnection.TargetPort.Device.IPAddress))
+                                ChassisId = portConnection.TargetPort.Device.ChassisId != null && portConnection.TargetPort.Device.ChassisId.Type != LldpChassisIdType.LocallyAssigned ? (portConnection.TargetPort.Device.ChassisId?.Value + string.Format(" ({0})", portConnection.TargetPort.Device.IPAddress)) : (portConnection.TargetPort.Device.Family + string.Format(" ({0})", portConnection.TargetPort.Device.IPAddress))
                             },
                             Port = string.IsNullOrEmpty(portConnection.TargetPort.Name?.ToString()) ? "Manually added" : (portConnection.TargetPort.Name?.ToString())
                         }
@@ -158,7 +158,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                                     }
                                     // Errors from both queries are joined with ", ". For example,
                                     // "timeout" followed by "refused" becomes "timeout, refused".
-                                    d.Key.ErrorsDuringReportGeneration = string.IsNullOrEmpty(d.Key.ErrorsDuringReportGeneration) ? stringBuilder.ToString() : string.Format("{0}, {1}", (object)d.Key.ErrorsDuringReportGeneration, (object)stringBuilder.ToString());
+                                    d.Key.ErrorsDuringReportGeneration = string.IsNullOrEmpty(d.Key.ErrorsDuringReportGeneration) ? stringBuilder.ToString() : string.Format("{0}, {1}", d.Key.ErrorsDuringReportGeneration, stringBuilder.ToString());
                                 }
                             }
                         }), cancellationToken))));
@@ -180,7 +180,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                                 addresses1 = ((IEnumerable<CidrAddress>)new CidrAddress[1]
                                 {
                   taldeVik4Xinterface.PrimaryAddress
-                                }).Concat(taldeVik4Xinterface.SecondaryAddress).Where((Func<CidrAddress, bool>)(a => a != (CidrAddress)null)).ToArray<CidrAddress>();
+                                }).Concat(taldeVik4Xinterface.SecondaryAddress).Where((Func<CidrAddress, bool>)(a => a != null)).ToArray<CidrAddress>();
                                 isIpAddressEnabled = taldeVik4Xinterface.IsIpAddressEnabled;
                             }
                             else
@@ -201,8 +201,8 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             };
                             IEnumerable<SingleTaldeVikPortName> singlePortNames1 = configuration.TaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
                             IEnumerable<SingleTaldeVikPortName> singlePortNames2 = configuration.UntaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
-                            vlan.TaggedPorts = this.FormatPorts((IEnumerable<TypedSinglePortName>)singlePortNames1);
-                            vlan.UntaggedPorts = this.FormatPorts((IEnumerable<TypedSinglePortName>)singlePortNames2);
+                            vlan.TaggedPorts = this.FormatPorts(singlePortNames1);
+                            vlan.UntaggedPorts = this.FormatPorts(singlePortNames2);
                             // This runs only in the VLAN continuation, so only one thread adds to
                             // this device's VLAN list.
                             d.Key.Vlans.Add(vlan);
@@ -221,21 +221,21 @@ namespace DorroZa.Reports.Common.DeploymentReport
                                     stringBuilder.Append(", ");
                                 stringBuilder.Append(str);
                             }
-                            d.Key.ErrorsDuringReportGeneration = string.IsNullOrEmpty(d.Key.ErrorsDuringReportGeneration) ? stringBuilder.ToString() : string.Format("{0}, {1}", (object)d.Key.ErrorsDuringReportGeneration, (object)stringBuilder.ToString());
+                            d.Key.ErrorsDuringReportGeneration = string.IsNullOrEmpty(d.Key.ErrorsDuringReportGeneration) ? stringBuilder.ToString() : string.Format("{0}, {1}", d.Key.ErrorsDuringReportGeneration, stringBuilder.ToString());
                         }
                     }
                 }), cancellationToken))));
             // The report is returned only after every device query has finished; cancellation
             // throws here instead of returning a partial report.
             Task.WhenAll(new Task[] { snmpTask, vlanTask }).Wait(cancellationToken);
-            return (IReportResult)new Result(report);
+            return new Result(report);
         }
 
         private string MakeStringList(string str1, string str2, string str3)
         {
             // Empty or null parts are skipped. For example, ("a", null, "c") gives "a, c", and
             // three empty parts give "".
-            Func<string, string, string> append = (Func<string, string, string>)((whole, chunk) => !string.IsNullOrEmpty(chunk) ? (string.IsNullOrEmpty(whole) ? chunk : string.Format("{0}, {1}", (object)whole, (object)chunk)) : whole);
+            Func<string, string, string> append = (whole, chunk) => !string.IsNullOrEmpty(chunk) ? (string.IsNullOrEmpty(whole) ? chunk : string.Format("{0}, {1}", whole, chunk)) : whole;
             return append(append(append("", str1), str2), str3);
         }
 
@@ -253,11 +253,11 @@ namespace DorroZa.Reports.Common.DeploymentReport
             IEnumerable<TypedSinglePortName> nonOptimizablePorts = ports.Where<TypedSinglePortName>((Func<TypedSinglePortName, bool>)(p => !(p is SingleTaldeVikPortName)));
             foreach (TypedSinglePortName singlePortName in nonOptimizablePorts)
                 yield return singlePortName.ToString();
-            SingleTaldeVikPortName firstPort = (SingleTaldeVikPortName)null;
-            SingleTaldeVikPortName prevPort = (SingleTaldeVikPortName)null;
+            SingleTaldeVikPortName firstPort = null;
+            SingleTaldeVikPortName prevPort = null;
             // Ports are sorted by type, then slot, then number, so neighbouring ports come next to
             // each other whatever order the device lists them in.
-            foreach (SingleTaldeVikPortName port in optimizablePorts.OrderBy<SingleTaldeVikPortName, PortType>((Func<SingleTaldeVikPortName, PortType>)(p => ((TypedPortName)p).Type)).ThenBy<SingleTaldeVikPortName, uint?>((Func<SingleTaldeVikPortName, uint?>)(p => p.Slot)).ThenBy<SingleTaldeVikPortName, uint>((Func<SingleTaldeVikPortName, uint>)(p => p.Number)))
+            foreach (SingleTaldeVikPortName port in optimizablePorts.OrderBy<SingleTaldeVikPortName, PortType>((Func<SingleTaldeVikPortName, PortType>)(p => p.Type)).ThenBy<SingleTaldeVikPortName, uint?>((Func<SingleTaldeVikPortName, uint?>)(p => p.Slot)).ThenBy<SingleTaldeVikPortName, uint>((Func<SingleTaldeVikPortName, uint>)(p => p.Number)))
             {
                 if (firstPort == null)
                 {
@@ -297,17 +297,17 @@ namespace DorroZa.Reports.Common.DeploymentReport
             if (first is SingleTaldeVik5xPortName)
             {
                 if (!first.Slot.HasValue)
-                    return (TaldeVikPortNameRange)new TaldeVik50PortNameRange(((TypedPortName)first).Type, first.Number, last.Number);
-                return (TaldeVikPortNameRange)new TaldeVik50PortNameRange(((TypedPortName)first).Type, first.Number, last.Number, first.Slot.Value, last.Slot.Value);
+                    return new TaldeVik50PortNameRange(first.Type, first.Number, last.Number);
+                return new TaldeVik50PortNameRange(first.Type, first.Number, last.Number, first.Slot.Value, last.Slot.Value);
             }
             if (!first.Slot.HasValue)
-                return (TaldeVikPortNameRange)new TaldeVik4xPortNameRange(((TypedPortName)first).Type, first.Number, last.Number);
-            return (TaldeVikPortNameRange)new TaldeVik4xPortNameRange(((TypedPortName)first).Type, first.Number, last.Number, first.Slot.Value, last.Slot.Value);
+                return new TaldeVik4xPortNameRange(first.Type, first.Number, last.Number);
+            return new TaldeVik4xPortNameRange(first.Type, first.Number, last.Number, first.Slot.Value, last.Slot.Value);
         }
 
         private bool IsSuccessivePort(SingleTaldeVikPortName prev, SingleTaldeVikPortName next)
         {
-            if (((TypedPortName)prev).Type == ((TypedPortName)next).Type)
+            if (prev.Type == next.Type)
             {
                 uint? slot1 = prev.Slot;
                 uint? slot2 = next.Slot;

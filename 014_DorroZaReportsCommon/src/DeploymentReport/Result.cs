@@ -13,11 +13,11 @@ namespace DorroZa.Reports.Common.DeploymentReport
         throw new ArgumentNullException("reportData");
       // The report data is wrapped in an object data source so the report document binds to the
       // Report object graph.
-      base.Document = (DevExpress.XtraReports.UI.XtraReport) new ReportDocument()
+      base.Document = new ReportDocument()
       {
-        DataSource = (object) new ObjectDataSource()
+        DataSource = new ObjectDataSource()
         {
-          DataSource = (object) reportData
+          DataSource = reportData
         }
       };
       // The document is built now, so the result holds a finished report.
