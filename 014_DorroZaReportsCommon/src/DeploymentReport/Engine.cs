@@ -78,7 +78,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                 };
                 foreach (IDeviceNode deviceNode in this.m_globalState.CurrentlyOpenProject.PhysicalNetwork.Nodes.OfType<IDeviceNode>())
                 {
-                    Device device1 = new Device()
+                    Device device = new Device()
                     {
                         ChassisId = deviceNode.ChassisId?.Value ?? "",
                         SerialNumber = deviceNode.SerialNumber,
@@ -94,8 +94,8 @@ namespace DorroZa.Reports.Common.DeploymentReport
                     // Only vendor devices get a reference, so only they are queried for SNMP and
                     // VLAN settings; other devices keep the values copied from the project.
                     if (deviceNode is IVendorDeviceNode)
-                        modelDeviceReferences.Add(device1, this.m_deviceReferenceFactory.Create(deviceNode));
-                    report.Body.Devices.Add(device1);
+                        modelDeviceReferences.Add(device, this.m_deviceReferenceFactory.Create(deviceNode));
+                    report.Body.Devices.Add(device);
                 }
                 // Aggregate connections are flattened so each member port connection becomes its
                 // own report row; connections of other kinds are not listed.
@@ -163,21 +163,21 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             }
                         }), cancellationToken))));
             Task vlanTask = Task.WhenAll(modelDeviceReferences.Select<KeyValuePair<Device, IDeviceReference>, Task>((Func<KeyValuePair<Device, IDeviceReference>, Task>)(d => Task.Factory.StartNew<DeviceConfiguration>((Func<DeviceConfiguration>)(() => this.m_interpreterService.Execute<DeviceConfiguration>(d.Value, cancellationToken, (Func<Cli.ICommand<DeviceConfiguration>>)(() => (Cli.ICommand<DeviceConfiguration>)new GetVlanConfigurations())))
-            , cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default).ContinueWith((Action<Task<DeviceConfiguration>>)(t1 =>
+            , cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default).ContinueWith((Action<Task<DeviceConfiguration>>)(t =>
                 {
-                    if (t1.Status == TaskStatus.RanToCompletion)
+                    if (t.Status == TaskStatus.RanToCompletion)
                     {
-                        foreach (Configuration configuration in t1.Result.Configurations)
+                        foreach (Configuration configuration in t.Result.Configurations)
                         {
                             bool isIpAddressEnabled;
-                            CidrAddress[] addresses1;
+                            CidrAddress[] addresses;
                             // A 4.x interface holds one primary and several secondary addresses;
                             // null entries are dropped, so a missing primary leaves only the
                             // secondaries.
                             if (configuration.Interface is TaldeVik4XInterface)
                             {
                                 TaldeVik4XInterface taldeVik4Xinterface = (TaldeVik4XInterface)configuration.Interface;
-                                addresses1 = ((IEnumerable<CidrAddress>)new CidrAddress[1]
+                                addresses = ((IEnumerable<CidrAddress>)new CidrAddress[1]
                                 {
                   taldeVik4Xinterface.PrimaryAddress
                                 }).Concat(taldeVik4Xinterface.SecondaryAddress).Where((Func<CidrAddress, bool>)(a => a != null)).ToArray<CidrAddress>();
@@ -188,7 +188,7 @@ namespace DorroZa.Reports.Common.DeploymentReport
                                 // Any interface that is not 4.x is cast as 5.x, so an interface of
                                 // a third kind would throw here and end up as device error text.
                                 TaldeVik5XInterface taldeVik5Xinterface = (TaldeVik5XInterface)configuration.Interface;
-                                addresses1 = taldeVik5Xinterface.Addresses;
+                                addresses = taldeVik5Xinterface.Addresses;
                                 // On 5.x, IP counts as enabled when there is a static address,
                                 // link-local addressing or DHCP.
                                 isIpAddressEnabled = taldeVik5Xinterface.Addresses.Any<CidrAddress>() || taldeVik5Xinterface.IsLinkLocalAddressEnabled || taldeVik5Xinterface.IsDhcpEnabled;
@@ -197,12 +197,12 @@ namespace DorroZa.Reports.Common.DeploymentReport
                             {
                                 Vid = (int)configuration.Vid,
                                 IsIpAddressEnabled = isIpAddressEnabled,
-                                Addresses = addresses1
+                                Addresses = addresses
                             };
-                            IEnumerable<SingleTaldeVikPortName> singlePortNames1 = configuration.TaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
-                            IEnumerable<SingleTaldeVikPortName> singlePortNames2 = configuration.UntaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
-                            vlan.TaggedPorts = this.FormatPorts(singlePortNames1);
-                            vlan.UntaggedPorts = this.FormatPorts(singlePortNames2);
+                            IEnumerable<SingleTaldeVikPortName> taggedPortNames = configuration.TaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
+                            IEnumerable<SingleTaldeVikPortName> untaggedPortNames = configuration.UntaggedPorts.Select<Port, SingleTaldeVikPortName>((Func<Port, SingleTaldeVikPortName>)(p => p.Name));
+                            vlan.TaggedPorts = this.FormatPorts(taggedPortNames);
+                            vlan.UntaggedPorts = this.FormatPorts(untaggedPortNames);
                             // This runs only in the VLAN continuation, so only one thread adds to
                             // this device's VLAN list.
                             d.Key.Vlans.Add(vlan);
@@ -210,12 +210,12 @@ namespace DorroZa.Reports.Common.DeploymentReport
                     }
                     else
                     {
-                        if (t1.Exception == null)
+                        if (t.Exception == null)
                             return;
                         lock (d.Key)
                         {
                             StringBuilder stringBuilder = new StringBuilder();
-                            foreach (string str in this.ExtractMessages(t1.Exception))
+                            foreach (string str in this.ExtractMessages(t.Exception))
                             {
                                 if (stringBuilder.Length > 0)
                                     stringBuilder.Append(", ");
