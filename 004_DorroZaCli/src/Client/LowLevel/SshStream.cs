@@ -86,7 +86,7 @@ namespace DorroZa.Cli.Client.LowLevel
                         continue;
                     }
                     SshException.ThrowOnError(m_session, rc);
-                    written += (int)rc;
+                    written += rc;
                 }
             }
         }
