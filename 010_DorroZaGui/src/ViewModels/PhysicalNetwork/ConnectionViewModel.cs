@@ -73,7 +73,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
       // when the value differs.
       set
       {
-        if (object.Equals((object)Source, (object)value))
+        if (object.Equals(Source, value))
           return;
         this.RaisePropertyChanged("Source");
       }
@@ -87,7 +87,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
       }
       set
       {
-        if (object.Equals((object)Target, (object)value))
+        if (object.Equals(Target, value))
           return;
         this.RaisePropertyChanged("Target");
       }
@@ -132,7 +132,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
       set
       {
         // Equals compares values, so null to null and 3 to 3 both count as no change.
-        if (this._sourceConnectionPointId.Equals((object)value))
+        if (this._sourceConnectionPointId.Equals(value))
           return;
         this._sourceConnectionPointId = value;
         this.RaisePropertyChanged("SourceConnectionPointId");
@@ -147,7 +147,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
     {
       set
       {
-        if (this._targetConnectionPointId.Equals((object)value))
+        if (this._targetConnectionPointId.Equals(value))
           return;
         this._targetConnectionPointId = value;
         this.RaisePropertyChanged("TargetConnectionPointId");
@@ -208,7 +208,7 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
       set
       {
         // Compares references, so a new array with equal points still raises a change.
-        if (object.Equals((object)RoutingPoints, (object)value))
+        if (object.Equals(RoutingPoints, value))
           return;
         m_edgeBase.RoutingPoints = value;
         this.RaisePropertyChanged("RoutingPoints");
