@@ -21,10 +21,9 @@ namespace DorroZa.Models.PhysicalNetwork
         public int NumberOfEthernetPorts { get { return m_deviceNode.Ports.Count(p => p.Type == PortType.Ethernet); } }
         public int NumberOfDslPorts { get { return m_deviceNode.Ports.Count(p => p.Type == PortType.Dsl); } }
         /// <summary>
-        /// The cast to object lets the null-conditional call work for any version type; a missing
-        /// version gives null.
+        /// A missing version gives null.
         /// </summary>
-        public string Version { get { return ((object)m_deviceNode.FirmwareVersion)?.ToString(); } }
+        public string Version { get { return m_deviceNode.FirmwareVersion?.ToString(); } }
         public string MacAddress
         {
             get
