@@ -178,14 +178,12 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 
         private AST.PhysicalNetwork.DorroZaNode FromModel(IDorroZaNode dorroZaNode)
         {
-            var ast = new AST.PhysicalNetwork.DorroZaNode();
-            return ast;
+            return new AST.PhysicalNetwork.DorroZaNode();
         }
 
         private AST.PhysicalNetwork.UnknownDeviceNode FromModel(IUnknownDeviceNode unknownDeviceNode)
         {
-            var ast = new AST.PhysicalNetwork.UnknownDeviceNode();
-            return ast;
+            return new AST.PhysicalNetwork.UnknownDeviceNode();
         }
 
         private DeviceNode FromModel(IDeviceNode deviceNode, FromModelContext context)
@@ -264,20 +262,17 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 
         private AST.PhysicalNetwork.OemPort FromModel(IOemPort port)
         {
-            var ast = new AST.PhysicalNetwork.OemPort();
-            return ast;
+            return new AST.PhysicalNetwork.OemPort();
         }
 
         private AST.PhysicalNetwork.UnknownPort FromModel(IUnknownPort port)
         {
-            var ast = new AST.PhysicalNetwork.UnknownPort();
-            return ast;
+            return new AST.PhysicalNetwork.UnknownPort();
         }
 
         private AST.PhysicalNetwork.VendorPort FromModel(IVendorPort port)
         {
-            var ast = new AST.PhysicalNetwork.VendorPort();
-            return ast;
+            return new AST.PhysicalNetwork.VendorPort();
         }
 
         private AST.PhysicalNetwork.DeviceBaseline FromModel(IDeviceBaseline deviceBaseline)
@@ -287,8 +282,7 @@ namespace DorroZa.DataAccess.Projects.Service.Parsers.Version_2_2
 
         private AST.PhysicalNetwork.OemDeviceNode FromModel(IOemDeviceNode oemDeviceNode)
         {
-            var ast = new AST.PhysicalNetwork.OemDeviceNode();
-            return ast;
+            return new AST.PhysicalNetwork.OemDeviceNode();
         }
 
         private AST.PhysicalNetwork.VendorDeviceNode FromModel(IVendorDeviceNode vendorDeviceNode)
