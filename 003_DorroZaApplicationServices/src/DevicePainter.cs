@@ -184,8 +184,7 @@ namespace DorroZa.ApplicationServices
                 BitmapSource clipart = m_clipartService.GetIcon(unknownDevice);
 
                 // Fall back onto the generic device graph paper picture
-                BitmapSource result = clipart ?? UnknownDevice;
-                return result;
+                return clipart ?? UnknownDevice;
             }
                 
             return GetBitmap(

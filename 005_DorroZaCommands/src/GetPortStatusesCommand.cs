@@ -46,8 +46,7 @@ namespace DorroZa.Commands
         {
             commandStatusReporter.ReportProgress(-1, "Getting port statuses...");
             // The device reference is built at execution time from the current node state.
-            var portStatuses = m_portsService.GetPortStatuses(m_deviceReferenceFactory.Create(m_device), CancellationToken);
-            return portStatuses;
+            return m_portsService.GetPortStatuses(m_deviceReferenceFactory.Create(m_device), CancellationToken);
         }
     }
 }

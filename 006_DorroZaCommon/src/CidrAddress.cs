@@ -190,8 +190,7 @@ namespace DorroZa.Common
                 byte b2 = (byte)((mask >> 8) & 0XFF);
                 byte b3 = (byte)(mask & 0xFF);
 
-                var address = new IPAddress(new[] {b0, b1, b2, b3});
-                return address;
+                return new IPAddress(new[] {b0, b1, b2, b3});
             }
         }
 

@@ -38,8 +38,7 @@ namespace DorroZa.ApplicationServices.Cli
         private Task<string> ExecuteScript(IVendorDeviceNode device, string script)
         {
             var command = m_cliScriptCommandFactory.Create(device, script);
-            var task = m_commandRunnerService.RunCommand(device, command);
-            return task;
+            return m_commandRunnerService.RunCommand(device, command);
         }
 
         public Task ExecuteScript(INetwork network, IEnumerable<IVendorDeviceNode> devices, string script,

@@ -192,8 +192,7 @@ namespace DorroZa.Simulator.SimulatedServices
 		/// </summary>
 		HttpResponseMessage SimulateRestoreConfig(IDictionary<string, string> queryParameters, IDictionary<string, string> formParameters)
 		{
-			var response = new HttpResponseMessage(HttpStatusCode.OK);
-			return response;
+			return new HttpResponseMessage(HttpStatusCode.OK);
 		}
 
 		#endregion

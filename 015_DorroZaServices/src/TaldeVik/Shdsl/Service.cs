@@ -62,8 +62,7 @@ namespace DorroZa.Services.TaldeVik.Shdsl
             DorroZa.Cli.ICommand<StatusDto> Command() => new GetShdslStatus();
             // No cancellation is possible because CancellationToken.None is always passed.
             StatusDto status = m_interpreterService.Execute(deviceReference, System.Threading.CancellationToken.None, Command);
-            Status serviceStatus = MakeServiceDto(status);
-            return serviceStatus;
+            return MakeServiceDto(status);
         }
 
         /// <summary>

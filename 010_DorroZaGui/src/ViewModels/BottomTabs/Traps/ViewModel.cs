@@ -295,8 +295,7 @@ namespace DorroZa.Gui.ViewModels.BottomTabs.Traps
                 i++;
             }
 
-            string output = builder.ToString();
-            return output;
+            return builder.ToString();
         }
 
         bool ExportToCSV(String path)

@@ -287,8 +287,7 @@ Upon request, the applicable source code will be provided. We may charge a nomin
                 builder.AppendLine();
             }
 
-            var contents = builder.ToString();
-            return contents;
+            return builder.ToString();
         }
 
         /// <summary>

@@ -247,8 +247,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.SelectedDevice.DeviceAttachme
                 // Null means there is nothing to drag.
                 if (filePaths.Length == 0) return null;
 
-                var data = new DataObject(DataFormats.FileDrop, filePaths);
-                return data;
+                return new DataObject(DataFormats.FileDrop, filePaths);
             }
         }
     }
