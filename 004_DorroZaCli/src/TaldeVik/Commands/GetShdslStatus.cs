@@ -74,7 +74,7 @@ namespace DorroZa.Cli.TaldeVik.Commands
 
         /// <summary>
         /// Takes the third whitespace-separated column of the first line that starts with the
-        /// port's name. For "DSL 1/1  xx  UP ..." that gives "UP". First() throws if no line
+        /// port's name. For "DSL 1/1  UP ..." that gives "UP". First() throws if no line
         /// matches.
         /// </summary>
         private bool GetIsLinkUp(Common.SingleTaldeVikPortName dslPort, IList<string> output)
