@@ -1,4 +1,4 @@
-// Stands in for the MvvmDialogs library: 010 names its namespace in one using and calls nothing of it.
+// Stands in for the MvvmDialogs library: DorroZa.Gui names its namespace in one using and calls nothing of it.
 // A namespace reaches another assembly only through a type in it, hence the one empty internal class.
 namespace MvvmDialogs
 {

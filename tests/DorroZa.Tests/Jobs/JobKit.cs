@@ -155,7 +155,7 @@ namespace DorroZa.Tests.Jobs
         }
 
         /// <summary>
-        /// Stand-in for the GUI's AttachedObjectConstructorsFactoryForPhysicalNetworkNodes (010 does
+        /// Stand-in for the GUI's AttachedObjectConstructorsFactoryForPhysicalNetworkNodes (DorroZa.Gui does
         /// not build here): each node gets a TagHolder.
         /// </summary>
         private sealed class TaggedNodes : IAttachedObjectConstructorsFactory

@@ -448,7 +448,7 @@ namespace DorroZa.Tests.Jobs
         public void Job69_ExportedTemplateKeepsEachDevicesRunningConfiguration()
         {
             m_jobs.Discover();
-            // The PC, as a scan of its own address adds it, and its link, as the SelfLinkController (007) adds it.
+            // The PC, as a scan of its own address adds it, and its link, as the SelfLinkController (DorroZa.Controllers) adds it.
             m_jobs.Kit.LinkPc(m_jobs.Kit.AddPc(), m_jobs.Node("redfox"), 1);
             var config = m_jobs.Simulator.ConfigService;
             var export = new DorroZa.ApplicationServices.ProjectTemplates.Export.Service(m_jobs.Kit.Vendor, config, m_jobs.Get<IDeviceReferenceFactory>());
