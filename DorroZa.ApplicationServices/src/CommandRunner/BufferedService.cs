@@ -149,9 +149,7 @@ namespace DorroZa.ApplicationServices.CommandRunner
       }
       catch (Exception ex)
       {
-        var failed = new TaskCompletionSource<object>();
-        failed.SetException(ex);
-        return failed.Task;
+        return Task.FromException(ex);
       }
     }
 
@@ -163,9 +161,7 @@ namespace DorroZa.ApplicationServices.CommandRunner
       }
       catch (Exception ex)
       {
-        var failed = new TaskCompletionSource<T>();
-        failed.SetException(ex);
-        return failed.Task;
+        return Task.FromException<T>(ex);
       }
     }
 
