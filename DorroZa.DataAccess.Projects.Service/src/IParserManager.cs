@@ -14,8 +14,8 @@ namespace DorroZa.DataAccess.Projects.Service
         Version CurrentParserVersion { get; }
 
         /// <summary>
-        /// Returns a matching parser for a given project file version. Throws ServiceException with Id == 1004 if the project file version is too new
-        /// to be handled by any parser.
+        /// Returns a matching parser for a given project file version, or null if no parser handles that version (a file too new,
+        /// or too old to be supported).
         /// </summary>
         /// <param name="v">Version of a project file of which a parser should be returned.</param>
         /// <returns>IProjectParser instance.</returns>
