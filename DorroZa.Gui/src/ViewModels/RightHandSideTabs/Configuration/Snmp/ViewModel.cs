@@ -31,6 +31,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Snmp
         private readonly ICommandRunnerService m_commandRunnerService;
         private readonly IDeviceReferenceFactory m_deviceReferenceFactory;
         private int m_selectedPanelIndex;
+        private bool m_applyToProject;
 
         private readonly Queue<IDeviceViewModel> m_queuedNodes = new Queue<IDeviceViewModel>();
 
@@ -359,18 +360,10 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Snmp
                         return;
                 }
 
-                var applyToProject = MessageBoxResult.Yes == m_dialogService.MessageBox("Would you like to apply the SNMP read community on current project as well?",
+                // Kept for the whole run (Apply is unavailable while busy); each node's project read
+                // community is copied only once its own device write has succeeded.
+                m_applyToProject = MessageBoxResult.Yes == m_dialogService.MessageBox("Would you like to apply the SNMP read community on current project as well?",
                     "Confirm", MessageBoxButton.YesNo, MessageBoxResult.No, MessageBoxImage.Question);
-
-                // This copies the read community into the project for every listed node, not only
-                // the ones chosen for this write, and it happens before any device is written.
-                if (applyToProject)
-                {
-                    foreach (var node in List.Nodes)
-                    {
-                        node.OriginalNode.SnmpReadCommunity = node.ReadCommunity;
-                    }
-                }
 
                 // Set before queueing so Apply, Add and Remove report themselves unavailable until
                 // the last device has finished.
@@ -434,6 +427,7 @@ namespace DorroZa.Gui.ViewModels.RightHandSideTabs.Configuration.Snmp
                         () =>
                         {
                             node.OperationStatus = "SNMP configuration written.";
+                            if (m_applyToProject) node.SnmpReadCommunity = item.ReadCommunity;
                             // Both the success and the failure callback advance the queue; without
                             // this the chain would stop and the list would stay busy.
                             ProceedWithNextNodeCommand();
