@@ -54,6 +54,8 @@ namespace DorroZa.Gui.ViewModels
 		private readonly IVendor m_vendor;
 		private readonly IDeviceDescriptionFactory m_deviceDescriptionFactory;
 		private readonly INetworkWideTaskRunner m_networkWideTaskRunner;
+		private readonly DorroZa.Services.Backup.IService m_backupService;
+		private readonly DorroZa.Models.Extensions.IDeviceReferenceFactory m_deviceReferenceFactory;
 
 		public DeviceContextMenuViewModel(
 			IDialogService dialogService,
@@ -76,7 +78,9 @@ namespace DorroZa.Gui.ViewModels
 			IPowerLedBlinkService powerLedBlinkService,
 			IVendor vendor,
 			IDeviceDescriptionFactory deviceDescriptionFactory,
-			INetworkWideTaskRunner networkWideTaskRunner)
+			INetworkWideTaskRunner networkWideTaskRunner,
+			DorroZa.Services.Backup.IService backupService,
+			DorroZa.Models.Extensions.IDeviceReferenceFactory deviceReferenceFactory)
 		{
 			if (dialogService == null) throw new ArgumentNullException(nameof(dialogService));
 			if (userDefinedCommands == null) throw new ArgumentNullException(nameof(userDefinedCommands));
@@ -99,6 +103,8 @@ namespace DorroZa.Gui.ViewModels
 			if (vendor == null) throw new ArgumentNullException(nameof(vendor));
 			if (deviceDescriptionFactory == null) throw new ArgumentNullException(nameof(deviceDescriptionFactory));
 			if (networkWideTaskRunner == null) throw new ArgumentNullException(nameof(networkWideTaskRunner));
+			if (backupService == null) throw new ArgumentNullException(nameof(backupService));
+			if (deviceReferenceFactory == null) throw new ArgumentNullException(nameof(deviceReferenceFactory));
 
 			m_dialogService = dialogService;
 			m_userDefinedCommands = userDefinedCommands;
@@ -120,6 +126,8 @@ namespace DorroZa.Gui.ViewModels
 			m_vendor = vendor;
 			m_deviceDescriptionFactory = deviceDescriptionFactory;
 			m_networkWideTaskRunner = networkWideTaskRunner;
+			m_backupService = backupService;
+			m_deviceReferenceFactory = deviceReferenceFactory;
 			m_menuOpened = new RelayCommand<RoutedEventArgs>(DoMenuOpened);
 		}
 
@@ -220,8 +228,8 @@ namespace DorroZa.Gui.ViewModels
 
 		private void DoExecuteDeleteNodeCommand()
 		{
-			// Filled in by the checkbox in the dialog through ref, but not used once the dialog
-			// returns.
+			// Filled in by the checkbox in the dialog through ref; when ticked, each device's backup
+			// folder is deleted before the device leaves the network.
 			var force = false;
 			var devicesOrDevice = SelectedDevices.Count() > 1 ? "devices" : "device";
 			var dialogResult = m_dialogService.CheckBoxMessageBox(
@@ -249,6 +257,8 @@ namespace DorroZa.Gui.ViewModels
 			// runs.
 			foreach (var node in SelectedDevices.ToArray())
 			{
+				if (force)
+					m_guiActionExecutor.ExecuteSafely("Failed to delete configuration backup files", () => m_backupService.DeleteAll(m_deviceReferenceFactory.Create(node)));
 				m_globalState.CurrentlyOpenProject.PhysicalNetwork.RemoveNode(node);
 			}
 		}
