@@ -41,9 +41,9 @@ namespace DorroZa.Tests.Jobs
     ///  12 project settings read by a job: Controllers/ControllerTests (ProjectSettingsFactory -> IProject.Settings -> backup schedule, SNMP refresh).
     ///
     /// Tested here: 14, 16, 17, 18, 23/61, 30, 35, 39, 40, 46, 47, 48, 50, 51, 53, 55, 60 (success), 65, 69 (export from
-    /// the simulated devices, saved and read back). Each family's harmless mistake: discovery and device details of a
-    /// device that doesn't answer and a configuration write to one here; a wrong project/template password in
-    /// DataAccess; refused writes and downloads in Commands; a lost connection in Cli/DeviceActionTests.
+    /// the simulated devices, saved and read back; cancelled while downloading). Each family's harmless mistake:
+    /// discovery and device details of a device that doesn't answer and a configuration write to one here; a wrong
+    /// project/template password in DataAccess; refused writes and downloads in Commands; a lost connection in Cli/DeviceActionTests.
     ///
     /// Jobs with no test here, because they live only in the views or need Windows: 1, 2 (start-up
     /// switches and mode switch restart the WPF App), 5, 6 (About dialog, crash dump via Windows
@@ -463,6 +463,44 @@ namespace DorroZa.Tests.Jobs
             Assert.Equal(3, saved.Count);
             var redfox = m_jobs.Node("redfox");
             Assert.Equal(config.GetRunningConfigurationAsync(m_jobs.Get<IDeviceReferenceFactory>().Create(redfox), CancellationToken.None).Result, saved[redfox.IPAddress.ToString()]);
+        }
+
+        [Fact]
+        public void Job69_ExportCancelledWhileConfigurationsDownloadReadsAsCancelled()
+        {
+            m_jobs.Discover();
+            m_jobs.Kit.LinkPc(m_jobs.Kit.AddPc(), m_jobs.Node("redfox"), 1);
+            var downloads = new PendingConfigurations();
+            var export = new DorroZa.ApplicationServices.ProjectTemplates.Export.Service(m_jobs.Kit.Vendor, downloads, m_jobs.Get<IDeviceReferenceFactory>());
+
+            using (var cancel = new CancellationTokenSource())
+            {
+                var exporting = export.MakeTemplateAsync(m_jobs.Kit.Project, new JobKit.BlankScreenShot(), cancel.Token);
+                Assert.True(downloads.Asked.Wait(JobKit.Patience));
+                cancel.Cancel();
+
+                Assert.Throws<System.AggregateException>(() => exporting.Wait(JobKit.Patience));
+                Assert.True(exporting.IsCanceled);
+            }
+        }
+
+        /// <summary>
+        /// Running configurations still downloading when asked for: each ends only when its token
+        /// is cancelled.
+        /// </summary>
+        private sealed class PendingConfigurations : DorroZa.Services.Config.IService
+        {
+            public ManualResetEventSlim Asked { get; } = new ManualResetEventSlim();
+
+            public System.Threading.Tasks.Task<byte[]> GetRunningConfigurationAsync(DorroZa.Services.IDeviceReference deviceReference, CancellationToken cancellationToken)
+            {
+                var download = new System.Threading.Tasks.TaskCompletionSource<byte[]>();
+                cancellationToken.Register(() => download.TrySetCanceled());
+                Asked.Set();
+                return download.Task;
+            }
+
+            public System.Threading.Tasks.Task SetRunningConfigurationAsync(DorroZa.Services.IDeviceReference deviceReference, byte[] configurationFileContents, CancellationToken canncellationToken) => throw new System.NotSupportedException();
         }
     }
 }

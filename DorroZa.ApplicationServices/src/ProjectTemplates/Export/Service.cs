@@ -207,13 +207,14 @@ namespace DorroZa.ApplicationServices.ProjectTemplates.Export
             var deviceConfigurations = devices.ToDictionary(device => device, device => m_configService.GetRunningConfigurationAsync(m_deviceReferenceFactory.Create(device), token));
             try
             {
-                // Wait with the token throws OperationCanceledException on cancellation; that is
-                // also caught below and reported as an IOException.
+                // Wait with the token throws OperationCanceledException on cancellation; below,
+                // a cancelled token is rethrown as such rather than reported as an IOException.
                 Task.WhenAll(deviceConfigurations.Values).Wait(token);
                 return deviceConfigurations;
             }
             catch (Exception)
             {
+                token.ThrowIfCancellationRequested();
                 var message = new StringBuilder();
                 message.AppendLine("Following devices failed delivering running configuration:");
                 foreach (var device in deviceConfigurations)
