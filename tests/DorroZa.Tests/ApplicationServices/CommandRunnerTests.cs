@@ -74,6 +74,25 @@ namespace DorroZa.Tests.ApplicationServices
         }
 
         [Fact]
+        public void ACommandRunAgainAfterAHandledFailureAppliesTheNewResult()
+        {
+            var fail = true;
+            var results = new List<string>();
+            var generic = new GenericCommand<int>(execute: (Func<ICommandStatusReporter, int>)(r => fail ? throw new InvalidOperationException("broken") : 42),
+                apply: n => results.Add(n.ToString()), exception: e => results.Add(e.Message));
+            var plain = new GenericCommand(execute: (Action<ICommandStatusReporter>)(r => { if (fail) throw new InvalidOperationException("broken"); }),
+                apply: () => results.Add("applied"), exception: e => results.Add(e.Message));
+
+            Assert.True(m_runner.RunCommand(new object(), generic).Wait(Patience));
+            Assert.True(m_runner.RunCommand(new object(), plain).Wait(Patience));
+            fail = false;
+            Assert.True(m_runner.RunCommand(new object(), generic).Wait(Patience));
+            Assert.True(m_runner.RunCommand(new object(), plain).Wait(Patience));
+
+            Assert.Equal(new[] { "broken", "broken", "42", "applied" }, results);
+        }
+
+        [Fact]
         public void CancelAllCompletesTheTasksOfCommandsItRefusesOrTakesFromTheBuffer()
         {
             using (var gate = new ManualResetEventSlim())
