@@ -46,13 +46,12 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork.ConnectionProperties
             }
             set
             {
+                // Set before the equality check, so a reading equal to the default still counts.
+                HasSourceSignalStrength = true;
                 if (m_sourceSignalStrength == value)
                     return;
                 m_sourceSignalStrength = value;
                 RaisePropertyChanged(() => SourceSignalStrength);
-                // Set only when the value actually changes, so a reading equal to the default
-                // leaves the flag false.
-                HasSourceSignalStrength = true;
             }
         }
 
@@ -65,11 +64,11 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork.ConnectionProperties
             }
             set
             {
+                HasTargetSignalStrength = true;
                 if (m_targetSignalStrength == value)
                     return;
                 m_targetSignalStrength = value;
                 RaisePropertyChanged(() => TargetSignalStrength);
-                HasTargetSignalStrength = true;
             }
         }
 
