@@ -62,28 +62,31 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 			// reference to this view model.
 			m_commandRunnerService.RegisterCommandCompletedEvent( m_model, OnRunCommandCompleted );
 			m_viewModel = viewModel;
-			// The filter handlers are lambdas that are never removed, so the filter service holds
-			// this view model for as long as the service lives.
-			filterModeService.CurrentFilterExpressionChanged += expression =>
-			{
-				RaisePropertyChanged( () => HasHiddenNeighbor );
-				RaisePropertyChanged( () => IsFilterHighlighted );
-				RaisePropertyChanged( () => IsFilterHidden );
-				RaisePropertyChanged( () => IsFilterDimmed );
-				ModifyIcon(NodeIconType.HiddenNeighbours, HasHiddenNeighbor );
-			};
-			filterModeService.CurrentModeChanged += mode =>
-			{
-				// A mode change can switch the node between highlighted, hidden and dimmed, so
-				// every binding is refreshed rather than only the filter flags.
-				RaiseAllPropertiesChanged();
-				ModifyIcon( NodeIconType.HiddenNeighbours, HasHiddenNeighbor );
-			};
+			// Paired with the removals in Dispose, like the command runner registration above.
+			filterModeService.CurrentFilterExpressionChanged += OnCurrentFilterExpressionChanged;
+			filterModeService.CurrentModeChanged += OnCurrentFilterModeChanged;
 
 			// The ID starts at 1 because the counter starts at zero and is incremented before use.
 			ID = Interlocked.Increment( ref s_nextVertexIdForGraphX );
 
 			node.GetAttachedObject<ITagHolder>().TagChanged += OnTagChanged;
+		}
+
+		private void OnCurrentFilterExpressionChanged( IFilterExpression expression )
+		{
+			RaisePropertyChanged( () => HasHiddenNeighbor );
+			RaisePropertyChanged( () => IsFilterHighlighted );
+			RaisePropertyChanged( () => IsFilterHidden );
+			RaisePropertyChanged( () => IsFilterDimmed );
+			ModifyIcon(NodeIconType.HiddenNeighbours, HasHiddenNeighbor );
+		}
+
+		private void OnCurrentFilterModeChanged( FilteringMode mode )
+		{
+			// A mode change can switch the node between highlighted, hidden and dimmed, so
+			// every binding is refreshed rather than only the filter flags.
+			RaiseAllPropertiesChanged();
+			ModifyIcon( NodeIconType.HiddenNeighbours, HasHiddenNeighbor );
 		}
 
 		/// <summary>
@@ -232,6 +235,9 @@ namespace DorroZa.Gui.ViewModels.PhysicalNetwork
 		public virtual void Dispose()
 		{
 			m_commandRunnerService.UnregisterCommandCompletedEvent( m_model, OnRunCommandCompleted );
+			m_filterModeService.CurrentFilterExpressionChanged -= OnCurrentFilterExpressionChanged;
+			m_filterModeService.CurrentModeChanged -= OnCurrentFilterModeChanged;
+			m_model.GetAttachedObject<ITagHolder>().TagChanged -= OnTagChanged;
 		}
 
 		public virtual INetworkNode NodeModel => m_model;
