@@ -329,11 +329,11 @@ namespace DorroZa.Services.Cli
                     // which interpreter the entry holds.
                     m_interpreters.Add(deviceReference.IpAddress, instance = new InterpreterInstance { Interpreter = m_interpreterFactory.Create(deviceReference.Model) });
                 }
-
-                // The instance is claimed before the dictionary lock is released, so no other
-                // thread can take it between lookup and use.
-                Monitor.Enter(instance);
             }
+
+            // The instance is claimed after the dictionary lock is released, so waiting for a
+            // device that is busy with a long command does not stall lookups for other devices.
+            Monitor.Enter(instance);
 
             try
             {

@@ -1,5 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
+using DorroZa.Cli;
 using DorroZa.Cli.Commands.Exceptions;
+using DorroZa.Cli.Fenbeza.Commands;
+using DorroZa.Common;
+using DorroZa.Services;
+using DorroZa.Services.Cli;
+using DorroZa.Tests.Services;
+using log4net;
 using Xunit;
 
 namespace DorroZa.Tests.Cli
@@ -37,6 +48,49 @@ namespace DorroZa.Tests.Cli
                 Assert.Throws<CommandErrorException>(() => interpreter.Connect(CancellationToken.None, "127.0.0.1", "admin", "admin"));
                 Assert.False(interpreter.IsConnected);
             }
+        }
+
+        /// <summary>Hands out a Fenbeza interpreter on the scripted session named by the device model.</summary>
+        private sealed class Devices : IInterpreterFactory
+        {
+            public Dictionary<string, ScriptedCliSession> Sessions { get; } = new Dictionary<string, ScriptedCliSession>();
+
+            public IInterpreter Create(string deviceModel) => new DorroZa.Cli.Fenbeza.Interpreter(Sessions[deviceModel], new Configuration());
+
+            public IInterpreter Create(Flavor flavor) => throw new NotSupportedException();
+
+            public InterpreterService Service(TempFolder folder) =>
+                new InterpreterService(this, LogManager.GetLogger(typeof(InterpreterTests)), folder.Settings(), new TimeProvider(), new TimerFactory(), new DorroZa.Vendor.Branding());
+        }
+
+        private static IDeviceReference Device(string address, string model) =>
+            new DeviceReference { IpAddress = IPAddress.Parse(address), Model = model, AdminPassword = "admin" };
+
+        [Fact]
+        public void InterpreterService_CallWaitingForABusyDevice_DoesNotHoldUpOtherDevices()
+        {
+            var devices = new Devices();
+            devices.Sessions["A"] = new ScriptedCliSession().FenbezaLogin("1.2").Expect("revert", "/").Expect("revert", "/");
+            devices.Sessions["B"] = new ScriptedCliSession().FenbezaLogin("1.2").Expect("revert", "/");
+            var busy = new ManualResetEventSlim();
+            var finish = new ManualResetEventSlim();
+            using (var folder = new TempFolder())
+            using (var service = devices.Service(folder))
+            {
+                var longCommand = Task.Run(() => service.Execute(Device("10.0.0.1", "A"), CancellationToken.None, () => { busy.Set(); finish.Wait(); return new RevertChanges(); }));
+                busy.Wait();
+                var waiting = Task.Run(() => service.Execute(Device("10.0.0.1", "A"), CancellationToken.None, () => new RevertChanges()));
+                Thread.Sleep(200);
+                var other = Task.Run(() => service.Execute(Device("10.0.0.2", "B"), CancellationToken.None, () => new RevertChanges()));
+
+                var otherRan = other.Wait(5000);
+                finish.Set();
+                Task.WaitAll(longCommand, waiting, other);
+
+                Assert.True(otherRan);
+            }
+            devices.Sessions["A"].AssertAllSent();
+            devices.Sessions["B"].AssertAllSent();
         }
     }
 }
