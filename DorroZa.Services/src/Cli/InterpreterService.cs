@@ -350,7 +350,10 @@ namespace DorroZa.Services.Cli
                     catch
                     {
                         // Protection for inability to connect given IP & password.
-                        m_interpreters.Remove(deviceReference.IpAddress);
+                        lock (m_interpreters)
+                        {
+                            m_interpreters.Remove(deviceReference.IpAddress);
+                        }
                         // The entry is gone, so the next lookup for this address creates a new
                         // interpreter.
                         instance.Interpreter.Dispose();

@@ -92,5 +92,44 @@ namespace DorroZa.Tests.Cli
             devices.Sessions["A"].AssertAllSent();
             devices.Sessions["B"].AssertAllSent();
         }
+
+        [Fact]
+        public void InterpreterService_ConnectFailsWhileDisposeWalksTheSessions_DisposeCompletes()
+        {
+            var devices = new Devices();
+            // A's session drops after a failed command; logging in again then fails.
+            devices.Sessions["A"] = new ScriptedCliSession().FenbezaLogin("1.2").Expect("help", "/", "Command Line Interface");
+            devices.Sessions["B"] = new ScriptedCliSession().FenbezaLogin("1.2").Expect("revert", "/");
+            var busyA = new ManualResetEventSlim();
+            var busyB = new ManualResetEventSlim();
+            var finishA = new ManualResetEventSlim();
+            var finishB = new ManualResetEventSlim();
+            using (var folder = new TempFolder())
+            {
+                var service = devices.Service(folder);
+                var failingCommand = Task.Run(() => service.Execute(Device("10.0.0.1", "A"), CancellationToken.None, () => { busyA.Set(); finishA.Wait(); throw new System.IO.IOException("Connection lost"); }));
+                busyA.Wait();
+                var longCommand = Task.Run(() => service.Execute(Device("10.0.0.2", "B"), CancellationToken.None, () => { busyB.Set(); finishB.Wait(); return new RevertChanges(); }));
+                busyB.Wait();
+                var reconnect = Task.Run(() => service.Execute(Device("10.0.0.1", "A"), CancellationToken.None, () => new RevertChanges()));
+                Thread.Sleep(200);
+                // Dispose walks the sessions and waits at each one for its running command.
+                var dispose = Task.Run(() => service.Dispose());
+                Thread.Sleep(200);
+
+                // The failed command frees A's session; the second login fails and drops A's entry
+                // while Dispose still waits at B.
+                finishA.Set();
+                Task.WhenAny(reconnect, Task.Delay(1000)).Wait();
+                finishB.Set();
+
+                dispose.Wait();
+                Assert.IsType<System.IO.IOException>(Assert.Throws<AggregateException>(() => failingCommand.Wait()).InnerException);
+                Assert.IsType<CommandErrorException>(Assert.Throws<AggregateException>(() => reconnect.Wait()).InnerException);
+                longCommand.Wait();
+            }
+            devices.Sessions["A"].AssertAllSent();
+            devices.Sessions["B"].AssertAllSent();
+        }
     }
 }
