@@ -45,26 +45,28 @@ namespace DorroZa.Services.Cli
             CancellationToken token)
         {            
             // Each call creates and connects its own interpreter, separate from the sessions
-            // cached by InterpreterService.
-            var interpreter = m_interpreterFactory.Create(deviceReference.Model);
-            interpreter.Connect(
-                token,
-                deviceReference.IpAddress.ToString(),
-                m_vendor.Devices.AdminUsername(deviceReference.Model),
-                deviceReference.AdminPassword);            
-
-            // Splits on CRLF or LF and drops blank lines, so "a\r\n\r\nb" becomes ["a","b"]. All
-            // lines run as one GenericCommand.
-            var commandArray = commands.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);            
-            var results = interpreter.Execute(() => new GenericCommand(commandArray), token);
-
-            // The mapping is lazy and runs when the caller enumerates. Output lines are joined
-            // with CRLF.
-            return results.Select(co => new CommandOutput()
+            // cached by InterpreterService, and disposes it (closing the session) when done.
+            using (var interpreter = m_interpreterFactory.Create(deviceReference.Model))
             {
-                Command = co.Command,
-                Output = string.Join("\r\n", co.Output)
-            });
+                interpreter.Connect(
+                    token,
+                    deviceReference.IpAddress.ToString(),
+                    m_vendor.Devices.AdminUsername(deviceReference.Model),
+                    deviceReference.AdminPassword);            
+
+                // Splits on CRLF or LF and drops blank lines, so "a\r\n\r\nb" becomes ["a","b"]. All
+                // lines run as one GenericCommand.
+                var commandArray = commands.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);            
+                var results = interpreter.Execute(() => new GenericCommand(commandArray), token);
+
+                // The mapping is lazy and runs when the caller enumerates. Output lines are joined
+                // with CRLF.
+                return results.Select(co => new CommandOutput()
+                {
+                    Command = co.Command,
+                    Output = string.Join("\r\n", co.Output)
+                });
+            }
         }
     }
 }

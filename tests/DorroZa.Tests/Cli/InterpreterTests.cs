@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -130,6 +131,21 @@ namespace DorroZa.Tests.Cli
             }
             devices.Sessions["A"].AssertAllSent();
             devices.Sessions["B"].AssertAllSent();
+        }
+
+        [Theory]
+        [InlineData("/")]
+        [InlineData(null)] // the device closes the connection before its prompt, so Execute throws
+        public void ScriptExecuter_Execute_ClosesItsSession(string context)
+        {
+            var devices = new Devices();
+            var session = devices.Sessions["A"] = new ScriptedCliSession().FenbezaLogin("1.2").Expect("get VELNOTIX-SW6-MIB::cfgSysHostname.0", context, "sw-1");
+
+            var failure = Record.Exception(() => new ScriptExecuter(devices, new DorroZa.Vendor.Branding()).Execute(Device("10.0.0.1", "A"), "get VELNOTIX-SW6-MIB::cfgSysHostname.0", CancellationToken.None).ToList());
+
+            Assert.Equal(context == null, failure != null);
+            session.AssertAllSent();
+            Assert.False(session.IsConnected);
         }
     }
 }
