@@ -115,46 +115,55 @@ namespace DorroZa.Services
                     }
                     else
                     {
-                        var receivedLength = server.EndReceiveFrom(result, ref remote);
-                        if (receivedLength <= 0) { continue; }
-
-                        var version = SnmpPacket.GetProtocolVersion(inBuffer, receivedLength);
-
-                        SnmpPacket pkt;
-
-                        if (version == (int)SnmpVersion.Ver1)
+                        try
                         {
-                            // Parse SNMP Version 1 TRAP packet
-                            pkt = new SnmpV1TrapPacket();
-                        }
-                        else if (version == (int)SnmpVersion.Ver2)
-                        {
-                            // Parse SNMP Version 2 TRAP packet
-                            pkt = new SnmpV2Packet();
-                        }
-                        else
-                        {
-                            m_log.ErrorFormat("Unknown SNMP version found in trap message: {0}", version);
-                            pkt = null;
-                        }
+                            var receivedLength = server.EndReceiveFrom(result, ref remote);
+                            if (receivedLength <= 0) { continue; }
 
-                        if (pkt != null)
-                        {
-                            pkt.decode(inBuffer, receivedLength);
+                            var version = SnmpPacket.GetProtocolVersion(inBuffer, receivedLength);
 
-                            var trapEvent = TrapEvent;
-                            if (trapEvent != null)
+                            SnmpPacket pkt;
+
+                            if (version == (int)SnmpVersion.Ver1)
                             {
-                                if (pkt is SnmpV1TrapPacket)
+                                // Parse SNMP Version 1 TRAP packet
+                                pkt = new SnmpV1TrapPacket();
+                            }
+                            else if (version == (int)SnmpVersion.Ver2)
+                            {
+                                // Parse SNMP Version 2 TRAP packet
+                                pkt = new SnmpV2Packet();
+                            }
+                            else
+                            {
+                                m_log.ErrorFormat("Unknown SNMP version found in trap message: {0}", version);
+                                pkt = null;
+                            }
+
+                            if (pkt != null)
+                            {
+                                pkt.decode(inBuffer, receivedLength);
+
+                                var trapEvent = TrapEvent;
+                                if (trapEvent != null)
                                 {
-                                    var snmpPacket = ((SnmpV1TrapPacket)pkt);
-                                    trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, Oid.NullOid(), snmpPacket.Pdu.VbList);
-                                }
-                                else
-                                {
-                                    trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, pkt.Pdu.TrapObjectID, pkt.Pdu.VbList);
+                                    if (pkt is SnmpV1TrapPacket)
+                                    {
+                                        var snmpPacket = ((SnmpV1TrapPacket)pkt);
+                                        trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, Oid.NullOid(), snmpPacket.Pdu.VbList);
+                                    }
+                                    else
+                                    {
+                                        trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, pkt.Pdu.TrapObjectID, pkt.Pdu.VbList);
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A datagram that cannot be received, decoded or handled is skipped;
+                            // the host keeps listening for the next one.
+                            m_log.ErrorFormat("Failed to handle SNMP trap message: {0}", ex);
                         }
                     }
                 }

@@ -123,5 +123,42 @@ namespace DorroZa.Tests.Services
             Assert.Equal(expected, new SnmpTrapParser().Parse(trap.Item2, trap.Item3));
             Assert.Equal(new Oid("1.3.6.1.2.1.2.2.1.1.3"), trap.Item3.Single().Oid);
         }
+
+        [Fact]
+        public void Malformed_datagram_is_skipped_and_the_next_trap_is_still_received()
+        {
+            var packet = new SnmpV2Packet { Community = new OctetString("trap") };
+            packet.Pdu.Type = PduType.V2Trap;
+            packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.6.3.1.1.4.1.0"), new Oid("1.3.6.1.6.3.1.1.5.3")));
+
+            var trap = Receive(new byte[] { 0x30, 0x05, 0x02 }, packet.encode()).First();
+
+            Assert.Equal(new Oid("1.3.6.1.6.3.1.1.5.3"), trap.Item2);
+        }
+
+        /// <summary>
+        /// Starts a host and sends the datagrams, in order, until a trap is heard (the host binds on
+        /// its own thread); returns the traps heard.
+        /// </summary>
+        private static List<Tuple<IPAddress, Oid, VbCollection>> Receive(params byte[][] datagrams)
+        {
+            var port = HighLevelSnmpClientTests.FreeUdpPort();
+            var received = new List<Tuple<IPAddress, Oid, VbCollection>>();
+            using (var arrived = new ManualResetEventSlim())
+            using (var host = new UdpServerBasedSnmpTrapHost(LogManager.GetLogger(typeof(SnmpTrapTests)), port))
+            using (var sender = new UdpClient())
+            {
+                host.TrapEvent += (time, address, oid, vbs) => { received.Add(Tuple.Create(address, oid, vbs)); arrived.Set(); };
+                host.Start();
+                for (var i = 0; i < 25 && !arrived.IsSet; i++)
+                {
+                    foreach (var datagram in datagrams)
+                        sender.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    arrived.Wait(200);
+                }
+                host.Stop();
+            }
+            return received;
+        }
     }
 }
