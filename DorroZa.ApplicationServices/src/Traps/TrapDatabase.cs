@@ -121,22 +121,13 @@ namespace DorroZa.ApplicationServices.Traps
                         return;
                     }
 
-                    // Makes room before adding, so that after the add the count equals the retain
-                    // setting. For example, with a retain count of 100 and 100 stored entries, one
-                    // entry is removed and the new one becomes the 100th. If the setting was
-                    // lowered, several entries are removed in one pass.
-                    while (m_database.Count + 1 > appSettings.SnmpTrapItemRetainCount)
-                    {
-                        m_database.RemoveAt(0);
-                    }
-
                     // The varbinds are copied into OidTuples with string OIDs. The label helpers
                     // match on these strings, and the copy is also stored as the entry's Details.
                     var details = collection.Select(i => new OidTuple { Oid = i.Oid.ToString(), Value = i.Value }).ToList();
 
                     // Only traps whose sender address equals a known device node's IP are kept.
-                    // Traps from unknown senders are discarded here, after trimming has already
-                    // run.
+                    // Traps from unknown senders are discarded here, before any stored entry is
+                    // trimmed.
                     var matchingNode = network.Nodes.OfType<IDeviceNode>().FirstOrDefault(n => n.IPAddress != null && n.IPAddress.Equals(address));
                     if (matchingNode == null)
                     {
@@ -156,6 +147,15 @@ namespace DorroZa.ApplicationServices.Traps
                         Location = matchingNode.Location,
                         Severity = MakeSeverityCode(trapOid, collection)
                     };
+
+                    // Makes room before adding, so that after the add the count equals the retain
+                    // setting. For example, with a retain count of 100 and 100 stored entries, one
+                    // entry is removed and the new one becomes the 100th. If the setting was
+                    // lowered, several entries are removed in one pass.
+                    while (m_database.Count + 1 > appSettings.SnmpTrapItemRetainCount)
+                    {
+                        m_database.RemoveAt(0);
+                    }
 
                     // Only the add itself is locked, which keeps it exclusive with LockedQuery
                     // readers.

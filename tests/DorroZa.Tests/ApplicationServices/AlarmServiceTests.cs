@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using DorroZa.ApplicationServices;
 using DorroZa.ApplicationServices.Alarms;
 using DorroZa.ApplicationServices.Alarms.Thresholds;
+using DorroZa.ApplicationServices.Traps;
 using DorroZa.Common;
 using DorroZa.Models.PhysicalNetwork;
 using DorroZa.Services;
@@ -272,6 +273,48 @@ namespace DorroZa.Tests.ApplicationServices
             public T[] Execute<T>(IDeviceReference deviceReference, CancellationToken cancellationToken, Func<DorroZa.Cli.ICommand<T>>[] commandConstructors) => throw new NotSupportedException();
             public void InvalidateInterpreter(IDeviceReference deviceReference) { }
             public void Dispose() { }
+        }
+    }
+
+    /// <summary>
+    /// The trap list behind the trap tab, holding one entry at most.
+    /// </summary>
+    public class TrapDatabaseTests : IDisposable
+    {
+        private readonly AppKit m_kit = new AppKit();
+        private readonly TempFolder m_folder = new TempFolder();
+        private readonly TrapHost m_trapHost = new TrapHost();
+        private readonly IVendorDeviceNode m_device;
+        private readonly TrapDatabase m_database;
+
+        public TrapDatabaseTests()
+        {
+            m_device = m_kit.AddDevice("10.0.0.1", "sw1");
+            var settings = m_folder.Settings();
+            settings.SnmpTrapItemRetainCount = 1;
+            m_database = new TrapDatabase(m_trapHost, new InlineUiThread(), settings, new GlobalState { CurrentlyOpenProject = m_kit.Project },
+                new SnmpTrapParser(), LogManager.GetLogger(typeof(TrapDatabaseTests)));
+            SendLinkDown(m_device.IPAddress);
+        }
+
+        public void Dispose()
+        {
+            m_kit.Dispose();
+            m_folder.Dispose();
+        }
+
+        private void SendLinkDown(IPAddress from) => m_trapHost.Raise(from, new Oid("1.3.6.1.6.3.1.1.5.3"), new VbCollection());
+
+        private TrapEntry[] Stored() => m_database.LockedQuery(entries => entries.ToArray());
+
+        [Fact]
+        public void A_trap_from_an_unknown_sender_leaves_the_full_list_as_it_was()
+        {
+            var stored = Stored().Single();
+
+            SendLinkDown(IPAddress.Parse("10.0.0.99"));
+
+            Assert.Same(stored, Stored().Single());
         }
     }
 }
