@@ -148,19 +148,19 @@ namespace DorroZa.ApplicationServices.Traps
                         Severity = MakeSeverityCode(trapOid, collection)
                     };
 
-                    // Makes room before adding, so that after the add the count equals the retain
-                    // setting. For example, with a retain count of 100 and 100 stored entries, one
-                    // entry is removed and the new one becomes the 100th. If the setting was
-                    // lowered, several entries are removed in one pass.
-                    while (m_database.Count + 1 > appSettings.SnmpTrapItemRetainCount)
-                    {
-                        m_database.RemoveAt(0);
-                    }
-
-                    // Only the add itself is locked, which keeps it exclusive with LockedQuery
+                    // Trimming and the add are locked, which keeps them exclusive with LockedQuery
                     // readers.
                     lock (m_database)
                     {
+                        // Makes room before adding, so that after the add the count equals the
+                        // retain setting. For example, with a retain count of 100 and 100 stored
+                        // entries, one entry is removed and the new one becomes the 100th. If the
+                        // setting was lowered, several entries are removed in one pass.
+                        while (m_database.Count + 1 > appSettings.SnmpTrapItemRetainCount)
+                        {
+                            m_database.RemoveAt(0);
+                        }
+
                         m_database.Add(entry);
                     }
                     // Raised outside the lock, so a handler that calls LockedQuery does not run

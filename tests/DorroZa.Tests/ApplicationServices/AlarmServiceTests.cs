@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -315,6 +316,28 @@ namespace DorroZa.Tests.ApplicationServices
             SendLinkDown(IPAddress.Parse("10.0.0.99"));
 
             Assert.Same(stored, Stored().Single());
+        }
+
+        [Fact]
+        public void A_trap_arriving_while_a_reader_enumerates_waits_for_the_reader()
+        {
+            var arriving = new Thread(() => SendLinkDown(m_device.IPAddress));
+
+            var read = m_database.LockedQuery(entries =>
+            {
+                var seen = new List<TrapEntry>();
+                foreach (var entry in entries)
+                {
+                    seen.Add(entry);
+                    arriving.Start();
+                    arriving.Join(300);
+                }
+                return seen;
+            });
+            arriving.Join();
+
+            Assert.Single(read);
+            Assert.NotSame(read[0], Stored().Single());
         }
     }
 }
