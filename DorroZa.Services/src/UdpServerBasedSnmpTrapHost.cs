@@ -150,7 +150,13 @@ namespace DorroZa.Services
                                     if (pkt is SnmpV1TrapPacket)
                                     {
                                         var snmpPacket = ((SnmpV1TrapPacket)pkt);
-                                        trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, Oid.NullOid(), snmpPacket.Pdu.VbList);
+                                        // Passed on under its SNMPv2 trap OID (RFC 3584), as subscribers
+                                        // match traps: a generic trap as snmpTraps.(generic + 1), an
+                                        // enterprise-specific one (6) as enterprise.0.specific.
+                                        var trapOid = snmpPacket.Pdu.Generic == 6
+                                            ? new Oid(string.Format("{0}.0.{1}", snmpPacket.Pdu.Enterprise, snmpPacket.Pdu.Specific))
+                                            : new Oid(string.Format("1.3.6.1.6.3.1.1.5.{0}", snmpPacket.Pdu.Generic + 1));
+                                        trapEvent(DateTime.UtcNow, ((IPEndPoint)remote).Address, trapOid, snmpPacket.Pdu.VbList);
                                     }
                                     else
                                     {

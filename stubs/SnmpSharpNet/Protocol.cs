@@ -45,13 +45,24 @@ namespace SnmpSharpNet
         /// <summary>The snmpTrapOID.0 of a received v2 trap or inform.</summary>
         public Oid TrapObjectID { get; set; } = new Oid();
 
+        /// <summary>v1 trap only: the enterprise, generic-trap and specific-trap fields.</summary>
+        public Oid Enterprise { get; set; } = new Oid();
+        public int Generic { get; set; }
+        public int Specific { get; set; }
+
         internal byte[] Encode()
         {
             var vbs = VbList.SelectMany(vb => Ber.Tlv(0x30, Ber.Encode(vb.Oid).Concat(Ber.Encode(vb.Value ?? new Null())).ToArray()));
-            return Ber.Tlv((byte)Type, Ber.Tlv(0x02, Ber.EncodeSigned(RequestId))
-                .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(ErrorStatus)))
-                .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(ErrorIndex)))
-                .Concat(Ber.Tlv(0x30, vbs.ToArray())).ToArray());
+            // A v1 trap's agent-addr and time-stamp go out as 0.0.0.0 and 0.
+            var fields = Type == PduType.Trap
+                ? Ber.Encode(Enterprise).Concat(Ber.Tlv(0x40, new byte[4]))
+                    .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(Generic)))
+                    .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(Specific)))
+                    .Concat(Ber.Tlv(0x43, new byte[] { 0 }))
+                : Ber.Tlv(0x02, Ber.EncodeSigned(RequestId))
+                    .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(ErrorStatus)))
+                    .Concat(Ber.Tlv(0x02, Ber.EncodeSigned(ErrorIndex)));
+            return Ber.Tlv((byte)Type, fields.Concat(Ber.Tlv(0x30, vbs.ToArray())).ToArray());
         }
 
         internal static Pdu Decode(byte tag, byte[] content)
@@ -61,8 +72,11 @@ namespace SnmpSharpNet
             if (pdu.Type == PduType.Trap)
             {
                 // enterprise, agent-addr, generic-trap, specific-trap, time-stamp
-                foreach (var fieldTag in new byte[] { 0x06, 0x40, 0x02, 0x02, 0x43 })
-                    reader.Read(fieldTag);
+                pdu.Enterprise = Oid.Decode(reader.Read(0x06));
+                reader.Read(0x40);
+                pdu.Generic = (int)Ber.DecodeSigned(reader.Read(0x02));
+                pdu.Specific = (int)Ber.DecodeSigned(reader.Read(0x02));
+                reader.Read(0x43);
             }
             else
             {
@@ -138,7 +152,7 @@ namespace SnmpSharpNet
 
     public class SnmpV1TrapPacket : SnmpPacket
     {
-        public SnmpV1TrapPacket() : base(SnmpVersion.Ver1) { }
+        public SnmpV1TrapPacket() : base(SnmpVersion.Ver1) { Pdu = new Pdu(PduType.Trap); }
     }
 
     /// <summary>Sends requests to one agent over UDP and waits for the matching response.</summary>

@@ -124,6 +124,23 @@ namespace DorroZa.Tests.Services
             Assert.Equal(new Oid("1.3.6.1.2.1.2.2.1.1.3"), trap.Item3.Single().Oid);
         }
 
+        [Theory]
+        [InlineData(2, 0, TrapId.LinkDown)]
+        [InlineData(6, 2, TrapId.FrntRingDown)]
+        public void Received_v1_trap_is_passed_on_under_its_v2_trap_oid(int generic, int specific, TrapId expected)
+        {
+            var packet = new SnmpV1TrapPacket { Community = new OctetString("trap") };
+            packet.Pdu.Enterprise = new Oid("1.3.6.1.4.1.16177.2.1.6.2");
+            packet.Pdu.Generic = generic;
+            packet.Pdu.Specific = specific;
+            packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.2.1.2.2.1.1.3"), new Integer32(3)));
+
+            var trap = Receive(packet.encode()).First();
+
+            Assert.Equal(expected, new SnmpTrapParser().Parse(trap.Item2, trap.Item3));
+            Assert.Equal(new Oid("1.3.6.1.2.1.2.2.1.1.3"), trap.Item3.Single().Oid);
+        }
+
         [Fact]
         public void Malformed_datagram_is_skipped_and_the_next_trap_is_still_received()
         {
