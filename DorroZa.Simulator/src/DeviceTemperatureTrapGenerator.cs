@@ -25,12 +25,12 @@ namespace DorroZa.Simulator
 
         public void SendTemperatureLowTrap(DeviceInterface deviceInterface)
         {
-            // Both varbinds' OIDs are indexed by the device id.
+            // Both varbinds' OIDs are indexed by the device's temperature sensor, entity 1000, under
+            // which its temperature is also polled.
             var varBindValues = new VbCollection
             {
-                new Vb(new Oid(string.Format("1.3.6.1.2.1.99.1.1.1.4.1000.{0}",
-                    deviceInterface.Device.Id)), new Integer32(deviceInterface.Device.CurrentTemperature)),
-                new Vb(new Oid(string.Format("1.3.6.1.2.1.47.1.1.1.1.7.1000.{0}", deviceInterface.Device.Id)), new OctetString(deviceInterface.Device.Id))
+                new Vb(new Oid("1.3.6.1.2.1.99.1.1.1.4.1000"), new Integer32(deviceInterface.Device.CurrentTemperature)),
+                new Vb(new Oid("1.3.6.1.2.1.47.1.1.1.1.7.1000"), new OctetString(deviceInterface.Device.Id))
             };
             // The trap's source address is the interface passed in, not necessarily the device's
             // first interface.
@@ -41,9 +41,8 @@ namespace DorroZa.Simulator
         {
             var varBindValues = new VbCollection
             {
-                new Vb(new Oid(string.Format("1.3.6.1.2.1.99.1.1.1.4.1000.{0}",
-                    deviceInterface.Device.Id)), new Integer32(deviceInterface.Device.CurrentTemperature)),
-                new Vb(new Oid(string.Format("1.3.6.1.2.1.47.1.1.1.1.7.1000.{0}", deviceInterface.Device.Id)), new OctetString(deviceInterface.Device.Id))
+                new Vb(new Oid("1.3.6.1.2.1.99.1.1.1.4.1000"), new Integer32(deviceInterface.Device.CurrentTemperature)),
+                new Vb(new Oid("1.3.6.1.2.1.47.1.1.1.1.7.1000"), new OctetString(deviceInterface.Device.Id))
             };
             m_simulatedSnmpTrapHost.SendTrap(DateTime.UtcNow, deviceInterface.Address.IpAddress, s_highTempOid, varBindValues);
         }

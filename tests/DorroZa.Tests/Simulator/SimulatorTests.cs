@@ -182,6 +182,23 @@ namespace DorroZa.Tests.Simulator
         }
 
         [Fact]
+        public void Temperature_traps_carry_the_reading_under_the_device_temperature_sensor()
+        {
+            var simulator = Load("TaldeVik FRNT ring.xml");
+            var traps = new List<Tuple<Oid, VbCollection>>();
+            simulator.SnmpTrapHost.TrapEvent += (time, source, oid, values) => traps.Add(Tuple.Create(oid, values));
+            var device = simulator.Topology.Devices.Single(d => d.Id == "redfox");
+            device.CurrentTemperature = Device.HighTemperature;
+
+            simulator.DeviceTemperatureTrapGenerator.SendTemperatureHighTrap(device.Interfaces.First());
+            simulator.DeviceTemperatureTrapGenerator.SendTemperatureLowTrap(device.Interfaces.First());
+
+            Assert.Equal(new[] { TrapId.TemperatureHigh, TrapId.TemperatureLow }, traps.Select(t => new SnmpTrapParser().Parse(t.Item1, t.Item2)).ToArray());
+            Assert.All(traps, t => Assert.Equal(new[] { "1.3.6.1.2.1.99.1.1.1.4.1000 102", "1.3.6.1.2.1.47.1.1.1.1.7.1000 redfox" },
+                t.Item2.Select(vb => $"{vb.Oid} {vb.Value}")));
+        }
+
+        [Fact]
         public void Exported_network_loads_back_with_its_devices_ports_and_links()
         {
             var kit = new ModelKit();
