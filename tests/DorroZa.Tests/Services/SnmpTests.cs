@@ -93,32 +93,14 @@ namespace DorroZa.Tests.Services
         [InlineData("1.3.6.1.4.1.9.9.9", TrapId.Unknown)]
         public void Received_v2c_trap_is_parsed_into_its_event(string trapOid, TrapId expected)
         {
-            var port = HighLevelSnmpClientTests.FreeUdpPort();
-            var received = new List<Tuple<IPAddress, Oid, VbCollection>>();
-            using (var arrived = new ManualResetEventSlim())
-            using (var host = new UdpServerBasedSnmpTrapHost(LogManager.GetLogger(typeof(SnmpTrapTests)), port))
-            using (var sender = new UdpClient())
-            {
-                host.TrapEvent += (time, address, oid, vbs) => { received.Add(Tuple.Create(address, oid, vbs)); arrived.Set(); };
-                host.Start();
+            var packet = new SnmpV2Packet { Community = new OctetString("trap") };
+            packet.Pdu.Type = PduType.V2Trap;
+            packet.Pdu.RequestId = 1;
+            packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.2.1.1.3.0"), new TimeTicks(100)));
+            packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.6.3.1.1.4.1.0"), new Oid(trapOid)));
+            packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.2.1.2.2.1.1.3"), new Integer32(3)));
 
-                var packet = new SnmpV2Packet { Community = new OctetString("trap") };
-                packet.Pdu.Type = PduType.V2Trap;
-                packet.Pdu.RequestId = 1;
-                packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.2.1.1.3.0"), new TimeTicks(100)));
-                packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.6.3.1.1.4.1.0"), new Oid(trapOid)));
-                packet.Pdu.VbList.Add(new Vb(new Oid("1.3.6.1.2.1.2.2.1.1.3"), new Integer32(3)));
-                var bytes = packet.encode();
-                // The host binds on its own thread, so the trap is repeated until it is heard.
-                for (var i = 0; i < 25 && !arrived.IsSet; i++)
-                {
-                    sender.Send(bytes, bytes.Length, new IPEndPoint(IPAddress.Loopback, port));
-                    arrived.Wait(200);
-                }
-                host.Stop();
-            }
-
-            var trap = received.First();
+            var trap = Receive(packet.encode()).First();
             Assert.Equal(IPAddress.Loopback, trap.Item1);
             Assert.Equal(expected, new SnmpTrapParser().Parse(trap.Item2, trap.Item3));
             Assert.Equal(new Oid("1.3.6.1.2.1.2.2.1.1.3"), trap.Item3.Single().Oid);
